@@ -1,0 +1,13 @@
+namespace EVNETO.PageObject
+{
+    /// <summary>
+    /// Device is value 0 and so is the default of an unset field.
+    /// </summary>
+    public enum SymbolGroupType
+    {
+        Device,
+        Primary,
+        Group,
+        Normal,
+    }
+}

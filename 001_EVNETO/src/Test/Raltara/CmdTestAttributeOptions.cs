@@ -1,0 +1,9 @@
+namespace EVNETO.Test.Raltara
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	class CmdTestAttributeOptions
+	{
+	}
+}
