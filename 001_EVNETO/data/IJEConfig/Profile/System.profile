@@ -1,0 +1,10 @@
+[Path]
+Master=@DATA@IJE_Master.sqlite3
+Catalog=@DATA@IJE_Catalog.sqlite3
+Spec=@DATA@IJE_SpecHolder.sqlite3
+Setten=@DATA@Setten
+Zuwaku=@DATA@Zuwaku
+Symbol=@DATA@Symbol
+Pattern=@DATA@Pattern
+[Form]
+[Prefix]
