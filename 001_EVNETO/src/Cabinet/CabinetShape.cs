@@ -97,6 +97,10 @@ namespace EVNETO.Cabinet
             return true;
         }
 
+        public int Count => _boards.Count;
+
+        public InnerBoard this[int index] => _boards[index];
+
         public void Remove(InnerBoard board)
         {
             if (board == null)

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using EVNETO.Common.Interaction;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 
 using EVNETO.Reactor;
@@ -33,7 +33,7 @@ namespace EVNETO.Cabinet
         [CommandMethod("AddCabinet")]
         public static void AddCabinet()
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Current;
+            IJEPageReactor pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             long pageNodeId = pageReactor.PageNodeId;
@@ -119,7 +119,7 @@ namespace EVNETO.Cabinet
                     ObjectId idBlk = ObjectId.Null;
                     // A saved cabinet finds its reference by handle. A new one scans the current
                     // space for a reference to the rebuilt record.
-                    if (cabi.EVNETOId.IsValid)
+                    if (cabi.IJEId.IsValid)
                     {
                         idBlk = DwgInfoUtils.ToObjectId(db, cabi.Handle);
                     }
@@ -180,7 +180,7 @@ namespace EVNETO.Cabinet
         [CommandMethod("AddBoard")]
         public void AddBoard()
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Current;
+            IJEPageReactor pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             CabinetManager cabiMgr = CabinetManager.GetManager(pageReactor.ProjectDBPath, true);
@@ -195,7 +195,7 @@ namespace EVNETO.Cabinet
         /// </summary>
         public static void AddBoardImpl(CabinetShape cabi)
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Current;
+            IJEPageReactor pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             Document doc = pageReactor.Document;
@@ -244,7 +244,7 @@ namespace EVNETO.Cabinet
             {
                 BlockTableRecord curSpace = tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
 
-                if (brd.EVNETOId.IsValid)
+                if (brd.IJEId.IsValid)
                 {
                     idBlk = DwgInfoUtils.ToObjectId(db, brd.Handle);
                 }
@@ -311,7 +311,7 @@ namespace EVNETO.Cabinet
         [CommandMethod("EditBoard")]
         public void EditBoard()
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Current;
+            IJEPageReactor pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             Document doc = pageReactor.Document;
@@ -386,7 +386,7 @@ namespace EVNETO.Cabinet
                 BlockTableRecord btr = null;
                 // A saved cabinet keeps its current record and is renamed to BlockName, so
                 // renaming in the dialog renames the definition rather than creating a new one.
-                if(cabi.EVNETOId.IsValid)
+                if(cabi.IJEId.IsValid)
                 {
                     ObjectId idBlkRef = DwgInfoUtils.ToObjectId(db, cabi.Handle);
                     if(idBlkRef.IsValid)
@@ -960,7 +960,7 @@ namespace EVNETO.Cabinet
                 BlockTableRecord btr = null;
                 // A placed board keeps its record and is renamed, which mirrors the cabinet
                 // rebuild.
-                if(board.EVNETOId.IsValid)
+                if(board.IJEId.IsValid)
                 {
                     ObjectId idBlkRef = DwgInfoUtils.ToObjectId(db, board.Handle);
                     if(idBlkRef.IsValid)
@@ -1050,7 +1050,7 @@ namespace EVNETO.Cabinet
         [CommandMethod("EraseBoard", CommandFlags.UsePickSet)]
         public void EraseBoard()
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Current;
+            IJEPageReactor pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             long pageNodeId = pageReactor.PageNodeId;
@@ -1067,7 +1067,7 @@ namespace EVNETO.Cabinet
         [CommandMethod("EraseCabinet", CommandFlags.UsePickSet)]
         public void EraseCabinet()
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Current;
+            IJEPageReactor pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             long pageNodeId = pageReactor.PageNodeId;
@@ -1154,7 +1154,7 @@ namespace EVNETO.Cabinet
 
         public static bool EraseCabinet(CabinetShape cabi, Database db)
         {
-            EVNETOPageReactor pageReactor = EVNETOPageObjectManager.Instance.Reactors.FirstOrDefault(x=>x.Document.Database == db);
+            IJEPageReactor pageReactor = IJEPageObjectManager.Instance.Reactors.FirstOrDefault(x=>x.Document.Database == db);
             if (pageReactor == null) return false;
 
             return EraseCabinet(cabi, db, CabinetManager.GetManager(pageReactor.ProjectDBPath, true));
@@ -1306,7 +1306,7 @@ namespace EVNETO.Cabinet
             {
                 PageSymbolRecord symbolRecord = PageSymbolRecord.Load(idSym);
                 if (symbolRecord == null) continue;
-                if (symbolRecord.SymbolGroupType != PageSymbolXDataIO.SymbolGroup.Desgin) continue;
+                if (symbolRecord.SymbolGroupType != SymbolGroupType.Device) continue;
                 if (!symbolRecord.IsDevice) continue;
 
                 DeviceSymbol symbol = pageFactory.GetSymbol<DeviceSymbol>(idSym);

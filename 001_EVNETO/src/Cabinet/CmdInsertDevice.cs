@@ -13,7 +13,6 @@ using EVNETO.Common;
 using EVNETO.Command.Helper;
 using EVNETO.Common.Page;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.DebugLog;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;

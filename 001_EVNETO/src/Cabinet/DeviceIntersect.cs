@@ -1,14 +1,10 @@
 using EVNETO.Catalog;
-using EVNETO.Common.AutoCAD;
-using EVNETO.Common.Model;
 using EVNETO.Common.Utility;
-using EVNETO.Common.Utility.DataIO;
 using EVNETO.PageObject;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
-using EVNETO.Common.EVNETOApp;
-using EVNETO.Expansion.ViewItem;
+using EVNETO.Common.IJEApp;
 using EVNETO.Reactor;
 using System;
 using System.Collections.Generic;
@@ -488,7 +484,7 @@ namespace EVNETO.Cabinet
         /// </summary>
         public void IntersectDevice()
         {
-            var pageReactor = EVNETOPageObjectManager.Current;
+            var pageReactor = IJEPageObjectManager.Current;
             if (pageReactor == null) return;
 
             long pageNodeId = pageReactor.PageNodeId;

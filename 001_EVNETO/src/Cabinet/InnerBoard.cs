@@ -1,6 +1,5 @@
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
-using EVNETO.Cabinet.Cabi;
 using EVNETO.Common;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;

@@ -1,6 +1,6 @@
 using EVNETO.Common;
 using EVNETO.Common.Excel;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using System;
@@ -217,7 +217,7 @@ namespace EVNETO.Catalog
         public bool AddGroup(string name)
         {
             bool res = false;
-            using (var conn = new DBConnection(DBFilePath, useTransaction: true))
+            using (var conn = new DBConnection(DBFilePath, pooling: true))
             {
                 try
                 {
@@ -240,7 +240,7 @@ namespace EVNETO.Catalog
         public bool CopyGroup(string nameFrom, string nameTo)
         {
             bool res = false;
-            using (var conn = new DBConnection(DBFilePath, useTransaction: true))
+            using (var conn = new DBConnection(DBFilePath, pooling: true))
             {
                 try
                 {
@@ -278,7 +278,7 @@ namespace EVNETO.Catalog
         public bool RenameGroup(string nameFrom, string nameTo)
         {
             bool res = false;
-            using (var conn = new DBConnection(DBFilePath, useTransaction: true))
+            using (var conn = new DBConnection(DBFilePath, pooling: true))
             {
                 try
                 {
@@ -315,7 +315,7 @@ namespace EVNETO.Catalog
         public bool RemoveGroup(string name)
         {
             bool res = false;
-            using (var conn = new DBConnection(DBFilePath, useTransaction: true))
+            using (var conn = new DBConnection(DBFilePath, pooling: true))
             {
                 try
                 {
@@ -352,7 +352,7 @@ namespace EVNETO.Catalog
         {
             bool backUp = false;
 
-            using (var conn = new DBConnection(DBFilePath, useTransaction: true))
+            using (var conn = new DBConnection(DBFilePath, pooling: true))
             {
                 // すべてのテーブル
                 var tableDT = conn.Execute(SQLCreater.GetTableNameList());
@@ -712,7 +712,7 @@ namespace EVNETO.Catalog
 
             DBConnection.CreateFile(filePath);
 
-            using (var conn = new DBConnection(filePath, useTransaction: true))
+            using (var conn = new DBConnection(filePath, pooling: true))
             using (var adapter = new DBConnectionAdapter(conn))
             {
                 conn.BeginTransaction();
@@ -1203,7 +1203,7 @@ namespace EVNETO.Catalog
         public static bool ImportFromSQLite(string filePath, DataTable mainTable, DataTable optionTable, DataTable assem)
         {
             var ds = new DataSet();
-            using (var conn = new DBConnection(filePath, useTransaction: true))
+            using (var conn = new DBConnection(filePath, pooling: true))
             {
                 var tableNames = conn.Execute(SQLCreater.GetTableNameList()).AsEnumerable().Select(r => r.Field<String>(0)).ToList();
                 foreach (var tableName in tableNames)
@@ -1280,7 +1280,7 @@ namespace EVNETO.Catalog
             bool disposeConn = false;
             if (useConn == null)
             {
-                useConn = new DBConnection(SystemManager.Instance.CatalogDBPath, useTransaction: true);
+                useConn = new DBConnection(SystemManager.Instance.CatalogDBPath, pooling: true);
                 disposeConn = true;
             }
 

@@ -10,7 +10,7 @@ using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.GUI;
 using EVNETO.Report;
-using ProjectDBDef = EVNETO.Common.EVNETOApp.ProjectDBDef;
+using ProjectDBDef = EVNETO.Common.IJEApp.ProjectDBDef;
 
 namespace EVNETO.Catalog
 {
@@ -852,7 +852,7 @@ namespace EVNETO.Catalog
                     if (!exist)
                     {
                         DataRow row1 = dt.NewRow();
-                        row1[EVNETO.Common.EVNETOApp.ProjectDBDef.CatalogShape.SeqNumber.ToString()] = seqNumber;
+                        row1[EVNETO.Common.IJEApp.ProjectDBDef.CatalogShape.SeqNumber.ToString()] = seqNumber;
                         row1[1] = w;
 						row1[2] = h;
                         row1[3] = d;

@@ -1,6 +1,6 @@
 using EVNETO.Common;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
 using EVNETO.GUI;
 using System;

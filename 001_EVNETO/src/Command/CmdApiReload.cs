@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 
 using EVNETO.Common;
-using EVNETO.Common.Extensions;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.SQLite;
 
@@ -13,6 +12,8 @@ using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.ApplicationServices.Core;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
+using IJEApp = EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {

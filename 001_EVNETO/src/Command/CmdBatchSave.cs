@@ -9,8 +9,10 @@ using EVNETO.Common;
 using EVNETO.Common.Page;
 using EVNETO.Common.Interaction;
 
-using static EVNETO.Common.IJEApp;
+using EVNETO.Common.IJEApp;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CheckResultTableData = EVNETO.PageObject.CheckResultTableData;
 using IJEApp = EVNETO.Common.IJEApp;
+using Valrolio.Quavirel.Runtime;
 using Valrolio.Quavirel.Windows;
 using Valrolio.Quavirel.Colors;
 using EVNETO.GUI;
@@ -13,6 +14,7 @@ using EVNETO.Common.SQLite;
 using EVNETO.Command.Helper;
 using EVNETO.PageObject;
 using EVNETO.Report;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {
@@ -28,6 +30,7 @@ namespace EVNETO.Command
         /// </summary>
         public static UserCtrlCheck check;
         public static PaletteSet palette;
+        [CommandMethod("IJE", "CheckConsistency", CommandFlags.Session)]
         public override void OnCommand()
         {
             try
@@ -85,7 +88,7 @@ namespace EVNETO.Command
             {
                 // The connection is opened with readOnly set to true even here, where tables may
                 // be created.
-                connTemp.Connect(tempDBPath, readOnly: true);
+                connTemp.Connect(tempDBPath, pooling: true);
                 presenter.CheckAndCreateTables(connTemp);
             }
         }
@@ -135,7 +138,7 @@ namespace EVNETO.Command
             IDictionary<string, bool?> resultTables = null;
             using (var connTemp = new DBConnection())
             {
-                connTemp.Connect(tempDBPath, readOnly: true);
+                connTemp.Connect(tempDBPath, pooling: true);
                 resultTables = presenter.QuerySummaryAll(connTemp);
             }
             return resultTables;
@@ -232,7 +235,7 @@ namespace EVNETO.Command
         private static Dictionary<string, List<CheckResultTableData.CheckResult>> CheckPageSymbols(string workDbPath, ICollection<string> tables)
         {
             // 機器・回路シンボルシンボルレコードデータの読み込み
-            var dataSource = new PageSymbolDataSource(workDbPath, useCache: true);
+            var dataSource = new PageSymbolDataSource(workDbPath, withAllAttributes: true);
             // records is a lazy sequence over groups; it is enumerated again by QueryAddressMap
             // and the intersect check.
             var groups = dataSource.GetDeviceGroups(null);
@@ -446,7 +449,7 @@ namespace EVNETO.Command
 
             using (var connTemp = new DBConnection())
             {
-                connTemp.Connect(tempDbPath, readOnly: true);
+                connTemp.Connect(tempDbPath, pooling: true);
                 CheckResultLeaderManager.ShowLeadersInCurrentProject(connTemp, workDbPath, out failedPageNodeIds, changeColor, color);
             }
             return failedPageNodeIds;

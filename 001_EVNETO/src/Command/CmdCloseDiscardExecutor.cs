@@ -9,9 +9,10 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Runtime;
 using System;
 using System.IO;
-using csAcUtility;
 using static Valrolio.Quavirel.Internal.AcException;
 using Exception = System.Exception;
+using IJEApp = EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {

@@ -6,9 +6,11 @@ using Valrolio.Quavirel.Runtime;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using csAcUtility;
 using static Valrolio.Quavirel.Internal.AcException;
 using Exception = System.Exception;
+using IJEApp = EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.Command
 {

@@ -6,12 +6,12 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Runtime;
 using Valrolio.Quavirel.DatabaseServices;
 using EVNETO.Common;
-using EVNETO.Common.Settings;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
 using EVNETO.Command.Helper;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -8,7 +8,6 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Runtime;
 
 using EVNETO.Common;
-using EVNETO.Common.Geometry.Boundary;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;

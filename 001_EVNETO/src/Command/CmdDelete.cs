@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVNETO.Cabinet;
 using EVNETO.Common;
-using EVNETO.Common.Config;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.Page;
@@ -16,6 +15,7 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Runtime;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command
 {

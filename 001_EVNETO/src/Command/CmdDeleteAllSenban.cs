@@ -18,8 +18,10 @@ using EVNETO.ProjectObject;
 using EVNETO.PageObject;
 using EVNETO.Command.Helper;
 
-using static EVNETO.Common.IJEApp;
+using EVNETO.Common.IJEApp;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

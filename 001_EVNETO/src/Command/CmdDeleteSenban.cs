@@ -16,7 +16,9 @@ using EVNETO.ProjectObject;
 using EVNETO.PageObject;
 using EVNETO.Command.Helper;
 
-using static EVNETO.Common.IJEApp;
+using EVNETO.Common.IJEApp;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

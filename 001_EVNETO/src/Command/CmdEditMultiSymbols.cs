@@ -20,9 +20,11 @@ using System.IO;
 using System.Data;
 using System.Data.SQLite;
 using EVNETO.Cabinet;
-using static EVNETO.Common.IJEApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Command.Helper;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -10,13 +10,15 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.Utility;
 using EVNETO.Command.Helper;
-using EVNETO.GUI.FormSenban;
+using ExecMode = EVNETO.GUI.FormSenban.ExecMode;
+using SenbanFormInfo = EVNETO.GUI.FormSenban.SenbanFormInfo;
 using EVNETO.ProjectObject;
 using EVNETO.PageObject;
+using Exception = System.Exception;
 
 namespace EVNETO.Command;
 

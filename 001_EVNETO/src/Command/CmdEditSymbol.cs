@@ -11,7 +11,7 @@ using Valrolio.Quavirel.Runtime;
 
 using EVNETO.Cabinet;
 using EVNETO.Command.Cable;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.Page;
 using EVNETO.Common.Symbol;
@@ -20,6 +20,7 @@ using EVNETO.Command.Helper;
 using static EVNETO.Command.Helper.SymbolEditTool;
 using EVNETO.ProjectObject;
 using EVNETO.PageObject;
+using Exception = System.Exception;
 
 namespace EVNETO.Command;
 
@@ -224,7 +225,7 @@ public class CmdEditSymbol : PageCommand
                 }                
                 // Cancel stops the loop. Returning false leaves the page transaction without the
                 // save.
-                if (dialogResult == SymbolEditStatus.Cancel)
+                if (dialogResult == SymbolEditStatus.Canceled)
                 {
                     // 属性編集ダイアログでキャンセル
                     isContinue = false;

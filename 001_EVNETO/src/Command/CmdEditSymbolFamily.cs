@@ -18,9 +18,11 @@ using System.Windows.Forms;
 using EVNETO.ProjectObject;
 using System.IO;
 using EVNETO.Cabinet;
-using static EVNETO.Common.IJEApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Command.Helper;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -6,10 +6,10 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.EditorInput;
 
-using EVNETO.Common.Extension;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

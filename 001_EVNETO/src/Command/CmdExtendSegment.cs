@@ -14,6 +14,8 @@ using EVNETO.Common.Utility;
 using EVNETO.PageObject;
 using EVNETO.Common.Interaction;
 using AcApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command {
     /// <summary>

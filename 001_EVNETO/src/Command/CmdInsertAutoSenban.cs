@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using IJE.Controls;
 using EVNETO.Common.Ini;
 
 using Valrolio.Quavirel.ApplicationServices;
@@ -18,7 +17,6 @@ using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Symbol;
-using EVNETO.Common.Log;
 using EVNETO.Command.Helper;
 using EVNETO.ProjectObject;
 using EVNETO.GUI;

@@ -12,6 +12,7 @@ using Message = EVNETO.Common.Interaction.Message;
 using System.Windows.Forms;
 using EVNETO.GUI;
 using EVNETO.Common.Ini;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -17,6 +17,7 @@ using System.Windows.Forms;
 using EVNETO.Common.Page;
 using EVNETO.Common.Ini;
 using Valrolio.Quavirel.Geometry;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -8,6 +8,8 @@ using EVNETO.Common.Interaction;
 using EVNETO.Common;
 using EVNETO.Common.Page;
 using AcApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command {
 

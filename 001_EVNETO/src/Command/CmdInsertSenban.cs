@@ -11,9 +11,12 @@ using EVNETO.Common.Page;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
 using EVNETO.Common;
-using EVNETO.GUI.FormSenban;
+using ExecMode = EVNETO.GUI.FormSenban.ExecMode;
+using SenbanFormInfo = EVNETO.GUI.FormSenban.SenbanFormInfo;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command {
     /// <summary>

@@ -12,6 +12,7 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -13,6 +13,7 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Runtime;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -13,6 +13,7 @@ using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 
 using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

@@ -10,6 +10,7 @@ using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Command.Helper;
 using Message = EVNETO.Common.Interaction.Message;
+using EVNETO.Common.Page;
 
 
 namespace EVNETO.Command
@@ -216,7 +217,7 @@ namespace EVNETO.Command
             // merged keep their copied information.
             var targetHandles = mergedHandles.SelectMany((list) => { return list; });
             string errmsg = null;
-            var updateCount = wiu.ExecuteUpdate(doc, targetHandles, out errmsg);
+            var updateCount = wiu.ExecuteUpdate(doc, targetHandles, ref errmsg);
             SystemManager.Instance.LOGGER.InfoFormat("配線情報コピー : count={0}", updateCount);
 
             // A negative count is the refusal signal and makes the caller undo the paste; zero

@@ -11,8 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using csAcUtility;
 using static Valrolio.Quavirel.Internal.AcException;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command
 {

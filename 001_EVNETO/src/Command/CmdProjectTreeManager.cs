@@ -10,6 +10,8 @@ using Valrolio.Quavirel.Geometry;
 using EVNETO.Common;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Interaction;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

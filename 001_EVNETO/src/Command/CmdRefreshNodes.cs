@@ -14,6 +14,7 @@ using EVNETO.Common.Page;
 using EVNETO.Common.IJEApp;
 using EVNETO.PageObject;
 using EVNETO.Command.Helper;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {
@@ -62,7 +63,7 @@ namespace EVNETO.Command
             var selResult = editor.SelectAll(filter);
 
             //データベースから配線部品を取得して、ノードを再描画する
-            var wireNodeRenderer = new WireNodeRenderer(_pageInfo, lockLayers, isAllSegment: true);
+            var wireNodeRenderer = new WireNodeRenderer(_pageInfo, lockLayers, isSearchNext: true);
 
             //ページ中のノードを再描画
             var deleteCount = wireNodeRenderer.RefreshNodesInPage(doc);

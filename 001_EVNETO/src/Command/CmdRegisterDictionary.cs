@@ -7,6 +7,7 @@ using EVNETO.Common.Utility;
 using System;
 using EVNETO.GUI;
 using EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {

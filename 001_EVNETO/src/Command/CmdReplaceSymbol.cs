@@ -22,6 +22,7 @@ using EVNETO.PageObject;
 using EVNETO.Cabinet;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 using Exception = System.Exception;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command
 {

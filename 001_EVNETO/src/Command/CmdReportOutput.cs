@@ -17,8 +17,7 @@ using System.Diagnostics;
 using EVNETO.Report.Editor;
 using EVNETO.Common.SQLite;
 using System.IO;
-using EVNETO.ProjectObject.SheetAttribute;
-using EVNETO.Report.FromFile;
+using static EVNETO.ProjectObject.SheetAttribute;
 
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.Runtime;
@@ -26,6 +25,8 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using IJEApp = EVNETO.Common.IJEApp;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.Command
 {
@@ -531,16 +532,16 @@ namespace EVNETO.Command
                         if (repInfo == null)
                         {
                             //入力画面で指定した以外の図面を指定した。
-                            Direction direct = Direction.Lower;
+                            SheetAttribute.Direction direct = SheetAttribute.Direction.Lower;
                             GetReportFormInfo(info.FormPath, out rowHeight, out direct);
-                            isUpper = direct == Direction.Upper;
+                            isUpper = direct == SheetAttribute.Direction.Upper;
                         }
                         else
                         {
                             // The row height is taken as twice the largest text style height in
                             // the drawing.
                             rowHeight = DwgInfoUtils.GetStringStyleMaxHeight(currentDatabase) * 2;
-                            isUpper = repInfo.Direction == Direction.Upper;
+                            isUpper = repInfo.Direction == SheetAttribute.Direction.Upper;
                         }
 
                         double pageSize = 0;
@@ -868,10 +869,10 @@ namespace EVNETO.Command
         /// Reads the drawing direction and row height from a report form file; defaults are 5 and
         /// Lower when the form has no dictionary or no model space.
         /// </summary>
-        private void GetReportFormInfo(string reportFormatPath, out double rowHeight, out Direction direction)
+        private void GetReportFormInfo(string reportFormatPath, out double rowHeight, out SheetAttribute.Direction direction)
         {
             rowHeight = 5;
-            direction = Direction.Lower;
+            direction = SheetAttribute.Direction.Lower;
 
             using (DWGFileEditor fedit = new DWGFileEditor(reportFormatPath))
             {
@@ -915,7 +916,7 @@ namespace EVNETO.Command
             }
         }
 
-        private Direction GetDirectionFromFile(string reportFormatPath)
+        private SheetAttribute.Direction GetDirectionFromFile(string reportFormatPath)
         {
             using (DWGFileEditor fedit = new DWGFileEditor(reportFormatPath))
             {
@@ -925,7 +926,7 @@ namespace EVNETO.Command
                 EVNETO.PageObject.ReportFormInfo info = DwgDictionaryUtils.LoadReportFormDictionary(dbTemp);
                 if (info == null)
                 {
-                    return Direction.Lower;
+                    return SheetAttribute.Direction.Lower;
                 }
                 return info.Direction;
             }

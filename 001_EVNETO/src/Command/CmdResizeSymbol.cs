@@ -14,6 +14,7 @@ using EVNETO.Command.Helper;
 using EVNETO.PageObject;
 using System;
 using System.Linq;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {
@@ -103,8 +104,8 @@ namespace EVNETO.Command
                     // The check compares type names, so it only matches a class whose name is
                     // DuctDeviceSymbol.
                     executor.Resize(symbol, symbol.GetType().Name == typeof(EVNETO.PageObject.DuctDeviceSymbol).Name ? 
-                        EVNETO.Command.Helper.SymbolResizeExecutor.eResizeType.Widen :
-                        EVNETO.Command.Helper.SymbolResizeExecutor.eResizeType.Heighten);
+                        EVNETO.Command.Helper.SymbolResizeExecutor.eResizeType.Horizontal :
+                        EVNETO.Command.Helper.SymbolResizeExecutor.eResizeType.Vertical);
                 }
 
             }

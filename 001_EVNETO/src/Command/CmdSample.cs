@@ -4,6 +4,7 @@ using EVNETO.Common;
 using Valrolio.Quavirel.Runtime;
 using System;
 using EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {

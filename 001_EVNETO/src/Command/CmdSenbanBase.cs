@@ -8,14 +8,15 @@ using EVNETO.Common.Page;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using EVNETO.GUI;
-using EVNETO.GUI.FormSenban;
-using IJE.Model.SymbolModel.WireSymbol;
+using ExecMode = EVNETO.GUI.FormSenban.ExecMode;
+using SenbanFormInfo = EVNETO.GUI.FormSenban.SenbanFormInfo;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
 using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command
 {
@@ -366,6 +367,7 @@ namespace EVNETO.Command
                 new TypedValue((int)DxfCode.ExtendedDataRegAppName, typeof(WireNoCloneSymbol).Name ),
                 new TypedValue((int)DxfCode.Operator, "OR>"),
             });
+            HashSet<WireNoSymbol> wireNoSymbols;
             while (true)
             {
                 PromptSelectionResult res = ed.GetSelection(pso, filter);
@@ -380,7 +382,7 @@ namespace EVNETO.Command
                     return PromptStatus.None;
                 }
                 // 配線編集オブジェクトの一覧で配線か線番かを判断
-                var wireNoSymbols = new HashSet<WireNoSymbol>();
+                wireNoSymbols = new HashSet<WireNoSymbol>();
                 PageTransactionManager.GetForCurrentPage(doc, _pageInfo ).ReadThrowOnError((tran, db0, pageId) =>
                 {
                     var obj = new PageObjectFactory(tran, db0, pageId);

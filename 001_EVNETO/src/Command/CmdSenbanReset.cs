@@ -6,6 +6,7 @@ using System;
 using EVNETO.Common;
 using EVNETO.Command.Helper;
 using EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {

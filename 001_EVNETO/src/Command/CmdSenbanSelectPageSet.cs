@@ -10,6 +10,7 @@ using EVNETO.Command.Helper;
 using EVNETO.Common.Page;
 using EVNETO.Common.IJEApp;
 using EVNETO.ProjectObject;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {

@@ -15,6 +15,7 @@ using EVNETO.Command.Helper;
 
 using Msg = EVNETO.Common.Interaction.Message;
 using EVNETO.Command;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command
 {

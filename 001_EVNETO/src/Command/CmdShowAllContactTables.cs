@@ -12,6 +12,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command
 {
@@ -71,7 +74,7 @@ namespace EVNETO.Command
                 doc.Editor.WriteMessage("\n接点表一括表示処理実行中...");
 
                 //外部参照に対して接点表部分品を表示する
-                CmdUpdateXRefLinks.InternalExecute(pageIdDataList, srcCs, isInsertOrOverrideXRef: false, isPaletteOnlyStyle: true);
+                CmdUpdateXRefLinks.InternalExecute(pageIdDataList, srcCs, updateOnly: false, showMsgBox: true);
 
                 doc.Editor.WriteMessage("\n接点表一括表示処理終了");
             }
@@ -143,7 +146,7 @@ namespace EVNETO.Command
                     //様式線の接点表の様式の有無
                     tableManager.SetStyleOfContactTable(
                         pageTran.Page.StyleContactTable,
-                        styleType.ContactTablePageType != StyleType.ContactTableType.None);
+                        styleType.ContactTablePageType != (int)ContactTablePageType.None);
 
 
                     // cnt stays -1 in the log when Execute never runs the callback.

@@ -184,7 +184,7 @@ namespace EVNETO.Command
             {
                 // 接点表情報の表示
                 string errmsg = string.Empty;
-                int result = tableManager.ShowContactTable(tran, db, cs, pageId, parentSymbol, out errmsg);
+                int result = tableManager.ShowContactTable(tran, db, cs, pageId, parentSymbol, ref errmsg);
 
                 // 接点表の表示に失敗した場合
                 if (result == 0 && (! string.IsNullOrEmpty(errmsg)))

@@ -6,6 +6,8 @@ using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Runtime;
 using System;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

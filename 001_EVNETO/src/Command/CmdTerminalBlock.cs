@@ -18,6 +18,7 @@ using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.PageObject;
 using EVNETO.Common.Interaction;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command
 {

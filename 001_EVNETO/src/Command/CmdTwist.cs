@@ -11,10 +11,10 @@ using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 using static Valrolio.Quavirel.Internal.AcException;
 using static EVNETO.Common.Utility.MathUtility;
-using csAcUtility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 namespace EVNETO.Command
 {
     class CmdTwist : PageCommand
@@ -158,7 +158,7 @@ namespace EVNETO.Command
                 symPoints.Clear();
                 // When the cursor projects onto the midpoint the mark would be flat, so nothing is
                 // drawn and symPoints stays empty.
-                if (IsEqualPoint3d(ptMid, targetPt)) { return; }
+                if (ptMid.IsEqualPoint3d(targetPt)) { return; }
 
                 // 記号表示
                 symPoints.Add(pt1);

@@ -8,6 +8,8 @@ using EVNETO.Common.Interaction;
 using EVNETO.Common.Page;
 using EVNETO.Common.IJEApp;
 using EVNETO.PageObject;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {
@@ -71,7 +73,7 @@ namespace EVNETO.Command
 
             string errMsg = null;
 
-            var cnt =  updater.UpdateCoilContacts(out errMsg);
+            var cnt =  updater.UpdateCoilContacts(ref errMsg);
             // A negative count signals failure; errMsg then carries the reason shown to the user.
             if(cnt < 0)
             {

@@ -12,6 +12,9 @@ using System.Windows.Forms;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
+using IJEApp = EVNETO.Common.IJEApp;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {

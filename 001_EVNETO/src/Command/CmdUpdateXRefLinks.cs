@@ -11,6 +11,8 @@ using EVNETO.Common.Page;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.ApplicationServices.Core;
 using Valrolio.Quavirel.Geometry;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.Command
 {
@@ -24,6 +26,7 @@ namespace EVNETO.Command
         /// <summary>
         /// OnCommand
         /// </summary>
+        [CommandMethod("IJE", "UpdateXRefLinks", CommandFlags.Session)]
         public override void OnCommand()
         {
             try

@@ -4,18 +4,11 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 using Valrolio.Quavirel.ExtendedApplicationServices;
-using EVNETO.Common.Msgbox;
 using EVNETO.PageObject;
 using EVNETO.Common;
-using EVNETO.Common.Structure;
 using EVNETO.Common.Symbol;
 using EVNETO.ProjectObject;
-using EVNETO.Common.Define;
-using EVNETO.Common.BounRect;
 using System.Windows.Forms;
-using IJECommand;
-using EVNETO.Common.FileInfo;
-using EVNETO.Common.Geo;
 
 
 namespace EVNETO.Command

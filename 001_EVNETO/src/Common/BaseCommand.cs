@@ -2,15 +2,12 @@ using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
-using EVNETO.Common.Param;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
 using EVNETO.ProjectObject;
 using EVNETO.Command;
-using EVNETO.Common.Param.ComData;
 using EVNETO.PageObject;
-using EVNETO.ProjectObject.EdgesLatticesInfo;
 
 namespace EVNETO.Common
 {

@@ -11,6 +11,7 @@ using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
 using EVNETO.GUI;
 using EVNETO.PageObject;
+using Exception = System.Exception;
 
 namespace EVNETO.Config
 {

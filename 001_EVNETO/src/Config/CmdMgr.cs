@@ -14,10 +14,8 @@ using EVNETO.Common;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.Attribute.Sorter;
 using EVNETO.Common.Interaction;
 using EVNETO.PageObject;
-using IJE.Meister;
 using EVNETO.ProjectObject;
 
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;

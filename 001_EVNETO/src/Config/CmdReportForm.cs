@@ -14,7 +14,6 @@ using EVNETO.Common.Attribute;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.IJEApp;
 using EVNETO.PageObject;
-using IJE.Meister;
 
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 using Message = EVNETO.Common.Interaction.Message;

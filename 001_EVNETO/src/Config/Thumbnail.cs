@@ -11,6 +11,7 @@ using Valrolio.Quavirel.Runtime;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Exception = System.Exception;
 
 namespace EVNETO.Config
 {

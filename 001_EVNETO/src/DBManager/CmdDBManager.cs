@@ -17,7 +17,7 @@ namespace EVNETO.DBManager
 		{
 			try
 			{
-				EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.Info( "コマンドDBManager" );
+				EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Info( "コマンドDBManager" );
 
 				// The window is shown before being activated, so activation has a window to act
 				// on.
@@ -27,7 +27,7 @@ namespace EVNETO.DBManager
 			catch ( System.Exception ex )
 			{
 				// Failures are only logged, so a command error never reaches the CAD command line.
-				EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.Error( "DBマネージャ表示エラー", ex );
+				EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Error( "DBマネージャ表示エラー", ex );
 			}
 		}
 
@@ -39,13 +39,13 @@ namespace EVNETO.DBManager
 		{
 			try
 			{
-				EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.Info( "コマンドCloseDBManager" );
+				EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Info( "コマンドCloseDBManager" );
 
 				DBTreeManager.Instance.Close();
 			}
 			catch ( System.Exception ex )
 			{
-				EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.Error( "DBマネージャ終了エラー", ex );
+				EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Error( "DBマネージャ終了エラー", ex );
 			}
 		}
 
@@ -57,13 +57,13 @@ namespace EVNETO.DBManager
 		{
 			try
 			{
-				EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.Info( "コマンドResetDBManager" );
+				EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Info( "コマンドResetDBManager" );
 
 				DBTreeManager.Instance.ResetTree();
 			}
 			catch ( System.Exception ex )
 			{
-				EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.Error( "DBマネージャリセットエラー", ex );
+				EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Error( "DBマネージャリセットエラー", ex );
 			}
 		}
 	}

@@ -1841,7 +1841,7 @@ namespace EVNETO.DBManager
 
 				// The error box exists only in the CYRATOR edition, so other editions leave
 				// _errBox null.
-				if (AppConstants.AppEdition == AppConstants.eEdition.CYRATOR)
+				if (AppConstants.AppEdition == AppConstants.eEdition.PRO)
 				{ _errBox = new UserCtrlErrorBox(); _paletteSet.Add(ErrBoxPaletteName, _errBox); }
 			}
 			_paletteSet.Visible = true;

@@ -151,7 +151,7 @@ namespace EVNETO.DBManager
 			var dbPath = DBPath;
 			var pageNodeId = PageNodeId;
 
-			var pn = EVNETO.Common.EVNETOApp.SystemManager.Instance.ProjectTreeManager.GetPage( dbPath, pageNodeId );
+			var pn = EVNETO.Common.IJEApp.SystemManager.Instance.ProjectTreeManager.GetPage( dbPath, pageNodeId );
 			// Stops without focusing when the page cannot be found.
 			if ( pn == null ) return;
 			// The page must be open before its symbol can be focused.

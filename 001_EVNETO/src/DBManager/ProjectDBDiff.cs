@@ -18,9 +18,7 @@ using EVNETO.PageObject;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.Colors;
 using EVNETO.Common.Page;
-using EVNETO.DBManager.Symbol;
 using EVNETO.Command.Cable;
 
 namespace EVNETO.DBManager
@@ -619,7 +617,7 @@ namespace EVNETO.DBManager
                     foreach (var sym in changedSymbols)
                     {
                         // 表示対象か
-                        if (report.Category == EVNETO.ProjectObject.SheetAttribute.Category.DeviceParts && !sym.IsPartsListTarget)
+                        if (report.Category == EVNETO.ProjectObject.SheetAttribute.Category.Buhin && !sym.IsPartsListTarget)
                         {
                             continue;
                         }
@@ -711,14 +709,14 @@ namespace EVNETO.DBManager
 
             // 追加分
             List<CableRecord> addedItems = new List<CableRecord>();
-            addedItems.AddRange(curCables.Where(cur => !oldCables.Any(old => old.IJEId.IsSameHandle(cur.IJEId))));
+            addedItems.AddRange(curCables.Where(cur => !oldCables.Any(old => old.EVNETOId.IsSameHandle(cur.EVNETOId))));
 
             // 追加分削除
             curCables.RemoveAll(cur => addedItems.Contains(cur));
 
             // 削除分
             List<CableRecord> removedItems = oldCables.ToList();
-            removedItems.RemoveAll(old => curCables.Any(cur => cur.IJEId.IsSameHandle(old.IJEId)));
+            removedItems.RemoveAll(old => curCables.Any(cur => cur.EVNETOId.IsSameHandle(old.EVNETOId)));
 
             // 変更分
             List<CableRecord> modifedItems = new List<CableRecord>();
@@ -769,17 +767,17 @@ namespace EVNETO.DBManager
             Dictionary<CableRecord, ChangedSymbol> changedCables = new Dictionary<CableRecord, ChangedSymbol>();
             foreach (CableRecord addItem in addedItems)
             {
-                ChangedSymbol changedSym = new ChangedSymbol(addItem.IJEId, ObjectDiff.eState.Added, null);
+                ChangedSymbol changedSym = new ChangedSymbol(addItem.EVNETOId, ObjectDiff.eState.Added, null);
                 changedCables[addItem] = changedSym;
             }
             foreach (CableRecord delItem in removedItems)
             {
-                ChangedSymbol changedSym = new ChangedSymbol(delItem.IJEId, ObjectDiff.eState.Deleted, null);
+                ChangedSymbol changedSym = new ChangedSymbol(delItem.EVNETOId, ObjectDiff.eState.Deleted, null);
                 changedCables[delItem] = changedSym;
             }
             foreach (CableRecord modItem in modifedItems)
             {
-                ChangedSymbol changedSym = new ChangedSymbol(modItem.IJEId, ObjectDiff.eState.Modified, null);
+                ChangedSymbol changedSym = new ChangedSymbol(modItem.EVNETOId, ObjectDiff.eState.Modified, null);
                 changedCables[modItem] = changedSym;
             }
 
@@ -789,7 +787,7 @@ namespace EVNETO.DBManager
                 // 差分リストにない情報を設定する
                 pair.Value.Tag = rec.Tag;
                 pair.Value.Location = rec.Location;
-                pair.Value.SymbolGroup = rec.IsPrimary ? SymbolGroupType.Primary : SymbolGroupType.Output;
+                pair.Value.SymbolGroup = rec.IsPrimary ? SymbolGroupType.Primary : SymbolGroupType.Normal;
                 pair.Value.ItemType = ChangedSymbol.eItemType.Cable;
             }
 

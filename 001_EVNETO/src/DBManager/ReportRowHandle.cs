@@ -31,7 +31,7 @@ namespace EVNETO.DBManager
 		/// <summary>
 		/// シンボル参照
 		/// </summary>
-		public EVNETOObjId Id { get; private set; }
+		public IJEObjId Id { get; private set; }
 
 		/// <summary>
 		/// 図面ハンドル
@@ -68,7 +68,7 @@ namespace EVNETO.DBManager
 		/// </summary>
 		/// <param name="ijeid">シンボル参照</param>
 		/// <param name="index">行番号</param>
-		public ReportRowHandle( EVNETOObjId ijeid, int index )
+		public ReportRowHandle( IJEObjId ijeid, int index )
 		{
 			Id = ijeid;
 			RowIndex = index;
@@ -161,7 +161,7 @@ namespace EVNETO.DBManager
 			// Only the last "|" field is the row index; everything before it is rejoined so an Id
 			// string containing "|" survives, e.g. "x|y|5" gives Id "x|y" and row 5.
 			lstsplits.RemoveAt( lstsplits.Count - 1 );
-			var ijeid = EVNETOObjId.FromString( string.Join( "|", lstsplits ) );
+			var ijeid = IJEObjId.FromString( string.Join( "|", lstsplits ) );
 			if ( ijeid == null ) return null;
 			var index = -1;
 			if ( !int.TryParse( splits.Last(), out index ) ) return null;

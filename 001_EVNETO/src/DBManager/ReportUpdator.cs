@@ -5,7 +5,7 @@ using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
-using EVNETO.ProjectObject.SheetAttribute;
+using static EVNETO.ProjectObject.SheetAttribute;
 using EVNETO.Report.Editor;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.ApplicationServices.Core;
@@ -15,6 +15,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
+using IJEApp = EVNETO.Common.IJEApp;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.DBManager
 {
@@ -265,7 +267,7 @@ namespace EVNETO.DBManager
                 }
 
                 // Parse and Apply changes
-                using (var editor = new IJEReportSetEditor(editorList)) {
+                using (var editor = new EVNETOReportSetEditor(editorList)) {
                     editor.AddressTable = addressTable;
                     editor.Parse();
                     editor.ApplyChanges(symbols);

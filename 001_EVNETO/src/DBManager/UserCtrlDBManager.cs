@@ -5,10 +5,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.GUI.Control;
-using EVNETO.GUI.ToolForm;
 
 namespace EVNETO.DBManager;
 

@@ -45,9 +45,9 @@ namespace EVNETO.DBManager
 				// Parts, device and cable rows need the symbol itself to be changed. The
 				// connection and terminal rows below are also made when only one from-to entry
 				// changed.
-				if (sym.Status != EVNETO.ObjectDiff.ObjectDiff.eState.None)
+				if (sym.Status != ObjectDiff.eState.None)
 				{
-					if (sym.ReportHandles.Any(x => x.Category == ProjectObject.SheetAttribute.Category.BillTable || x.Category == ProjectObject.SheetAttribute.Category.BuhinShukei))
+					if (sym.ReportHandles.Any(x => x.Category == ProjectObject.SheetAttribute.Category.Buhin || x.Category == ProjectObject.SheetAttribute.Category.BuhinShukei))
 					{
 						var item = new ErrorBoxItemParts(sym);
 						_partsItems.Add(item);
@@ -68,12 +68,12 @@ namespace EVNETO.DBManager
 					foreach (var fromTo in sym.FromToList)
 					{
 						var curStatus = fromTo.Status;
-						if (curStatus != EVNETO.ObjectDiff.ObjectDiff.eState.None || sym.Status != EVNETO.ObjectDiff.ObjectDiff.eState.None)
+						if (curStatus != ObjectDiff.eState.None || sym.Status != ObjectDiff.eState.None)
 						{
 							var item = new ErrorBoxItemConnection(sym, fromTo);
 							// An unchanged from-to entry takes the symbol's status, so each
 							// connection of a changed symbol still shows as changed.
-							if (curStatus == EVNETO.ObjectDiff.ObjectDiff.eState.None) curStatus = sym.Status;
+							if (curStatus == ObjectDiff.eState.None) curStatus = sym.Status;
 							item.Status = curStatus;
 							_connectionItems.Add(item);
 						}
@@ -84,10 +84,10 @@ namespace EVNETO.DBManager
 					foreach (var fromTo in sym.FromToList)
 					{
 						var curStatus = fromTo.Status;
-						if (curStatus != EVNETO.ObjectDiff.ObjectDiff.eState.None || sym.Status != EVNETO.ObjectDiff.ObjectDiff.eState.None)
+						if (curStatus != ObjectDiff.eState.None || sym.Status != ObjectDiff.eState.None)
 						{
 							var item = new ErrorBoxItemTerminal(sym, fromTo);
-							if (curStatus == EVNETO.ObjectDiff.ObjectDiff.eState.None) curStatus = sym.Status;
+							if (curStatus == ObjectDiff.eState.None) curStatus = sym.Status;
 							item.Status = curStatus;
 							_terminalItems.Add(item);
 						}
@@ -258,11 +258,11 @@ namespace EVNETO.DBManager
 				// after a tab switch.
 				bindingList.Remove(item);
 				// One symbol gives one connection row per from-to entry. After one is applied, the
-				// other rows are dropped. They are matched by their Symbol cast to EVNETOObjId.
+				// other rows are dropped. They are matched by their Symbol cast to IJEObjId.
 				if (item is ErrorBoxItemConnection)
 				{
 					var connItems = bindingList as BindingList<ErrorBoxItemConnection>;
-					var same = connItems.Where(x => (EVNETO.Common.Page.EVNETOObjId)x.Symbol == (EVNETO.Common.Page.EVNETOObjId)item.Symbol).ToList();
+					var same = connItems.Where(x => (EVNETO.Common.Page.IJEObjId)x.Symbol == (EVNETO.Common.Page.IJEObjId)item.Symbol).ToList();
 					same.ForEach(sym => connItems.Remove(sym));
 				}
 			}

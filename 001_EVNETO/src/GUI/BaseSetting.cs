@@ -1,8 +1,8 @@
-using EVNETO.Common.Environment;
 using EVNETO.Common.Interaction;
 using EVNETO.ProjectObject;
 using System;
 using System.Windows.Forms;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI
 {

@@ -1,9 +1,7 @@
 using EVNETO.Common;
-using EVNETO.Common.Environment;
 using EVNETO.Common.Interaction;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.UndoManager;
 using EVNETO.Common.Utility;
 using EVNETO.ProjectObject;
 using System;
@@ -11,6 +9,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI
 {
@@ -85,7 +84,7 @@ namespace EVNETO.GUI
             //重複チェック
             NodeId parentNodeId = folderNode.Id.Parent;
             // For folders, duplicates are checked only among the children of the same parent node.
-            if ((execMode == FormSetting.ExecMode.Create) && SystemManager.Instance.ProjectTreeManager.IsContainChildNode(parentNodeId, form.txtFolderName.Text))
+            if ((execMode == FormSetting.ExecMode.New) && SystemManager.Instance.ProjectTreeManager.IsContainChildNode(parentNodeId, form.txtFolderName.Text))
             {
                 Message.Error("設定タブ-名称が重複しています。\n変更して下さい。");
                 return false;

@@ -1,4 +1,4 @@
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using System;
 using System.ComponentModel;
 using System.Data;

@@ -6,10 +6,11 @@ using System.Linq;
 using System.Windows.Forms;
 using EVNETO.Common.Attribute;
 using EVNETO.Common.Interaction;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.GUI.Control;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI;
 

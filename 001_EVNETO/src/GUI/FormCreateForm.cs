@@ -15,6 +15,7 @@ using EVNETO.PageObject;
 using EVNETO.ProjectObject;
 
 using System.Drawing;
+using Message = EVNETO.Common.Interaction.Message;
 
 
 namespace EVNETO.GUI
@@ -179,7 +180,7 @@ namespace EVNETO.GUI
                 this.cmbOutput.ValueMember = "Value";
                 this.cmbOutput.DataSource = new BindingSource(SheetAttribute.OutputLists, null);
 
-                using (var db = new SQLite.DBConnection(SystemManager.Instance.MasterDBPath, true))
+                using (var db = new Common.SQLite.DBConnection(SystemManager.Instance.MasterDBPath, true))
                 {
                     DataTable dtBaseAtt = db.Execute("SELECT InfoName, BaseID FROM M_Attribute WHERE Category = 'Tag';");
                     this.cmbBaseName.DataSource = new BindingSource(dtBaseAtt, null);

@@ -1,13 +1,13 @@
 using EVNETO.Common;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.Attributes;
 using EVNETO.ProjectObject;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using EVNETO.Common.Utility;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI
 {

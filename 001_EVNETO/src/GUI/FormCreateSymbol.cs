@@ -529,7 +529,7 @@ namespace EVNETO.GUI
                 {
                     case PageSymbolXDataIO.SymbolKind.Circuit:
                         InsertXDatas.SetAppName(chkSenbanKeisho.Checked ? typeof (CircuitWireSymbol) : typeof (CircuitSymbol));
-                        InsertXDatas.SetSymbolGroupType(chkIsPrimary.Checked ? SymbolGroupType.Primary : SymbolGroupType.Secondary);
+                        InsertXDatas.SetSymbolGroupType(chkIsPrimary.Checked ? SymbolGroupType.Primary : SymbolGroupType.Normal);
 
                         InsertXDatas.SetParent(chkIsParent.Checked);
                         InsertXDatas.SetPrimaryConfigurable(chkCanSwitch.Checked);

@@ -4,11 +4,12 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.ProjectObject;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI
 {

@@ -1354,7 +1354,7 @@ namespace EVNETO.GUI
             var records = from @group in DeviceGroups
                           from record in @group.GetRecords()
                           select record;
-            var proj = Common.EVNETOApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB;
+            var proj = Common.IJEApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB;
             var tableData = new PageObject.AddressAreaTableData(proj);
             var addressDataMap = tableData.QueryAddressMap(records);
             _dataTable = new DataTable();
@@ -1646,12 +1646,12 @@ namespace EVNETO.GUI
                 var selectedRow = gridEdit.Rows[e.RowIndex];
                 string handle = GetCell(selectedRow, ClmHandle.Name);
                 string pageId = GetCell(selectedRow, ClmPageNodeId.Name);
-                Common.EVNETOApp.SystemManager.Instance.LOGGER.InfoFormat("Selected record : pageId={0}, Handle={1}", pageId, handle);
+                Common.IJEApp.SystemManager.Instance.LOGGER.InfoFormat("Selected record : pageId={0}, Handle={1}", pageId, handle);
 
                 long gcPageId;
                 if (!long.TryParse(pageId.ToString(), out gcPageId))
                 {
-                    Common.EVNETOApp.SystemManager.Instance.LOGGER.ErrorFormat("PageNodeId parse error! : {0}", pageId);
+                    Common.IJEApp.SystemManager.Instance.LOGGER.ErrorFormat("PageNodeId parse error! : {0}", pageId);
                     MessageBox.Show("選択されたオブジェクトのフォーカスに失敗しました\n（ページID不正）");
                     return;
                 }

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using EVNETO.Common;
 using EVNETO.Common.Ini;
 using EVNETO.Common.Interaction;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI

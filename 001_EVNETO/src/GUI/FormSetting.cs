@@ -25,7 +25,7 @@ namespace EVNETO.GUI
             // Opens a fresh master database connection on the shared singleton every time the
             // dialog is built with a settings controller; FormSetting_FormClosed disconnects it,
             // so the two must stay paired.
-            EVNETO.Common.EVNETOApp.SystemManager.Instance.MasterDB = new EVNETO.Common.SQLite.DBConnection(EVNETO.Common.EVNETOApp.SystemManager.Instance.MasterDBPath, true);
+            EVNETO.Common.IJEApp.SystemManager.Instance.MasterDB = new EVNETO.Common.SQLite.DBConnection(EVNETO.Common.IJEApp.SystemManager.Instance.MasterDBPath, true);
             settingCtrl = inCtrl;
         }
 
@@ -59,7 +59,7 @@ namespace EVNETO.GUI
 
         private void FormSetting_FormClosed(object sender, FormClosedEventArgs e)
         {
-            EVNETO.Common.EVNETOApp.SystemManager.Instance.MasterDB.Disconnect();
+            EVNETO.Common.IJEApp.SystemManager.Instance.MasterDB.Disconnect();
         }
 
         private void btnOK_Click(object sender, EventArgs e)

@@ -1,13 +1,10 @@
 using EVNETO.Common;
-using EVNETO.Common.Environment;
 using EVNETO.Common.Ini;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.UndoManager;
 using EVNETO.Common.Utility;
 using EVNETO.Command.Helper;
-using EVNETO.Command.Undo;
 using EVNETO.Config;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
@@ -61,7 +58,7 @@ namespace EVNETO.GUI
                 form.cmbPageKind.SelectedValue = pageNode.KindID;
             }
 
-            if (execMode == FormSetting.ExecMode.Create)
+            if (execMode == FormSetting.ExecMode.New)
             {
                 IniFile ini = new IniFile(IniFile.FileKind.User);
                 
@@ -142,7 +139,7 @@ namespace EVNETO.GUI
 
             //プロジェクト内の重複チェック
             NodeId parentNodeId = pageNode.Id.Parent;
-            if ((execMode == FormSetting.ExecMode.Create) && SystemManager.Instance.ProjectTreeManager.IsContainChildNode(parentNodeId, form.txtPageName.Text))
+            if ((execMode == FormSetting.ExecMode.New) && SystemManager.Instance.ProjectTreeManager.IsContainChildNode(parentNodeId, form.txtPageName.Text))
             {
                 Message.Error("設定タブ-ページ名が重複しています。\n変更して下さい。");
                 return false;
@@ -155,7 +152,7 @@ namespace EVNETO.GUI
             string paretFolder = parentNodeId.Type == NodeId.NodeObjectType.Folder ? (pair as FolderNode).Folder : (pair as ProjectNode).Folder;
             // The DWG file for the page is the parent folder plus the page name with ".dwg" added.
             string searchPath = Path.Combine(paretFolder, form.txtPageName.Text + ".dwg");
-            if ((execMode == FormSetting.ExecMode.Create) && File.Exists(searchPath))
+            if ((execMode == FormSetting.ExecMode.New) && File.Exists(searchPath))
             {
                 Message.Error("同名のDWGファイルが既に存在しています。\nページ名を変更して実行してください。");
                 return false;
@@ -194,7 +191,7 @@ namespace EVNETO.GUI
             // null then.
             pageNode.KindID = (long)form.cmbPageKind.SelectedValue;
 
-            if (execMode == FormSetting.ExecMode.Create)
+            if (execMode == FormSetting.ExecMode.New)
             {
                 IniFile ini = new IniFile(IniFile.FileKind.User);
                 // The frame path is saved only in create mode, and it becomes the default for the
@@ -245,7 +242,7 @@ namespace EVNETO.GUI
             // 図面種別
             form.cmbPageKind.DataSource = SystemManager.Instance.MasterDB.Execute(SQLCreater.DrawingKindList());
             form.cmbPageKind.SelectedValue = sourcePage.KindID;
-            if (execMode == FormSetting.ExecMode.Create)
+            if (execMode == FormSetting.ExecMode.New)
             {
                 // The source page's frame path is copied only when creating a page, because in
                 // edit mode the frame cannot be changed.

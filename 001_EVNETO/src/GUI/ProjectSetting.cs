@@ -1,10 +1,8 @@
 using EVNETO.Common;
-using EVNETO.Common.Environment;
 using EVNETO.Common.Ini;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.UndoManager;
 using EVNETO.Common.Utility;
 using EVNETO.Command.Helper;
 using EVNETO.ProjectObject;
@@ -15,6 +13,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Message = EVNETO.Common.Interaction.Message;
 
 namespace EVNETO.GUI
 {
@@ -110,14 +109,14 @@ namespace EVNETO.GUI
             }
 
             //ネットワーク上の重複チェック
-            if (execMode == FormSetting.ExecMode.Create && Directory.Exists(Path.Combine(form.txtSavePath.Text, form.txtProjectName.Text)))
+            if (execMode == FormSetting.ExecMode.New && Directory.Exists(Path.Combine(form.txtSavePath.Text, form.txtProjectName.Text)))
             {
                 Message.Error("同名のプロジェクトが既に存在しています。\n名称を変更して実行してください。");
                 return false;
             }
 
             //プロジェクトツリー上の重複チェック
-            if (execMode == FormSetting.ExecMode.Create && SystemManager.Instance.ProjectTreeManager.IsContainProject(form.txtProjectName.Text))
+            if (execMode == FormSetting.ExecMode.New && SystemManager.Instance.ProjectTreeManager.IsContainProject(form.txtProjectName.Text))
             {
                 Message.Error("設定タブ-名称が重複しています。\n変更して下さい。");
                 return false;

@@ -4,7 +4,6 @@ using Valrolio.Quavirel.Symbol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IJE.Data.LocationBox;
 
 namespace EVNETO.PageObject
 {
@@ -65,7 +64,7 @@ namespace EVNETO.PageObject
             {
                 return false;
             }
-            symbolGroupType = isPrimary ? SymbolGroupType.Primary : SymbolGroupType.Secondary;
+            symbolGroupType = isPrimary ? SymbolGroupType.Primary : SymbolGroupType.Normal;
             return true;
         }
 

@@ -6,7 +6,6 @@ using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using EVNETO.Common.IJEApp;
 using Symbol = EVNETO.Common.Symbol.Symbol;
-using EVNETO.Common.Session;
 
 namespace EVNETO.PageObject
 {

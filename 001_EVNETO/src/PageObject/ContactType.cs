@@ -5,8 +5,9 @@ namespace EVNETO.PageObject
 {
     /// <summary>
     /// 接点種別
+    /// NULL is an ordinary member with value 0, not a null reference.
     /// </summary>
-    internal enum ContactType
+    public enum ContactType
     {
         /// <summary>
         /// 無し

@@ -1,55 +1,132 @@
-using Valrolio.Quavirel.DatabaseServices;
-using Valrolio.Quavirel.Geometry;
 using System;
-using EVNETO.Common.IJEApp;
-using IJE.Device;
-using EVNETO.Common.Utility;
-using log4net.Core;
-using EVNETO.Common;
+using Valrolio.Quavirel.DatabaseServices;
+using Geometry = Valrolio.Quavirel.Geometry;
 
 namespace EVNETO.PageObject
 {
-    /// <summary>
-    /// The integer values are stored and read back through ToValue and ToEnum, so the existing
-    /// numbers must not change.
-    /// </summary>
-    public enum LocationInOut
+  /// <summary>
+  /// A device symbol whose block and attributes are scaled to the page scale.
+  /// </summary>
+  public class DeviceSymbol : PageSymbol
+  {
+    public DeviceSymbol(string handle, long pageNodeId) : base(handle, pageNodeId)
     {
-        None = 0,
-        ///<summary>外部 IN,SPOT用</summary>
-        Left = 1,
-        ///<summary>外部 OUT,SPOT用</summary>
-        Right = 2,
-        ///<summary>分岐 FORK TYPE</summary>
-        Upper = 3,
-        ///<summary>分岐 FORK TYPE</summary>
-        Lower = 4,
-        ///<summary>内部 IN</summary>
-        Low = 5,
-        ///<summary>内部 OUT</summary>
-        High = 6,
-        ///<summary>分岐 T TYPE</summary>
-        T = 7,
+      InitDeviceSymbol();
     }
 
-    internal static class LocationInOutExt
+    public DeviceSymbol(ObjectId objId, long pageNodeId) : base(objId, pageNodeId)
     {
-        public static int ToValue(this LocationInOut loc)
-        {
-            return (int)loc;
-        }
-
-        /// <summary>
-        /// Integers that are not defined in the enum come back as None instead of an undefined enum
-        /// value.
-        /// </summary>
-        public static LocationInOut ToEnum(int value)
-        {
-            if (Enum.IsDefined(typeof(LocationInOut), value) == false)
-            {
-                return LocationInOut.None;
-            }
-            return (LocationInOut)value;
-        }
+      InitDeviceSymbol();
     }
+
+    private void InitDeviceSymbol()
+    {
+      symbolGroupType = SymbolGroupType.Device;
+
+      // The scale numerator and denominator keep their default 0 until SetXData sets them.
+      PageScale = 1.0;
+    }
+
+    // -------------------------
+    // --------  特殊化メソッド --------
+    public override bool IsCircuitSymbol() { return false; }
+    public override bool IsDevice() { return true; }
+    public override bool IsWireElement() 
+    { 
+      return false; 
+    }
+    // -------------------------
+
+    // -------------------------
+    // ---      シンボルロード  ---
+    // -------------------------
+    public override bool AppLoad(Transaction tran, Database db)
+    {
+      if (!base.AppLoad(tran, db))
+      {
+        Common.IJEApp.SystemManager.Instance.LOGGER.ErrorFormat("属性値のロードでエラー : handle={0}", Handle);
+        return false;
+      }
+
+      // The group type may be overwritten by the base load from extended data, so a saved type
+      // other than Device fails the load.
+      if (symbolGroupType != SymbolGroupType.Device)
+      {
+        Common.IJEApp.SystemManager.Instance.LOGGER.ErrorFormat("機器シンボルの拡張情報に矛盾 : handle={0}", Handle);
+        return false;
+      }
+
+      return true;
+    }
+    // -------------------------
+
+    //
+    // フィールド
+    //
+
+    public double PageScale { get; set; }
+    public Int32 ScaleDenominator { get; set; }
+    public Int32 ScaleNumerator { set; get; }
+    public string ParentHandle { get; set; }
+
+    //
+    // 公開メソッド
+    //
+
+    public double GetScale()
+    {
+      // Always 1.0, so the block scale used below equals the page scale.
+      return 1.0;
+    }
+
+    public bool UpdatePageScale(Transaction tran, Database db, double pageScale)
+    {
+      var br = GetBlockReference(tran, db);
+      if (br == null) return false;
+
+      PageScale = pageScale;
+      double scale = pageScale / GetScale();
+      // The reference is opened for read, so it must be upgraded before it can be written.
+      br.UpgradeOpen();
+      // The scale factors are replaced outright, not multiplied, so calling this again with the
+      // same value does not make it grow.
+      br.ScaleFactors = new Geometry.Scale3d(scale);
+
+      foreach (ObjectId id in br.AttributeCollection)
+      {
+        using (var ar = id.GetObject(OpenMode.ForRead) as AttributeReference)
+        {
+          if (ar != null)
+          {
+            ar.UpgradeOpen();
+            // Attributes are scaled about their own alignment points, so each keeps its anchor
+            // while the text size changes.
+            ar.TransformBy(Geometry.Matrix3d.Scaling(scale, ar.AlignmentPoint));
+          }
+        }
+      }
+
+      return  true;
+    }
+
+    protected override void SetXData(PageSymbolXDataIO xData)
+    {
+      base.SetXData(xData);
+
+      this.ScaleDenominator = xData.GetScaleDenominator();
+      this.ScaleNumerator = xData.GetScaleNumerator();
+      this.ParentHandle = xData.ParentHandle;
+    }
+
+    public override PageSymbolXDataIO GetXData()
+    {
+      PageSymbolXDataIO xData = base.GetXData();
+
+      xData.SetScaleDenominator(ScaleDenominator);
+      xData.SetScaleNumerator(ScaleNumerator);
+      xData.ParentHandle = ParentHandle;
+
+      return xData;
+    }
+  }
 }

@@ -77,7 +77,7 @@ namespace EVNETO.PageObject
     /// <param name="direction">接続点</param>
     /// <param name="dr">interval/2</param>
     /// <returns></returns>
-    public static Geo.Vector3d GetVector(this Direction direction, double dr)
+    public static Geo.Vector3d GetVector(this Direction direction, double dr = 1.0)
     {
       // A direction not handled below gives the zero vector.
       Geo.Vector3d ret = new Geo.Vector3d();

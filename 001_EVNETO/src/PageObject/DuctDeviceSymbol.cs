@@ -1,6 +1,5 @@
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
-using IJE;
 using EVNETO.Common.IJEApp;
 
 namespace EVNETO.PageObject

@@ -4,7 +4,6 @@ using Valrolio.Quavirel.Runtime;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 
-using IJECommand;
 
 using EVNETO.Common;
 using EVNETO.Common.Symbol;

@@ -1,6 +1,5 @@
 using System;
-using EVNETO.Common.Const;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using Valrolio.Quavirel.DatabaseServices;
@@ -414,7 +413,7 @@ namespace EVNETO.PageObject
                 {
                     // Only circuits linked to a frame, with a set in/out type, are compared by
                     // handle with this frame.
-                    if (!string.IsNullOrWhiteSpace(circuit.LocationHandle) && circuit.LocationBoxInOut != InOutType.None)
+                    if (!string.IsNullOrWhiteSpace(circuit.LocationHandle) && circuit.LocationBoxInOut != LocationInOut.None)
                     {
                         // 回路シンボルもしくは回路結線シンボルの中で、指定した対象の枠線とハンドル名が一致する場合
                         if (circuit.LocationHandle == Handle)

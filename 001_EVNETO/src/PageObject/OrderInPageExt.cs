@@ -21,9 +21,17 @@ namespace EVNETO.PageObject
         }
 
         /// <summary>
+        /// Same as ToEnum(int), for values read as short.
+        /// </summary>
+        public static OrderInPage ToEnum(this short val)
+        {
+            return ToEnum((int)val);
+        }
+
+        /// <summary>
         /// Any value that is not defined in OrderInPage falls back to 0.
         /// </summary>
-        public static OrderInPage ToEnum(int val)
+        public static OrderInPage ToEnum(this int val)
         {
             int order;
             if (Enum.IsDefined(typeof(OrderInPage), val))

@@ -4,9 +4,6 @@ using EVNETO.Common.Page;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using EVNETO.Command.Cable;
-using IJE.Form.Device;
-using IJE.Form.SymbolLibrary;
-using EVNETO.PageObject.Settings;
 using Valrolio.Quavirel;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
@@ -18,6 +15,8 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Text;
+using IJEApp = EVNETO.Common.IJEApp;
+using Exception = System.Exception;
 
 namespace EVNETO.PageObject
 {
@@ -78,10 +77,10 @@ namespace EVNETO.PageObject
             this.LocationNo = cable.Location;
             this.Maker = cable.Maker;
             this.CatalogNo = cable.CatalogNo;
-            this._ijeId = cable.IJEId;
+            this._ijeId = cable.EVNETOId;
             // A cable is only ever Primary or Secondary, never Group, so IsPartsListTarget is true
             // only for primary cables.
-            SymbolGroupType = cable.IsPrimary ? SymbolGroupType.Primary : SymbolGroupType.Secondary;
+            SymbolGroupType = cable.IsPrimary ? SymbolGroupType.Primary : SymbolGroupType.Normal;
             this._attributes = cable.Attributes;
         }
 
@@ -187,7 +186,7 @@ namespace EVNETO.PageObject
             this.CatalogNo = sym.CatalogNo;
             this.SymbolGroupType = sym.GetSymbolGroupType();
             this.IsTerminal = circuitSym != null && circuitSym.IsTerminal;
-            this.Contact = (circuitSym != null ? circuitSym.Contact : ContactType.None);
+            this.Contact = (circuitSym != null ? circuitSym.Contact : ContactType.NULL);
             this.X = sym.GetPosition().X;
             this.Y = sym.GetPosition().Y;
 
@@ -650,7 +649,7 @@ namespace EVNETO.PageObject
             {
                 switch (SymbolKind)
                 {
-                    case PageSymbolXDataIO.SymbolKind.PanelBg:
+                    case PageSymbolXDataIO.SymbolKind.Device:
                     case PageSymbolXDataIO.SymbolKind.Rail:
                     case PageSymbolXDataIO.SymbolKind.Duct:
                         return true;

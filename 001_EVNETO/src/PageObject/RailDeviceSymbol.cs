@@ -1,10 +1,7 @@
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
-using IJE;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
-using IJE.UserIO;
-using IJE.Device;
 using Valrolio.Quavirel.ApplicationServices;
 
 namespace EVNETO.PageObject

@@ -1,4 +1,4 @@
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.ProjectObject;
 using System;

@@ -1098,7 +1098,7 @@ namespace EVNETO.PageObject
         /// <param name="newFromPoint">新しい始点座標</param>
         /// <param name="newToPoint">新しい終点座標</param>
         /// <returns>新しく始終を指定して変更できたか</returns>
-        public bool SetPoints(Transaction tran, Database db, Point3d? newFromPoint, Point3d? newToPoint)
+        public bool SetPoints(Transaction tran, Database db, Point3d? newFromPoint, Point3d? newToPoint = null)
         {
             ObjectId objID = this.GetObjectID(db);
             if (objID.IsNull || objID.IsErased)

@@ -68,32 +68,32 @@ namespace EVNETO.PageObject
             switch (key)
             {
                 // 線番
-                case Common.EntityAccessorConst.Tag.SENBAN:
+                case AttributeKey.Senban.Key:
                     value = this.WireNo;
                     break;
 
                 // 線名
-                case Common.EntityAccessorConst.Tag.WIREDEFNAME:
+                case AttributeKey.WireDefName.Key:
                     value = this.WireName;
                     break;
 
                 // 線色
-                case Common.EntityAccessorConst.Tag.WIREDEFCOLOR:
+                case AttributeKey.WireDefColor.Key:
                     value = this.WireColor;
                     break;
 
                 // 線種
-                case Common.EntityAccessorConst.Tag.WIREDEFKIND:
+                case AttributeKey.WireDefKind.Key:
                     value = this.WireKind;
                     break;
 
                 // 線幅
-                case Common.EntityAccessorConst.Tag.WIREDEFWIDTH:
+                case AttributeKey.WireDefWidth.Key:
                     value = this.WireWidth;
                     break;
 
                 // 備考
-                case Common.EntityAccessorConst.Tag.WIREDEFDESC:
+                case AttributeKey.WireDefDesc.Key:
                     value = this.WireDesc;
                     break;
             }

@@ -1,7 +1,6 @@
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using EVNETO.Common.IJEApp;
-using EVNETO.Common.Session;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
-using IJE.Lib;
 
 namespace EVNETO.PageObject
 {

@@ -9,5 +9,9 @@ namespace EVNETO.PageObject
         Primary,
         Group,
         Normal,
+        /// <summary>
+        /// No group type; never stored, so it has no code in SymbolGroupTypeExt.
+        /// </summary>
+        NULL,
     }
 }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using EVNETO.Common;
 using EVNETO.Common.Symbol;
-using IJE.Lib;
-using IJE.Lib.Entity;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Internal.DatabaseServices;

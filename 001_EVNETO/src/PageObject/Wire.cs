@@ -11,11 +11,9 @@ using EVNETO.Common.Symbol;
 using EVNETO.Common.Page;
 using EVNETO.Command.Cable;
 using EVNETO.Common.Attribute;
-using EVNETO.PageObject.Settings;
-using IJE.Form.Device;
-using IJE.Form.SymbolLibrary;
 using Newtonsoft.Json;
 using System.Data;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.PageObject
 {

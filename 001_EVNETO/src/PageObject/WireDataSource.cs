@@ -1,7 +1,7 @@
 namespace EVNETO.PageObject
 {
 	using EVNETO.Command.Helper;
-	using EVNETO.Common.EVNETOApp;
+	using EVNETO.Common.IJEApp;
 	using EVNETO.Common.SQLite;
 	using EVNETO.Report;
 	using System;

@@ -11,6 +11,7 @@ namespace EVNETO.PageObject
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Exception = System.Exception;
 
     /// <summary>
     /// 線番シンボル基底クラスです。

@@ -18,6 +18,11 @@ namespace EVNETO.PageObject
     {
         #region プロパティ
         /// <summary>
+        /// ページノードID (DWG_SenbanSymbol の PageNodeId 列)
+        /// </summary>
+        public long PageNodeId { get; set; }
+
+        /// <summary>
         /// 頭記
         /// </summary>
         public string Prefix

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 
 namespace EVNETO.ProjectObject
 {

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.Common.SQLite;
 
@@ -10,6 +10,7 @@ using Valrolio.Quavirel.Runtime;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.ApplicationServices;
+using Exception = System.Exception;
 
 namespace EVNETO.ProjectObject
 {

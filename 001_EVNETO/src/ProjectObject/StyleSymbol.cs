@@ -1,4 +1,3 @@
-using EVNETO.Common.Model;
 
 namespace EVNETO.ProjectObject
 {

@@ -57,6 +57,14 @@ namespace EVNETO.ProjectObject
         public int XrefStyle = 0;
 
         /// <summary>
+        /// XrefStyle の値 (0: ページ番号-アドレス, 1: ページ名-アドレス)
+        /// </summary>
+        public static class XrefStyleValue
+        {
+            public const int Off = 0;
+        }
+
+        /// <summary>
         /// 接続点のスタイル
         /// </summary>
         public int ConnectPointShape = 0;

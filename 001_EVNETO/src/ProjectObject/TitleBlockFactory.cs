@@ -10,6 +10,7 @@ using EVNETO.Common.Attribute;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using Valrolio.Quavirel.Runtime;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.ProjectObject
 {

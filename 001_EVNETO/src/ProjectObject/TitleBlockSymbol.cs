@@ -1,5 +1,4 @@
 using EVNETO.Common.IJEApp;
-using EVNETO.Common.Model;
 using EVNETO.Common.Symbol;
 using Valrolio.Quavirel.DatabaseServices;
 

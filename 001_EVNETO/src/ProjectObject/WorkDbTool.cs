@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.ProjectObject
 {

@@ -285,7 +285,7 @@ namespace EVNETO.Reactor
             {
                 if (type == typeof(EVNETO.Cabinet.InnerBoard)==true || type==typeof(EVNETO.Cabinet.CabinetShape) == true)
                 {
-                    DBTreeManager.Instance.ResetCabinetTreeOnIdle(refreshTreeView: true, refreshCabinetProperties: false);
+                    DBTreeManager.Instance.ResetCabinetTreeOnIdle(regenCabinet: true, regen: false);
                     _ijeObjects.Remove(e.DBObject.ObjectId);
                 }
             }
@@ -303,7 +303,7 @@ namespace EVNETO.Reactor
                     _ijeObjects[e.DBObject.ObjectId] = type;
                     if (type == typeof(EVNETO.Cabinet.InnerBoard) == true || type == typeof(EVNETO.Cabinet.CabinetShape) == true)
                     {
-                        DBTreeManager.Instance.ResetCabinetTreeOnIdle(refreshTreeView: true, refreshCabinetProperties: true);
+                        DBTreeManager.Instance.ResetCabinetTreeOnIdle(regenCabinet: true, regen: true);
                     }
                 }
             }

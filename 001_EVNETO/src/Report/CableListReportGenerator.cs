@@ -59,7 +59,7 @@ namespace EVNETO.Report
             // reads the caller's dictionary.
             cond.Remove(ConditionColumn.LocationNo);
 
-            string dbPath = EVNETO.Common.EVNETOApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB.Path;
+            string dbPath = EVNETO.Common.IJEApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB.Path;
 
 			List<CableRecord> cableList = new List<CableRecord>();
 
@@ -107,7 +107,7 @@ namespace EVNETO.Report
             cond.Remove(ConditionColumn.LocationNo);
             cond.Remove(ConditionColumn.PageNodeId);
 
-            string dbPath = EVNETO.Common.EVNETOApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB.Path;
+            string dbPath = EVNETO.Common.IJEApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB.Path;
             
             NetListDataSource ds = new NetListDataSource(dbPath);
 
@@ -139,7 +139,7 @@ namespace EVNETO.Report
 
             List<CableReportData> dl = new List<CableReportData>();
 
-            var pbInfo = EVNETO.Common.EVNETOApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB;
+            var pbInfo = EVNETO.Common.IJEApp.SystemManager.Instance.ProjectTreeManager.CurrentWorkDB;
             
             var cables = CableConnection.GetConnections(pbInfo);
             foreach (CableConnection cConns in cables)
@@ -169,7 +169,7 @@ namespace EVNETO.Report
                         }
 
                         // The net on the destination side, matched on both wire id and symbol id.
-                        var netInfo = nets.FirstOrDefault(net => toWire.Equals(net.WireInfoRecord.EVNETOId) && toSym.Equals(net.PageSymbol.EVNETOId));
+                        var netInfo = nets.FirstOrDefault(net => toWire.Equals(net.WireInfoRecord.EVNETOId) && toSym.Equals(net.PageSymbol.IJEId));
 
                         CircuitSymbolWirePairRecord netFrom = null;
                         // When the page style keeps cable terminals, the source net is the wire
@@ -181,10 +181,10 @@ namespace EVNETO.Report
                         }
                         else if (froms.Any())
                         {
-                            EVNETOObjId fromSymId = froms.First();
+                            IJEObjId fromSymId = froms.First();
                             
                             var fromWire = cConns.GetFromWire(terminal, fromSymId);
-                            netFrom = nets.FirstOrDefault(net => fromSymId.Equals(net.PageSymbol.EVNETOId)
+                            netFrom = nets.FirstOrDefault(net => fromSymId.Equals(net.PageSymbol.IJEId)
                                                                && fromWire.Equals(net.WireInfoRecord.EVNETOId));
                         }
 
@@ -273,19 +273,19 @@ namespace EVNETO.Report
             // symbols, in that order.
             if (string.Compare(colName, "Handles", true) == 0)
             {
-                List<EVNETOObjId> handles = new List<EVNETOObjId>();
+                List<IJEObjId> handles = new List<IJEObjId>();
                 handles.Add(netInfo.Cable.EVNETOId);
                 handles.Add(netInfo.Wire.EVNETOId);
                 if (netInfo.FromSymbol != null)
                 {
-                    handles.Add(netInfo.FromSymbol.EVNETOId);
+                    handles.Add(netInfo.FromSymbol.IJEId);
                 }
                 if (netInfo.ToSymbol != null)
                 {
-                    handles.Add(netInfo.ToSymbol.EVNETOId);
+                    handles.Add(netInfo.ToSymbol.IJEId);
                 }
 
-                return EVNETOObjId.ConvertToString(handles);
+                return IJEObjId.ConvertToString(handles);
             }
             else if (netInfo.Cable.Attributes.ContainsKey(colName))
             {

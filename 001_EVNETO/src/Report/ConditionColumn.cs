@@ -1,8 +1,6 @@
 using Valrolio.Quavirel.DatabaseServices;
 
 using EVNETO.Common;
-using EVNETO.Common.Define;
-using EVNETO.Common.NoTransaction;
 using EVNETO.Common.Symbol;
 using EVNETO.PageObject;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using EVNETO.Cabinet;
 using EVNETO.Catalog;
 using EVNETO.Common;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
@@ -43,8 +43,8 @@ namespace EVNETO.Report
             // unknown tag gives an empty string.
             if (string.Compare(tag, "Handles", ignoreCase: true) == 0)
             {
-                var hdls = new List<EVNETOObjId>() { new EVNETOObjId(cabi.PageNodeId, cabi.Handle) };
-                return EVNETOObjId.ConvertToString(hdls);
+                var hdls = new List<IJEObjId>() { new IJEObjId(cabi.PageNodeId, cabi.Handle) };
+                return IJEObjId.ConvertToString(hdls);
             }
 
             string val = string.Empty;
@@ -93,16 +93,16 @@ namespace EVNETO.Report
             string val = string.Empty;
             if (string.Compare(tag, "Handles", ignoreCase: true) == 0)
             {
-                var hdls = new List<EVNETOObjId>() { new EVNETOObjId(board.PageNodeId, board.Handle) };
+                var hdls = new List<IJEObjId>() { new IJEObjId(board.PageNodeId, board.Handle) };
                 // The parent cabinet's handle is added so the row can locate both objects. A dummy
                 // cabinet has no drawable shape, so its handle is left out.
                 if (board.Parent != null && !board.Parent.IsDummy)
                 {
-                    hdls.Add(new EVNETOObjId(
+                    hdls.Add(new IJEObjId(
                         board.Parent.PageNodeId,
                         board.Parent.Handle));
                 }
-                return EVNETOObjId.ConvertToString(hdls);
+                return IJEObjId.ConvertToString(hdls);
             }
 
             switch (tag)
@@ -161,11 +161,11 @@ namespace EVNETO.Report
         {
             if (string.Compare(tag, "Handles", ignoreCase: true) == 0)
             {
-                var hdls = new List<EVNETOObjId>() {
-                    new EVNETOObjId(sym.PageNodeId, sym.Handle),
-                    new EVNETOObjId(sym.PageNodeId, sym.ParentHandle)
+                var hdls = new List<IJEObjId>() {
+                    new IJEObjId(sym.PageNodeId, sym.Handle),
+                    new IJEObjId(sym.PageNodeId, sym.ParentHandle)
                 };
-                return EVNETOObjId.ConvertToString(hdls);
+                return IJEObjId.ConvertToString(hdls);
             }
 
             var catVal = CatalogShapeRecord.Load(sym);
@@ -280,24 +280,24 @@ namespace EVNETO.Report
             {
                 // The order is option item, then owner, then owner's parent. The owner's parent is
                 // appended only when it is non-empty.
-                var hdls = new List<EVNETOObjId>() {
+                var hdls = new List<IJEObjId>() {
                     new OptionItemId(
                         opt.OwnerPageNodeId,
                         opt.OwnerParentHandle,
                         opt.Group,
                         opt.ItemId),
-                    new EVNETOObjId(
+                    new IJEObjId(
                         opt.OwnerPageNodeId,
                         opt.OwnerHandle),
                 };
                 if (!string.IsNullOrEmpty(opt.OwnerParentHandle))
                 {
                     hdls.Add(
-                        new EVNETOObjId(
+                        new IJEObjId(
                             opt.OwnerPageNodeId,
                             opt.OwnerParentHandle));
                 }
-                return EVNETOObjId.ConvertToString(hdls);
+                return IJEObjId.ConvertToString(hdls);
             }
 
             if (opt == null)
@@ -411,7 +411,7 @@ namespace EVNETO.Report
         {
             string dbPath = SystemManager.Instance.ProjectTreeManager.CurrentWorkDB.Path;
 
-            var cabiMan = CabinetManager.GetManager(dbPath, convertNewRecord: true);
+            var cabiMan = CabinetManager.GetManager(dbPath, reload: true);
             List<object> items = new List<object>();
             // Cabinets are kept by exact name match. A null name is compared as empty, so an empty
             // location string selects unnamed cabinets.
@@ -489,7 +489,7 @@ namespace EVNETO.Report
             {
                 // Only plain symbols that sit on a parent are listed. Other group types and
                 // unattached symbols are skipped.
-                if (sym.SymbolGroupType != PageSymbolXDataIO.SymbolGroupType.Symbol)
+                if (sym.SymbolGroupType != SymbolGroupType.Device)
                 {
                     continue;
                 }

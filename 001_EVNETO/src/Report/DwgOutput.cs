@@ -16,10 +16,9 @@ using EVNETO.Common.Attribute;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
 using EVNETO.Common.Utility;
-using EVNETO.Common.Jig;
 using quavirel = Valrolio.Quavirel;
 using System.IO;
-using EVNETO.Common.CommandEntity;
+using Exception = System.Exception;
 
 
 namespace EVNETO.Report

@@ -3,8 +3,6 @@ using System.Data;
 using Valrolio.Quavirel.DatabaseServices;
 
 using EVNETO.Common;
-using EVNETO.Common.Define;
-using EVNETO.Common.NoTransaction;
 using EVNETO.Common.Symbol;
 using EVNETO.PageObject;
 

@@ -1,6 +1,5 @@
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.SQLite.TableDef;
 using System;
 using System.Collections.Generic;
 using System.Data;

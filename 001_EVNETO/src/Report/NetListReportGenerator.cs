@@ -4,7 +4,6 @@ using EVNETO.Report.Editor;
 using EVNETO.Common.IJEApp;
 using System.Collections.Generic;
 using System.Linq;
-using EVNETO.Common.SQLite.TableDef;
 using EVNETO.Common.SQLite;
 
 namespace EVNETO.Report

@@ -246,7 +246,7 @@ namespace EVNETO.Report
                 return optionRes;
             }
 
-            using (var conn = new DBConnectionAdapter(EVNETO.Common.EVNETOApp.SystemManager.Instance.CatalogDBPath))
+            using (var conn = new DBConnectionAdapter(EVNETO.Common.IJEApp.SystemManager.Instance.CatalogDBPath))
             {
                 // Only checked item ids go into the IN list. When none are checked the list is
                 // empty, giving "IN ()".
@@ -279,7 +279,7 @@ namespace EVNETO.Report
             // within its group.
             if (!string.IsNullOrEmpty(optionAttr.AssemName))
             {
-                using (var conn = new DBConnection(EVNETO.Common.EVNETOApp.SystemManager.Instance.CatalogDBPath, true))
+                using (var conn = new DBConnection(EVNETO.Common.IJEApp.SystemManager.Instance.CatalogDBPath, true))
                 {
                     foreach (var option in optionRes.ToList())
                     {
@@ -295,9 +295,9 @@ namespace EVNETO.Report
         /// Loads one option by id from the table named by its standard plus "_Options". Returns
         /// null when no row is found. The owner fields stay unset when sym is null.
         /// </summary>
-        public static OptionRecord GetOptionRecord(OptionItemId itemId, PageSymbolRecord sym)
+        public static OptionRecord GetOptionRecord(OptionItemId itemId, PageSymbolRecord sym = null)
         {
-            using (var conn = new DBConnectionAdapter(EVNETO.Common.EVNETOApp.SystemManager.Instance.CatalogDBPath))
+            using (var conn = new DBConnectionAdapter(EVNETO.Common.IJEApp.SystemManager.Instance.CatalogDBPath))
             {
                 string sql = $"SELECT * FROM {itemId.Standard}_Options "
                                     + string.Format("WHERE {0} = {1}", "SEQNUMBER", itemId.ItemId);

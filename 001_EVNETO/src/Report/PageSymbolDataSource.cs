@@ -1,7 +1,6 @@
 using EVNETO.Command.Cable;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.SQLite.TableDef;
 using EVNETO.PageObject;
 using System;
 using System.Collections.Generic;

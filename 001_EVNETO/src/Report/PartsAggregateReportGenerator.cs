@@ -1,12 +1,10 @@
-using GrxCAD.Geometry;
+using Valrolio.Quavirel.Geometry;
 using EVNETO.Catalog;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
-using EVNETO.Common.Path;
 using EVNETO.Common.SQLite;
 using EVNETO.PageObject;
-using EVNETO.PageObject.Symbol.Device;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,8 +34,8 @@ namespace EVNETO.Report
             // before any attribute lookup.
             if (string.Compare(tagName, "Handles", true) == 0)
             {
-                IEnumerable<EVNETOObjId> handles = dataobj.GetHandles();
-                return EVNETOObjId.ConvertToString(handles);
+                IEnumerable<IJEObjId> handles = dataobj.GetHandles();
+                return IJEObjId.ConvertToString(handles);
             }
 
             SystemManager.Instance.LOGGER.DebugFormat("レコード出力処理：{0}", key.ToString());
@@ -334,9 +332,9 @@ namespace EVNETO.Report
             /// 持っているレコードのハンドルを返す
             /// </summary>
             /// <returns></returns>
-            public IEnumerable<EVNETOObjId> GetHandles()
+            public IEnumerable<IJEObjId> GetHandles()
             {
-                return Records.Select(sym => new EVNETOObjId(sym.PageNodeId, sym.Handle));
+                return Records.Select(sym => new IJEObjId(sym.PageNodeId, sym.Handle));
             }
         }
 
@@ -388,7 +386,7 @@ namespace EVNETO.Report
                 return Options.Count();
             }
 
-            public IEnumerable<EVNETOObjId> GetHandles()
+            public IEnumerable<IJEObjId> GetHandles()
             {
                 // オプションは OwnerHandle で持つ
                 return Options.Select(opt => new OptionItemId(opt.OwnerPageNodeId, opt.OwnerHandle, opt.Group, opt.ItemId));
@@ -412,7 +410,7 @@ namespace EVNETO.Report
             /// 各集約に含まれるシンボルやオプション項目ハンドルの取得
             /// </summary>
             /// <returns></returns>
-            IEnumerable<EVNETOObjId> GetHandles();
+            IEnumerable<IJEObjId> GetHandles();
 
             /// <summary>
             ///すべての属性値を取り出す

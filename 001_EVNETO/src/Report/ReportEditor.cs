@@ -2,7 +2,6 @@ using Valrolio.Quavirel.Customization;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using EVNETO.Common.Utility;
-using StringTable = EVNETO.Report.Properties.Resource;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.SQLite.TableDef;
 using EVNETO.PageObject;
 
 namespace EVNETO.Report

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
 using EVNETO.PageObject;
 
@@ -32,9 +32,9 @@ namespace EVNETO.Report
             {
                 // The handle key pairs the page node id with the handle, because a handle alone
                 // may repeat across pages.
-                var keys = new List<Common.Page.EVNETOObjId>
-                    { new Common.Page.EVNETOObjId(terminalRecord.PageNodeId, terminalRecord.Handle) };
-                return Common.Page.EVNETOObjId.ConvertToString(keys);
+                var keys = new List<Common.Page.IJEObjId>
+                    { new Common.Page.IJEObjId(terminalRecord.PageNodeId, terminalRecord.Handle) };
+                return Common.Page.IJEObjId.ConvertToString(keys);
             }
 
             string values = "";

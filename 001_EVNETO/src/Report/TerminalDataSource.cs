@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
 using EVNETO.PageObject;
@@ -184,7 +184,7 @@ namespace EVNETO.Report
                 var wires = db.Execute(queryWireElementSql);
                 var count = 0;
                 // 端子位置IDをキーに配線情報のリストにしている。
-                var netIdWires = new Dictionary<EVNETOObjId, IList<DataRow>>();
+                var netIdWires = new Dictionary<IJEObjId, IList<DataRow>>();
                 // Each wire is indexed under both its from and to endpoint, so a terminal finds
                 // the wire whichever end touches it.
                 foreach (DataRow wire in wires.Rows)
@@ -198,7 +198,7 @@ namespace EVNETO.Report
                     // A null handle marks an end with no symbol and is skipped.
                     if (fromHandle != null)
                     {
-                        var evnetoFromId = new EVNETOObjId(netId, fromHandle);
+                        var evnetoFromId = new IJEObjId(netId, fromHandle);
                         if (!netIdWires.ContainsKey(evnetoFromId))
                         {
                             netIdWires[evnetoFromId] = new List<DataRow>();
@@ -209,7 +209,7 @@ namespace EVNETO.Report
 
                     if (toHandle != null)
                     {
-                        var evnetoToId = new EVNETOObjId(netId, toHandle);
+                        var evnetoToId = new IJEObjId(netId, toHandle);
                         if (!netIdWires.ContainsKey(evnetoToId))
                         {
                             netIdWires[evnetoToId] = new List<DataRow>();
@@ -231,7 +231,7 @@ namespace EVNETO.Report
                 {
                     var netId = terminal.Field<long>("PageNodeId");
                     var handle = terminal.Field<string>("Handle");
-                    var evnetoId = new EVNETOObjId(netId, handle);
+                    var evnetoId = new IJEObjId(netId, handle);
 
                     // Pages without a stored order fall back to the default ordering.
                     var pageOrder = pageOrders.ContainsKey(netId) ? pageOrders[netId] : default(OrderInPage);

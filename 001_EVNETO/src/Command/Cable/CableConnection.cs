@@ -15,7 +15,7 @@ namespace EVNETO.Command.Cable
         #region プロパティ
 
         [Browsable(false)]
-        public EVNETOObjId CableHandle { get { return this._cableId; } set { if (value == null) { return; } this._cableId.CopyFrom(value); } }
+        public IJEObjId CableHandle { get { return this._cableId; } set { if (value == null) { return; } this._cableId.CopyFrom(value); } }
 
         public CableRecord Record { get; set; }
 
@@ -24,16 +24,16 @@ namespace EVNETO.Command.Cable
         public string CableName { get; set; }
 
         [Browsable(false)]
-        public IEnumerable<EVNETOObjId> FromSymbols { get { return this._fromSymbolWithWire.Select(sw => sw.SymbolId).Distinct(); } }
+        public IEnumerable<IJEObjId> FromSymbols { get { return this._fromSymbolWithWire.Select(sw => sw.SymbolId).Distinct(); } }
 
         [Browsable(false)]
-        public IEnumerable<EVNETOObjId> ToSymbols { get { return this._toSymbolWithWire.Select(sw => sw.SymbolId).Distinct(); } }
+        public IEnumerable<IJEObjId> ToSymbols { get { return this._toSymbolWithWire.Select(sw => sw.SymbolId).Distinct(); } }
 
         #endregion
 
         #region メソッド
 
-        public EVNETOObjId GetWireOfSymbol(EVNETOObjId symId)
+        public IJEObjId GetWireOfSymbol(IJEObjId symId)
         {
             List<SymbolWithWireOfCable> list = new List<SymbolWithWireOfCable>();
             list.AddRange(this._fromSymbolWithWire);
@@ -52,23 +52,23 @@ namespace EVNETO.Command.Cable
             }
         }
 
-        public IEnumerable<EVNETOObjId> GetCableTerminals()
+        public IEnumerable<IJEObjId> GetCableTerminals()
         {
             List<SymbolWithWireOfCable> list = new List<SymbolWithWireOfCable>();
             list.AddRange(this._fromSymbolWithWire);
             list.AddRange(this._toSymbolWithWire);
 
             // Null terminals are removed after Distinct, so at most one null remains to remove.
-            List<EVNETOObjId> addes = list.Select(sw => sw.CableTermial).Distinct().ToList();
+            List<IJEObjId> addes = list.Select(sw => sw.CableTermial).Distinct().ToList();
             addes.RemoveAll(sw => sw == null);
             return addes;
         }
 
-        public IEnumerable<EVNETOObjId> GetToSymbolsOfTerminal(EVNETOObjId cableTerminal)
+        public IEnumerable<IJEObjId> GetToSymbolsOfTerminal(IJEObjId cableTerminal)
         {
             if (cableTerminal == null)
             {
-                return Enumerable.Empty<EVNETOObjId>();
+                return Enumerable.Empty<IJEObjId>();
             }
 
             // The result is empty when no entry matches the terminal, and may repeat a symbol
@@ -76,7 +76,7 @@ namespace EVNETO.Command.Cable
             return this._toSymbolWithWire.Where(sw => cableTerminal.Equals(sw.CableTermial)).Select( sw => sw.SymbolId );
         }
 
-        public EVNETOObjId GetToWire(EVNETOObjId cableTerminal, EVNETOObjId symbol)
+        public IJEObjId GetToWire(IJEObjId cableTerminal, IJEObjId symbol)
         {
             if (cableTerminal == null || symbol == null)
             {
@@ -95,17 +95,17 @@ namespace EVNETO.Command.Cable
             return found.WireId;
         }
 
-        public IEnumerable<EVNETOObjId> GetFromSymbolsOfTerminal(EVNETOObjId cableTerminal)
+        public IEnumerable<IJEObjId> GetFromSymbolsOfTerminal(IJEObjId cableTerminal)
         {
             if (cableTerminal == null)
             {
-                return Enumerable.Empty<EVNETOObjId>();
+                return Enumerable.Empty<IJEObjId>();
             }
 
             return this._fromSymbolWithWire.Where(sw => cableTerminal.Equals(sw.CableTermial)).Select(sw => sw.SymbolId);
         }
 
-        public EVNETOObjId GetFromWire(EVNETOObjId cableTerminal, EVNETOObjId symbol)
+        public IJEObjId GetFromWire(IJEObjId cableTerminal, IJEObjId symbol)
         {
             if (cableTerminal == null || symbol == null)
             {
@@ -209,12 +209,12 @@ namespace EVNETO.Command.Cable
 
         private class SymbolWithWireOfCable
         {
-            public EVNETOObjId SymbolId { get; private set; }
-            public EVNETOObjId WireId { get; private set; }
+            public IJEObjId SymbolId { get; private set; }
+            public IJEObjId WireId { get; private set; }
 
-            public EVNETOObjId CableTermial { get; private set; }
+            public IJEObjId CableTermial { get; private set; }
 
-            public SymbolWithWireOfCable(EVNETOObjId symId, EVNETOObjId wireId, EVNETOObjId cableTerminal)
+            public SymbolWithWireOfCable(IJEObjId symId, IJEObjId wireId, IJEObjId cableTerminal)
             {
                 this.SymbolId = symId;
                 this.WireId = wireId;
@@ -228,12 +228,12 @@ namespace EVNETO.Command.Cable
         /// skipped. Returns null when neither end gives a usable symbol. The terminal is looked up
         /// from the route's first wire, from symbol first, and may be null.
         /// </summary>
-        static SymbolWithWireOfCable GetSymbolIds(List<WireInfoRecord> route, IEnumerable<EVNETOObjId> cableTerminalIds)
+        static SymbolWithWireOfCable GetSymbolIds(List<WireInfoRecord> route, IEnumerable<IJEObjId> cableTerminalIds)
         {
             WireInfoRecord startWire = route.First();
             // Terminals are matched by page and handle together, because handles repeat across
             // pages.
-            EVNETOObjId terminal = cableTerminalIds.FirstOrDefault(cs => startWire.PageNodeId == cs.PageNodeId && startWire.FromSymbolHandle == cs.Handle );
+            IJEObjId terminal = cableTerminalIds.FirstOrDefault(cs => startWire.PageNodeId == cs.PageNodeId && startWire.FromSymbolHandle == cs.Handle );
 
             if(terminal == null)
             {
@@ -245,21 +245,21 @@ namespace EVNETO.Command.Cable
             long pageNodeId = route.Last().PageNodeId;
             if (!string.IsNullOrEmpty(symbolHandle))
             {
-                EVNETOObjId idSym = new EVNETOObjId(pageNodeId, symbolHandle);
+                IJEObjId idSym = new IJEObjId(pageNodeId, symbolHandle);
                 if (!cableTerminalIds.Any(id => id.Equals(idSym)))
                 {
-                    return new SymbolWithWireOfCable(idSym, new EVNETOObjId(pageNodeId, wireHandle), terminal);
+                    return new SymbolWithWireOfCable(idSym, new IJEObjId(pageNodeId, wireHandle), terminal);
                 }
             }
             symbolHandle = route.Last().ToSymbolHandle;
             pageNodeId = route.Last().PageNodeId;
             if (!string.IsNullOrEmpty(symbolHandle))
             {
-                EVNETOObjId idSym = new EVNETOObjId(pageNodeId, symbolHandle);
+                IJEObjId idSym = new IJEObjId(pageNodeId, symbolHandle);
 
                 if (!cableTerminalIds.Any(id => id.Equals(idSym)))
                 {
-                    return new SymbolWithWireOfCable(idSym, new EVNETOObjId(pageNodeId, wireHandle), terminal);
+                    return new SymbolWithWireOfCable(idSym, new IJEObjId(pageNodeId, wireHandle), terminal);
                 }
             }
 
@@ -306,7 +306,7 @@ namespace EVNETO.Command.Cable
                 // 配線が記号未接続のため直接ハンドル一致で検出
                 allWires.RemoveAll(w => toWires.Contains(w));
 
-                List<EVNETOObjId> terminals = new List<EVNETOObjId>();
+                List<IJEObjId> terminals = new List<IJEObjId>();
 
                 foreach (WireInfoRecord w in toWires)
                 {
@@ -326,7 +326,7 @@ namespace EVNETO.Command.Cable
                     {
                         continue;
                     }
-                    terminals.Add(new EVNETOObjId(w.PageNodeId, foundTermHandle));
+                    terminals.Add(new IJEObjId(w.PageNodeId, foundTermHandle));
                 }
 
                 // Only handles are kept here. Later checks against cableSymbols therefore ignore
@@ -434,7 +434,7 @@ namespace EVNETO.Command.Cable
                     foreach(List<WireInfoRecord> route in routes)
                     {
                         WireInfoRecord startWire = route.First();
-                        EVNETOObjId terminal = terminals.FirstOrDefault(cs => startWire.PageNodeId == cs.PageNodeId && startWire.FromSymbolHandle == cs.Handle);
+                        IJEObjId terminal = terminals.FirstOrDefault(cs => startWire.PageNodeId == cs.PageNodeId && startWire.FromSymbolHandle == cs.Handle);
 
                         if (terminal == null)
                         {
@@ -514,7 +514,7 @@ namespace EVNETO.Command.Cable
                             WireInfoRecord startWire = route.First();
                             // The to end is checked first on this side, because a lead-in wire
                             // found at its to symbol ends at the terminal.
-                            EVNETOObjId terminal = terminals.FirstOrDefault(cs => startWire.PageNodeId == cs.PageNodeId && startWire.ToSymbolHandle == cs.Handle);
+                            IJEObjId terminal = terminals.FirstOrDefault(cs => startWire.PageNodeId == cs.PageNodeId && startWire.ToSymbolHandle == cs.Handle);
 
                             if (terminal == null)
                             {
@@ -555,7 +555,7 @@ namespace EVNETO.Command.Cable
 
         public List<CableConnection> OtherCablesTo { get; } = new List<CableConnection>();
 
-        EVNETOObjId _cableId = new EVNETOObjId();
+        IJEObjId _cableId = new IJEObjId();
 
         #endregion
     }

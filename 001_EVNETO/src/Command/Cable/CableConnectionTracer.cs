@@ -10,17 +10,13 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 
-using IJE.Attribute;
-using IJE.Device;
 using EVNETO.Catalog;
 using EVNETO.Command;
 using EVNETO.Common.Attribute;
 using EVNETO.Common.Page;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
-using IJE.Dms;
 using EVNETO.PageObject;
-using IJE.Schematic;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
 using System.Windows.Forms;

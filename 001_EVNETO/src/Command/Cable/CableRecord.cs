@@ -1,15 +1,14 @@
 using EVNETO.Common;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.Utils;
 using EVNETO.PageObject;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Linq;
-using static EVNETO.Common.EVNETOApp.ProjectDBDef;
+using static EVNETO.Common.IJEApp.ProjectDBDef;
 
 namespace EVNETO.Command.Cable
 {
@@ -21,7 +20,7 @@ namespace EVNETO.Command.Cable
     {
         // 配線施工図編集で変更される情報以外を保持するクラス
 
-        public EVNETOObjId EVNETOId
+        public IJEObjId EVNETOId
         {
             get
             {
@@ -34,7 +33,7 @@ namespace EVNETO.Command.Cable
                 _evnetoId.CopyFrom(value);
             }
         }
-        private EVNETOObjId _evnetoId = new EVNETOObjId();
+        private IJEObjId _evnetoId = new IJEObjId();
 
         public long PageNodeId
         {
@@ -93,7 +92,7 @@ namespace EVNETO.Command.Cable
             get { return _symbolGroupType == SymbolGroupType.Primary; }
             // Any non-Primary group is stored as AdditionalUp, so setting false then true loses an
             // original value such as one loaded from the database.
-            set { _symbolGroupType = value ? SymbolGroupType.Primary : SymbolGroupType.AdditionalUp; }
+            set { _symbolGroupType = value ? SymbolGroupType.Primary : SymbolGroupType.Normal; }
         }
 
         public string Tag
@@ -319,9 +318,9 @@ namespace EVNETO.Command.Cable
         /// Segment ids always take this record's PageNodeId, since segments are stored on the same
         /// page.
         /// </summary>
-        public IEnumerable<EVNETOObjId> GetSegmentIds()
+        public IEnumerable<IJEObjId> GetSegmentIds()
         {
-            return SegmentHandles.Select(h => new EVNETOObjId(this.PageNodeId, h));
+            return SegmentHandles.Select(h => new IJEObjId(this.PageNodeId, h));
         }
 
         /// <summary>
@@ -329,7 +328,7 @@ namespace EVNETO.Command.Cable
         /// </summary>
         /// <param name="evnetoId"></param>
         /// <returns></returns>
-        public bool HasSegment(EVNETOObjId evnetoId)
+        public bool HasSegment(IJEObjId evnetoId)
         {
             // 同一図面でなければfalse
             if (this.PageNodeId != evnetoId.PageNodeId) { return false; }
@@ -345,7 +344,7 @@ namespace EVNETO.Command.Cable
         /// <returns></returns>
         public bool HasSegment(long pageNodeId, string handle)
         {
-            return HasSegment(new EVNETOObjId(pageNodeId, handle));
+            return HasSegment(new IJEObjId(pageNodeId, handle));
         }
 
         /// <summary>
@@ -353,7 +352,7 @@ namespace EVNETO.Command.Cable
         /// </summary>
         /// <param name="evnetoId"></param>
         /// <returns></returns>
-        public bool HasTerminal(EVNETOObjId evnetoId)
+        public bool HasTerminal(IJEObjId evnetoId)
         {
             // 同一図面でなければfalse
             if (this.PageNodeId != evnetoId.PageNodeId) { return false; }
@@ -369,7 +368,7 @@ namespace EVNETO.Command.Cable
         /// <returns></returns>
         public bool HasTerminal(long pageNodeId, string handle)
         {
-            return HasTerminal(new EVNETOObjId(pageNodeId, handle));
+            return HasTerminal(new IJEObjId(pageNodeId, handle));
         }
 
         /// <summary>

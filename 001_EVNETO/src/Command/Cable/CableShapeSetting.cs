@@ -29,7 +29,7 @@ namespace EVNETO.Command.Cable
 
         public static string GetFilePath()
         {
-            return Path.Combine(Common.EVNETOApp.AppConstants.Paths.AppData, "CableShapeSettings.xml");
+            return Path.Combine(Common.IJEApp.AppConstants.Paths.AppData, "CableShapeSettings.xml");
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using EVNETO.ProjectObject;

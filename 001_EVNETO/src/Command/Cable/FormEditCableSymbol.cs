@@ -204,7 +204,7 @@ namespace EVNETO.Command.Cable
         {
             // Handling DataError without rethrowing suppresses the grid's default error dialog;
             // the error is only logged.
-            EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.ErrorFormat("グリッドデータエラー : message={0}, exception={1}, context={2}", e.ToString(), e.Exception, e.Context);
+            EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.ErrorFormat("グリッドデータエラー : message={0}, exception={1}, context={2}", e.ToString(), e.Exception, e.Context);
         }
 
         /// <summary>

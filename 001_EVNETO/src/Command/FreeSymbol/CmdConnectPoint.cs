@@ -135,6 +135,14 @@ namespace EVNETO.Command.FreeSymbol
             CmdJumpSymbol.RefreshReferenceHandle(_pageInfo.Id.Id, doc);
         }
 
+        /// <summary>
+        /// コマンド処理：接続ポイント追加 (ConnectPoint)
+        /// </summary>
+        public override void OnCommand()
+        {
+            ConnectPoint();
+        }
+
         private List<Direction> SelectDirections(Document doc)
         {
             List<Direction> directions = new List<Direction>();

@@ -1,7 +1,6 @@
 using EVNETO.Common.Attribute;
 using EVNETO.Common.Utility;
 using EVNETO.Config;
-using IJE.Dialog;
 using EVNETO.GUI;
 using EVNETO.PageObject;
 using Valrolio.Quavirel.ApplicationServices;

@@ -204,7 +204,7 @@ namespace EVNETO.Command.Helper
             });
             if(symbol == null)
                 return null;
-            if (symbol.Contact == ContactType.UNKNOWN)
+            if (symbol.Contact == ContactType.NULL)
                 return null;
 
             foreach (SymbolInfo other in this._symbols)
@@ -258,7 +258,7 @@ namespace EVNETO.Command.Helper
             });
             SymbolInfo pair = this.GetPairOf(idSymbol);
 
-            if (symbol == null || symbol.Contact == ContactType.UNKNOWN || pair == null)
+            if (symbol == null || symbol.Contact == ContactType.NULL || pair == null)
             {
                 return names;
             }

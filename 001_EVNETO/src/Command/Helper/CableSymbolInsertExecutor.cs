@@ -137,7 +137,7 @@ namespace EVNETO.Command.Helper
 					// ケーブル入力ダイアログ表示
 					var status = CmdInsertCable.ShowFormEditAttributes(tran, db, cable);
 
-					if (SymbolEditTool.SymbolEditStatus.Cancel == status)
+					if (SymbolEditTool.SymbolEditStatus.Canceled == status)
 					{
 						symbol.Delete();
 						symbol.AppSave(tran, db);

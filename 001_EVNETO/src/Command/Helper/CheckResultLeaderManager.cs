@@ -443,7 +443,7 @@ namespace EVNETO.Command.Helper
 					{
 						// 盤付きの器具なら、盤描画配置の変更に合わせて参照図枠の原点位置を変更する
 						string projectName = ProjectUtility.GetDWGOwnerProject(db);
-						CabinetManager manager = CabinetManager.GetManagerFromProjectName(projectName, hostMode: false);
+						CabinetManager manager = CabinetManager.GetManagerFromProjectName(projectName, reload: false);
 						if (manager != null)
 							bounds = manager.ToModelBound(device, bounds.Value); // デバイスが盤付きなら、盤描画設定に併せてシンボルの位置を変更する
 					}

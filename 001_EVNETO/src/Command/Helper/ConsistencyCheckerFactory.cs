@@ -1,9 +1,9 @@
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.PinList;
 using EVNETO.Common.SQLite;
 using EVNETO.PageObject;
-using EVNETO.PageObject.AddressAreaTableData;
-using EVNETO.PageObject.CheckResultTableData;
+using AddressDataMap = EVNETO.PageObject.AddressAreaTableData.AddressDataMap;
+using CheckResult = EVNETO.PageObject.CheckResultTableData.CheckResult;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

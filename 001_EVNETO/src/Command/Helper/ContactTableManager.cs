@@ -144,7 +144,7 @@ namespace EVNETO.Command.Helper
                 if (record.SymbolGroupType == SymbolGroupType.Normal)
                 {
                     var contactType = record.Contact;
-                    if (contactType == ContactType.Undefined)
+                    if (contactType == ContactType.NULL)
                     {
                         SystemManager.Instance.LOGGER.InfoFormat("CONTACT未定義の子シンボル ⇒ 基本シンボル : handle={0}, index={1}", record.Handle, index);
                         // A child with no contact type is stored under an "N" key, for example

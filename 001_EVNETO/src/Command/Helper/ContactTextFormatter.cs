@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using EVNETO.Common.Property;
 
 namespace EVNETO.Command.Helper
 {

@@ -90,7 +90,7 @@ namespace EVNETO.Command.Helper
             {
                 sql_get_link += $" UNION SELECT PageNodeId, FromX, FromY, ToX, ToY FROM DWG_WireElement WHERE SignalCode = '{Common.Utility.StringUtils.EscapeSql(elem.GetSignalCode())}'";
             }
-            Common.EVNETOApp.SystemManager.Instance.LOGGER.Debug(sql_get_link);
+            Common.IJEApp.SystemManager.Instance.LOGGER.Debug(sql_get_link);
             DataTable links = conn.Execute(sql_get_link);
             var list = new List<KeyValuePair<PagePoint2d, PagePoint2d>>();
             foreach (DataRow row in links.Rows)
@@ -114,7 +114,7 @@ namespace EVNETO.Command.Helper
                 // 配線要素の始点、終点
                 list.Add(new KeyValuePair<PagePoint2d, PagePoint2d>(start, end));
             }
-            Common.EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat("取得リンク数 : count={0} (handle={1})", list.Count, elem.Handle);
+            Common.IJEApp.SystemManager.Instance.LOGGER.DebugFormat("取得リンク数 : count={0} (handle={1})", list.Count, elem.Handle);
             return list;
         }
 
@@ -138,7 +138,7 @@ namespace EVNETO.Command.Helper
             // tolerance 0 nothing can match.
             string sql_search_by_point = $"SELECT Handle, PageNodeId, LinkIndex, SignalCode, WireNo, WireNoHandle, WireNoPageNodeId, FromX, FromY, FromHandle, ToX, ToY, ToHandle FROM DWG_WireElement WHERE (({fromX} < FromX AND FromX < {toX} AND {fromY} < FromY AND FromY < {toY}) "
                 + $" OR ({fromX} < ToX AND ToX < {toX} AND {fromY} < ToY AND ToY < {toY})) AND PageNodeId = {pos.PageId}";
-            Common.EVNETOApp.SystemManager.Instance.LOGGER.Debug(sql_search_by_point);
+            Common.IJEApp.SystemManager.Instance.LOGGER.Debug(sql_search_by_point);
             DataTable works = conn.Execute(sql_search_by_point);
             int count = 0;
             var ienum_works =
@@ -163,7 +163,7 @@ namespace EVNETO.Command.Helper
         {
             if (conn == null || start == null || proc == null)
             {
-                Common.EVNETOApp.SystemManager.Instance.LOGGER.Warn("引数の不正 (null)");
+                Common.IJEApp.SystemManager.Instance.LOGGER.Warn("引数の不正 (null)");
                 return false;
             }
             var sw = new Stopwatch();
@@ -175,7 +175,7 @@ namespace EVNETO.Command.Helper
             // 幅優先探索用の探索済み座標集合
             var foundedSet = new HashSet<PagePoint2d>();
             openQueue.Enqueue(start);
-            Common.EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat("配線要素処理起点 : handle={0}", start.Handle);
+            Common.IJEApp.SystemManager.Instance.LOGGER.DebugFormat("配線要素処理起点 : handle={0}", start.Handle);
 
             int count = 0;
             while (0 < openQueue.Count)
@@ -196,11 +196,11 @@ namespace EVNETO.Command.Helper
                         // that element. Only an explicit false stops expansion from it.
                         wasApply = proc(elem);
                         ++count; // 処理実施回数を加算
-                        Common.EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat("配線要素処理適用 : handle={0}", elem.Handle);
+                        Common.IJEApp.SystemManager.Instance.LOGGER.DebugFormat("配線要素処理適用 : handle={0}", elem.Handle);
                     }
                     catch (Exception ex)
                     {
-                        Common.EVNETOApp.SystemManager.Instance.LOGGER.Error("配線要素に対する処理適用エラー：処理続行", ex);
+                        Common.IJEApp.SystemManager.Instance.LOGGER.Error("配線要素に対する処理適用エラー：処理続行", ex);
                     }
                     // 処理済みのアイテムを探索済み集合に入れる。
                     // (処理がfalseを返した場合は、その先の探索をしない)
@@ -257,7 +257,7 @@ namespace EVNETO.Command.Helper
                             {
                                 var add = SearchByPoint(conn, linkStart, openQueue, closedSet, start);
                                 foundedSet.Add(linkStart);
-                                Common.EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat("From端点側追加配線要素数 : count={0} (handle={1})", add, elem.Handle);
+                                Common.IJEApp.SystemManager.Instance.LOGGER.DebugFormat("From端点側追加配線要素数 : count={0} (handle={1})", add, elem.Handle);
                             }
                             // 終点側ハンドルがNULLか空文字だった場合は、配線要素の終点座標を探索対象とする
                             var end = link.Value;
@@ -269,14 +269,14 @@ namespace EVNETO.Command.Helper
                             {
                                 var add = SearchByPoint(conn, end, openQueue, closedSet, start);
                                 foundedSet.Add(end);
-                                Common.EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat("To端点側追加配線要素数 : count={0} (handle={1})", add, elem.Handle);
+                                Common.IJEApp.SystemManager.Instance.LOGGER.DebugFormat("To端点側追加配線要素数 : count={0} (handle={1})", add, elem.Handle);
                             }
                         }
                     }
                 }
             }
             sw.Stop();
-            Common.EVNETOApp.SystemManager.Instance.LOGGER.InfoFormat("連結配線処理：処理数={0}, 処理時間={1} [msec]", count, sw.ElapsedMilliseconds);
+            Common.IJEApp.SystemManager.Instance.LOGGER.InfoFormat("連結配線処理：処理数={0}, 処理時間={1} [msec]", count, sw.ElapsedMilliseconds);
             return true;
         }
 
@@ -284,12 +284,12 @@ namespace EVNETO.Command.Helper
         {
             if (start == null || proc == null)
             {
-                Common.EVNETOApp.SystemManager.Instance.LOGGER.Warn("引数の不正 (null)");
+                Common.IJEApp.SystemManager.Instance.LOGGER.Warn("引数の不正 (null)");
                 return;
             }
             if (this._dbPath == null)
             {
-                Common.EVNETOApp.SystemManager.Instance.LOGGER.Warn($"DBファイルのパスが与えられていません。DBファイルのパスか、DBConnectionのいずれかが必要です。");
+                Common.IJEApp.SystemManager.Instance.LOGGER.Warn($"DBファイルのパスが与えられていません。DBファイルのパスか、DBConnectionのいずれかが必要です。");
                 return;
             }
             using (var conn = new Common.SQLite.DBConnection())

@@ -10,6 +10,7 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
+using Exception = System.Exception;
 
 namespace EVNETO.Command.Helper
 {

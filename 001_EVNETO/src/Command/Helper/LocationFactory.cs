@@ -80,7 +80,7 @@ namespace EVNETO.Command.Helper
             {
                 // A closed outline needs at least three vertices; with two or fewer nothing is
                 // added to the drawing and the caller gets null, so callers must check for null.
-                EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.FatalFormat("ロケーションを構成する頂点が少ない。[{0}]個", aryPoints.Count);
+                EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.FatalFormat("ロケーションを構成する頂点が少ない。[{0}]個", aryPoints.Count);
                 return null;
             }
 
@@ -189,7 +189,7 @@ namespace EVNETO.Command.Helper
                     retVal.Add(ls);
                 }
             }
-            EVNETO.Common.EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat("LocationSymbol 個数={0}個", retVal.Count);
+            EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.DebugFormat("LocationSymbol 個数={0}個", retVal.Count);
             return retVal;
         }
 

@@ -4,7 +4,6 @@ using Valrolio.Quavirel.ApplicationServices;
 
 using EVNETO.PageObject;
 using EVNETO.Common;
-using EVNETO.Common.Define;
 using EVNETO.Common.Symbol;
 
 namespace EVNETO.Command.Helper

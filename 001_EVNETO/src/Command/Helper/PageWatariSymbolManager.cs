@@ -2,6 +2,7 @@ using EVNETO.Common;
 using EVNETO.PageObject;
 using System.Collections.Generic;
 using System.Linq;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command.Helper
 {

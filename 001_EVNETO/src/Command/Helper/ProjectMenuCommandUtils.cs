@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVNETO.Common.ActXBridge;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.SQLite;
@@ -10,6 +9,8 @@ using EVNETO.Common;
 using Valrolio.Quavirel.ApplicationServices.Core;
 using System.Windows.Forms;
 using Valrolio.Quavirel.DatabaseServices;
+using Message = EVNETO.Common.Interaction.Message;
+using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Command.Helper
 {

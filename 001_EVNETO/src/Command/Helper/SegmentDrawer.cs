@@ -13,7 +13,6 @@ namespace EVNETO.Command.Helper
     using Valrolio.Quavirel.EditorInput;
     using Valrolio.Quavirel.Geometry;
 
-    using EVNETO.Common.CacheMgr;
     using EVNETO.Common.IJEApp;
     using EVNETO.Common.Interaction;
     using EVNETO.Common.Page;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
-using EVNETO.Common.Property;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using EVNETO.PageObject;

@@ -1,8 +1,6 @@
-using EVNETO.Command.Interface;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.Utility;
-using IJE.Integration;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
 using EVNETO.Reactor;

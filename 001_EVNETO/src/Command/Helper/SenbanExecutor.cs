@@ -12,8 +12,6 @@ using EVNETO.Common;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
-using EVNETO.Common.Rectangle;
-using EVNETO.Common.Data;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Symbol;
 

@@ -8,7 +8,6 @@ using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using Valrolio.Quavirel.ApplicationServices;
 using EVNETO.GUI;
-using EVNETO.Command.Base;
 using EVNETO.Common.Utility;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
@@ -16,6 +15,8 @@ using Valrolio.Quavirel.Runtime;
 using Valrolio.Quavirel.Geometry;
 using EVNETO.ProjectObject;
 using EVNETO.Common.Page;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command.Helper
 {
@@ -614,7 +615,7 @@ namespace EVNETO.Command.Helper
         /// <param name="turnedSymbol">向きを変更した PageSymbol オブジェクト</param>
         /// <returns></returns>
         protected SymbolInsertResult InternalInsert(Transaction tran, Database db, Editor editor
-            , PageSymbol symbol, PageSymbol turnedSymbol)
+            , PageSymbol symbol, PageSymbol turnedSymbol = null)
         {
             SystemManager.Instance.LOGGER.InfoFormat("シンボル配置内部処理（デフォルト処理）");
 

@@ -4,14 +4,10 @@ using System.Data;
 using System.Linq;
 using EVNETO.Common;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.Geometry;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
 using EVNETO.Common.Number;
-using EVNETO.Common.Pattern;
-using EVNETO.Common.Pattern.ChainOfResponsibility;
 using EVNETO.Common.Symbol;
-using EVNETO.Common.Symbol.Base;
 using EVNETO.Common.SQLite;
 using EVNETO.Common.Utility;
 using EVNETO.PageObject;
@@ -37,7 +33,7 @@ namespace EVNETO.Command.Helper
         /// </summary>
         /// <param name="style">線番スタイル</param>
         /// <returns>線番文字列</returns>
-        public static string CreateWireNoText(StyleLineNumber style, PageNode page)
+        public static string CreateWireNoText(StyleLineNumber style, PageNode page = null)
         {
             // This builds the bare wire number first. If the style has a Format and a page is
             // given, the number is put into that format's [線番] placeholder after page and project

@@ -12,6 +12,7 @@ using EVNETO.Common.Utility;
 using EVNETO.Common.Page;
 using EVNETO.ProjectObject;
 using EVNETO.PageObject;
+using Exception = System.Exception;
 
 namespace EVNETO.Command.Helper
 {
@@ -378,7 +379,7 @@ namespace EVNETO.Command.Helper
             {
                 // ページの属性を取得する。
                 AttributeReference[] aryAttributeReference =
-                    zuwaku.GetAttributeList(tr, db);
+                    zuwaku.GetAttributeList(tr, db).ToArray();
                 foreach (AttributeReference attRef in aryAttributeReference)
                 {
                     // This writes into tagValues once for each attribute visited, before any tag
@@ -456,7 +457,7 @@ namespace EVNETO.Command.Helper
 
             // ページの属性を取得する。
             AttributeReference[] aryAttributeReference =
-                zuwaku.GetAttributeList(tr, db);
+                zuwaku.GetAttributeList(tr, db).ToArray();
             foreach (AttributeReference attRef in aryAttributeReference)
             {
                 string str = null;
@@ -562,7 +563,7 @@ namespace EVNETO.Command.Helper
             // ロック状態を戻す。
             SetLayerLock(tr, db, false);
             List<ZuwakuSymbol> lstZuwakuDef = new List<ZuwakuSymbol>();
-            IList<Entity> lstEntity = DwgInfoUtils.IterateModelSpace(tr, db, true);
+            IList<Entity> lstEntity = DwgInfoUtils.IterateModelSpace(tr, db, true).ToList();
             foreach (Entity ent in lstEntity)
             {
                 if (ent is BlockReference)
@@ -642,7 +643,7 @@ namespace EVNETO.Command.Helper
                 ZuwakuSymbol ent = new ZuwakuSymbol(objId);
                 if (ent.AppLoad(tr, db))
                 {
-                    AttributeReference[] aryAttrRef = ent.GetAttributeList(tr, db);
+                    AttributeReference[] aryAttrRef = ent.GetAttributeList(tr, db).ToArray();
                     foreach (AttributeReference attRef in aryAttrRef)
                     {
                         TitleBlockInfo attTitle = new TitleBlockInfo(attRef);

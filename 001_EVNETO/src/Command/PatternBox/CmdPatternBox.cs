@@ -13,7 +13,6 @@ using Valrolio.Quavirel.Runtime;
 using QUAVIREL = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 using EVNETO.Common;
-using EVNETO.Common.Component;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Ini;
 using EVNETO.Common.Interaction;
@@ -21,8 +20,8 @@ using EVNETO.Common.Utility;
 
 using EVNETO.DBManager;
 using EVNETO.PageObject;
-using IJE.Symbol.Hyousiki;
-using EVNETO.Common.Unit;
+using Message = EVNETO.Common.Interaction.Message;
+using Exception = System.Exception;
 
 namespace EVNETO.Command.PatternBox {
     /// <summary>

@@ -12,7 +12,6 @@ using BaseCommand = EVNETO.Common.BaseCommand;
 using EVNETO.Common;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Interaction;
-using EVNETO.Common.ParameterSet;
 
 namespace EVNETO.Command.PatternBox
 {

@@ -1,10 +1,7 @@
 using EVNETO.Common;
 using EVNETO.Common.Interaction;
-using EVNETO.Common.PatternBox;
 using EVNETO.Common.Utility;
-using IJE.Encode;
 using EVNETO.PageObject;
-using IJE.SymbolObject;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
@@ -15,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using static EVNETO.Command.Helper.UnmanagedFunc;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command.PatternBox
 {

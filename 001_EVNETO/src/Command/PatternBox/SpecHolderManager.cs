@@ -18,6 +18,7 @@ using EVNETO.Common.Attribute;
 
 using Newtonsoft.Json;
 using EVNETO.PageObject;
+using Group = Valrolio.Quavirel.DatabaseServices.Group;
 
 namespace EVNETO.Command.PatternBox
 {

@@ -7,6 +7,7 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
 using FillType = Valrolio.Quavirel.GraphicsInterface.FillType;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.Command.PatternBox
 {
@@ -27,6 +28,10 @@ namespace EVNETO.Command.PatternBox
         public static readonly string APP_BASEPOINT = "BasePoint";
 
         public static readonly string TEXTSTYLE = "Standard";
+        /// <summary>
+        /// Layer of the hidden base point; layer 0, as CmdPatternBox places it.
+        /// </summary>
+        public static readonly string LAYER = "0";
         #endregion
 
         #region Fields

@@ -5,8 +5,6 @@ using Valrolio.Quavirel.Internal;
 using Valrolio.Quavirel.Runtime;
 using EVNETO.Command.Helper;
 using EVNETO.Common.IJEApp;
-using EVNETO.Common.Utility.Extensions;
-using EVNETO.Common.Utility.Traits;
 using EVNETO.PageObject;
 using System;
 using System.Collections.Generic;
@@ -16,7 +14,6 @@ using TypedValue = Valrolio.Quavirel.DatabaseServices.TypedValue;
 using EVNETO.Common.Page;
 using EVNETO.Common.Utility;
 using EVNETO.Common.Interaction;
-using EVNETO.Common.Const;
 using Valrolio.Geometry;
 
 namespace EVNETO.Command.Scoot

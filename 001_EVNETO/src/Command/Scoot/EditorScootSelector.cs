@@ -7,7 +7,6 @@ using EVNETO.Common;
 using EVNETO.Common.IJEApp;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
-using IJE.DatabaseServices;
 using EVNETO.PageObject;
 using System;
 using System.Collections.Generic;

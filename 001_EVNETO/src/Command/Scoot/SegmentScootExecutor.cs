@@ -8,7 +8,7 @@ using Valrolio.Quavirel.EditorInput;
 using EVNETO.Common.Symbol;
 using EVNETO.Common.Utility;
 using EVNETO.Command.Helper;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.PageObject;
 using EVNETO.ProjectObject;
 

@@ -347,7 +347,7 @@ namespace EVNETO.Common.Attribute
                 // 텍스트의 Width 팩터를 설정합니다.
                 this.SetTextWidthAndAngle(tr, attDef, textStyleId);
 
-                EVNETOApp.SystemManager.Instance.LOGGER.DebugFormat(
+                IJEApp.SystemManager.Instance.LOGGER.DebugFormat(
                     "AttributeDefinition [{0}][{1},{2}]({3}){4}[{5},{6}]",
                     attDef.Tag, 
                     attDef.Position.X, attDef.Position.Y, 

@@ -28,7 +28,7 @@ namespace EVNETO.Common.Excel
 
             // FinalReleaseComObject drops every reference count at once, so the wrapped object
             // must not be used after disposal.
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ComObject);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(ComObject)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ComObject);
         }
 
         public T ComObject { get; set; }

@@ -173,12 +173,12 @@ namespace EVNETO.Common.Excel
                                                     }
                                                     finally
                                                     {
-                                                        Marshal.ReleaseComObject(range);
+                                                        if (Marshal.IsComObject(range)) Marshal.ReleaseComObject(range);
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    Marshal.ReleaseComObject(sheet);
+                                                    if (Marshal.IsComObject(sheet)) Marshal.ReleaseComObject(sheet);
                                                 }
                                             }
                                             catch (Exception ex)
@@ -187,7 +187,7 @@ namespace EVNETO.Common.Excel
                                             }
                                         }
                                         //手动消除进程
-                                        usedSheets.ForEach(s => Marshal.ReleaseComObject(s));
+                                        usedSheets.ForEach(s => { if (Marshal.IsComObject(s)) Marshal.ReleaseComObject(s); });
                                     }
                                     catch (Exception ex)
                                     {
@@ -199,7 +199,7 @@ namespace EVNETO.Common.Excel
                                     // Release goes from the inside out: sheets, then workbook,
                                     // then workbooks, then the application. The application is
                                     // quit last.
-                                    Marshal.ReleaseComObject(sheets);
+                                    if (Marshal.IsComObject(sheets)) Marshal.ReleaseComObject(sheets);
                                 }
                             }
                             catch (Exception ex)
@@ -216,7 +216,7 @@ namespace EVNETO.Common.Excel
                                 book.Close(false);
                             }
 
-                            Marshal.ReleaseComObject(book);
+                            if (Marshal.IsComObject(book)) Marshal.ReleaseComObject(book);
                             book = null;
                         }
                     }
@@ -227,7 +227,7 @@ namespace EVNETO.Common.Excel
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(books);
+                    if (Marshal.IsComObject(books)) Marshal.ReleaseComObject(books);
                     books = null;
                 }
             }
@@ -244,7 +244,7 @@ namespace EVNETO.Common.Excel
                     excel.Quit();
                 }
 
-                Marshal.ReleaseComObject(excel);
+                if (Marshal.IsComObject(excel)) Marshal.ReleaseComObject(excel);
                 excel = null;
             }
 
@@ -299,7 +299,7 @@ namespace EVNETO.Common.Excel
                                                 }
                                                 else
                                                 {
-                                                    Marshal.ReleaseComObject(sheet);
+                                                    if (Marshal.IsComObject(sheet)) Marshal.ReleaseComObject(sheet);
                                                 }
                                             }
                                             catch (Exception ex)
@@ -315,7 +315,7 @@ namespace EVNETO.Common.Excel
                                 }
                                 finally
                                 {
-                                    Marshal.ReleaseComObject(sheets);
+                                    if (Marshal.IsComObject(sheets)) Marshal.ReleaseComObject(sheets);
                                 }
                             }
                             catch (Exception ex)
@@ -330,7 +330,7 @@ namespace EVNETO.Common.Excel
                                 book.Close(false);
                             }
 
-                            Marshal.ReleaseComObject(book);
+                            if (Marshal.IsComObject(book)) Marshal.ReleaseComObject(book);
                             book = null;
                         }
                     }
@@ -341,7 +341,7 @@ namespace EVNETO.Common.Excel
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(books);
+                    if (Marshal.IsComObject(books)) Marshal.ReleaseComObject(books);
                     books = null;
                 }
             }
@@ -356,7 +356,7 @@ namespace EVNETO.Common.Excel
                     excel.Quit();
                 }
 
-                Marshal.ReleaseComObject(excel);
+                if (Marshal.IsComObject(excel)) Marshal.ReleaseComObject(excel);
                 excel = null;
             }
             return SheetNames;

@@ -1,8 +1,6 @@
 #nullable disable
 
 using System;
-using IJE.CustomComAttribute;
-using IJE.interop;
 using Valrolio.Quavirel.DatabaseServices;
 
 namespace EVNETO.Common.Excel
@@ -13,9 +11,9 @@ namespace EVNETO.Common.Excel
     /// Static helpers that hand back ComWrapper objects; the caller owns each returned wrapper and
     /// must dispose it, while intermediate collections are released here.
     /// </summary>
-    public class ExcelUtility
+    public static class ExcelUtility
     {
-        public static ComWrapper<Excel.Workbook> OpenDocument(Excel.Application app, string path)
+        public static ComWrapper<Excel.Workbook> OpenDocument(this Excel.Application app, string path)
         {
             // The Workbooks collection is wrapped and disposed here; only the opened workbook
             // wrapper leaves this method.
@@ -26,7 +24,7 @@ namespace EVNETO.Common.Excel
             }
         }
 
-        public static ComWrapper<Excel.Workbook> CreateDocument(Excel.Application app)
+        public static ComWrapper<Excel.Workbook> CreateDocument(this Excel.Application app)
         {
             using (var oWbs = new ComWrapper<Excel.Workbooks>(app.Workbooks))
             {
@@ -38,7 +36,7 @@ namespace EVNETO.Common.Excel
         /// <summary>
         /// Indexing Sheets by a name that does not exist fails in Excel rather than returning null.
         /// </summary>
-        public static ComWrapper<Excel.Worksheet> GetSheet(ComWrapper<Excel.Workbook> book, string name)
+        public static ComWrapper<Excel.Worksheet> GetSheet(this ComWrapper<Excel.Workbook> book, string name)
         {
             using (var shts = new ComWrapper<Excel.Sheets>(book.ComObject.Sheets))
             {
@@ -47,7 +45,7 @@ namespace EVNETO.Common.Excel
             }
         }
 
-        public static ComWrapper<Excel.Worksheet> CreateSheet(ComWrapper<Excel.Workbook> book, string name)
+        public static ComWrapper<Excel.Worksheet> CreateSheet(this ComWrapper<Excel.Workbook> book, string name)
         {
             using (var shts = new ComWrapper<Excel.Sheets>(book.ComObject.Sheets))
             {
@@ -65,7 +63,7 @@ namespace EVNETO.Common.Excel
         /// unchanged; otherwise it is resized from its top-left cell, e.g. "B2" with 3 and 2 gives
         /// B2:C4.
         /// </summary>
-        public static ComWrapper<Excel.Range> GetRange(ComWrapper<Excel.Worksheet> sheet, string cellRefName, int row = 1, int col = 1)
+        public static ComWrapper<Excel.Range> GetRange(this ComWrapper<Excel.Worksheet> sheet, string cellRefName, int row = 1, int col = 1)
         {
 
             var oRng = new ComWrapper<Excel.Range>(sheet.ComObject.Range[cellRefName]);
@@ -84,7 +82,7 @@ namespace EVNETO.Common.Excel
             return oRng;
         }
 
-        public static void SetValue(ComWrapper<Excel.Worksheet> sheet, string cellRefName, object value)
+        public static void SetValue(this ComWrapper<Excel.Worksheet> sheet, string cellRefName, object value)
         {
             using (var oRng = new ComWrapper<Excel.Range>(sheet.ComObject.Range[cellRefName]))
             {
@@ -97,7 +95,7 @@ namespace EVNETO.Common.Excel
         /// Writes the whole array in one assignment; the target is sized from the array, so a 2x3
         /// array at "A1" fills A1:C2.
         /// </summary>
-        public static void SetValues(ComWrapper<Excel.Worksheet> sheet, string startCell, object[,] values)
+        public static void SetValues(this ComWrapper<Excel.Worksheet> sheet, string startCell, object[,] values)
         {
             using (var start = new ComWrapper<Excel.Range>(sheet.ComObject.Range[startCell]))
             {
@@ -113,7 +111,7 @@ namespace EVNETO.Common.Excel
         /// Counts rows and columns of UsedRange, not the last used index, so a sheet whose data
         /// starts at C5 reports fewer than its last row and column.
         /// </summary>
-        public static Tuple<int, int> GetMaxRowAndCol(ComWrapper<Excel.Worksheet> sheet)
+        public static Tuple<int, int> GetMaxRowAndCol(this ComWrapper<Excel.Worksheet> sheet)
         {
             Tuple<int, int> result = new Tuple<int, int>(0,0);
             using( var oUsed = new ComWrapper<Excel.Range>(sheet.ComObject.UsedRange ))
@@ -150,7 +148,7 @@ namespace EVNETO.Common.Excel
          
         }
 
-        public static void SaveAsWithoutDialogs(ComWrapper<Excel.Application> app, ComWrapper<Excel.Workbook> wb, string destPath)
+        public static void SaveAsWithoutDialogs(this ComWrapper<Excel.Application> app, ComWrapper<Excel.Workbook> wb, string destPath)
         {
             // Alerts are switched off so an existing file at destPath is overwritten without a
             // prompt; the setting stays off on the application afterwards.

@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 
-using IJE.CBWPCommon;
 using EVNETO.Common.IJEApp;
-using IJECommand;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Runtime;

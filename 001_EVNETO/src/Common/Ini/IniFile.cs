@@ -173,6 +173,36 @@ namespace EVNETO.Common.Ini
         }
 
         /// <summary>
+        /// INIファイルから値を取得し、型Tに変換する
+        /// </summary>
+        /// 
+        /// <param name="section">セクション名</param>
+        /// <param name="key">キー名</param>
+        /// <param name="defaultValue">キー名が見つからない、または変換できなかった時の値</param>
+        /// 
+        /// <returns>指定したキーに対する値</returns>
+        public T GetValue<T>(
+            string section,
+            string key,
+            T defaultValue
+        )
+        {
+            string str = GetValue(section, key, "");
+            if (string.IsNullOrEmpty(str))
+            {
+                return defaultValue;
+            }
+            try
+            {
+                return (T)Convert.ChangeType(str, typeof(T));
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return defaultValue;
+            }
+        }
+
+        /// <summary>
         /// INIファイルから3次元位置を取得する
         /// </summary>
         public Param.Point3d GetValue(

@@ -3,7 +3,7 @@ using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.GraphicsInterface;
 using Valrolio.Quavirel.Geometry;
 using EVNETO.Common.Utility;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 
 namespace EVNETO.Common.Interaction
 {

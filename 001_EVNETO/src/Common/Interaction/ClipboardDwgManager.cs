@@ -97,7 +97,7 @@ namespace EVNETO.Common.Interaction
             HashSet<string> symbolNames = new HashSet<string>();
             using (var cd = new CadDatabase(false))
             {
-                cd.ReadDwgFile(Path, FileOpenMode.OpenForReadAndAllShare, strGuid: "");
+                cd.ReadDwgFile(Path, FileOpenMode.OpenForReadAndAllShare, true, "");
                 using (var tran = cd.Database.TransactionManager.StartTransaction())
                 {
                     SystemManager.Instance.LOGGER.Info("クリップボードdwgからのBlockName取得実行");
@@ -132,7 +132,7 @@ namespace EVNETO.Common.Interaction
                 // Opened without sharing because the file is saved back. All of appendDb goes in
                 // as one block definition named BlockNameHiddenEntity, replacing any earlier block
                 // with that name.
-                cd.ReadDwgFile(Path, FileOpenMode.OpenForReadAndWriteNoShare, strGuid: "");
+                cd.ReadDwgFile(Path, FileOpenMode.OpenForReadAndWriteNoShare, true, "");
                 
                 SystemManager.Instance.LOGGER.Info("クリップボードdwgへの暗黙のシンボル格納実行（異なる向きのシンボル）");
 

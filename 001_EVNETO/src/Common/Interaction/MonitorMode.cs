@@ -1,12 +1,8 @@
-using EVNETO.Common.MDlg;
 using Valrolio.Quavirel.EditorInput;
-using IJECommand;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
-using EVNETO.Common.Logger;
-using EVNETO.Common.Define;
 
 namespace EVNETO.Common.Interaction
 {

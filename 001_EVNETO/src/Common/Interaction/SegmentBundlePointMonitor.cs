@@ -323,7 +323,7 @@ namespace EVNETO.Common.Interaction
 
                 foreach (ObjectId id in pse.Value.GetObjectIds())
                 {
-                    if (IsBlockReference(id))
+                    if (id.IsBlockReference())
                     {
                         ptm.Read((tran, db, pageId) =>
                         {
@@ -473,9 +473,9 @@ namespace EVNETO.Common.Interaction
             if (isRightAngle)
             {
                 Vector3d to = nearestConnectPoint - fromPt;
-                Vector3d cpv = GetVector(capturedConnectPointDirection);
+                Vector3d cpv = capturedConnectPointDirection.GetVector();
                 // toとcpvのX軸同士の積がマイナスの場合は垂直に合わせる
-                if (IsHorizontal(capturedConnectPointDirection))
+                if (capturedConnectPointDirection.IsHorizontal())
                 {
                     // The connection point faces back toward the start along X, so the main run
                     // must go vertical to turn into it.

@@ -102,7 +102,7 @@ namespace EVNETO.Common.Page
                         }
                     }
                 }
-                var nonCurrentPagesTran = PageTransactionManager.GetForNonCurrentPages(this.currentWorkDbPath, SaveMode.SaveAfterCommit, pageNodeIds);
+                var nonCurrentPagesTran = PageTransactionManager.GetForNonCurrentPages(this.currentWorkDbPath, PageSaveOption.SaveAll, pageNodeIds);
 
                 foreach (var group in symbosDict)
                 {

@@ -41,7 +41,7 @@ namespace EVNETO.Common.Page
     /// </summary>
     /// <param name="updateHandles"></param>
     /// <param name="forceUpdateHandles"></param>
-    public static void ExecuteCommand(Document doc, IEnumerable<string> updateHandles, IEnumerable<string> forceUpdateHandles)
+    public static void ExecuteCommand(Document doc, IEnumerable<string> updateHandles, IEnumerable<string> forceUpdateHandles = null)
     {
       var arg = ToArgument(updateHandles, forceUpdateHandles);
       // The trailing space ends the command-line input, so the command runs with the argument
@@ -313,9 +313,9 @@ namespace EVNETO.Common.Page
 
       // カレント図面のページ情報に対して、カレント図面の接続情報を更新を行う。
       var updateCount = 0;
-      var ptMan = PageTransactionManager.GetForCurrentPage(this.currentDoc, this.currentPage, false);
-      ptMan.IsSave = true;
-      ptMan.ExecuteThrowOnError((tran, db, pageId) =>
+      var curPtMan = PageTransactionManager.GetForCurrentPage(this.currentDoc, this.currentPage, false);
+      curPtMan.IsSave = true;
+      curPtMan.ExecuteThrowOnError((tran, db, pageId) =>
       {
         SystemManager.Instance.LOGGER.InfoFormat("カレント図面更新実行 : pageId={0}", pageId);
 

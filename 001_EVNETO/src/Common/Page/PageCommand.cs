@@ -1,6 +1,5 @@
 using EVNETO.Common.Interaction;
 using EVNETO.Common.IJEApp;
-using EVNETO.Common.Managed;
 using EVNETO.Common.Utility;
 using EVNETO.ProjectObject;
 using Valrolio.Quavirel.ApplicationServices;

@@ -1,4 +1,4 @@
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,7 +7,7 @@ namespace EVNETO.Common.SQLite
     using System.IO;
     using System.Linq;
 
-    using EVNETO.Common.EVNETOApp;
+    using EVNETO.Common.IJEApp;
 
     /// <summary>
     /// SQLiteデータベースとの通信経路がオープンのままの状態でデータベースを取得する（SQLite）

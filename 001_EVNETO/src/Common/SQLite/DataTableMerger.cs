@@ -8,7 +8,7 @@ namespace EVNETO.Common.SQLite
     using System.Text.RegularExpressions;
 
     using EVNETO.Common;
-    using EVNETO.Common.EVNETOApp;
+    using EVNETO.Common.IJEApp;
     using EVNETO.PageObject;
 
     /// <summary>

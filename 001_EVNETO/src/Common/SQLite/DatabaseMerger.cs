@@ -4,7 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using EVNETO.Common.Excel;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.GUI;
 

@@ -2,7 +2,7 @@ using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 using EVNETO.Common.Attribute;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using System;
 using System.Collections.Generic;
@@ -103,7 +103,7 @@ namespace EVNETO.Common.Symbol
 		/// <summary>
 		/// 指定タイプの図形を取得する
 		/// </summary>
-		protected virtual bool IsThisSymbol(DBObject obj, Type type)
+		protected virtual bool IsThisSymbol(DBObject obj, Type type = null)
 		{
 			Entity ent = obj as Entity;
 			// A null type accepts any Entity. Otherwise the runtime type must match exactly, and

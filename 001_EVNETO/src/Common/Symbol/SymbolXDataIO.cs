@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Valrolio.Quavirel.DatabaseServices;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using System;
 using System.Linq;

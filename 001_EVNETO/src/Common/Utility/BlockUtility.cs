@@ -14,7 +14,7 @@ namespace EVNETO.Common.Utility
         /// ブロック参照かどうかを返す
         /// </summary>
         /// <param name="id">オブジェクトID</param>
-        public static bool IsBlockReference(ObjectId id)
+        public static bool IsBlockReference(this ObjectId id)
         {
             // A null or erased ID counts as not a block reference.
             if (id.IsNull || id.IsErased) return false;

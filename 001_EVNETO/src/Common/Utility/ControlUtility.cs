@@ -504,7 +504,7 @@ namespace EVNETO.Common.Utility
         /// </summary>
         /// <param name="nodes"></param>
         /// <returns></returns>
-        public static List<TreeNode> GetAllNodes(TreeNodeCollection nodes)
+        public static List<TreeNode> GetAllNodes(this TreeNodeCollection nodes)
         {
             List<TreeNode> result = new List<TreeNode>();
             foreach (TreeNode node in nodes)
@@ -524,7 +524,7 @@ namespace EVNETO.Common.Utility
         /// <param name="parentNode">nodeName 경로로 생성할 부모 노드</param>
         /// <param name="nodeName"></param>
         /// <param name="pathSeparator"></param>
-        public static void CreateNodeByPath(TreeNode parentNode, string nodeName, string pathSeparator)
+        public static void CreateNodeByPath(this TreeNode parentNode, string nodeName, string pathSeparator)
         {
             if (string.IsNullOrEmpty(nodeName))
             {
@@ -568,7 +568,7 @@ namespace EVNETO.Common.Utility
         /// <param name="root"></param>
         /// <param name="path"></param>
         /// <returns></returns>
-        public static TreeNode FindNodeByPath(TreeNode root, string separator, string path, bool ignoreRoot)
+        public static TreeNode FindNodeByPath(this TreeNode root, string separator, string path, bool ignoreRoot)
         {
             TreeNode result = null;
 

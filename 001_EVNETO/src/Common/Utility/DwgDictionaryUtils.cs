@@ -91,7 +91,7 @@ namespace EVNETO.Common.Utility
         {
             var xdata = new PageSymbolXDataIO("2015071701");
             xdata.SetAppName(typeof(CircuitSymbol));
-            xdata.SetSymbolGroupType(isPrimary ? SymbolGroupType.Primary : SymbolGroupType.Secondary);
+            xdata.SetSymbolGroupType(isPrimary ? SymbolGroupType.Primary : SymbolGroupType.Normal);
             // Primary symbols are marked as parents and secondary ones as not.
             xdata.SetParent(isPrimary);
             xdata.SetTableHandle("");

@@ -35,7 +35,7 @@ namespace EVNETO.Common.Utility
         /// between "&lt;NOT" "&lt;OR" and "OR&gt;" "NOT&gt;". With no locked layers the filter
         /// matches by layout name "Model" instead.
         /// </summary>
-        public static IEnumerable<TypedValue> GetLockLayersFilterString(Database db)
+        public static IEnumerable<TypedValue> GetLockLayersFilterString(this Database db)
         {
             IList<string> lockLayers = GetLockedLayerNames(db);
             if (lockLayers == null || lockLayers.Count() == 0)
@@ -1217,7 +1217,7 @@ namespace EVNETO.Common.Utility
         /// </summary>
         /// <param name="blkRef"></param>
         /// <returns></returns>
-        public static List<ObjectId> MakeAttributeReference(BlockReference blkRef)
+        public static List<ObjectId> MakeAttributeReference(this BlockReference blkRef)
         {
             List<ObjectId> retIds = new List<ObjectId>();
             if (blkRef == null || blkRef.Database == null || !blkRef.BlockTableRecord.IsValid)

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 
 namespace EVNETO.Common.Utility
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;

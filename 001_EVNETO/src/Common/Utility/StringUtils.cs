@@ -8,7 +8,7 @@ namespace EVNETO.Common.Utility
     /// <summary>
     /// 文字列をDBに入力する前の変換ユーティリティクラス
     /// </summary>
-    public class StringUtils
+    public static class StringUtils
     {
         /// <summary>
         /// 句読点の正規表現文字列
@@ -31,7 +31,7 @@ namespace EVNETO.Common.Utility
         /// </summary>
         /// <param name="val"></param>
         /// <returns></returns>
-        public static string EscapeSql(string val)
+        public static string EscapeSql(this string val)
         {
             if (val == null) return string.Empty;
             return val.Replace("'", "''");

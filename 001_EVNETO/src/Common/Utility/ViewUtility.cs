@@ -7,8 +7,8 @@ using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.EditorInput;
 using Valrolio.Quavirel.Geometry;
-using EVNETO.Common.EVNETOApp;
-using Misc = EVNETO.Common.EVNETOApp.Misc;
+using EVNETO.Common.IJEApp;
+using Misc = EVNETO.Common.Utility.Misc;
 using Valrolio.Quavirel.Windows;
 using quavirel = Valrolio.Quavirel;
 

@@ -44,7 +44,7 @@ namespace EVNETO.Common.Utility
         /// <param name="obj"></param>
         /// <param name="appName"></param>
         /// <returns></returns>
-        public static ResultBuffer GetXData(DBObject obj, string appName)
+        public static ResultBuffer GetXData(this DBObject obj, string appName)
         {
             if (obj == null)
             {
@@ -84,7 +84,7 @@ namespace EVNETO.Common.Utility
         /// <param name="obj"></param>
         /// <param name="appName"></param>
         /// <returns></returns>
-        public static bool HasXData(DBObject obj, string appName)
+        public static bool HasXData(this DBObject obj, string appName)
         {
             return GetXData(obj, appName) != null;
         }
@@ -162,7 +162,7 @@ namespace EVNETO.Common.Utility
         /// </summary>
         /// <param name="obj"></param>
         /// <param name="xd"></param>
-        public static bool SetXData(DBObject obj, ResultBuffer xd)
+        public static bool SetXData(this DBObject obj, ResultBuffer xd)
         {
             if (obj == null || obj.Database == null)
             {
@@ -235,6 +235,26 @@ namespace EVNETO.Common.Utility
                 RegAppTable rat = tr.GetObject(db.RegAppTableId, OpenMode.ForRead) as RegAppTable;
                 return rat.Has(appName);
             }
+        }
+
+        /// <summary>
+        /// 拡張データの値を取得する。Tに対応する上記の取得処理を使う
+        /// </summary>
+        /// <param name="value"></param>
+        /// <param name="defaultValue"></param>
+        /// <returns></returns>
+        public static T GetXDataValue<T>(this TypedValue value, T defaultValue)
+        {
+            object def = defaultValue;
+            object ret;
+            if (def is int i) ret = GetXDataValue(value, i);
+            else if (def is double d) ret = GetXDataValue(value, d);
+            else if (def is bool f) ret = GetXDataValue(value, f);
+            else if (def is string str) ret = GetXDataValue(value, str);
+            else if (def is Point3d pt) ret = GetXDataValue(value, pt);
+            else if (def is Vector3d vec) ret = GetXDataValue(value, vec);
+            else ret = value.Value is T ? value.Value : def;
+            return (T)ret;
         }
 
         /// <summary>
@@ -385,7 +405,7 @@ namespace EVNETO.Common.Utility
         /// <param name="obj"></param>
         /// <param name="appName"></param>
         /// <returns></returns>
-        public static bool RemoveXData(DBObject obj, string appName)
+        public static bool RemoveXData(this DBObject obj, string appName)
         {
             if (obj == null || obj.Database == null)
             {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using TriStateTreeViewSharp;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.GUI.Control
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using IJEApp = EVNETO.Common.IJEApp;
 
 namespace EVNETO.GUI.Control
 {

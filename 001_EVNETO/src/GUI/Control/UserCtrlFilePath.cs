@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 
 namespace EVNETO.GUI.Control
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using EVNETO.Common;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.DBManager;
 using EVNETO.PageObject;
@@ -21,7 +21,7 @@ namespace EVNETO.Report.Editor
         /// </summary>
         public AddressAreaTableData AddressTable { get; set; }
 
-        public EVNETOReportSetEditor(List<EVNETOReportEditor> reports) : base(reports)
+        public EVNETOReportSetEditor(List<IJEReportEditor> reports) : base(reports)
         {
         }
 
@@ -34,7 +34,7 @@ namespace EVNETO.Report.Editor
         {
             // Every page gets the same address table before changes, although it belongs to the
             // first page.
-            List<EVNETOReportEditor> rs = ReportEditors.OfType<EVNETOReportEditor>().ToList();
+            List<IJEReportEditor> rs = ReportEditors.OfType<IJEReportEditor>().ToList();
             rs.ForEach(ed => ed.AddressTable = AddressTable);
             int count = 0;
             foreach (var c in symbols)

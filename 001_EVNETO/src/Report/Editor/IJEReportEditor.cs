@@ -757,7 +757,7 @@ namespace EVNETO.Report.Editor
                 AddToTable(sym);
                 return true;
             }
-            else if (ReportXData.Category == SheetAttribute.Category.PartsList)
+            else if (ReportXData.Category == SheetAttribute.Category.Buhin)
             {
                 var opts = new List<object>();
                 var rec = GetPageSymbolRecord(sym, _conn);

@@ -24,6 +24,7 @@ using EVNETO.ProjectObject;
 using IJEApp = EVNETO.Common.IJEApp;
 using log4net;
 using Application = Valrolio.Quavirel.ApplicationServices.Core.Application;
+using Exception = System.Exception;
 
 namespace EVNETO.Report.Editor
 {

@@ -63,7 +63,7 @@ namespace EVNETO.Report.Editor
             List<DBManager.ReportXData> list = new List<DBManager.ReportXData>();
             foreach (var rd in _reports)
             {
-                list.Add(((EVNETOReportEditor)rd).ReportXData);
+                list.Add(((IJEReportEditor)rd).ReportXData);
             }
             return list;
         }

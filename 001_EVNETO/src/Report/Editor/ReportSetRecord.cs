@@ -1,5 +1,5 @@
 using System.Data;
-using EVNETO.Common.EVNETOApp;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 
 namespace EVNETO.Report.Editor

@@ -2,7 +2,7 @@ using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
 using EVNETO.PageObject;
-using EVNETO.ProjectObject.SheetAttribute;
+using static EVNETO.ProjectObject.SheetAttribute;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using EVNETO.Common.IJEApp;
 using EVNETO.Common.Page;
 using EVNETO.Common.SQLite;
 using EVNETO.PageObject;
-using EVNETO.ProjectObject.SheetAttribute;
+using static EVNETO.ProjectObject.SheetAttribute;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 
@@ -85,9 +85,7 @@ namespace EVNETO.Report.Formatter
             formData.EraseExplodeObject(tr);
 
             // Excel出力
-            using (var excel = new ComWrapper<Microsoft.Office.Interop.Excel.Application>(
-                (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(
-                    Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")))))
+            using (var excel = new ComWrapper<Microsoft.Office.Interop.Excel.Application>(new Microsoft.Office.Interop.Excel.Application()))
             using (var book = ExcelUtility.CreateDocument(excel.ComObject))
             using (var wbooks = new ComWrapper<Microsoft.Office.Interop.Excel.Sheets>(book.ComObject.Sheets))
             using (var wbook = new ComWrapper<Microsoft.Office.Interop.Excel.Worksheet>(wbooks.ComObject.Add()))

@@ -12,7 +12,7 @@ namespace Microsoft.Office.Interop.Excel
 	[TypeIdentifier, Guid("00020846-0000-0000-C000-000000000046")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[ComImport]
-	public interface Range : IEnumerable
+	public partial interface Range : IEnumerable
 
 	{
 		[DispId(241)]

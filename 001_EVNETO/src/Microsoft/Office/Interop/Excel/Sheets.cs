@@ -18,7 +18,7 @@ namespace Microsoft.Office.Interop.Excel
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
 		[DispId(181)]
-		object Add(
+		dynamic Add(
 			[In, Optional, MarshalAs(UnmanagedType.Struct)]
 			object Before
 			, [In, Optional, MarshalAs(UnmanagedType.Struct)]
@@ -40,7 +40,7 @@ namespace Microsoft.Office.Interop.Excel
 		/// </summary>
 		[IndexerName("_Default")]
 		[DispId(0)]
-		object this[
+		dynamic this[
 
 			[In, MarshalAs(UnmanagedType.Struct)]
 			object Index

@@ -1,0 +1,94 @@
+// Stand-in for the CAD host's .NET API (Valrolio.Quavirel): Window, the host's wrapper of a window. A window backed by
+// a WinForms form (a palette set) hands its properties to that form; the others (main window, document windows) only
+// keep the values, with no native window behind them.
+using System;
+using System.Drawing;
+using Valrolio.Quavirel.Runtime;
+using WinForms = System.Windows.Forms;
+
+namespace Valrolio.Quavirel.Windows
+{
+    /// <summary>A host window.</summary>
+    public class Window : DisposableWrapper, WinForms.IWin32Window
+    {
+        private Size _size;
+        private Point _location;
+        private Icon _icon;
+        private bool _visible;
+
+        internal Window()
+        {
+        }
+
+        internal Window(IntPtr unmanagedObject, bool autoDelete)
+            : base(unmanagedObject, autoDelete)
+        {
+        }
+
+        /// <summary>The form that shows this window, if any.</summary>
+        internal virtual WinForms.Form Form
+        {
+            get { return null; }
+        }
+
+        /// <summary>Window handle: the form's, else none.</summary>
+        public IntPtr Handle
+        {
+            get { return Form != null ? Form.Handle : IntPtr.Zero; }
+        }
+
+        public Size Size
+        {
+            get { return Form != null ? Form.Size : _size; }
+            set
+            {
+                if (Form != null)
+                    Form.Size = value;
+                else
+                    _size = value;
+            }
+        }
+
+        public Point Location
+        {
+            get { return Form != null ? Form.Location : _location; }
+            set
+            {
+                if (Form != null)
+                    Form.Location = value;
+                else
+                    _location = value;
+            }
+        }
+
+        public Icon Icon
+        {
+            get { return Form != null ? Form.Icon : _icon; }
+            set
+            {
+                if (Form != null)
+                    Form.Icon = value;
+                else
+                    _icon = value;
+            }
+        }
+
+        public bool Visible
+        {
+            get { return Form != null ? Form.Visible : _visible; }
+            set
+            {
+                if (Form != null)
+                    Form.Visible = value;
+                else
+                    _visible = value;
+            }
+        }
+
+        public void Focus()
+        {
+            if (Form != null)
+                Form.Activate();
+        }
+    }
+}
