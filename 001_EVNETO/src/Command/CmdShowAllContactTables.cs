@@ -74,7 +74,7 @@ namespace EVNETO.Command
                 doc.Editor.WriteMessage("\n接点表一括表示処理実行中...");
 
                 //外部参照に対して接点表部分品を表示する
-                CmdUpdateXRefLinks.InternalExecute(pageIdDataList, srcCs, updateOnly: false, showMsgBox: true);
+                CmdUpdateXRefLinks.InternalExecute(pageIdDataList, srcCs, updateOnly: false);
 
                 doc.Editor.WriteMessage("\n接点表一括表示処理終了");
             }
