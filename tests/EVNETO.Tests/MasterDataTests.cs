@@ -1,0 +1,171 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using EVNETO.Common.IJEApp;
+using EVNETO.Common.SQLite;
+using EVNETO.GUI;
+using Xunit;
+
+namespace EVNETO.Tests
+{
+    /// <summary>C4, C5: the master tables edited in the grid, the wire styles. Each test works on a copy of the master DB.</summary>
+    [Collection("Host")]
+    public class MasterDataTests
+    {
+        private readonly HostSession session;
+
+        public MasterDataTests(HostSession session)
+        {
+            this.session = session;
+        }
+
+        private static DataTable Rows(string database, string sql)
+        {
+            using (var db = new DBConnection(database, false))
+                return db.Execute(sql);
+        }
+
+        private static string[] Column(string database, string sql)
+        {
+            return Rows(database, sql).Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0])).ToArray();
+        }
+
+        [Fact]
+        public void EditDataBaseSavesTheRowsEditedAndAddedInTheGrid()
+        {
+            using (var saved = new SavedSettings())
+            {
+                string master = SystemManager.Instance.MasterDBPath = saved.Copy(saved.MasterDBPath);
+                bool savedEnabled = false;
+                HostSession.AnswerDialog<FormEditDataBase>(f =>
+                {
+                    var grid = Ui.Find<DataGridView>(f, "gridDatabase");
+                    Ui.Find<RadioButton>(f, "rdbFamily").Checked = true;
+                    // rename the relay's family name, add a timer
+                    var relay = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells["Family"].Value == "CR");
+                    relay.Cells["FamilyName"].Value = "補助リレー";
+                    var added = (DataRowView)((BindingSource)grid.DataSource).AddNew();
+                    added["Family"] = "TR";
+                    added["FamilyName"] = "タイマー";
+                    added["Standard"] = "JIS";
+                    added.EndEdit();
+                    savedEnabled = Ui.Find<Button>(f, "btnRegist").Enabled;
+                    Ui.Click(f, "btnRegist");
+                    Ui.Click(f, "btnCancel");
+                });
+                session.Run("EditDataBase\n");
+
+                Assert.True(savedEnabled);
+                Assert.Equal(new[] { "CR:補助リレー", "MC:電磁接触器", "TR:タイマー" },
+                    Column(master, "SELECT Family || ':' || FamilyName FROM M_FamilyList ORDER BY Family"));
+            }
+        }
+
+        [Fact]
+        public void EditDataBaseRefusesABlankKeyAndAsksBeforeRenumberingOrDroppingEdits()
+        {
+            using (var saved = new SavedSettings())
+            {
+                int unsaved = 0;
+                // the first "unsaved" question is answered Yes, the second No; the KindID question Cancel
+                var boxes = new MessageBoxes(text => text.StartsWith("KindID") ? DialogResult.Cancel
+                    : text.StartsWith("登録が未実行です") ? (unsaved++ == 0 ? DialogResult.Yes : DialogResult.No) : DialogResult.OK);
+                string master = SystemManager.Instance.MasterDBPath = saved.Copy(saved.MasterDBPath);
+                bool stayedOnKinds = false;
+                HostSession.AnswerDialog<FormEditDataBase>(f =>
+                {
+                    var grid = Ui.Find<DataGridView>(f, "gridDatabase");
+                    // a family with no standard: the save fails and says why
+                    Ui.Find<RadioButton>(f, "rdbFamily").Checked = true;
+                    var added = (DataRowView)((BindingSource)grid.DataSource).AddNew();
+                    added["Family"] = "TR";
+                    added.EndEdit();
+                    grid.Rows[added.Row.Table.Rows.IndexOf(added.Row)].Cells["FamilyName"].Value = "タイマー";
+                    Ui.Click(f, "btnRegist");
+
+                    // a changed KindID asks first; cancelled, nothing is written
+                    Ui.Find<RadioButton>(f, "rdbDrawKind").Checked = true;
+                    stayedOnKinds = grid.Columns.Contains("KindID");
+                    grid.Rows[0].Cells["KindID"].Value = 9L;
+                    Ui.Click(f, "btnRegist");
+
+                    // moving to another table with unsaved edits asks; "No" keeps the table
+                    Ui.Find<RadioButton>(f, "rdbComment").Checked = true;
+                    stayedOnKinds &= grid.Columns.Contains("KindID");
+                    Ui.Click(f, "btnCancel");
+                });
+                session.Run("EditDataBase\n");
+                boxes.Dispose();
+
+                Assert.Equal(4, boxes.Texts.Count);
+                Assert.StartsWith("空欄がある状態では登録できません。", boxes.Texts[0]);
+                Assert.StartsWith("登録が未実行です。", boxes.Texts[1]);
+                Assert.StartsWith("KindIDは自動採番されます。", boxes.Texts[2]);
+                Assert.StartsWith("登録が未実行です。", boxes.Texts[3]);
+                Assert.True(stayedOnKinds);
+                Assert.Equal(new[] { "CR", "MC" }, Column(master, "SELECT Family FROM M_FamilyList ORDER BY Family"));
+                Assert.Equal(new[] { "1", "2" }, Column(master, "SELECT KindID FROM M_DrawingKindList ORDER BY KindID"));
+            }
+        }
+
+        [Fact]
+        public void CreateWireDefinitionWritesTheStylesInTheGrid()
+        {
+            using (var saved = new SavedSettings())
+            {
+                string master = SystemManager.Instance.MasterDBPath = saved.Copy(saved.MasterDBPath);
+                DialogResult result = DialogResult.None;
+                HostSession.AnswerDialog<FormCreateWireDefinition>(f =>
+                {
+                    var grid = Ui.Find<DataGridView>(f, "gridAtt");
+                    grid.Rows[0].Cells["ClmDesc"].Value = "制御線 赤";
+                    grid.Rows.Add("KIV2.0", "Black", "KIV", "2.0", "主回路");
+                    Ui.Click(f, "btnRegist");
+                    result = f.DialogResult;
+                });
+                session.Run("CreateWireDefinition\n");
+
+                Assert.Equal(DialogResult.OK, result);
+                Assert.Equal(new[] { "IV1.25|Red|IV|1.25|制御線 赤", "KIV2.0|Black|KIV|2.0|主回路" },
+                    Column(master, "SELECT WireName || '|' || Color || '|' || Kind || '|' || Width || '|' || Desc FROM M_WireStyleList ORDER BY WireName"));
+            }
+        }
+
+        [Fact]
+        public void CreateWireDefinitionRefusesDuplicateAndEmptyNamesAndReplacesARenamedStyle()
+        {
+            using (var saved = new SavedSettings())
+            using (var boxes = new MessageBoxes())
+            {
+                string master = SystemManager.Instance.MasterDBPath = saved.Copy(saved.MasterDBPath);
+                string[] afterDuplicate = null, afterEmpty = null;
+                HostSession.AnswerDialog<FormCreateWireDefinition>(f =>
+                {
+                    var grid = Ui.Find<DataGridView>(f, "gridAtt");
+                    // "IV1.25 " trims to the name already there
+                    int row = grid.Rows.Add("IV1.25 ", "Blue", "IV", "1.25", "");
+                    Ui.Click(f, "btnRegist");
+                    afterDuplicate = Column(master, "SELECT Color FROM M_WireStyleList");
+
+                    grid.Rows[row].Cells["ClmName"].Value = "";
+                    Ui.Click(f, "btnRegist");
+                    afterEmpty = Column(master, "SELECT Color FROM M_WireStyleList");
+
+                    // the old style renamed, the empty row gone: the old name is replaced by the new
+                    grid.Rows.RemoveAt(row);
+                    grid.Rows[0].Cells["ClmName"].Value = "IV1.25R";
+                    Ui.Click(f, "btnRegist");
+                });
+                session.Run("CreateWireDefinition\n");
+
+                Assert.Equal(2, boxes.Texts.Count);
+                Assert.Equal("同じ名称が入力されています。\n\n1行目\n2行目", boxes.Texts[0]);
+                Assert.Equal("名称を入力してください。\n\n2行目", boxes.Texts[1]);
+                Assert.Equal(new[] { "Red" }, afterDuplicate);
+                Assert.Equal(new[] { "Red" }, afterEmpty);
+                Assert.Equal(new[] { "IV1.25R|Red" }, Column(master, "SELECT WireName || '|' || Color FROM M_WireStyleList"));
+            }
+        }
+    }
+}
