@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using static EVNETO.Catalog.CatalogManager;
@@ -9,9 +10,13 @@ namespace EVNETO.Catalog
     /// <summary>
     /// アセンブリ（製品と付属品を名前でまとめたもの。カタログの「グループ_Assembly」テーブル）
     /// </summary>
-    public class CatalogAssembly
+    public class CatalogAssembly : INotifyPropertyChanged
     {
         private readonly List<CatalogParts> _parts = new List<CatalogParts>();
+        private string _name;
+
+        /// <summary>名前・部品の変更（一覧の BindingList が変更として受け取る）</summary>
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// コンストラクタ
@@ -21,7 +26,15 @@ namespace EVNETO.Catalog
         }
 
         /// <summary>アセンブリ名</summary>
-        public string Name { get; set; }
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                _name = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Name)));
+            }
+        }
 
         /// <summary>分類（カタロググループ）</summary>
         public string Group { get; set; }
@@ -55,9 +68,12 @@ namespace EVNETO.Catalog
             if (exist != null)
             {
                 exist.Count += count;
-                return;
             }
-            _parts.Add(new CatalogParts(item, count));
+            else
+            {
+                _parts.Add(new CatalogParts(item, count));
+            }
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DisplayItems)));
         }
 
         /// <summary>
@@ -70,6 +86,7 @@ namespace EVNETO.Catalog
                 return;
             }
             _parts.RemoveAll(p => p == part || (p.SeqNumber == part.SeqNumber && p.IsOption == part.IsOption));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DisplayItems)));
         }
 
         /// <summary>
