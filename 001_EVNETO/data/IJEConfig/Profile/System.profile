@@ -7,4 +7,11 @@ Zuwaku=@DATA@Zuwaku
 Symbol=@DATA@Symbol
 Pattern=@DATA@Pattern
 [Form]
+Buhin=@DATA@Form/Buhin.dwg
+BuhinShukei=@DATA@Form/BuhinShukei.dwg
+NetList=@DATA@Form/NetList.dwg
+Tanshidai=@DATA@Form/Tanshidai.dwg
+Mokuji=@DATA@Form/Mokuji.dwg
+DeviceList=@DATA@Form/DeviceList.dwg
+CableList=@DATA@Form/CableList.dwg
 [Prefix]
