@@ -213,12 +213,13 @@ namespace Valrolio.Quavirel.DatabaseServices
             Register(b, ha);
         }
 
-        /// <summary>Object id of a handle; Null when no object has it (unless createIfNotFound).</summary>
+        /// <summary>Object id of a handle; Null when no object has it or it is erased (unless createIfNotFound).</summary>
         public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
         {
             if (objHandle.Value == 0)
                 return ObjectId.Null;
-            if (_objects.ContainsKey(objHandle.Value) || createIfNotFound)
+            DBObject obj;
+            if ((_objects.TryGetValue(objHandle.Value, out obj) && !obj.IsErased) || createIfNotFound)
                 return new ObjectId(this, objHandle.Value);
             return ObjectId.Null;
         }
