@@ -152,6 +152,7 @@ namespace Valrolio.Quavirel.DatabaseServices
             }
             else
             {
+                _manager.Database.NoteCommitted(this);
                 foreach (var obj in Created)
                     obj._createdBy = null;
                 foreach (var obj in Modified)
