@@ -68,6 +68,11 @@ namespace Valrolio.Quavirel.ApplicationServices.Core
         /// <summary>Raised once when the application is asked to quit (the QUIT command).</summary>
         public static event BeginQuitEventHandler BeginQuit;
 
+        internal static bool IsSystemVariable(string name)
+        {
+            return name != null && s_systemVariables.ContainsKey(name);
+        }
+
         /// <summary>Value of a system variable. Throws for a name the stand-in does not hold.</summary>
         public static object GetSystemVariable(string name)
         {
