@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EVNETO.Common.IJEApp;
+using EVNETO.Common.Page;
+using EVNETO.GUI;
+using EVNETO.PageObject;
+using EVNETO.ProjectObject;
+using Valrolio.Quavirel.ApplicationServices;
+using Valrolio.Quavirel.DatabaseServices;
+using Valrolio.Quavirel.Geometry;
+using Xunit;
+using CoreApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
+
+namespace EVNETO.Tests
+{
+    /// <summary>W1-W11: wire numbers on project pages with wires.</summary>
+    [Collection("Host")]
+    public class WireNumberTests
+    {
+        private readonly HostSession session;
+
+        public WireNumberTests(HostSession session)
+        {
+            this.session = session;
+            File.WriteAllText("/tmp/wn/root.txt", HostSession.AppDataRoot); //DBG
+        }
+
+        // ---- W1 ----
+
+        [Fact]
+        public void InsertSenbanNumbersPickedWiresFromMaxPlusOne()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W1_"), 1);
+            string w1 = DrawWire(10, 100, 60, 100);
+            string w2 = DrawWire(10, 80, 60, 80);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            string o = session.Run("InsertSenban\n30,100\n30,80\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            SaveActive();
+
+            var nos = WireNumbers();
+            Assert.Equal(new[] { 1, 2 }, nos.Select(n => n.Number).OrderBy(n => n).ToArray());
+            Assert.Equal(1, SegmentNumber(w1));
+            Assert.Equal(2, SegmentNumber(w2));
+            Assert.Equal(new long[] { 1, 2 }, DbNumbers(p, 0));
+        }
+
+        // ---- helpers ----
+
+        /// <summary>Clicks the named button of a dialog.</summary>
+        internal static void Press(Form f, string button)
+        {
+            ((Button)f.Controls.Find(button, true).Single()).PerformClick();
+        }
+
+        /// <summary>Draws a wire on the active page as the plug-in's own wire object (a segment).</summary>
+        internal static string DrawWire(double x1, double y1, double x2, double y2)
+        {
+            return HostSession.OnHost(() =>
+            {
+                string handle = null;
+                var page = SystemManager.Instance.ProjectTreeManager.CurrentPage();
+                PageTransactionManager.GetForCurrentPage(page, false).ExecuteThrowOnError((tran, db, pageId) =>
+                {
+                    var seg = Segment.CreateSegment(tran, db, Matrix3d.Identity, new Point3d(x1, y1, 0), new Point3d(x2, y2, 0), pageId);
+                    seg.AppSave(tran, db);
+                    handle = seg.Handle;
+                    return true;
+                });
+                return handle;
+            });
+        }
+
+        /// <summary>Saves the active page drawing, as the user's save does (the work DB follows).</summary>
+        internal static void SaveActive()
+        {
+            HostSession.OnHost(() =>
+            {
+                var db = CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                db.SaveAs(db.Filename, DwgVersion.Current);
+            });
+        }
+
+        /// <summary>The wire numbers in the active page drawing.</summary>
+        internal static List<WireNoSymbol> WireNumbers(Database database = null)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var list = new List<WireNoSymbol>();
+                var db = database ?? CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                using (var tran = db.TransactionManager.StartTransaction())
+                {
+                    var bt = (BlockTable)tran.GetObject(db.BlockTableId, OpenMode.ForRead);
+                    var ms = (BlockTableRecord)tran.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                    foreach (ObjectId id in ms)
+                    {
+                        if (tran.GetObject(id, OpenMode.ForRead) is BlockReference)
+                        {
+                            var sym = new WireNoSymbol(id);
+                            if (sym.AppLoad(tran, db))
+                                list.Add(sym);
+                        }
+                    }
+                    tran.Commit();
+                }
+                return list;
+            });
+        }
+
+        /// <summary>The number of the wire number symbol the segment refers to (null if none).</summary>
+        internal static int? SegmentNumber(string segmentHandle)
+        {
+            return HostSession.OnHost(() =>
+            {
+                int? number = null;
+                var page = SystemManager.Instance.ProjectTreeManager.CurrentPage();
+                PageTransactionManager.GetForCurrentPage(page, false).ReadThrowOnError((tran, db, pageId) =>
+                {
+                    var seg = new Segment(segmentHandle, pageId);
+                    seg.AppLoad(tran, db);
+                    var no = seg.GetWireNoSymbol(tran, db);
+                    number = no?.Number;
+                    return true;
+                });
+                return number;
+            });
+        }
+
+        /// <summary>The numbers in DWG_SenbanSymbol for a page, in order.</summary>
+        internal static long[] DbNumbers(TestProject p, int page)
+        {
+            return DbRows(p, "SELECT Number FROM DWG_SenbanSymbol WHERE PageNodeId = @id ORDER BY Number", p.Pages[page].Id.Id)
+                .Select(r => Convert.ToInt64(r[0])).ToArray();
+        }
+
+        internal static List<object[]> DbRows(TestProject p, string sql, long pageNodeId)
+        {
+            var rows = new List<object[]>();
+            using (var conn = new SQLiteConnection("Data Source=" + p.DbPath))
+            {
+                conn.Open();
+                using (var cmd = new SQLiteCommand(sql, conn))
+                {
+                    cmd.Parameters.AddWithValue("@id", pageNodeId);
+                    using (var r = cmd.ExecuteReader())
+                        while (r.Read())
+                        {
+                            var v = new object[r.FieldCount];
+                            r.GetValues(v);
+                            rows.Add(v);
+                        }
+                }
+            }
+            return rows;
+        }
+    }
+}
