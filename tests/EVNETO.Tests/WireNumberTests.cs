@@ -50,6 +50,57 @@ namespace EVNETO.Tests
             Assert.Equal(new long[] { 1, 2 }, DbNumbers(p, 0));
         }
 
+        // ---- W2 ----
+
+        [Fact]
+        public void EditSenbanChangesTheNumberOfAPickedWire()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W2_"), 1);
+            string w1 = DrawWire(10, 100, 60, 100);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertSenban\n30,100\n");
+            string before = WireNumbers().Single().Handle;
+
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                Assert.Equal("1", f.Controls.Find("txtNumber", true).Single().Text);
+                f.Controls.Find("txtNumber", true).Single().Text = "7";
+                Press(f, "btnOK");
+            });
+            string o = session.Run("EditSenban\n30,100\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            SaveActive();
+
+            var no = WireNumbers().Single();
+            Assert.Equal(7, no.Number);
+            Assert.Equal(before, no.Handle);
+            Assert.Equal(7, SegmentNumber(w1));
+            Assert.Equal(new long[] { 7 }, DbNumbers(p, 0));
+        }
+
+        // ---- W3 ----
+
+        [Fact]
+        public void CopySenbanPlacesACloneOnAnotherSegmentOfTheWire()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W3_"), 1);
+            string w1 = DrawWire(10, 100, 60, 100);
+            string w2 = DrawWire(60, 100, 60, 40);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertSenban\n30,100\n");
+            Assert.Equal(1, SegmentNumber(w2));
+            string source = WireNumbers().Single().Handle;
+
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            string o = session.Run("CopySenban\n" + source + "\n60,70\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+
+            var clones = CloneNumbers();
+            Assert.Single(clones);
+            Assert.Equal(source, clones[0].SourceWireNoHandle);
+            Assert.Equal(w2, clones[0].TargetSegmentHandle);
+        }
+
         // ---- helpers ----
 
         /// <summary>Clicks the named button of a dialog.</summary>
@@ -106,6 +157,26 @@ namespace EVNETO.Tests
                                 list.Add(sym);
                         }
                     }
+                    tran.Commit();
+                }
+                return list;
+            });
+        }
+
+        /// <summary>The copies of wire numbers in the active page drawing.</summary>
+        internal static List<WireNoCloneSymbol> CloneNumbers()
+        {
+            return HostSession.OnHost(() =>
+            {
+                var list = new List<WireNoCloneSymbol>();
+                var db = CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                using (var tran = db.TransactionManager.StartTransaction())
+                {
+                    var bt = (BlockTable)tran.GetObject(db.BlockTableId, OpenMode.ForRead);
+                    var ms = (BlockTableRecord)tran.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                    foreach (ObjectId id in ms)
+                        if (tran.GetObject(id, OpenMode.ForRead) is BlockReference && WireNoBaseSymbol.GetSymbol(tran, db, id) is WireNoCloneSymbol c)
+                            list.Add(c);
                     tran.Commit();
                 }
                 return list;
