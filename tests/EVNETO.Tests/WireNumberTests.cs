@@ -101,6 +101,34 @@ namespace EVNETO.Tests
             Assert.Equal(w2, clones[0].TargetSegmentHandle);
         }
 
+        // ---- W4 ----
+
+        [Fact]
+        public void InsertMultiSenbanNumbersTheWiresAnAuxiliaryLineCrosses()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W4_"), 1);
+            string h = DrawWire(10, 120, 80, 120);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            string c = DrawWire(60, 100, 60, 40);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertSenban\n30,120\n");
+
+            HostSession.AnswerDialog<FormMultiSenban>(f =>
+            {
+                Assert.Equal("2", f.Controls.Find("txtNumber", true).Single().Text);
+                Press(f, "btnOK");
+            });
+            string o = session.Run("InsertMultiSenban\n10,70\n70,70\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+
+            Assert.Equal(2, SegmentNumber(a));
+            Assert.Equal(3, SegmentNumber(b));
+            Assert.Equal(4, SegmentNumber(c));
+            Assert.Equal(1, SegmentNumber(h));
+            Assert.Equal(4, WireNumbers().Count);
+        }
+
         // ---- helpers ----
 
         /// <summary>Clicks the named button of a dialog.</summary>
