@@ -129,6 +129,26 @@ namespace EVNETO.Tests
             Assert.Equal(4, WireNumbers().Count);
         }
 
+        // ---- W5 ----
+
+        [Fact]
+        public void SenbanAutoSetNumbersTheSelectedWires()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W5_"), 1);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            string c = DrawWire(60, 100, 60, 40);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            string o = session.Run("SenbanAutoSet\n" + a + " " + c + "\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            SaveActive();
+
+            Assert.Equal(1, SegmentNumber(a));
+            Assert.Null(SegmentNumber(b));
+            Assert.Equal(2, SegmentNumber(c));
+            Assert.Equal(new long[] { 1, 2 }, DbNumbers(p, 0));
+        }
+
         // ---- helpers ----
 
         /// <summary>Clicks the named button of a dialog.</summary>
