@@ -149,6 +149,35 @@ namespace EVNETO.Tests
             Assert.Equal(new long[] { 1, 2 }, DbNumbers(p, 0));
         }
 
+        // ---- W6 ----
+
+        [Fact]
+        public void EditWireDefinitionSetsTheWireTypeOfTheTargetNumbers()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W6_"), 1);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("SenbanAutoSet\n" + a + " " + b + "\n");
+
+            HostSession.AnswerDialog<FormWireDefinition>(f =>
+            {
+                f.Controls.Find("cmbWire", true).Single().Text = "IV1.25";
+                Press(f, "btnOK");
+            });
+            string o = session.Run("EditWireDefinition\n\n" + b + "\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            SaveActive();
+
+            var byNumber = WireNumbers().ToDictionary(n => n.Number);
+            Assert.Equal("", byNumber[1].GetWireDef().WireName);
+            Assert.Equal("IV1.25", byNumber[2].WireName);
+            Assert.Equal("1.25", byNumber[2].GetWireDef().Width);
+            var rows = DbRows(p, "SELECT Number, WireName, Width FROM DWG_SenbanSymbol WHERE PageNodeId = @id ORDER BY Number", p.Pages[0].Id.Id);
+            Assert.Equal("IV1.25", rows[1][1]);
+            Assert.Equal("1.25", rows[1][2]);
+        }
+
         // ---- helpers ----
 
         /// <summary>Clicks the named button of a dialog.</summary>
