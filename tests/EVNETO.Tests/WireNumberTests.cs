@@ -178,7 +178,44 @@ namespace EVNETO.Tests
             Assert.Equal("1.25", rows[1][2]);
         }
 
+        // ---- W7 ----
+
+        [Fact]
+        public void DeleteSenbanDeletesThePageNumbersButTheConfirmedOnes()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W7_"), 1);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            PlaceNumber(a, confirmed: true);
+            PlaceNumber(b);
+
+            HostSession.AnswerDialog<FormDeleteSenban>(f => Press(f, "btnOK"));
+            string o = session.Run("DeleteSenban\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            SaveActive();
+
+            var left = WireNumbers().Single();
+            Assert.Equal(1, left.Number);
+            Assert.True(left.Kakutei);
+            Assert.Equal(1, SegmentNumber(a));
+            Assert.Null(SegmentNumber(b));
+            Assert.Equal(new long[] { 1 }, DbNumbers(p, 0));
+        }
+
         // ---- helpers ----
+
+        /// <summary>Places one number on a wire of the active page through InsertSenban (confirmed when asked).</summary>
+        internal void PlaceNumber(string wireHandle, bool confirmed = false, string number = null)
+        {
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                ((CheckBox)f.Controls.Find("chkKakutei", true).Single()).Checked = confirmed;
+                if (number != null)
+                    f.Controls.Find("txtNumber", true).Single().Text = number;
+                Press(f, "btnOK");
+            });
+            session.Run("InsertSenban\n" + wireHandle + "\n");
+        }
 
         /// <summary>Clicks the named button of a dialog.</summary>
         internal static void Press(Form f, string button)
