@@ -202,7 +202,86 @@ namespace EVNETO.Tests
             Assert.Equal(new long[] { 1 }, DbNumbers(p, 0));
         }
 
+        // ---- W8 ----
+
+        [Fact]
+        public void SenbanAllSetNumbersTheSelectedPagesClosedOnesIncluded()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W8_"), 2);
+            string c = DrawWire(20, 100, 20, 40);
+            ProjectSupport.OpenPage(p.Pages[0]);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            ClosePage(p.Pages[0]);
+            ProjectSupport.OpenPage(p.Pages[1]);
+            session.Run("");
+
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id, p.Pages[1].Id));
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            string o;
+            using (new MessageBoxAnswers())
+                o = session.Run("SenbanAllSet\n");
+            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+
+            Assert.Equal(new long[] { 1, 2 }, DbNumbers(p, 0));
+            Assert.Null(ProjectSupport.DocumentOf(p.Pages[0]));
+            Assert.Equal(new[] { 1, 2 }, SideNumbers(p.PagePath(0)));
+            Assert.Equal(3, SegmentNumber(c));
+            SaveActive();
+            Assert.Equal(new long[] { 3 }, DbNumbers(p, 1));
+        }
+
         // ---- helpers ----
+
+        /// <summary>Answers (OK) every message box shown while it lives, keeping their texts.</summary>
+        internal sealed class MessageBoxAnswers : IDisposable
+        {
+            private readonly EventHandler handler;
+            public readonly List<string> Texts = new List<string>();
+
+            public MessageBoxAnswers(DialogResult answer = DialogResult.OK)
+            {
+                handler = (s, e) =>
+                {
+                    var box = System.Windows.Forms.Application.OpenForms.Cast<Form>()
+                        .FirstOrDefault(f => f.Visible && f.Modal && f.GetType().Name == "MessageBoxForm" && !ReferenceEquals(f.Tag, this));
+                    if (box == null)
+                        return;
+                    box.Tag = this;
+                    Texts.Add((string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
+                    box.DialogResult = answer;
+                };
+                HostSession.OnHost(() => System.Windows.Forms.Application.Idle += handler);
+            }
+
+            public void Dispose()
+            {
+                HostSession.OnHost(() => System.Windows.Forms.Application.Idle -= handler);
+            }
+        }
+
+        /// <summary>Closes a page's drawing, saving it (the work DB follows).</summary>
+        internal static void ClosePage(PageNode page)
+        {
+            HostSession.OnHost(() =>
+            {
+                var doc = ProjectSupport.DocumentOf(page);
+                doc.CloseAndSave(doc.Database.Filename);
+            });
+        }
+
+        /// <summary>The wire numbers of a closed drawing, read from its file in order.</summary>
+        internal static int[] SideNumbers(string path)
+        {
+            return HostSession.OnHost(() =>
+            {
+                using (var db = new Database(false, true))
+                {
+                    db.ReadDwgFile(path, FileOpenMode.OpenForReadAndAllShare, true, null);
+                    return WireNumbers(db).Select(n => n.Number).OrderBy(n => n).ToArray();
+                }
+            });
+        }
 
         /// <summary>Places one number on a wire of the active page through InsertSenban (confirmed when asked).</summary>
         internal void PlaceNumber(string wireHandle, bool confirmed = false, string number = null)
@@ -254,7 +333,7 @@ namespace EVNETO.Tests
         /// <summary>The wire numbers in the active page drawing.</summary>
         internal static List<WireNoSymbol> WireNumbers(Database database = null)
         {
-            return HostSession.OnHost(() =>
+            Func<List<WireNoSymbol>> read = () =>
             {
                 var list = new List<WireNoSymbol>();
                 var db = database ?? CoreApplication.DocumentManager.MdiActiveDocument.Database;
@@ -274,7 +353,8 @@ namespace EVNETO.Tests
                     tran.Commit();
                 }
                 return list;
-            });
+            };
+            return database != null ? read() : HostSession.OnHost(read);
         }
 
         /// <summary>The copies of wire numbers in the active page drawing.</summary>
