@@ -231,6 +231,44 @@ namespace EVNETO.Tests
             Assert.Equal(new long[] { 3 }, DbNumbers(p, 1));
         }
 
+        [Fact]
+        public void SenbanSelectPageSetNumbersThePickedPagesKeepingExistingAndConfirmedNumbers()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W8s_"), 2);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            string c = DrawWire(60, 100, 60, 40);
+            string d = DrawWire(80, 100, 80, 40);
+            PlaceNumber(b, confirmed: true, number: "5");
+            PlaceNumber(c, number: "9");
+            ProjectSupport.OpenPage(p.Pages[0]);
+            string e = DrawWire(20, 100, 20, 40);
+            ClosePage(p.Pages[0]);
+            ProjectSupport.OpenPage(p.Pages[1]);
+            session.Run("");
+
+            HostSession.AnswerDialog<FormPageSelect>(f =>
+            {
+                var list = (CheckedListBox)f.Controls.Find("lstPages", true).Single();
+                Assert.Equal(2, list.Items.Count);
+                list.SetItemChecked(1, true);
+                Press(f, "btnOK");
+            });
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                Assert.Equal("10", f.Controls.Find("txtNumber", true).Single().Text);
+                Press(f, "btnOK");
+            });
+            using (new MessageBoxAnswers())
+                session.Run("SenbanSelectPageSet\n");
+
+            Assert.Equal(10, SegmentNumber(a));
+            Assert.Equal(5, SegmentNumber(b));
+            Assert.Equal(9, SegmentNumber(c));
+            Assert.Equal(11, SegmentNumber(d));
+            Assert.Empty(SideNumbers(p.PagePath(0)));
+        }
+
         // ---- helpers ----
 
         /// <summary>Answers (OK) every message box shown while it lives, keeping their texts.</summary>
