@@ -269,7 +269,65 @@ namespace EVNETO.Tests
             Assert.Empty(SideNumbers(p.PagePath(0)));
         }
 
+        // ---- W9 ----
+
+        [Fact]
+        public void SenbanResetRenumbersThePageInTheNewFormatButConfirmedNumbers()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W9_"), 1);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            string c = DrawWire(60, 100, 60, 40);
+            PlaceNumber(a, number: "5");
+            PlaceNumber(b, number: "9");
+            PlaceNumber(c, confirmed: true, number: "3");
+            session.Run("");
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id));
+
+            HostSession.AnswerDialog<FormSenbanReset>(f =>
+            {
+                f.Controls.Find("txtPrefix", true).Single().Text = "W";
+                f.Controls.Find("txtNumber", true).Single().Text = "001";
+                f.Controls.Find("txtSuffix", true).Single().Text = "-A";
+                Press(f, "btnOK");
+            });
+            using (new MessageBoxAnswers())
+                session.Run("SenbanReset\n");
+
+            Assert.Equal(1, SegmentNumber(a));
+            Assert.Equal(2, SegmentNumber(b));
+            Assert.Equal(3, SegmentNumber(c));
+            var texts = WireNumbers().ToDictionary(n => n.Number, n => SenbanText(n.Handle));
+            Assert.Equal("W001-A", texts[1]);
+            Assert.Equal("W002-A", texts[2]);
+            Assert.Equal("3", texts[3]);
+            SaveActive();
+            var rows = DbRows(p, "SELECT Number, WireNo, Prefix, Suffix, Digit FROM DWG_SenbanSymbol WHERE PageNodeId = @id ORDER BY Number", p.Pages[0].Id.Id);
+            Assert.Equal(new object[] { 1L, "W001-A", "W", "-A", 3L }, rows[0]);
+        }
+
         // ---- helpers ----
+
+        /// <summary>The text a wire number shows (its SENBAN attribute) in the active drawing.</summary>
+        internal static string SenbanText(string handle)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var db = CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                using (var tran = db.TransactionManager.StartTransaction())
+                {
+                    var id = db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0);
+                    var br = (BlockReference)tran.GetObject(id, OpenMode.ForRead);
+                    foreach (ObjectId aid in br.AttributeCollection)
+                    {
+                        var att = (AttributeReference)tran.GetObject(aid, OpenMode.ForRead);
+                        if (att.Tag == "SENBAN")
+                            return att.TextString;
+                    }
+                    return null;
+                }
+            });
+        }
 
         /// <summary>Answers (OK) every message box shown while it lives, keeping their texts.</summary>
         internal sealed class MessageBoxAnswers : IDisposable
