@@ -306,6 +306,40 @@ namespace EVNETO.Tests
             Assert.Equal(new object[] { 1L, "W001-A", "W", "-A", 3L }, rows[0]);
         }
 
+        // ---- W10 ----
+
+        [Fact]
+        public void DeleteAllSenbanDeletesTheNumbersOfTheSelectedPagesConfirmedToo()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W10_"), 2);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            PlaceNumber(a, confirmed: true);
+            PlaceNumber(b);
+            SaveActive();
+            ProjectSupport.OpenPage(p.Pages[0]);
+            string c = DrawWire(20, 100, 20, 40);
+            PlaceNumber(c);
+            ClosePage(p.Pages[0]);
+            ProjectSupport.OpenPage(p.Pages[1]);
+            session.Run("");
+            Assert.Equal(new long[] { 3 }, DbNumbers(p, 0));
+
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id, p.Pages[1].Id));
+            HostSession.AnswerDialog<FormDeleteSenban>(f =>
+            {
+                ((CheckBox)f.Controls.Find("chkDeleteKakutei", true).Single()).Checked = true;
+                Press(f, "btnOK");
+            });
+            using (new MessageBoxAnswers())
+                session.Run("DeleteAllSenban\n");
+
+            Assert.Empty(WireNumbers());
+            Assert.Null(SegmentNumber(a));
+            Assert.Empty(SideNumbers(p.PagePath(0)));
+            Assert.Empty(DbNumbers(p, 0));
+        }
+
         // ---- helpers ----
 
         /// <summary>The text a wire number shows (its SENBAN attribute) in the active drawing.</summary>
