@@ -27,7 +27,6 @@ namespace EVNETO.Tests
         public WireNumberTests(HostSession session)
         {
             this.session = session;
-            File.WriteAllText("/tmp/wn/root.txt", HostSession.AppDataRoot); //DBG
         }
 
         // ---- W1 ----
@@ -39,8 +38,7 @@ namespace EVNETO.Tests
             string w1 = DrawWire(10, 100, 60, 100);
             string w2 = DrawWire(10, 80, 60, 80);
             HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
-            string o = session.Run("InsertSenban\n30,100\n30,80\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("InsertSenban\n30,100\n30,80\n");
             SaveActive();
 
             var nos = WireNumbers();
@@ -67,8 +65,7 @@ namespace EVNETO.Tests
                 f.Controls.Find("txtNumber", true).Single().Text = "7";
                 Press(f, "btnOK");
             });
-            string o = session.Run("EditSenban\n30,100\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("EditSenban\n30,100\n");
             SaveActive();
 
             var no = WireNumbers().Single();
@@ -92,8 +89,7 @@ namespace EVNETO.Tests
             string source = WireNumbers().Single().Handle;
 
             HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
-            string o = session.Run("CopySenban\n" + source + "\n60,70\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("CopySenban\n" + source + "\n60,70\n");
 
             var clones = CloneNumbers();
             Assert.Single(clones);
@@ -119,8 +115,7 @@ namespace EVNETO.Tests
                 Assert.Equal("2", f.Controls.Find("txtNumber", true).Single().Text);
                 Press(f, "btnOK");
             });
-            string o = session.Run("InsertMultiSenban\n10,70\n70,70\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("InsertMultiSenban\n10,70\n70,70\n");
 
             Assert.Equal(2, SegmentNumber(a));
             Assert.Equal(3, SegmentNumber(b));
@@ -139,8 +134,7 @@ namespace EVNETO.Tests
             string b = DrawWire(40, 100, 40, 40);
             string c = DrawWire(60, 100, 60, 40);
             HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
-            string o = session.Run("SenbanAutoSet\n" + a + " " + c + "\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("SenbanAutoSet\n" + a + " " + c + "\n");
             SaveActive();
 
             Assert.Equal(1, SegmentNumber(a));
@@ -165,8 +159,7 @@ namespace EVNETO.Tests
                 f.Controls.Find("cmbWire", true).Single().Text = "IV1.25";
                 Press(f, "btnOK");
             });
-            string o = session.Run("EditWireDefinition\n\n" + b + "\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("EditWireDefinition\n\n" + b + "\n");
             SaveActive();
 
             var byNumber = WireNumbers().ToDictionary(n => n.Number);
@@ -190,8 +183,7 @@ namespace EVNETO.Tests
             PlaceNumber(b);
 
             HostSession.AnswerDialog<FormDeleteSenban>(f => Press(f, "btnOK"));
-            string o = session.Run("DeleteSenban\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+            session.Run("DeleteSenban\n");
             SaveActive();
 
             var left = WireNumbers().Single();
@@ -218,10 +210,8 @@ namespace EVNETO.Tests
 
             HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id, p.Pages[1].Id));
             HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
-            string o;
             using (new MessageBoxAnswers())
-                o = session.Run("SenbanAllSet\n");
-            File.WriteAllText("/tmp/wn/out.txt", o); //DBG
+                session.Run("SenbanAllSet\n");
 
             Assert.Equal(new long[] { 1, 2 }, DbNumbers(p, 0));
             Assert.Null(ProjectSupport.DocumentOf(p.Pages[0]));
@@ -340,7 +330,60 @@ namespace EVNETO.Tests
             Assert.Empty(DbNumbers(p, 0));
         }
 
+        // ---- W11 ----
+
+        [Fact(Skip = "The grid's size column measures a copy of the number's block reference, which carries no attribute references; the LineNumber_*.dwg templates hold only attribute definitions, so the copy has no extents and every page is dropped from the grid (CmdEditMultiSenban.CalculateSize).")]
+        public void EditMultiSenbanWritesTheGridBackToOpenAndClosedPages()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W11_"), 2);
+            string a = DrawWire(20, 100, 20, 40);
+            PlaceNumber(a);
+            SaveActive();
+            ProjectSupport.OpenPage(p.Pages[0]);
+            string c = DrawWire(20, 100, 20, 40);
+            PlaceNumber(c);
+            ClosePage(p.Pages[0]);
+            ProjectSupport.OpenPage(p.Pages[1]);
+            session.Run("");
+
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id, p.Pages[1].Id));
+            HostSession.AnswerDialog<FormEditMultiSenban>(f =>
+            {
+                var grid = (DataGridView)f.Controls.Find("gridEdit", true).Single();
+                Assert.Equal(2, grid.Rows.Count);
+                foreach (DataGridViewRow row in grid.Rows)
+                {
+                    bool onClosed = row.Cells["ClmPageNodeId"].Value.ToString() == p.Pages[0].Id.Id.ToString();
+                    EditCell(grid, row.Index, "ClmPrefix", onClosed ? "C" : "O");
+                    EditCell(grid, row.Index, "ClmDisplayNumber", onClosed ? "30" : "20");
+                }
+                ((DataGridViewCheckBoxCell)grid.Rows[0].Cells["ClmKakutei"]).Value = true;
+                grid.CurrentCell = grid.Rows[1].Cells["ClmPrefix"];
+                Press(f, "btnOK");
+            });
+            using (new MessageBoxAnswers())
+                session.Run("EditMultiSenban\n");
+
+            var open = WireNumbers().Single();
+            Assert.Equal(20, open.Number);
+            Assert.Equal("O", open.Prefix);
+            Assert.Equal("O20", SenbanText(open.Handle));
+            Assert.Equal(new[] { 30 }, SideNumbers(p.PagePath(0)));
+            var rows = DbRows(p, "SELECT Number, WireNo, Kakutei FROM DWG_SenbanSymbol WHERE PageNodeId = @id", p.Pages[0].Id.Id);
+            Assert.Equal(30L, rows.Single()[0]);
+            Assert.Equal("C30", rows.Single()[1]);
+            Assert.Equal(new long[] { 20 }, DbNumbers(p, 1));
+        }
+
         // ---- helpers ----
+
+        /// <summary>Types a value into a grid cell as the user does: the cell is made current, edited, then left.</summary>
+        internal static void EditCell(DataGridView grid, int row, string column, object value)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.CurrentCell.Value = value;
+            grid.CurrentCell = grid.Rows[row].Cells["ClmWire"];
+        }
 
         /// <summary>The text a wire number shows (its SENBAN attribute) in the active drawing.</summary>
         internal static string SenbanText(string handle)
