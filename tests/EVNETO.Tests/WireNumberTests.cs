@@ -332,7 +332,7 @@ namespace EVNETO.Tests
 
         // ---- W11 ----
 
-        [Fact(Skip = "The grid's size column measures a copy of the number's block reference, which carries no attribute references; the LineNumber_*.dwg templates hold only attribute definitions, so the copy has no extents and every page is dropped from the grid (CmdEditMultiSenban.CalculateSize).")]
+        [Fact(Skip = "Mono's DataGridView throws (ArgumentOutOfRange in OnCellLeave) when FormEditMultiSenban rebinds its BindingSource to the filled table on Load, so the grid keeps one row; the form runs on the host's .NET Framework.")]
         public void EditMultiSenbanWritesTheGridBackToOpenAndClosedPages()
         {
             var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W11_"), 2);
