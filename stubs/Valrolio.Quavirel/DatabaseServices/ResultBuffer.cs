@@ -116,7 +116,8 @@ namespace Valrolio.Quavirel.DatabaseServices
         ExtendedDataScale = 1042,
         ExtendedDataInteger16 = 1070,
         ExtendedDataInteger32 = 1071,
-        ExtendedDataInteger64 = 1072,
+        // XData has no 64-bit integer group: such values are kept as 32-bit integers (1071), as the plug-in reads them back.
+        ExtendedDataInteger64 = 1071,
     }
 
     /// <summary>A group code with its value.</summary>

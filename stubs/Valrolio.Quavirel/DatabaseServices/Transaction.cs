@@ -82,6 +82,8 @@ namespace Valrolio.Quavirel.DatabaseServices
         // Objects opened for write in this transaction (ObjectModified fires for them at the outermost Commit).
         internal readonly List<DBObject> Modified = new List<DBObject>();
         private readonly HashSet<DBObject> _modifiedSet = new HashSet<DBObject>();
+        // Objects added in this transaction that a nested transaction then changed (they report ObjectModified too).
+        private readonly HashSet<DBObject> _changedByNested = new HashSet<DBObject>();
 
         internal Transaction(TransactionManager manager, Transaction parent)
         {
@@ -142,6 +144,11 @@ namespace Valrolio.Quavirel.DatabaseServices
                         _parent.SnapshotOrder.Add(obj);
                     }
                 }
+                foreach (var obj in Modified)
+                {
+                    if (_parent.CreatedSet.Contains(obj) || _changedByNested.Contains(obj))
+                        _parent._changedByNested.Add(obj);
+                }
                 foreach (var obj in Created)
                 {
                     obj._createdBy = _parent;
@@ -157,7 +164,7 @@ namespace Valrolio.Quavirel.DatabaseServices
                     obj._createdBy = null;
                 foreach (var obj in Modified)
                 {
-                    if (obj.Database != null && !obj.IsErased && !CreatedSet.Contains(obj))
+                    if (obj.Database != null && !obj.IsErased && (!CreatedSet.Contains(obj) || _changedByNested.Contains(obj)))
                         obj.Database.OnObjectModified(obj);
                 }
             }

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EVNETO.Cabinet;
+using EVNETO.ProjectObject;
+using Valrolio.Quavirel.ApplicationServices;
+using Valrolio.Quavirel.DatabaseServices;
+using Valrolio.Quavirel.Geometry;
+using Xunit;
+
+namespace EVNETO.Tests
+{
+    /// <summary>K2-K5: cabinets and boards on a project page, devices placed on boards.</summary>
+    [Collection("Host")]
+    public class CabinetTests
+    {
+        private readonly HostSession session;
+
+        public CabinetTests(HostSession session)
+        {
+            this.session = session;
+        }
+
+        internal static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        }
+
+        /// <summary>Fills the cabinet dialog (size, depth, door depth, views) and presses OK.</summary>
+        internal static void AnswerCabinet(string name, decimal w, decimal h, decimal d, bool right = false, bool door = false)
+        {
+            HostSession.AnswerDialog<FormCabinet>(f =>
+            {
+                Field<TextBox>(f, "textBoxName").Text = name;
+                Field<NumericUpDown>(f, "numW").Value = w;
+                Field<NumericUpDown>(f, "numH").Value = h;
+                Field<NumericUpDown>(f, "numD").Value = d;
+                Field<NumericUpDown>(f, "numT").Value = 2;
+                Field<NumericUpDown>(f, "numDoorD").Value = 20;
+                Field<CheckBox>(f, "checkRight").Checked = right;
+                Field<CheckBox>(f, "checkDoor").Checked = door;
+                Field<Button>(f, "buttonOK").PerformClick();
+            });
+        }
+
+        /// <summary>What lies in the page drawing's model space, and the block definitions by name.</summary>
+        internal static List<BlockReference> References(PageNode page)
+        {
+            return HostSession.OnHost(() =>
+            {
+                Document doc = ProjectSupport.DocumentOf(page);
+                var list = new List<BlockReference>();
+                using (var tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(doc.Database), OpenMode.ForRead);
+                    foreach (ObjectId id in ms)
+                    {
+                        if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br)
+                            list.Add(br);
+                    }
+                }
+                return list;
+            });
+        }
+
+        [Fact]
+        public void AddCabinet_BuildsTheCabinetBlockAndPlacesIt()
+        {
+            var page = WireTests.NewPage(session, "Cabi");
+            AnswerCabinet("CAB1", 600, 800, 400);
+            string output = session.Run("AddCabinet\n100,200\n");
+
+            var refs = References(page);
+            var cabi = refs.SingleOrDefault(b => b.GetXDataForApplication("CabinetShape") != null);
+            Assert.True(cabi != null, output);
+            Assert.True(cabi.Position.IsEqualTo(new Point3d(100, 200, 0)));
+            Assert.Equal("__CABI_CAB1__", cabi.Name);
+        }
+
+        internal static void AnswerBoard(string name, CabinetShape.eFace face, decimal w, decimal h, decimal x = 0, decimal y = 0, decimal z = 0, string location = null)
+        {
+            HostSession.AnswerDialog<FormBoard>(f =>
+            {
+                Field<TextBox>(f, "textBoxName").Text = name;
+                Field<ComboBox>(f, "comboFace").SelectedValue = face;
+                Field<NumericUpDown>(f, "numW").Value = w;
+                Field<NumericUpDown>(f, "numH").Value = h;
+                Field<NumericUpDown>(f, "numT").Value = 2;
+                Field<NumericUpDown>(f, "numX").Value = x;
+                Field<NumericUpDown>(f, "numY").Value = y;
+                Field<NumericUpDown>(f, "numZ").Value = z;
+                if (location != null)
+                    Field<TextBox>(f, "textBoxLocation").Text = location;
+                Field<Button>(f, "btnOK").PerformClick();
+            });
+        }
+
+        internal static bool BlockExists(PageNode page, string name)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var db = ProjectSupport.DocumentOf(page).Database;
+                using (var tr = db.TransactionManager.StartTransaction())
+                    return ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead)).Has(name);
+            });
+        }
+
+        internal static string HandleOf(BlockReference br) => br.Handle.ToString();
+
+        /// <summary>A new page with a cabinet CAB placed at 0,0 (600 x 800 x 400).</summary>
+        internal PageNode PageWithCabinet(string name, out BlockReference cabinet, bool right = false)
+        {
+            var page = WireTests.NewPage(session, name);
+            AnswerCabinet("CAB", 600, 800, 400, right);
+            session.Run("AddCabinet\n0,0\n");
+            cabinet = References(page).Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            return page;
+        }
+
+        /// <summary>The entities of a block definition.</summary>
+        internal static List<Entity> Contents(ObjectId blockId)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var list = new List<Entity>();
+                using (var tr = blockId.Database.TransactionManager.StartTransaction())
+                {
+                    var btr = (BlockTableRecord)tr.GetObject(blockId, OpenMode.ForRead);
+                    foreach (ObjectId id in btr)
+                        list.Add((Entity)tr.GetObject(id, OpenMode.ForRead));
+                }
+                return list;
+            });
+        }
+
+        [Fact]
+        public void EditCabinet_RebuildsTheBlockWithTheNewSize()
+        {
+            var page = PageWithCabinet("CabiEdit", out var cabi);
+            AnswerCabinet("CAB", 900, 800, 400, right: true);
+            string output = session.Run("EditCabinet\n" + HandleOf(cabi) + "\n");
+
+            cabi = References(page).Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            var faces = Contents(cabi.BlockTableRecord).OfType<Polyline>().Where(p => p.GetXDataForApplication("CabinetFace") != null).ToList();
+            Assert.True(faces.Count == 3, output);
+            var front = faces.First();
+            Assert.Equal(900.0, front.GeometricExtents.MaxPoint.X - front.GeometricExtents.MinPoint.X, 6);
+        }
+
+        [Fact]
+        public void EraseCabinet_RemovesTheReferenceAndItsBlock()
+        {
+            var page = PageWithCabinet("CabiErase", out var cabi);
+            string output = session.Run("EraseCabinet\n" + HandleOf(cabi) + "\n");
+
+            Assert.True(!References(page).Any(b => b.GetXDataForApplication("CabinetShape") != null), output);
+            Assert.False(BlockExists(page, "__CABI_CAB__"));
+        }
+
+        [Fact]
+        public void AddBoard_PlacesTheBoardAndDrawsItInTheCabinet()
+        {
+            var page = PageWithCabinet("Board", out var cabi);
+            AnswerBoard("B1", CabinetShape.eFace.eFront, 500, 700, 50, 50, 10);
+            string output = session.Run("AddBoard\n" + HandleOf(cabi) + "\n1000,0\n");
+
+            var board = References(page).SingleOrDefault(b => b.GetXDataForApplication("InnerBoard") != null);
+            Assert.True(board != null, output);
+            Assert.True(board.Position.IsEqualTo(new Point3d(1000, 0, 0)));
+            Assert.Equal("Board-CAB-B1-eFront", board.Name);
+            cabi = References(page).Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            var nested = Contents(cabi.BlockTableRecord).OfType<BlockReference>().Single();
+            Assert.Equal("Board-CAB-B1-eFront", nested.Name);
+            // The front board hangs from the cabinet's top-left corner at X, Y, set back by D - Z.
+            Assert.True(nested.Position.IsEqualTo(new Point3d(50, 750, -390)), nested.Position.ToString());
+        }
+    }
+}
