@@ -178,5 +178,95 @@ namespace EVNETO.Tests
             // The front board hangs from the cabinet's top-left corner at X, Y, set back by D - Z.
             Assert.True(nested.Position.IsEqualTo(new Point3d(50, 750, -390)), nested.Position.ToString());
         }
+
+        /// <summary>A page with cabinet CAB at 0,0 and its front board B1 (500 x 700 at 50,50) placed at 1000,0.</summary>
+        private PageNode PageWithBoard(string name, out BlockReference cabinet, out BlockReference board)
+        {
+            var page = PageWithCabinet(name, out cabinet);
+            AnswerBoard("B1", CabinetShape.eFace.eFront, 500, 700, 50, 50, 10);
+            session.Run("AddBoard\n" + HandleOf(cabinet) + "\n1000,0\n");
+            var refs = References(page);
+            cabinet = refs.Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            board = refs.Single(b => b.GetXDataForApplication("InnerBoard") != null);
+            return page;
+        }
+
+        private static Polyline Outline(BlockReference board)
+        {
+            return Contents(board.BlockTableRecord).OfType<Polyline>().Single();
+        }
+
+        [Fact]
+        public void EditBoard_RedrawsTheBoardAndItsPlaceInTheCabinet()
+        {
+            var page = PageWithBoard("BoardEdit", out var cabi, out var board);
+            AnswerBoard("B1", CabinetShape.eFace.eFront, 300, 700, 150, 50, 10);
+            string output = session.Run("EditBoard\n" + HandleOf(board) + "\n");
+
+            var ext = Outline(board).GeometricExtents;
+            Assert.True(Math.Abs(ext.MaxPoint.X - ext.MinPoint.X - 300) < 1e-6, output);
+            var nested = Contents(cabi.BlockTableRecord).OfType<BlockReference>().Single();
+            Assert.True(nested.Position.IsEqualTo(new Point3d(150, 750, -390)), nested.Position.ToString());
+        }
+
+        [Fact]
+        public void EraseBoard_RemovesTheBoardFromThePageAndTheCabinet()
+        {
+            var page = PageWithBoard("BoardErase", out var cabi, out var board);
+            string output = session.Run("EraseBoard\n" + HandleOf(board) + "\n");
+
+            Assert.True(!References(page).Any(b => b.GetXDataForApplication("InnerBoard") != null), output);
+            Assert.False(BlockExists(page, "Board-CAB-B1-eFront"));
+            Assert.Empty(Contents(cabi.BlockTableRecord).OfType<BlockReference>());
+        }
+
+        /// <summary>Sets the page's scale as the page settings keep it (CONF_StylePage Scale1 / Scale2).</summary>
+        internal static void SetPageScale(TestProject project, PageNode page, double scale1, double scale2)
+        {
+            using (var conn = new SQLiteConnection("Data Source=" + project.DbPath))
+            {
+                conn.Open();
+                using (var cmd = new SQLiteCommand("UPDATE CONF_StylePage SET Scale1 = @a, Scale2 = @b WHERE NodeId = @n", conn))
+                {
+                    cmd.Parameters.AddWithValue("@a", scale1);
+                    cmd.Parameters.AddWithValue("@b", scale2);
+                    cmd.Parameters.AddWithValue("@n", page.Id.Id);
+                    Assert.Equal(1, cmd.ExecuteNonQuery());
+                }
+            }
+        }
+
+        [Fact]
+        public void RegenCabinet_RebuildsTheBlocksOfThePage_AtThePageScale()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Regen"), 1);
+            var page = project.Pages[0];
+            AnswerCabinet("CAB", 600, 800, 400);
+            session.Run("AddCabinet\n0,0\n");
+            // A board standing on its own (no cabinet picked).
+            AnswerBoard("FREE", CabinetShape.eFace.eFront, 200, 100);
+            session.Run("AddBoard\n*Cancel*\n2000,0\n");
+            var refs = References(page);
+            var cabi = refs.Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            var board = refs.Single(b => b.GetXDataForApplication("InnerBoard") != null);
+            Assert.Equal("Board-FREE", board.Name);
+            Assert.Equal(1.0, Outline(board).LinetypeScale, 6);
+
+            // The cabinet's block lost its drawing; the page is now drawn at 1:2.
+            HostSession.OnHost(() =>
+            {
+                using (var tr = cabi.Database.TransactionManager.StartTransaction())
+                {
+                    foreach (ObjectId id in (BlockTableRecord)tr.GetObject(cabi.BlockTableRecord, OpenMode.ForRead))
+                        tr.GetObject(id, OpenMode.ForWrite).Erase();
+                    tr.Commit();
+                }
+            });
+            SetPageScale(project, page, 1, 2);
+            string output = session.Run("RegenCabinet\n");
+
+            Assert.True(Contents(cabi.BlockTableRecord).OfType<Polyline>().Any(p => p.GetXDataForApplication("CabinetFace") != null), output);
+            Assert.Equal(0.5, Outline(board).LinetypeScale, 6);
+        }
     }
 }
