@@ -94,6 +94,9 @@ namespace EVNETO.PageObject
                     }
                 }
 
+                // 盤（DWG_Cabinet, DWG_Board）：開いている図面は図面から読み直して保存する
+                EVNETO.Cabinet.CabinetManager.GetManager(_dbPath, true).UpdateItems(pageNodeId);
+
                 SystemManager.Instance.LOGGER.InfoFormat(
                     "ページオブジェクト保存終了 pageNodeId={0} : シンボル={1} 線番={2} 配線={3} 渡り={4} ロケーション={5} アドレス={6} 区割={7}",
                     pageNodeId, symbols.Count, senbans.Count, wires.Count, wataris.Count, locations.Count, addresses.Count, separators.Count);

@@ -109,6 +109,8 @@ namespace EVNETO.ProjectObject
             {
                 WorkDbCommand.Execute(db, sql);
             }
+            // ケーブル（保存時の参照更新が作成前に読むため）
+            EVNETO.Command.Cable.CableRecord.CreateCableTable(db);
 
             // 属性の基本属性IDと名称の列（無い場合は追加する）
             var columns = db.GetFieldNames("CONF_Attribute");
