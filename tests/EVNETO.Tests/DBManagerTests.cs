@@ -167,5 +167,55 @@ namespace EVNETO.Tests
             session.Run("CloseDBManager\n");
             Assert.Null(HostSession.OnHost(() => Palette));
         }
+
+        /// <summary>Opens the node's context menu where the node lies and clicks its item (field name of UserCtrlDBManager).</summary>
+        internal static void ClickMenu(TreeView tree, TreeNode node, string item)
+        {
+            tree.SelectedNode = node;
+            var menu = (ToolStripMenuItem)typeof(UserCtrlDBManager).GetField(item, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Palette);
+            var strip = (ContextMenuStrip)menu.Owner;
+            strip.Show(tree, new System.Drawing.Point(node.Bounds.Left + 2, node.Bounds.Top + 2));
+            menu.PerformClick();
+            strip.Close();
+        }
+
+        [Fact]
+        public void PaletteErase_OfACabinetOnAClosedPage_EditsTheDrawingFileAndTheWorkDB()
+        {
+            var project = SavedProject("PaletteErase", out _);
+            var page = project.Pages[0];
+            long id = page.Id.Id;
+            session.Run("DBManager\n");
+            HostSession.OnHost(() =>
+            {
+                var palette = Palette;
+                palette.Controls.OfType<RadioButton>().Single(r => r.Name == "radioCabinet").Checked = true;
+                var cabinets = palette.GetTreeView(UserCtrlDBManager.GroupingType.Cabinet, UserCtrlDBManager.DisplaySymbolType.Device);
+                var cabiNode = cabinets.Nodes.Cast<TreeNode>().Single(n => n.Text == project.Project.Name).Nodes.Cast<TreeNode>().Single();
+                cabinets.Nodes[0].Expand();
+                ClickMenu(cabinets, cabiNode, "cMenuEraseCabinet");
+            });
+            session.Run("");
+
+            Assert.Empty(Rows(project, "DWG_Cabinet", id));
+            Assert.Empty(Rows(project, "DWG_Board", id));
+            Assert.Null(HostSession.OnHost(() => ProjectSupport.DocumentOf(page)));
+            HostSession.OnHost(() =>
+            {
+                using (var db = new Database(false, true))
+                {
+                    db.ReadDwgFile(page.GetDwgFullPath(), System.IO.FileShare.Read, true, "");
+                    using (var tr = db.TransactionManager.StartTransaction())
+                    {
+                        var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
+                        var refs = ms.Cast<ObjectId>().Select(o => tr.GetObject(o, OpenMode.ForRead)).OfType<BlockReference>().ToList();
+                        Assert.DoesNotContain(refs, b => b.GetXDataForApplication("CabinetShape") != null || b.GetXDataForApplication("InnerBoard") != null);
+                        Assert.Contains(refs, b => b.GetXDataForApplication("CircuitSymbol") != null);
+                        Assert.False(((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead)).Has("__CABI_CAB__"));
+                    }
+                }
+            });
+            session.Run("CloseDBManager\n");
+        }
     }
 }
