@@ -11,6 +11,7 @@ using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Xunit;
+using CoreApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
 
 namespace EVNETO.Tests
 {
@@ -267,6 +268,29 @@ namespace EVNETO.Tests
 
             Assert.True(Contents(cabi.BlockTableRecord).OfType<Polyline>().Any(p => p.GetXDataForApplication("CabinetFace") != null), output);
             Assert.Equal(0.5, Outline(board).LinetypeScale, 6);
+        }
+
+        [Fact]
+        public void EditingABoardInPlace_SetsTheUcsOnTheBoard_AndSaveRefEditKeepsWhatWasDrawnInIt()
+        {
+            HostSession.OnHost(() => CommandLine.RegisterCommands(typeof(TestPlaceSymbolCommand).Assembly));
+            var page = PageWithBoard("RefEdit", out var cabi, out var board);
+            // The board's left edge is picked for the in-place edit.
+            string output = session.Run("-REFEDIT\n1000,-350\nOK\nA\nY\n");
+            var doc = HostSession.OnHost(() => ProjectSupport.DocumentOf(page));
+            Assert.True("Board-CAB-B1-eFront" == HostSession.OnHost(() => (string)CoreApplication.GetSystemVariable("REFEDITNAME")), output);
+            // S6: the UCS sits on the board's insertion point.
+            Assert.True(HostSession.OnHost(() => Point3d.Origin.TransformBy(doc.Editor.CurrentUserCoordinateSystem)).IsEqualTo(new Point3d(1000, 0, 0)));
+
+            // A symbol placed in board coordinates, then the edit saved.
+            session.Run("TestPlaceSymbol\nCircuit\n100,-200\n");
+            output = session.Run("SaveRefEdit\n");
+
+            Assert.Equal("", HostSession.OnHost(() => (string)CoreApplication.GetSystemVariable("REFEDITNAME")));
+            Assert.True(HostSession.OnHost(() => doc.Editor.CurrentUserCoordinateSystem).IsEqualTo(Matrix3d.Identity), output);
+            Assert.DoesNotContain(References(page), b => b.GetXDataForApplication("CircuitSymbol") != null);
+            var inBoard = Contents(board.BlockTableRecord).OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null);
+            Assert.True(inBoard.Position.IsEqualTo(new Point3d(100, -200, 0)), inBoard.Position.ToString());
         }
     }
 }

@@ -90,6 +90,9 @@ namespace Valrolio.Quavirel.EditorInput
         public override PromptPointResult AcquirePoint(JigPromptPointOptions options)
         {
             PromptPointResult r = _editor.ReadPoint(options.FullMessage, options.Keywords, false);
+            // A jig acquires world points (the typed point is in the current UCS).
+            if (r.Status == PromptStatus.OK)
+                r = new PromptPointResult(PromptStatus.OK, null, r.Value.TransformBy(_editor.CurrentUserCoordinateSystem));
             LastResult = r;
             return r;
         }
