@@ -292,5 +292,23 @@ namespace EVNETO.Tests
             var inBoard = Contents(board.BlockTableRecord).OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null);
             Assert.True(inBoard.Position.IsEqualTo(new Point3d(100, -200, 0)), inBoard.Position.ToString());
         }
+
+        [Fact]
+        public void RegenCabinet_MarksTheSymbolsOfABoardThatLieOffTheBoard()
+        {
+            HostSession.OnHost(() => CommandLine.RegisterCommands(typeof(TestPlaceSymbolCommand).Assembly));
+            var page = PageWithBoard("OffBoard", out var cabi, out var board);
+            session.Run("-REFEDIT\n1000,-350\nOK\nA\nY\n");
+            session.Run("TestPlaceSymbol\nCircuit\n100,-200\n");
+            session.Run("TestPlaceSymbol\nCircuit\n600,-200\n");
+            session.Run("SaveRefEdit\n");
+            string output = session.Run("RegenCabinet\n");
+
+            var symbols = Contents(board.BlockTableRecord).OfType<BlockReference>().Where(b => b.GetXDataForApplication("CircuitSymbol") != null).ToList();
+            Assert.True(symbols.Count == 2, output);
+            // The board is 500 wide: the symbol at X 600 is off it and shown in red, the other keeps its colour.
+            Assert.Equal(1, symbols.Single(b => b.Position.X > 500).ColorIndex);
+            Assert.Equal(256, symbols.Single(b => b.Position.X < 500).ColorIndex);
+        }
     }
 }
