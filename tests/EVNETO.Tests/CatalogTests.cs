@@ -145,7 +145,7 @@ namespace EVNETO.Tests
         public void EditCatalogAsksBeforeDeletingItemsAndRefusesThoseAnAssemblyUses()
         {
             using (var saved = new SavedSettings())
-            using (var boxes = new MessageBoxes(text => DialogResult.Yes))
+            using (var boxes = new MessageBoxes(text => DialogResult.No))
             {
                 string catalog = SystemManager.Instance.CatalogDBPath = saved.Copy(saved.CatalogDBPath);
                 HostSession.AnswerDialog<FormCatalog>(f =>
@@ -154,8 +154,8 @@ namespace EVNETO.Tests
                     // the auxiliary contact belongs to the assembly RY-2C: refused
                     Select(Ui.Find<DataGridView>(f, "gridOption"), "AUX-11");
                     Ui.Click(f, "buttonDelOption");
-                    // the contactor belongs to none: asked for
-                    // (the row then leaves the grid; under Mono's grid a removed bound row stays in its table)
+                    // the contactor belongs to none: asked for, "No" keeps it
+                    // (with "Yes" the row leaves the grid, but Mono's grid leaves a removed bound row in its table)
                     Select(Ui.Find<DataGridView>(f, "gridMain"), "MC-10");
                     Ui.Click(f, "buttonDelMain");
                     Ui.Click(f, "buttonUpdate");
@@ -165,6 +165,7 @@ namespace EVNETO.Tests
                 boxes.Dispose();
 
                 Assert.Equal(new[] { "アセンブリで使用されているデータは削除できません。", "本体の選択行を削除します。よろしいですか?" }, boxes.Texts);
+                Assert.Equal(new[] { "RY-2C", "MC-10", "TB-10" }, Column(catalog, "SELECT CATALOGNO FROM JIS ORDER BY SEQNUMBER"));
                 Assert.Equal(new[] { "AUX-11" }, Column(catalog, "SELECT CATALOGNO FROM JIS_Options"));
             }
         }

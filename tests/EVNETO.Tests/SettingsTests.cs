@@ -258,6 +258,7 @@ namespace EVNETO.Tests
             SystemManager.Instance.CatalogDBPath = CatalogDBPath;
             SystemManager.Instance.SpecDBPath = SpecDBPath;
             HostSession.OnHost(() => ExtendApplication.SpecHolderManager.LoadDb());
+            Directory.Delete(Folder, true);
         }
     }
 

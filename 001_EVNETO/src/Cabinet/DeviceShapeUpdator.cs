@@ -70,8 +70,8 @@ namespace EVNETO.Cabinet
 
             foreach (var pair in ProjectUtility.GetProjects())
             {
-                var projectName = pair.Value;
-                var dbPath = pair.Key;
+                var projectName = pair.Key;
+                var dbPath = pair.Value;
 
                 using (var db = new DBConnection(dbPath, true))
                 {
