@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -24,7 +24,7 @@ namespace EVNETO.GUI
         private bool _Interruption;
 
         private readonly Size[] _symbolSize = { new Size(32, 24), new Size(64, 48) };
-        private readonly string _nonePath = Path.Combine(SystemManager.Instance.AppDir, @"SYMBOL\None.png");
+        private readonly string _nonePath = Path.Combine(SystemManager.Instance.AppDir, "SYMBOL", "None.png");
         private const char Separator = '?';
 
         [DllImport("uxtheme.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
@@ -84,6 +84,7 @@ namespace EVNETO.GUI
                 // Binding a DataSource after the designer has already added items to this combo
                 // box is rejected by Windows Forms once Items is non-empty, so the designer item
                 // list and this table must not both be filled.
+                this.menuSymHV.ComboBox.BindingContext = this.BindingContext;
                 this.menuSymHV.ComboBox.DataSource = styleData;
                 this.menuSymHV.ComboBox.DisplayMember = "Display";
                 this.menuSymHV.ComboBox.ValueMember = "Filter";
