@@ -95,11 +95,13 @@ namespace Valrolio.Quavirel.DatabaseServices
             }
         }
 
-        /// <summary>XData of one registered application (its 1001 group and the values after it), or null.</summary>
+        /// <summary>XData of one registered application (its 1001 group and the values after it), or null; an empty name gives the XData of every application.</summary>
         public ResultBuffer GetXDataForApplication(string appName)
         {
             if (_xdata == null || appName == null)
                 return null;
+            if (appName.Length == 0)
+                return XData;
             var list = new List<TypedValue>();
             bool inApp = false;
             foreach (var tv in _xdata)
