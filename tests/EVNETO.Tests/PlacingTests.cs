@@ -15,7 +15,7 @@ using CoreApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
 namespace EVNETO.Tests
 {
     /// <summary>
-    /// D2-D5, D9: placing and editing symbols on a page, from their commands, the dialogs answered through WinForms.
+    /// D2 InsertSymbol, D3 CopySymbol, D4 ReplaceSymbol, D5 EditSymbol, D9 SymbolDelete: placing and editing symbols on a page, from their commands, the dialogs answered through WinForms.
     /// </summary>
     [Collection("Host")]
     public class PlacingTests
@@ -66,6 +66,62 @@ namespace EVNETO.Tests
             // the count-up is on by default: the copy gets the next tag
             Assert.Equal("K2", symbols[1].Attributes["TAG"]);
             Assert.Equal(new[] { "(0,0,0)-(25,0,0)", "(35,0,0)-(65,0,0)", "(75,0,0)-(100,0,0)" }, Placing.Wires());
+        }
+    
+
+        [Fact]
+        public void ReplaceSymbolSwapsTheBlockAndKeepsTheAttributes()
+        {
+            var page = Placing.NewPage(session);
+            Placing.DrawWire(session, "0,0", "100,0");
+            string old = Placing.InsertSymbol(session, "Relay", "50,0", new Dictionary<string, string> { { "TAG", "K3" }, { "MAKER", "ACME" }, { "CATALOGNO", "R-1" } });
+
+            Placing.ChooseSymbol("Lamp");
+            session.Run("ReplaceSymbol\n" + old + "\n\n");
+
+            var symbol = Placing.Symbols().Single();
+            Assert.Equal("Lamp", symbol.Block);
+            Assert.Equal(new Point3d(50, 0, 0), symbol.Position);
+            Assert.Equal("K3", symbol.Attributes["TAG"]);
+            Assert.Equal("ACME", symbol.Attributes["MAKER"]);
+            Assert.Equal("R-1", symbol.Attributes["CATALOGNO"]);
+            Assert.Equal(new[] { "(0,0,0)-(45,0,0)", "(55,0,0)-(100,0,0)" }, Placing.Wires());
+        }
+
+        [Fact]
+        public void EditSymbolWritesTheEditedAttributes()
+        {
+            var page = Placing.NewPage(session);
+            string handle = Placing.InsertSymbol(session, "Relay", "50,50", new Dictionary<string, string> { { "TAG", "K4" } });
+
+            HostSession.AnswerDialog<FormEditPageSymbol>(f =>
+            {
+                Placing.SetAttributes(f, new Dictionary<string, string> { { "TAG", "K40" }, { "CATALOGNO", "X-9" } });
+                Placing.Press(f, "btnOK");
+            });
+            session.Run("EditSymbol\n" + handle + "\n\n");
+
+            var symbol = Placing.Symbols().Single();
+            Assert.Equal("K40", symbol.Attributes["TAG"]);
+            Assert.Equal("X-9", symbol.Attributes["CATALOGNO"]);
+            Placing.Save(page);
+            Assert.Equal(new[] { "K40|X-9" }, Placing.Query(page, "SELECT Tag, CatalogNo FROM DWG_PageSymbol WHERE PageNodeId = @p", page.Id.Id));
+        }
+
+        [Fact]
+        public void SymbolDeleteRemovesTheSymbolAndJoinsTheWire()
+        {
+            var page = Placing.NewPage(session);
+            Placing.DrawWire(session, "0,0", "100,0");
+            string handle = Placing.InsertSymbol(session, "Relay", "50,0", new Dictionary<string, string> { { "TAG", "K5" } });
+
+            session.Run("SymbolDelete\n" + handle + "\n");
+
+            Assert.Empty(Placing.Symbols());
+            // the two pieces of the wire are one wire again
+            Assert.Equal(new[] { "(0,0,0)-(100,0,0)" }, Placing.Wires());
+            Placing.Save(page);
+            Assert.Empty(Placing.Query(page, "SELECT Handle FROM DWG_PageSymbol WHERE PageNodeId = @p", page.Id.Id));
         }
     }
 }

@@ -81,6 +81,7 @@ namespace Valrolio.Quavirel.DatabaseServices
                 obj._writeTransaction = tr;
             }
             ObjectAppended?.Invoke(this, new ObjectEventArgs(obj));
+            (obj as BlockReference)?.AppendClonedAttributes();
             return obj.ObjectId;
         }
 

@@ -231,12 +231,37 @@ namespace Valrolio.Quavirel.DatabaseServices
             }
         }
 
-        /// <summary>A copy without the attribute references (they stay with this reference).</summary>
+        /// <summary>Copies of the attribute references of the reference this one was cloned from, not yet in a database.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        private List<AttributeReference> _clonedAttributes;
+
+        /// <summary>
+        /// A copy whose attribute references are copies of this one's: they join a database with the copy
+        /// (callers clone a block reference and append the clone, expecting its attributes along).
+        /// </summary>
         public override object Clone()
         {
             var copy = (BlockReference)base.Clone();
             copy._attributes = new List<ObjectId>();
+            copy._clonedAttributes = new List<AttributeReference>();
+            foreach (var id in AttributeIds)
+            {
+                var attr = Record<AttributeReference>(id);
+                if (attr != null && !attr.IsErased)
+                    copy._clonedAttributes.Add((AttributeReference)attr.Clone());
+            }
             return copy;
+        }
+
+        /// <summary>Adds the attribute copies of a clone once the clone is in a database.</summary>
+        internal void AppendClonedAttributes()
+        {
+            var attributes = _clonedAttributes;
+            _clonedAttributes = null;
+            if (attributes == null)
+                return;
+            foreach (var attr in attributes)
+                AppendAttribute(attr);
         }
     }
 }
