@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using EVNETO.Common.IJEApp;
 using EVNETO.GUI;
 using EVNETO.ProjectObject;
+using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
 using Xunit;
@@ -122,6 +123,39 @@ namespace EVNETO.Tests
             Assert.Equal(new[] { "(0,0,0)-(100,0,0)" }, Placing.Wires());
             Placing.Save(page);
             Assert.Empty(Placing.Query(page, "SELECT Handle FROM DWG_PageSymbol WHERE PageNodeId = @p", page.Id.Id));
+        }
+    
+
+        [Fact]
+        public void ASymbolPlacedNearAWireSnapsOntoItAndOneFarOffLeavesTheWireWhole()
+        {
+            Placing.NewPage(session);
+            Placing.DrawWire(session, "0,0", "100,0");
+            Placing.DrawWire(session, "0,40", "100,40");
+
+            // within the search box around the connection points (5 units): moved onto the wire, which is split
+            string near = Placing.InsertSymbol(session, "Relay", "30,3", new Dictionary<string, string> { { "TAG", "K1" } });
+            // farther than that: placed where picked, the wires stay as they are
+            string far = Placing.InsertSymbol(session, "Relay", "70,20", new Dictionary<string, string> { { "TAG", "K2" } });
+
+            var symbols = Placing.Symbols().ToDictionary(s => s.Handle);
+            Assert.Equal(new Point3d(30, 0, 0), symbols[near].Position);
+            Assert.Equal(new Point3d(70, 20, 0), symbols[far].Position);
+            Assert.Equal(new[] { "(0,0,0)-(25,0,0)", "(0,40,0)-(100,40,0)", "(35,0,0)-(100,0,0)" }, Placing.Wires());
+        }
+
+        [Fact]
+        public void InsertSymbolIsRefusedOutsideAPage()
+        {
+            Placing.NewPage(session);
+            // a plain drawing, not a page of any project, becomes the active one
+            HostSession.OnHost(() => CoreApplication.DocumentManager.MdiActiveDocument = CoreApplication.DocumentManager.Add(null));
+
+            string output = session.Run("InsertSymbol\n50,0\n");
+
+            // no dialog opened (an unanswered one would hang) and nothing was placed
+            Assert.Empty(Placing.Symbols());
+            Assert.Contains("Unknown command \"50,0\"", output);
         }
     }
 }
