@@ -214,6 +214,20 @@ namespace Valrolio.Quavirel.DatabaseServices
         }
 
         /// <summary>An entry of a dictionary of the named-object dictionary (multiline style, group, ...) in the destination.</summary>
+        /// <summary>The source's page setups (ACAD_PLOTSETTINGS) that the destination lacks, cloned under their names.</summary>
+        internal void ClonePageSetups()
+        {
+            var dict = _src.Get<DBDictionary>(_src.PlotSettingsDictionaryId);
+            if (dict == null)
+                return;
+            foreach (DBDictionaryEntry entry in dict)
+            {
+                var obj = _src.Lookup(entry.Value.HandleValue);
+                if (obj != null && !obj.IsErased)
+                    CloneNamedEntry(obj, dict);
+            }
+        }
+
         private ObjectId CloneNamedEntry(DBObject obj, DBDictionary ownerDict)
         {
             var nod = _src.Get<DBDictionary>(_src.NamedObjectsDictionaryId);
@@ -500,6 +514,9 @@ namespace Valrolio.Quavirel.DatabaseServices
             if (ms != null)
                 foreach (var id in ms)
                     session.ClonePrimary(dataBase.Lookup(id.HandleValue), target.ObjectId);
+            // A drawing inserted as a block brings its page setups along (the plug-in applies the frame's page
+            // setup to the page's layout by name right after inserting the frame).
+            session.ClonePageSetups();
             InsertMappingAvailable?.Invoke(this, new IdMappingEventArgs(session.Map));
             InsertEnded?.Invoke(this, EventArgs.Empty);
             return target.ObjectId;
