@@ -143,17 +143,24 @@ namespace EVNETO.Tests
             Tree(p).Rows.Cast<DataRow>().Where(r => Convert.ToInt64(r["Kind"]) == 2 && Convert.ToInt64(r["JogaiFlg"]) == 0)
                 .OrderBy(r => Convert.ToInt64(r["PageNo"])).Select(r => (string)r["NodeName"]).ToArray();
 
-        private static TreeNode NodeOf(NodeId id) => ProjectSupport.Tree.GetAllNodes().First(t => id.Equals(t.Tag));
+        private static TreeNode NodeOf(NodeId id) => ProjectSupport.NodeOf(id);
 
-        /// <summary>Ends a label edit of the node with the given text, as the tree does when the user finishes typing.</summary>
+        /// <summary>
+        /// Renames a node as the user does: the menu item 名前変更 starts the label edit, the new text is typed into the
+        /// tree's edit box and the edit ends. Returns the texts of the message boxes shown.
+        /// </summary>
         private static List<string> Rename(NodeId id, string label)
         {
             return HostSession.OnHost(() => ProjectSupport.CollectingMessages(() =>
             {
                 ProjectSupport.Select(id);
-                var args = new NodeLabelEditEventArgs(NodeOf(id), label);
-                typeof(TreeView).GetMethod("OnAfterLabelEdit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(ProjectSupport.TreeView, new object[] { args });
+                string item = id.Type == NodeId.NodeObjectType.Page ? "menuPageChangeName" : id.Type == NodeId.NodeObjectType.Folder ? "menuFolderNameChange" : "menuProjectNameChange";
+                ProjectSupport.Click(item);
+                var box = (System.Windows.Forms.Control)typeof(TreeView).GetField("edit_text_box", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ProjectSupport.TreeView);
+                box.Text = label;
+                // the edit box's "editing finished" (Enter or leaving it) ends the edit with its text
+                typeof(TreeView).GetMethod("LabelEditFinished", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(ProjectSupport.TreeView, new object[] { box, EventArgs.Empty });
             }));
         }
 
@@ -305,9 +312,39 @@ namespace EVNETO.Tests
             CloseAll(p);
             Assert.Contains(Rename(p.Pages[1].Id, "001"), m => m.Contains("同一ファイル名"));
             Assert.Contains(Rename(p.Pages[1].Id, "a/b"), m => m.Contains("使用禁止文字"));
-            Assert.Contains(Rename(p.ProjectId, p.Pages[0].Id.GetParentProjectId().Name), m => m.Contains("同一プロジェクト名"));
+            var other = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Other"), 0);
+            Assert.Contains(Rename(p.ProjectId, other.Project.Name), m => m.Contains("同一プロジェクト名"));
             Assert.Equal(new[] { "001", "002" }, PageOrder(p));
             Assert.True(File.Exists(p.PagePath(1)));
+        }
+
+        [Fact]
+        public void PageDialogRefusesDuplicateAndInvalidNames()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Dup"), 1);
+            var refused = new List<bool>();
+            List<string> messages = HostSession.OnHost(() => ProjectSupport.CollectingMessages(() =>
+            {
+                ProjectSupport.Select(p.ProjectId);
+                HostSession.AnswerDialog<FormSetting>(f =>
+                {
+                    foreach (string name in new[] { "001", "a/b", "" })
+                    {
+                        f.DialogResult = DialogResult.None;
+                        f.txtPageName.Text = name;
+                        f.btnOK.PerformClick();
+                        refused.Add(f.DialogResult == DialogResult.None);
+                    }
+                    f.DialogResult = DialogResult.Cancel;
+                });
+                ProjectSupport.Click("btnNewPage");
+            }));
+            Assert.Equal(new[] { true, true, true }, refused);
+            Assert.Contains(messages, m => m.Contains("重複"));
+            Assert.Contains(messages, m => m.Contains("使用禁止文字"));
+            Assert.Contains(messages, m => m.Contains("ページ名を記入"));
+            Assert.Equal(new[] { "001" }, PageOrder(p));
+            CloseAll(p);
         }
 
         // P7

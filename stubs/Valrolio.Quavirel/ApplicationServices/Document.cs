@@ -155,6 +155,9 @@ namespace Valrolio.Quavirel.ApplicationServices
         internal void EndCommand(string globalName, bool cancelled)
         {
             _commands.Remove(globalName);
+            // A document closed during the command (a session command closing it) is gone: it raises no more events.
+            if (Database == null)
+                return;
             if (cancelled)
                 CommandCancelled?.Invoke(this, new CommandEventArgs(globalName));
             else
