@@ -109,7 +109,7 @@ namespace EVNETO.ProjectObject
             {
                 WorkDbCommand.Execute(db, sql);
             }
-            // ケーブルの表（一括属性編集・帳票が読む）
+            // ケーブル（保存時の参照更新が作成前に読むため）
             EVNETO.Command.Cable.CableRecord.CreateCableTable(db);
 
             // 属性の基本属性IDと名称の列（無い場合は追加する）
