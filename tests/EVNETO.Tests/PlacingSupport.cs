@@ -30,32 +30,14 @@ namespace EVNETO.Tests
     /// </summary>
     public static class Placing
     {
-        private static int counter;
-
         /// <summary>The tests' symbol library (User.ini [Symbol] 1).</summary>
         public static readonly string SymbolFolder = Path.Combine(HostSession.AppDataRoot, "placing-symbols");
 
-        /// <summary>A new project with one page, which is the active drawing.</summary>
+        /// <summary>A new project with one page made through the project tree; the page is the active drawing.</summary>
         public static PageNode NewPage(HostSession session)
         {
-            return HostSession.OnHost(() =>
-            {
-                MakeLibrary();
-                string name = "Placing" + (++counter);
-                var manager = SystemManager.Instance.ProjectTreeManager;
-                var project = new ProjectNode { Name = name, Folder = Path.Combine(HostSession.AppDataRoot, "placing-projects", name) };
-                if (!manager.AddProject(project))
-                    throw new InvalidOperationException("the project was not created");
-                string blank = Path.Combine(HostSession.AppDataRoot, "placing-blank.dwg");
-                if (!File.Exists(blank))
-                    using (var db = new Database(true, true))
-                        db.SaveAs(blank, DwgVersion.Current);
-                var page = new PageNode { Name = "001", copyPath = blank };
-                NodeCreator.CopyDefaultNode(project, page);
-                if (!manager.AddNode(page, null) || page.Open() == null)
-                    throw new InvalidOperationException("the page was not created");
-                return page;
-            });
+            HostSession.OnHost(MakeLibrary);
+            return ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Placing"), 1).Pages[0];
         }
 
         private static void MakeLibrary()
@@ -163,7 +145,9 @@ namespace EVNETO.Tests
             return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
         }
 
-        /// <summary>The block references of the active drawing's model space.</summary>
+        private static readonly string[] SymbolApps = { "CircuitSymbol", "CircuitWireSymbol", "DeviceSymbol", "WatariSymbol", "StretchCircuitSymbol", "SimpleTwistSymbol", "DuctDeviceSymbol", "RailDeviceSymbol" };
+
+        /// <summary>The symbols (block references carrying a symbol kind's XData) of the active drawing's model space.</summary>
         public static List<PlacedSymbol> Symbols()
         {
             return HostSession.OnHost(() =>
@@ -182,7 +166,8 @@ namespace EVNETO.Tests
                         }
                         if (e.XData != null)
                             s.XDataApps.AddRange(e.XData.AsArray().Where(v => v.TypeCode == (int)DxfCode.ExtendedDataRegAppName).Select(v => (string)v.Value));
-                        list.Add(s);
+                        if (s.XDataApps.Intersect(SymbolApps).Any())
+                            list.Add(s);
                     }
                 }
                 return list;
