@@ -217,7 +217,8 @@ namespace EVNETO.GUI
                     case (int) GridIndex.Visible:
                         // Checking Visible forces Insert on. Clearing Visible leaves Insert
                         // unchanged, so a field can be inserted but hidden.
-                        if (this.IsCheckOn(row, (int) GridIndex.Visible))
+                        // (Insert already on is left alone: Mono raises CellValueChanged for an unchanged value too.)
+                        if (this.IsCheckOn(row, (int) GridIndex.Visible) && !this.IsCheckOn(row, (int) GridIndex.Insert))
                         {
                             this.SetCell(row, (int) GridIndex.Insert, true);
                         }
