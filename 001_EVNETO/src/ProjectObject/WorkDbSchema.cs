@@ -109,6 +109,8 @@ namespace EVNETO.ProjectObject
             {
                 WorkDbCommand.Execute(db, sql);
             }
+            // ケーブル（帳票・属性編集が読む）
+            Command.Cable.CableRecord.CreateCableTable(db);
 
             // 属性の基本属性IDと名称の列（無い場合は追加する）
             var columns = db.GetFieldNames("CONF_Attribute");

@@ -172,7 +172,7 @@ namespace Valrolio.Quavirel.Colors
             }
             if (index >= 250 && index <= 255)
             {
-                int v = 51 + (index - 250) * 41;
+                int v = Math.Min(255, 51 + (index - 250) * 41);
                 return System.Drawing.Color.FromArgb(v, v, v);
             }
             if (index < 10 || index > 249) return System.Drawing.Color.FromArgb(255, 255, 255);

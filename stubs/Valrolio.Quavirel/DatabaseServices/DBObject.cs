@@ -100,6 +100,9 @@ namespace Valrolio.Quavirel.DatabaseServices
         {
             if (_xdata == null || appName == null)
                 return null;
+            // An empty name asks for the XData of every application (the page-object factory reads the app names).
+            if (appName.Length == 0)
+                return _xdata.Count == 0 ? null : new ResultBuffer(new List<TypedValue>(_xdata));
             var list = new List<TypedValue>();
             bool inApp = false;
             foreach (var tv in _xdata)
