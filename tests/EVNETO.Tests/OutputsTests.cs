@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EVNETO.Common.IJEApp;
+using EVNETO.Common.Page;
+using EVNETO.Common.SQLite;
+using EVNETO.GUI;
+using EVNETO.PageObject;
+using EVNETO.ProjectObject;
+using Valrolio.Quavirel.ApplicationServices;
+using Valrolio.Quavirel.DatabaseServices;
+using Valrolio.Quavirel.Geometry;
+using Xunit;
+using CoreApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
+
+namespace EVNETO.Tests
+{
+    /// <summary>
+    /// Symbols for the output jobs: small symbol drawings made with the plug-in's own registration code
+    /// (DwgDictionaryUtils.RegisterAs*, as the Reg* commands do), placed on pages through the plug-in's own
+    /// symbol-creation code (PageObjectFactory.CreatePageSymbolFromDwg in a page transaction, as InsertSymbol does).
+    /// </summary>
+    public static class OutputSupport
+    {
+        public static readonly string SymbolDir = Path.Combine(HostSession.AppDataRoot, "outputs-symbols");
+
+        public static readonly string[] Tags = { "TAG", "LOCATION", "MAKER", "CATALOGNO", "MODEL", "XREF", "COMMENT1" };
+
+        /// <summary>A symbol drawing of the given kind ("Coil", "ContactNO", "Device"), made once.</summary>
+        public static string SymbolPath(string kind)
+        {
+            Directory.CreateDirectory(SymbolDir);
+            string path = Path.Combine(SymbolDir, kind + ".dwg");
+            if (File.Exists(path))
+                return path;
+            using (var db = new Database(true, true))
+            {
+                using (var tr = db.TransactionManager.StartTransaction())
+                {
+                    var ms = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
+                    var line = new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0));
+                    ms.AppendEntity(line);
+                    tr.AddNewlyCreatedDBObject(line, true);
+                    double y = 5;
+                    foreach (string tag in Tags)
+                    {
+                        var def = new AttributeDefinition(new Point3d(0, y, 0), "", tag, tag, db.Textstyle);
+                        def.Height = 2.5;
+                        ms.AppendEntity(def);
+                        tr.AddNewlyCreatedDBObject(def, true);
+                        y += 3;
+                    }
+                    switch (kind)
+                    {
+                        case "Coil":
+                            Internal("Common.Utility.DwgDictionaryUtils", "RegisterAsCoilCircuitSymbol", tr, db);
+                            break;
+                        case "ContactNO":
+                            Internal("Common.Utility.DwgDictionaryUtils", "RegisterAsContactCircuitSymbol", tr, db, ContactType.SA_NO);
+                            break;
+                        default:
+                            Internal("Common.Utility.DwgDictionaryUtils", "RegisterAsOrdinaryCircuitSymbol", tr, db, false);
+                            break;
+                    }
+                    tr.Commit();
+                }
+                db.SaveAs(path, DwgVersion.Current);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Places a symbol on an open page at (x, y) with the given attribute values; returns its handle. Host thread.
+        /// </summary>
+        public static string Place(PageNode page, string kind, double x, double y, IDictionary<string, string> values)
+        {
+            string blockPath = SymbolPath(kind);
+            Document doc = page.Open();
+            string handle = null;
+            using (doc.LockDocument())
+            {
+                var tm = PageTransactionManager.GetForCurrentPage(doc, page, false);
+                tm.ExecuteThrowOnError((tran, db, pageId) =>
+                {
+                    var factory = new PageObjectFactory(tran, db, pageId);
+                    PageSymbol symbol = factory.CreatePageSymbolFromDwg(doc.Editor.CurrentUserCoordinateSystem, blockPath, false);
+                    var br = symbol.GetBlockReference(tran, db);
+                    br.UpgradeOpen();
+                    br.TransformBy(Matrix3d.Displacement(new Vector3d(x, y, 0)));
+                    foreach (var attr in symbol.GetAttributeList(tran, db))
+                    {
+                        string value;
+                        if (values.TryGetValue(attr.Tag, out value))
+                        {
+                            attr.UpgradeOpen();
+                            attr.TextString = value;
+                        }
+                    }
+                    handle = symbol.Handle;
+                    return true;
+                });
+            }
+            return handle;
+        }
+
+        /// <summary>Saves an open page (its objects go to the work DB on save). Host thread.</summary>
+        public static void Save(PageNode page)
+        {
+            page.Save();
+        }
+
+        /// <summary>The attribute values of a block reference in a page drawing read from its file.</summary>
+        public static Dictionary<string, string> AttributesInFile(string dwgPath, string handle)
+        {
+            return HostSession.OnHost(() =>
+            {
+                using (var db = new Database(false, true))
+                {
+                    db.ReadDwgFile(dwgPath, FileShare.Read, true, "");
+                    using (var tr = db.TransactionManager.StartTransaction())
+                    {
+                        var br = (BlockReference)tr.GetObject(db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForRead);
+                        var result = new Dictionary<string, string>();
+                        foreach (ObjectId id in br.AttributeCollection)
+                        {
+                            var attr = (AttributeReference)tr.GetObject(id, OpenMode.ForRead);
+                            result[attr.Tag] = attr.TextString;
+                        }
+                        return result;
+                    }
+                }
+            });
+        }
+
+        /// <summary>Calls a static method of one of the plug-in's internal classes (EVNETO.&lt;type&gt;).</summary>
+        public static object Internal(string type, string method, params object[] args)
+        {
+            var t = typeof(ExtendApplication).Assembly.GetType("EVNETO." + type, true);
+            return t.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                .First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(null, args);
+        }
+
+        /// <summary>A private field of a form (its controls).</summary>
+        public static T Field<T>(object owner, string name) where T : class
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        /// <summary>
+        /// Answers the next message boxes (the WinForms message box form) with the given results, in order; the texts
+        /// they showed are added to the returned list. Host thread.
+        /// </summary>
+        public static List<string> AnswerMessageBoxes(params DialogResult[] results)
+        {
+            var texts = new List<string>();
+            var queue = new Queue<DialogResult>(results);
+            EventHandler handler = null;
+            handler = (s, e) =>
+            {
+                var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && f.GetType().Name == "MessageBoxForm");
+                if (form == null || form.Tag as string == "answered")
+                    return;
+                form.Tag = "answered";
+                texts.Add(Field<string>(form, "msgbox_text"));
+                form.DialogResult = queue.Dequeue();
+                if (queue.Count == 0)
+                    System.Windows.Forms.Application.Idle -= handler;
+            };
+            System.Windows.Forms.Application.Idle += handler;
+            return texts;
+        }
+
+        /// <summary>
+        /// Commits a value into a bound grid cell as the .NET grid does when the user leaves an edited cell: through the
+        /// property of the bound item named by the column's DataPropertyName, matched without case. (Mono's grid matches
+        /// the name with case, and leaves these columns unbound and read-only.)
+        /// </summary>
+        public static void CommitCell(DataGridView grid, DataGridViewRow row, string column, string text)
+        {
+            object item = row.DataBoundItem;
+            var prop = System.ComponentModel.TypeDescriptor.GetProperties(item).Find(grid.Columns[column].DataPropertyName, true);
+            prop.SetValue(item, text);
+            typeof(DataGridView).GetMethod("OnCellValueChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row.Index) });
+        }
+
+        /// <summary>The end of the plug-in's log, for failure messages.</summary>
+        public static string LogTail()
+        {
+            string log = Directory.GetFiles(HostSession.AppDataRoot, "*.log", SearchOption.AllDirectories).FirstOrDefault();
+            if (log == null)
+                return "";
+            string text;
+            using (var s = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var r = new StreamReader(s))
+                text = r.ReadToEnd();
+            return text.Length > 6000 ? text.Substring(text.Length - 6000) : text;
+        }
+
+        public static DataTable Query(string dbPath, string sql)
+        {
+            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=" + dbPath))
+            {
+                conn.Open();
+                var table = new DataTable();
+                using (var cmd = new System.Data.SQLite.SQLiteCommand(sql, conn))
+                using (var reader = cmd.ExecuteReader())
+                    table.Load(reader);
+                return table;
+            }
+        }
+
+        public static Dictionary<string, string> Values(string tag, string location = "", string maker = "", string catalog = "")
+        {
+            return new Dictionary<string, string> { { "TAG", tag }, { "LOCATION", location }, { "MAKER", maker }, { "CATALOGNO", catalog } };
+        }
+    }
+
+    /// <summary>O1-O7: bulk edit, contact tables, cross-reference links, consistency check, reports, printing.</summary>
+    [Collection("Host")]
+    public class OutputsTests
+    {
+        private readonly HostSession session;
+
+        public OutputsTests(HostSession session)
+        {
+            this.session = session;
+        }
+
+        /// <summary>A project with two pages: a coil K1 on page 1, its contact K1 and a device on page 2; all saved.</summary>
+        private TestProject ProjectWithSymbols(string prefix, out string coil, out string contact)
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(prefix), 2);
+            string c1 = null, c2 = null;
+            HostSession.OnHost(() =>
+            {
+                c1 = OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Save(project.Pages[0]);
+                c2 = OutputSupport.Place(project.Pages[1], "ContactNO", 80, 120, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Save(project.Pages[1]);
+            });
+            coil = c1;
+            contact = c2;
+            session.Run("");    // the tree follows the active page on idle; let it before the tests select
+            return project;
+        }
+
+        [Fact]
+        public void EditMultiSymbolsWritesTheChangedAttributesIntoThePages()
+        {
+            string coil, contact;
+            var project = ProjectWithSymbols("Edit", out coil, out contact);
+            var rows = OutputSupport.Query(project.DbPath, "SELECT PageNodeId, Handle FROM DWG_PageSymbol");
+            Assert.True(2 == rows.Rows.Count, OutputSupport.LogTail());
+
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            int gridRows = -1;
+            HostSession.OnHost(() => HostSession.AnswerDialog<FormEditMultiSymbol>(f =>
+            {
+                var grid = OutputSupport.Field<DataGridView>(f, "gridEdit");
+                gridRows = grid.Rows.Count;
+                foreach (DataGridViewRow row in grid.Rows)
+                    OutputSupport.CommitCell(grid, row, "ClmCatalog", "RY-2");
+                OutputSupport.Field<Button>(f, "btnOK").PerformClick();
+            }));
+            var boxes = HostSession.OnHost(() => OutputSupport.AnswerMessageBoxes(DialogResult.OK));
+            string output = session.Run("EditMultiSymbols\n");
+            Assert.Single(boxes);
+            Assert.Equal(2, gridRows);
+
+            Assert.Equal("RY-2", OutputSupport.AttributesInFile(project.PagePath(0), coil)["CATALOGNO"]);
+            Assert.Equal("RY-2", OutputSupport.AttributesInFile(project.PagePath(1), contact)["CATALOGNO"]);
+            var saved = OutputSupport.Query(project.DbPath, "SELECT CatalogNo FROM DWG_PageSymbol");
+            Assert.All(saved.Rows.Cast<DataRow>(), r => Assert.Equal("RY-2", r[0]));
+        }
+    }
+}
