@@ -143,42 +143,6 @@ namespace EVNETO.Tests
                 .First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(null, args);
         }
 
-        /// <summary>A private field of a form (its controls).</summary>
-        public static T Field<T>(object owner, string name) where T : class
-        {
-            for (var type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        /// <summary>
-        /// Answers the next message boxes (the WinForms message box form) with the given results, in order; the texts
-        /// they showed are added to the returned list. Host thread.
-        /// </summary>
-        public static List<string> AnswerMessageBoxes(params DialogResult[] results)
-        {
-            var texts = new List<string>();
-            var queue = new Queue<DialogResult>(results);
-            EventHandler handler = null;
-            handler = (s, e) =>
-            {
-                var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && f.GetType().Name == "MessageBoxForm");
-                if (form == null || form.Tag as string == "answered")
-                    return;
-                form.Tag = "answered";
-                texts.Add(Field<string>(form, "msgbox_text"));
-                form.DialogResult = queue.Dequeue();
-                if (queue.Count == 0)
-                    System.Windows.Forms.Application.Idle -= handler;
-            };
-            System.Windows.Forms.Application.Idle += handler;
-            return texts;
-        }
-
         /// <summary>
         /// Commits a value into a bound grid cell as the .NET grid does when the user leaves an edited cell: through the
         /// property of the bound item named by the column's DataPropertyName, matched without case. (Mono's grid matches
@@ -191,32 +155,6 @@ namespace EVNETO.Tests
             prop.SetValue(item, text);
             typeof(DataGridView).GetMethod("OnCellValueChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row.Index) });
-        }
-
-        /// <summary>The end of the plug-in's log, for failure messages.</summary>
-        public static string LogTail()
-        {
-            string log = Directory.GetFiles(HostSession.AppDataRoot, "*.log", SearchOption.AllDirectories).FirstOrDefault();
-            if (log == null)
-                return "";
-            string text;
-            using (var s = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var r = new StreamReader(s))
-                text = r.ReadToEnd();
-            return text.Length > 6000 ? text.Substring(text.Length - 6000) : text;
-        }
-
-        public static DataTable Query(string dbPath, string sql)
-        {
-            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=" + dbPath))
-            {
-                conn.Open();
-                var table = new DataTable();
-                using (var cmd = new System.Data.SQLite.SQLiteCommand(sql, conn))
-                using (var reader = cmd.ExecuteReader())
-                    table.Load(reader);
-                return table;
-            }
         }
 
         public static Dictionary<string, string> Values(string tag, string location = "", string maker = "", string catalog = "")
@@ -259,27 +197,27 @@ namespace EVNETO.Tests
         {
             string coil, contact;
             var project = ProjectWithSymbols("Edit", out coil, out contact);
-            var rows = OutputSupport.Query(project.DbPath, "SELECT PageNodeId, Handle FROM DWG_PageSymbol");
-            Assert.True(2 == rows.Rows.Count, OutputSupport.LogTail());
+            var rows = ProjectSupport.Query(project.DbPath, "SELECT PageNodeId, Handle FROM DWG_PageSymbol");
+            Assert.Equal(2, rows.Rows.Count);
 
             HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
             int gridRows = -1;
             HostSession.OnHost(() => HostSession.AnswerDialog<FormEditMultiSymbol>(f =>
             {
-                var grid = OutputSupport.Field<DataGridView>(f, "gridEdit");
+                var grid = ProjectSupport.ControlOf<DataGridView>(f, "gridEdit");
                 gridRows = grid.Rows.Count;
                 foreach (DataGridViewRow row in grid.Rows)
                     OutputSupport.CommitCell(grid, row, "ClmCatalog", "RY-2");
-                OutputSupport.Field<Button>(f, "btnOK").PerformClick();
+                ProjectSupport.ControlOf<Button>(f, "btnOK").PerformClick();
             }));
-            var boxes = HostSession.OnHost(() => OutputSupport.AnswerMessageBoxes(DialogResult.OK));
-            string output = session.Run("EditMultiSymbols\n");
-            Assert.Single(boxes);
+            var confirm = HostSession.OnHost(() => ProjectSupport.AnswerMessage(DialogResult.OK));  // open pages are saved first
+            session.Run("EditMultiSymbols\n");
+            Assert.NotNull(confirm.Value);
             Assert.Equal(2, gridRows);
 
             Assert.Equal("RY-2", OutputSupport.AttributesInFile(project.PagePath(0), coil)["CATALOGNO"]);
             Assert.Equal("RY-2", OutputSupport.AttributesInFile(project.PagePath(1), contact)["CATALOGNO"]);
-            var saved = OutputSupport.Query(project.DbPath, "SELECT CatalogNo FROM DWG_PageSymbol");
+            var saved = ProjectSupport.Query(project.DbPath, "SELECT CatalogNo FROM DWG_PageSymbol");
             Assert.All(saved.Rows.Cast<DataRow>(), r => Assert.Equal("RY-2", r[0]));
         }
     }
