@@ -140,7 +140,7 @@ namespace EVNETO.Command
 
                 // The table style is set per page, and the page's contact table page type decides
                 // whether the table is shown.
-                tableManager.SetStyleOfContactTable(transMan.Page.StyleContactTable, !stypeType.ContactTablePageType.Equals(ProjectObject.ContactTablePageType.None));
+                tableManager.SetStyleOfContactTable(transMan.Page.StyleContactTable, stypeType.ContactTablePageType != (int)ProjectObject.ContactTablePageType.None);
 
                 int cnt = -1;
                 transMan.Execute((tran, db, id) =>
