@@ -106,16 +106,12 @@ namespace EVNETO.Tests
         // ---- P12 ----
 
         /// <summary>
-        /// Places a cross-page connection symbol (WatariDep / WatariArr of the library) with its signal code typed into
-        /// the symbol's attribute dialog. Returns its handle.
+        /// Places a symbol of the library on the active page with attribute values typed into its attribute dialog (e.g.
+        /// the signal code of a cross-page connection symbol, WatariDep / WatariArr). Returns its handle.
         /// </summary>
-        private string PlaceWatari(string symbol, string point, string signalCode)
+        private string PlaceSymbol(string symbol, string point, string tag, string value)
         {
-            HostSession.AnswerDialog<FormEditPageSymbol>(f =>
-            {
-                var grid = f.Controls.Find("gridAtt", true).OfType<DataGridView>().Single();
-                f.SetCell(grid.Rows.Cast<DataGridViewRow>().Single(r => f.GetCell(r, "ClmTag") == "SIGNALCODE"), "ClmTextString", signalCode);
-            });
+            HostSession.AnswerDialog<FormEditPageSymbol>(f => SetAttribute(f, tag, value));
             session.Run("TestPlaceSymbol\n" + symbol + "\n" + point + "\n*Cancel*\n");
             return HostSession.OnHost(() =>
             {
@@ -124,20 +120,67 @@ namespace EVNETO.Tests
                 {
                     var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
                     return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>()
-                        .Last(b => !b.IsErased && b.GetXDataForApplication("WatariSymbol") != null).Handle.ToString();
+                        .Last(b => !b.IsErased && b.Name == symbol).Handle.ToString();
                 }
             });
         }
 
-        /// <summary>Two pages joined by signal S1: page 001 a wire ending on a departure symbol, page 002 an arrival symbol with its wire.</summary>
-        private TestProject JoinedPages(string name)
+        /// <summary>Types a value into the attribute grid of the symbol dialog.</summary>
+        private static void SetAttribute(FormEditPageSymbol f, string tag, string value)
+        {
+            var grid = f.Controls.Find("gridAtt", true).OfType<DataGridView>().Single();
+            f.SetCell(grid.Rows.Cast<DataGridViewRow>().Single(r => f.GetCell(r, "ClmTag") == tag), "ClmTextString", value);
+        }
+
+        /// <summary>Edits one attribute of a symbol of the active page through EditSymbol and its dialog.</summary>
+        private string EditAttribute(string handle, string tag, string value)
+        {
+            HostSession.AnswerDialog<FormEditPageSymbol>(f =>
+            {
+                SetAttribute(f, tag, value);
+                Press(f, "btnOK");
+            });
+            return session.Run("EditSymbol\n" + handle + "\n\n");
+        }
+
+        /// <summary>An attribute of a block reference (by handle) of a drawing, open or read from its file.</summary>
+        private static string AttributeOf(PageNode page, string handle, string tag)
+        {
+            return HostSession.OnHost(() =>
+            {
+                Document doc = ProjectSupport.DocumentOf(page);
+                Database db = doc?.Database ?? new Database(false, true);
+                try
+                {
+                    if (doc == null)
+                        db.ReadDwgFile(page.GetDwgFullPath(), FileShare.ReadWrite, true, "");
+                    using (var tr = db.TransactionManager.StartTransaction())
+                    {
+                        var br = (BlockReference)tr.GetObject(db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForRead);
+                        return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead))
+                            .Single(a => a.Tag == tag).TextString;
+                    }
+                }
+                finally
+                {
+                    if (doc == null)
+                        db.Dispose();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Two pages joined by a signal (S1): on page 001 a wire ending on a departure symbol, on page 002 an arrival
+        /// symbol with its wire, both from 10,50 to 100,50; both saved, page 001 active.
+        /// </summary>
+        private TestProject JoinedPages(string name, out string departureHandle, string departure = "S1", string arrival = "S1")
         {
             var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(name), 2);
             session.Run("InsertSegment\n10,50\n100,50\n\n");
-            PlaceWatari("WatariArr", "10,50", "S1");
+            PlaceSymbol("WatariArr", "10,50", "SIGNALCODE", arrival);
             ProjectSupport.OpenPage(p.Pages[0]);
             session.Run("InsertSegment\n10,50\n100,50\n\n");
-            PlaceWatari("WatariDep", "100,50", "S1");
+            departureHandle = PlaceSymbol("WatariDep", "100,50", "SIGNALCODE", departure);
             session.Run("BatchSaveAll\n");
             return p;
         }
@@ -145,7 +188,8 @@ namespace EVNETO.Tests
         [Fact]
         public void NumberingAWireThatLeavesThePage_NumbersItsContinuationOnTheConnectedPage()
         {
-            var p = JoinedPages("P12_");
+            string departure;
+            var p = JoinedPages("P12_", out departure);
             WireNumberTests.ClosePage(p.Pages[1]);
 
             HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
@@ -158,6 +202,44 @@ namespace EVNETO.Tests
             Assert.Equal(new long[] { 1 }, WireNumberTests.DbNumbers(p, 1));
             var arrival = ProjectSupport.Query(p.DbPath, "SELECT E.WireNo FROM DWG_WireElement E JOIN DWG_WatariSymbol W ON W.Handle = E.Handle AND W.PageNodeId = E.PageNodeId WHERE E.PageNodeId = @p0", p.Pages[1].Id.Id);
             Assert.Equal("1", Convert.ToString(arrival.Rows.Cast<DataRow>().Single()[0]));
+        }
+
+        [Fact]
+        public void GivingADepartureTheSignalOfAConfirmedNumber_IsRefusedAndUndone()
+        {
+            // Page 002's wire carries a confirmed number 5; page 001's departure symbol has another signal, its wire number 1.
+            string departure;
+            var p = JoinedPages("P12R_", out departure, "S2");
+            Activate(p, 1);
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                f.Controls.Find("chkKakutei", true).OfType<CheckBox>().Single().Checked = true;
+                f.Controls.Find("txtNumber", true).Single().Text = "5";
+                Press(f, "btnOK");
+            });
+            session.Run("InsertSenban\n50,50\n");
+            Activate(p, 0);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertSenban\n50,50\n");
+            session.Run("BatchSaveAll\n");
+
+            // Giving the departure symbol signal S1 would carry number 1 onto the confirmed 5: refused, undone.
+            string output;
+            using (var boxes = new WireNumberTests.MessageBoxAnswers())
+            {
+                output = EditAttribute(departure, "SIGNALCODE", "S1");
+                Assert.Equal(new[] { "着側の線番が確定線番です。\n発側の線番で着側の線番を更新できません。" }, boxes.Texts);
+            }
+            Assert.Contains("Command: UpdateConnectedPages", output);
+            Assert.Contains("Command: .UNDO", output);
+            Assert.Equal("S2", AttributeOf(p.Pages[0], departure, "SIGNALCODE"));
+            Activate(p, 1);
+            Assert.Equal(new[] { 5 }, WireNumberTests.WireNumbers().Select(n => n.Number).ToArray());
+        }
+
+        private static void Activate(TestProject p, int page)
+        {
+            HostSession.OnHost(() => { CoreApplication.DocumentManager.MdiActiveDocument = ProjectSupport.DocumentOf(p.Pages[page]); });
         }
     }
 }

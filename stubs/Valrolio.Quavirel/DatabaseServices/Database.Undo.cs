@@ -20,10 +20,20 @@ namespace Valrolio.Quavirel.DatabaseServices
         private UndoGroup _openUndoGroup;
         private int _undoGroupDepth;
 
-        /// <summary>A command begins (nested commands belong to the outer one's group).</summary>
-        internal void BeginUndoGroup()
+        /// <summary>
+        /// A command begins (nested commands belong to the outer one's group). A command without an undo mark of its own
+        /// continues the last group, so that UNDO 1 takes it back together with the command before it.
+        /// </summary>
+        internal void BeginUndoGroup(bool joinLast = false)
         {
-            if (_undoGroupDepth++ == 0)
+            if (_undoGroupDepth++ > 0)
+                return;
+            if (joinLast && _undoGroups.Count > 0)
+            {
+                _openUndoGroup = _undoGroups[_undoGroups.Count - 1];
+                _undoGroups.RemoveAt(_undoGroups.Count - 1);
+            }
+            else
                 _openUndoGroup = new UndoGroup();
         }
 
