@@ -241,5 +241,31 @@ namespace EVNETO.Tests
         {
             HostSession.OnHost(() => { CoreApplication.DocumentManager.MdiActiveDocument = ProjectSupport.DocumentOf(p.Pages[page]); });
         }
+
+        // ---- P13 ----
+
+        [Fact]
+        public void RenamingACoil_RenamesItsContactsOnEveryPage()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("P13_"), 2);
+            string farContact = PlaceSymbol("ContactNO", "50,50", "TAG", "R1");
+            Activate(p, 0);
+            string coil = PlaceSymbol("Coil", "50,50", "TAG", "R1");
+            string nearContact = PlaceSymbol("ContactNC", "50,80", "TAG", "R1");
+            string otherContact = PlaceSymbol("ContactNO", "50,110", "TAG", "R2");
+            session.Run("BatchSaveAll\n");
+            WireNumberTests.ClosePage(p.Pages[1]);
+
+            string output = EditAttribute(coil, "TAG", "R9");
+
+            // EditSymbol queued the coil contact update, which ran after it.
+            Assert.Contains("Command: UpdateCoilContacts", output);
+            Assert.Equal("R9", AttributeOf(p.Pages[0], coil, "TAG"));
+            Assert.Equal("R9", AttributeOf(p.Pages[0], nearContact, "TAG"));
+            Assert.Equal("R2", AttributeOf(p.Pages[0], otherContact, "TAG"));
+            // The closed page's file, and its rows (the page was saved by the update).
+            Assert.Equal("R9", AttributeOf(p.Pages[1], farContact, "TAG"));
+            Assert.Equal("R9", ProjectSupport.Query(p.DbPath, "SELECT Tag FROM DWG_PageSymbol WHERE PageNodeId = @p0 AND Handle = @p1", p.Pages[1].Id.Id, farContact).Rows[0][0]);
+        }
     }
 }
