@@ -103,6 +103,84 @@ namespace EVNETO.Tests
             Assert.True(p.Pages[0].Id.EqualsCompletely(selected));
         }
 
+        // ---- S5 ----
+
+        /// <summary>The cabinets the DB manager palette lists for the project.</summary>
+        private static string[] PaletteCabinets(TestProject p)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var tree = DBManagerTests.Palette.GetTreeView(EVNETO.DBManager.UserCtrlDBManager.GroupingType.Cabinet, EVNETO.DBManager.UserCtrlDBManager.DisplaySymbolType.Device);
+                var project = tree.Nodes.Cast<TreeNode>().SingleOrDefault(n => n.Text == p.Project.Name);
+                return project == null ? new string[0] : project.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+            });
+        }
+
+        /// <summary>Erases (or brings back) an object of the active page as the host's own ERASE / OOPS do, outside the plug-in.</summary>
+        private static void HostErase(ObjectId id, bool erase)
+        {
+            HostSession.OnHost(() =>
+            {
+                var doc = CoreApplication.DocumentManager.MdiActiveDocument;
+                using (doc.LockDocument())
+                using (var tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    tr.GetObject(id, OpenMode.ForWrite, true).Erase(erase);
+                    tr.Commit();
+                }
+            });
+        }
+
+        [Fact]
+        public void ErasingACabinetOnAnOpenPage_TakesItOffTheDBManagerPalette_AndBringingItBackPutsItBack()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("S5_"), 1);
+            CabinetTests.AnswerCabinet("CAB", 600, 800, 400);
+            session.Run("AddCabinet\n1000,0\n");
+            ObjectId cabinet = CabinetTests.References(p.Pages[0]).Single(b => b.GetXDataForApplication("CabinetShape") != null).ObjectId;
+            session.Run("DBManager\n");
+            try
+            {
+                Assert.Equal(new[] { "CAB" }, PaletteCabinets(p));
+
+                // The page reactor sees the erase and has the palette rebuilt when the host idles.
+                HostErase(cabinet, true);
+                string output = session.Run("");
+                Assert.Contains("RegenCabinet", output);
+                Assert.Empty(PaletteCabinets(p));
+
+                HostErase(cabinet, false);
+                session.Run("");
+                Assert.Equal(new[] { "CAB" }, PaletteCabinets(p));
+            }
+            finally
+            {
+                session.Run("CloseDBManager\n");
+            }
+        }
+
+        [Fact]
+        public void APageOpenedFromItsFile_HasTheObjectsInItTracked()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("S5o_"), 1);
+            CabinetTests.AnswerCabinet("CAB", 600, 800, 400);
+            session.Run("AddCabinet\n1000,0\n");
+            DBManagerTests.SavePage(p.Pages[0]);
+            DBManagerTests.ClosePage(p.Pages[0]);
+            ProjectSupport.OpenPage(p.Pages[0]);
+
+            // For an open page the palette lists what the page's reactor tracks, not the saved rows.
+            session.Run("DBManager\n");
+            try
+            {
+                Assert.Equal(new[] { "CAB" }, PaletteCabinets(p));
+            }
+            finally
+            {
+                session.Run("CloseDBManager\n");
+            }
+        }
+
         // ---- P12 ----
 
         /// <summary>
