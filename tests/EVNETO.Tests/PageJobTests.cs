@@ -87,6 +87,26 @@ namespace EVNETO.Tests
             Assert.NotEmpty(Rows(p, "DWG_ZuwakuAddress", 0).Rows);
         }
 
+        [Fact]
+        public void SavingAgain_ReplacesThePagesRows_AndLeavesTheOtherPagesRows()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("S3r_"), 2);
+            string other = PlaceSymbol("Circuit", "50,50");
+            DBManagerTests.SavePage(p.Pages[1]);
+            Activate(p, 0);
+            string gone = PlaceSymbol("Circuit", "20,20");
+            DBManagerTests.SavePage(p.Pages[0]);
+            Assert.Equal(new[] { gone }, Rows(p, "DWG_PageSymbol").Rows.Cast<DataRow>().Select(r => (string)r["Handle"]).ToArray());
+
+            // The first symbol is erased (the host's ERASE), another placed: the next save leaves only the new one.
+            HostErase(HostSession.OnHost(() => CoreApplication.DocumentManager.MdiActiveDocument.Database.GetObjectId(false, new Handle(Convert.ToInt64(gone, 16)), 0)), true);
+            string kept = PlaceSymbol("Circuit", "80,20");
+            DBManagerTests.SavePage(p.Pages[0]);
+
+            Assert.Equal(new[] { kept }, Rows(p, "DWG_PageSymbol").Rows.Cast<DataRow>().Select(r => (string)r["Handle"]).ToArray());
+            Assert.Equal(new[] { other }, Rows(p, "DWG_PageSymbol", 1).Rows.Cast<DataRow>().Select(r => (string)r["Handle"]).ToArray());
+        }
+
         // ---- S4 ----
 
         [Fact]
@@ -187,9 +207,13 @@ namespace EVNETO.Tests
         /// Places a symbol of the library on the active page with attribute values typed into its attribute dialog (e.g.
         /// the signal code of a cross-page connection symbol, WatariDep / WatariArr). Returns its handle.
         /// </summary>
-        private string PlaceSymbol(string symbol, string point, string tag, string value)
+        private string PlaceSymbol(string symbol, string point, params string[] tagsAndValues)
         {
-            HostSession.AnswerDialog<FormEditPageSymbol>(f => SetAttribute(f, tag, value));
+            HostSession.AnswerDialog<FormEditPageSymbol>(f =>
+            {
+                for (int i = 0; i < tagsAndValues.Length; i += 2)
+                    SetAttribute(f, tagsAndValues[i], tagsAndValues[i + 1]);
+            });
             session.Run("TestPlaceSymbol\n" + symbol + "\n" + point + "\n*Cancel*\n");
             return HostSession.OnHost(() =>
             {
@@ -344,6 +368,28 @@ namespace EVNETO.Tests
             // The closed page's file, and its rows (the page was saved by the update).
             Assert.Equal("R9", AttributeOf(p.Pages[1], farContact, "TAG"));
             Assert.Equal("R9", ProjectSupport.Query(p.DbPath, "SELECT Tag FROM DWG_PageSymbol WHERE PageNodeId = @p0 AND Handle = @p1", p.Pages[1].Id.Id, farContact).Rows[0][0]);
+        }
+
+        [Fact]
+        public void CoilContacts_FollowOnlyATagOrLocationChange_OfContactsWithTheSameTagAndLocation()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("P13r_"), 1);
+            string coil = PlaceSymbol("Coil", "50,50", "TAG", "R1");
+            string same = PlaceSymbol("ContactNO", "50,80", "TAG", "R1");
+            string elsewhere = PlaceSymbol("ContactNO", "50,110", "TAG", "R1", "LOCATION", "+B");
+            session.Run("BatchSaveAll\n");
+
+            // Another attribute of the coil: nothing is queued.
+            string output = EditAttribute(coil, "MAKER", "M1");
+            Assert.DoesNotContain("UpdateCoilContacts", output);
+            Assert.Equal("R1", AttributeOf(p.Pages[0], same, "TAG"));
+
+            // Its location: the contact at the same tag and location follows; the one at another location does not.
+            output = EditAttribute(coil, "LOCATION", "+A");
+            Assert.Contains("Command: UpdateCoilContacts", output);
+            Assert.Equal("+A", AttributeOf(p.Pages[0], same, "LOCATION"));
+            Assert.Equal("+B", AttributeOf(p.Pages[0], elsewhere, "LOCATION"));
+            Assert.Equal("R1", AttributeOf(p.Pages[0], elsewhere, "TAG"));
         }
     }
 }
