@@ -1,15 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using EVNETO.Common.IJEApp;
 using EVNETO.GUI;
 using EVNETO.ProjectObject;
 using Valrolio.Quavirel.ApplicationServices;
 using Valrolio.Quavirel.DatabaseServices;
-using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 using Xunit;
 using CoreApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
@@ -45,8 +42,6 @@ namespace EVNETO.Tests
         {
             f.Controls.Find(button, true).OfType<Button>().Single().PerformClick();
         }
-
-        private void SaveAllPages() { session.Run("BatchSaveAll\n"); }
 
         // ---- S3 ----
 
@@ -119,6 +114,22 @@ namespace EVNETO.Tests
                 CoreApplication.DocumentManager.MdiActiveDocument = ProjectSupport.DocumentOf(p.Pages[0]);
                 ProjectSupport.Idle();
                 return ProjectSupport.Tree.SelectedNodeId;
+            });
+            Assert.True(p.Pages[0].Id.EqualsCompletely(selected));
+
+            // A drawing outside the projects leaves the selection as it is.
+            selected = HostSession.OnHost(() =>
+            {
+                var drawing = DocumentCollectionExtension.Add(CoreApplication.DocumentManager, null);
+                try
+                {
+                    ProjectSupport.Idle();
+                    return ProjectSupport.Tree.SelectedNodeId;
+                }
+                finally
+                {
+                    drawing.CloseAndDiscard();
+                }
             });
             Assert.True(p.Pages[0].Id.EqualsCompletely(selected));
         }
@@ -201,7 +212,7 @@ namespace EVNETO.Tests
             }
         }
 
-        // ---- P12 ----
+        // ---- symbols, their attributes ----
 
         /// <summary>
         /// Places a symbol of the library on the active page with attribute values typed into its attribute dialog (e.g.
@@ -271,15 +282,17 @@ namespace EVNETO.Tests
             });
         }
 
+        // ---- P12 ----
+
         /// <summary>
         /// Two pages joined by a signal (S1): on page 001 a wire ending on a departure symbol, on page 002 an arrival
-        /// symbol with its wire, both from 10,50 to 100,50; both saved, page 001 active.
+        /// symbol with its wire, both wires from 10,50 to 100,50; both pages saved, page 001 active.
         /// </summary>
-        private TestProject JoinedPages(string name, out string departureHandle, string departure = "S1", string arrival = "S1")
+        private TestProject JoinedPages(string name, out string departureHandle, string departure = "S1")
         {
             var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(name), 2);
             session.Run("InsertSegment\n10,50\n100,50\n\n");
-            PlaceSymbol("WatariArr", "10,50", "SIGNALCODE", arrival);
+            PlaceSymbol("WatariArr", "10,50", "SIGNALCODE", "S1");
             ProjectSupport.OpenPage(p.Pages[0]);
             session.Run("InsertSegment\n10,50\n100,50\n\n");
             departureHandle = PlaceSymbol("WatariDep", "100,50", "SIGNALCODE", departure);
@@ -290,8 +303,7 @@ namespace EVNETO.Tests
         [Fact]
         public void NumberingAWireThatLeavesThePage_NumbersItsContinuationOnTheConnectedPage()
         {
-            string departure;
-            var p = JoinedPages("P12_", out departure);
+            var p = JoinedPages("P12_", out _);
             WireNumberTests.ClosePage(p.Pages[1]);
 
             HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
