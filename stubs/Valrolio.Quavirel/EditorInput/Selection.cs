@@ -354,6 +354,10 @@ namespace Valrolio.Quavirel.EditorInput
 
         internal static bool CrossesWindow(Entity e, Point3d min, Point3d max)
         {
+            // A construction line has no ends: it touches the box wherever its whole line does.
+            var xline = e as Xline;
+            if (xline != null)
+                return SegmentCrossesBox(xline.BasePoint, xline.SecondPoint, min, max, double.NegativeInfinity, double.PositiveInfinity);
             var ext = ExtentsOf(e);
             if (ext == null)
                 return false;
@@ -367,9 +371,8 @@ namespace Valrolio.Quavirel.EditorInput
         }
 
         /// <summary>Whether the segment p-q touches the box (Liang-Barsky clipping in x and y).</summary>
-        private static bool SegmentCrossesBox(Point3d p, Point3d q, Point3d min, Point3d max)
+        private static bool SegmentCrossesBox(Point3d p, Point3d q, Point3d min, Point3d max, double t0 = 0, double t1 = 1)
         {
-            double t0 = 0, t1 = 1;
             double dx = q.X - p.X, dy = q.Y - p.Y;
             double[] pp = { -dx, dx, -dy, dy };
             double[] qq = { p.X - min.X, max.X - p.X, p.Y - min.Y, max.Y - p.Y };
