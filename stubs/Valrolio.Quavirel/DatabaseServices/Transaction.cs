@@ -164,7 +164,8 @@ namespace Valrolio.Quavirel.DatabaseServices
                     obj._createdBy = null;
                 foreach (var obj in Modified)
                 {
-                    if (obj.Database != null && !obj.IsErased && (!CreatedSet.Contains(obj) || _changedByNested.Contains(obj)))
+                    // An object added here reports it too when it was opened for write again after it was added.
+                    if (obj.Database != null && !obj.IsErased)
                         obj.Database.OnObjectModified(obj);
                 }
             }
