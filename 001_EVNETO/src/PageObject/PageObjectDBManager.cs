@@ -61,6 +61,7 @@ namespace EVNETO.PageObject
                 ReadLocations(db, pageNodeId, locations);
                 ReadZuwakuAddresses(db, pageNodeId, addresses);
                 ReadSeparators(db, pageNodeId, separators);
+                var cables = LoadSymbols(db, typeof(Command.Cable.CableSymbol).Name, id => new Command.Cable.CableSymbol(id, pageNodeId));
 
                 using (var conn = new DBConnection(_dbPath, true))
                 {
@@ -85,6 +86,9 @@ namespace EVNETO.PageObject
                             "PageNodeId", "AddressCol", "AddressRow", "PointMinX", "PointMaxX", "PointMinY", "PointMaxY");
                         Replace(conn, "DWG_Separator", pageNodeId, separators,
                             "Handle", "PageNodeId", "BasePointX", "BasePointY", "SecondPointX", "SecondPointY");
+                        // ケーブル（DWG_Cable）
+                        Command.Cable.CableRecord.DeleteFromDatabase(conn, pageNodeId);
+                        Command.Cable.CableRecord.UpdateDatabase(conn, pageNodeId, cables.Select(c => c.Record));
                         conn.CommitTransaction();
                     }
                     catch
