@@ -456,7 +456,7 @@ namespace EVNETO.Command.PatternBox {
                         int dragFlag = tvs[2].GetXDataValue(0);
 
                         //コピー先に置き換える
-                        if (handleDict.Keys.Contains(handle)) {
+                        if (handle != null && handleDict.Keys.Contains(handle)) {
                             ResultBuffer resultBuffer = new ResultBuffer();
                             resultBuffer.Add(DxfCode.ExtendedDataRegAppName, typeof(Segment).Name);
                             resultBuffer.Add(DxfCode.ExtendedDataAsciiString, handleDict[handle]);

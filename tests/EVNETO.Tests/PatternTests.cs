@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EVNETO.Command.PatternBox;
+using EVNETO.Common.IJEApp;
+using EVNETO.ProjectObject;
+using Valrolio.Quavirel.ApplicationServices;
+using Valrolio.Quavirel.DatabaseServices;
+using Valrolio.Quavirel.Geometry;
+using Xunit;
+using CoreApplication = Valrolio.Quavirel.ApplicationServices.Core.Application;
+
+namespace EVNETO.Tests
+{
+    /// <summary>L11-L13, S10: pattern boxes registered, placed and given property sets (spec holders).</summary>
+    [Collection("Host")]
+    public class PatternTests
+    {
+        private static bool registered;
+        private readonly HostSession session;
+
+        public PatternTests(HostSession session)
+        {
+            this.session = session;
+            if (!registered)
+            {
+                HostSession.OnHost(() => CommandLine.RegisterCommands(typeof(TestPlaceSymbolCommand).Assembly));
+                registered = true;
+            }
+        }
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);
+        }
+
+        /// <summary>A page with a wire from 0,0 to 100,0 and a circuit symbol (with attributes) on it at 50,0.</summary>
+        private PageNode PageWithSymbol(string name)
+        {
+            var page = WireTests.NewPage(session, name);
+            session.Run("InsertSegment\n0,0\n100,0\n\n");
+            session.Run("TestPlaceSymbol\nCircuit\n50,0\n*Cancel*\n");
+            return page;
+        }
+
+        /// <summary>Answers the next FormPatternBox with the name (and the frame option).</summary>
+        private static void AnswerPatternBox(string name, bool frame = false)
+        {
+            HostSession.AnswerDialog<FormPatternBox>(f =>
+            {
+                Field<TextBox>(f, "txtPatternName").Text = name;
+                Field<CheckBox>(f, "chkDrawFrame").Checked = frame;
+                Field<Button>(f, "btnOK").PerformClick();
+            });
+        }
+
+        /// <summary>The pattern groups of the active drawing: the group and its members.</summary>
+        internal static List<KeyValuePair<Group, List<DBObject>>> PatternGroups()
+        {
+            return HostSession.OnHost(() =>
+            {
+                var result = new List<KeyValuePair<Group, List<DBObject>>>();
+                Database db = CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                using (var tr = db.TransactionManager.StartTransaction())
+                {
+                    var dict = (DBDictionary)tr.GetObject(db.GroupDictionaryId, OpenMode.ForRead);
+                    foreach (DBDictionaryEntry entry in dict)
+                    {
+                        var g = (Group)tr.GetObject(entry.Value, OpenMode.ForRead);
+                        if (g.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX) == null)
+                            continue;
+                        result.Add(new KeyValuePair<Group, List<DBObject>>(g, g.GetAllEntityIds().Select(id => tr.GetObject(id, OpenMode.ForRead)).ToList()));
+                    }
+                }
+                return result;
+            });
+        }
+
+        /// <summary>The DATA of every SPEC_HOLDER row of the spec DB, by ID.</summary>
+        internal static Dictionary<long, string> SpecRows()
+        {
+            var rows = new Dictionary<long, string>();
+            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=" + SystemManager.Instance.SpecDBPath))
+            {
+                conn.Open();
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT ID, DATA FROM SPEC_HOLDER";
+                    using (var r = cmd.ExecuteReader())
+                        while (r.Read())
+                            rows[Convert.ToInt64(r[0])] = Convert.ToString(r[1]);
+                }
+            }
+            return rows;
+        }
+
+        /// <summary>The pattern drawing of that name in the profile's pattern folder.</summary>
+        internal static string PatternFile(string name)
+        {
+            return Path.Combine(Path.GetDirectoryName(typeof(SystemManager).Assembly.Location), "Data", "Pattern", name + ".dwg");
+        }
+
+        /// <summary>The model-space entities of a drawing file.</summary>
+        internal static List<Entity> ReadModelSpace(string file)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var db = new Database(false, true);
+                db.ReadDwgFile(file, FileShare.Read, true, "");
+                using (var tr = db.TransactionManager.StartTransaction())
+                {
+                    var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
+                    return ms.Cast<ObjectId>().Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
+                }
+            });
+        }
+
+        private static int XInt(DBObject o, string app)
+        {
+            return Convert.ToInt32(o.GetXDataForApplication(app).AsArray()[1].Value);
+        }
+
+        [Fact]
+        public void PatternBox_GroupsTheWindow_SavesThePatternDrawing_AndAddsItToTheSpecDb()
+        {
+            string name = ProjectSupport.UniqueName("PatBox");
+            PageWithSymbol(name);
+            AnswerPatternBox(name);
+            session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            Assert.True(id >= 0);
+            Assert.Contains(name, SpecRows()[id]);
+
+            var group = PatternGroups().Single(g => XInt(g.Key, SpecHolderMarkManager.APP_PATTERNBOX) == id);
+            Assert.False(group.Key.Selectable);
+            var symbol = group.Value.OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null);
+            Assert.Equal(1, XInt(symbol, SpecHolderMarkManager.APP_PATTERNBOX_MEMBER));
+            var basePoint = group.Value.OfType<DBPoint>().Single();
+            Assert.NotNull(basePoint.GetXDataForApplication(SpecHolderMarkManager.APP_BASEPOINT));
+            Assert.True(basePoint.Position.IsEqualTo(new Point3d(10, 0, 0)));
+
+            // The pattern drawing holds the members moved so that the base point lies at the origin.
+            var saved = ReadModelSpace(PatternFile(name));
+            Assert.True(saved.OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null).Position.IsEqualTo(new Point3d(40, 0, 0)));
+            Assert.Equal(2, saved.OfType<Line>().Count());
+            Assert.True(saved.OfType<DBPoint>().Single().Position.IsEqualTo(Point3d.Origin));
+        }
+    }
+}
