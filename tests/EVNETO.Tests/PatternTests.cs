@@ -149,5 +149,54 @@ namespace EVNETO.Tests
             Assert.Equal(2, saved.OfType<Line>().Count());
             Assert.True(saved.OfType<DBPoint>().Single().Position.IsEqualTo(Point3d.Origin));
         }
+    
+        /// <summary>Registers a pattern of the page's wire and symbol (base point 10,0) under a new name; returns the name.</summary>
+        private string RegisterPattern(string prefix)
+        {
+            string name = ProjectSupport.UniqueName(prefix);
+            PageWithSymbol(name);
+            AnswerPatternBox(name);
+            session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+            Assert.True(File.Exists(PatternFile(name)));
+            return name;
+        }
+
+        /// <summary>Answers the next FormInsertPatternBox by choosing the pattern.</summary>
+        private static void AnswerInsertPatternBox(string name)
+        {
+            HostSession.AnswerDialog<FormInsertPatternBox>(f =>
+            {
+                Field<ListBox>(f, "lstPattern").SelectedItem = name;
+                Field<Button>(f, "btnOK").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void DeployPattern_CopiesThePatternInAsOneGroupAtThePickedPoint()
+        {
+            string name = RegisterPattern("PatDeploy");
+            var page = WireTests.NewPage(session, name + "Dst");
+            AnswerInsertPatternBox(name);
+            session.Run("DeployPattern\n200,100\n");
+
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            // The group the command makes; the pattern drawing's own group comes along with the cloned entities, on
+            // the same members.
+            var groups = PatternGroups();
+            var group = groups.Last();
+            Assert.All(groups, g =>
+            {
+                Assert.Equal(id, XInt(g.Key, SpecHolderMarkManager.APP_PATTERNBOX));
+                Assert.False(g.Key.Selectable);
+                Assert.Equal(group.Value.Select(o => o.ObjectId), g.Value.Select(o => o.ObjectId));
+            });
+            var symbol = group.Value.OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null);
+            Assert.True(symbol.Position.IsEqualTo(new Point3d(240, 100, 0)));
+            Assert.Equal(1, XInt(symbol, SpecHolderMarkManager.APP_PATTERNBOX_MEMBER));
+            Assert.True(group.Value.OfType<DBPoint>().Single().Position.IsEqualTo(new Point3d(200, 100, 0)));
+            var d = WireTests.Read(page);
+            Assert.NotNull(d.Wire(190, 100, 235, 100));
+            Assert.NotNull(d.Wire(245, 100, 290, 100));
+        }
     }
 }
