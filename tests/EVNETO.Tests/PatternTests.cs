@@ -198,5 +198,77 @@ namespace EVNETO.Tests
             Assert.NotNull(d.Wire(190, 100, 235, 100));
             Assert.NotNull(d.Wire(245, 100, 290, 100));
         }
+    
+        /// <summary>The open spec-holder editor (host thread).</summary>
+        private static FormSpecHolder SpecHolderForm()
+        {
+            return System.Windows.Forms.Application.OpenForms.OfType<FormSpecHolder>().Single(f => !f.IsDisposed);
+        }
+
+        /// <summary>Opens the spec-holder editor and its pattern drawing (編集) for the pattern.</summary>
+        private FormSpecHolder OpenSpecHolder(string name)
+        {
+            session.Run("SpecHolder\n");
+            var form = HostSession.OnHost(() =>
+            {
+                var f = SpecHolderForm();
+                Field<ComboBox>(f, "cmbPattern").SelectedItem = name;
+                Field<Button>(f, "btnEdit").PerformClick();
+                return f;
+            });
+            session.Run("");
+            return form;
+        }
+
+        /// <summary>Adds a property set through 追加 and its FormSpecHolderProperty.</summary>
+        private static void AddProperty(FormSpecHolder form, string property)
+        {
+            HostSession.OnHost(() =>
+            {
+                HostSession.AnswerDialog<FormSpecHolderProperty>(p =>
+                {
+                    Field<TextBox>(p, "tbPropertyName1").Text = property;
+                    Field<Button>(p, "btnOK").PerformClick();
+                });
+                Field<Button>(form, "btnAddProperty").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void SpecHolder_SavesPropertySetsAndTheirSymbolValues_ToTheSpecDb()
+        {
+            string name = RegisterPattern("PatSpec");
+            var form = OpenSpecHolder(name);
+            AddProperty(form, "SetA");
+
+            using (var boxes = new WireNumberTests.MessageBoxAnswers())
+            {
+                HostSession.OnHost(() =>
+                {
+                    Assert.Equal(new[] { "SetA" }, Field<ListBox>(form, "lbPropertyName").Items.Cast<string>());
+                    var symbols = Field<ListBox>(form, "lbSymbolSegment");
+                    Assert.Equal(1, symbols.Items.Count);
+                    symbols.SelectedIndex = 0;
+                    var grid = Field<DataGridView>(form, "dgvAttribute");
+                    int row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.HeaderCell.Value == "器具番号").Index;
+                    // The value typed in the cell, then the edit ended (the grid validates the cell with its value).
+                    grid.CurrentCell = grid[0, row];
+                    grid[0, row].Value = "K1";
+                    grid.BeginEdit(true);
+                    grid.EndEdit();
+                    Field<Button>(form, "btnSave").PerformClick();
+                });
+                Assert.Equal(new[] { "保存しました。" }, boxes.Texts);
+            }
+
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            var box = Newtonsoft.Json.JsonConvert.DeserializeObject<PatternBox>(SpecRows()[id]);
+            var set = box["SetA"];
+            Assert.Equal(new[] { 1 }, set.Keys);
+            Assert.Equal("K1", set[1].AttributeFields.Single(a => a.Prompt == "器具番号").TextString);
+
+            HostSession.OnHost(() => Field<Button>(form, "btnOK").PerformClick());
+            Assert.True(HostSession.OnHost(() => form.IsDisposed));
+        }
     }
 }

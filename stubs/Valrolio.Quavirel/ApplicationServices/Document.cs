@@ -60,7 +60,7 @@ namespace Valrolio.Quavirel.ApplicationServices
     public sealed partial class Document
     {
         private readonly List<string> _commands = new List<string>();
-        private readonly Window _window = new Window();
+        private readonly Window _window = Window.ForDocument();
         private Editor _editor;
         private object _acadDocument;
 

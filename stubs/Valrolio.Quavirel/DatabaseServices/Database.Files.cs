@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -78,7 +79,23 @@ namespace Valrolio.Quavirel.DatabaseServices
         {
             if (string.IsNullOrEmpty(fileName))
                 throw new Runtime.Exception(ErrorStatus.FileNotFound, "no file name");
-            return Path.GetFullPath(fileName.Replace('\\', Path.DirectorySeparatorChar));
+            return MatchCase(Path.GetFullPath(fileName.Replace('\\', Path.DirectorySeparatorChar)));
+        }
+
+        /// <summary>The path as the host's file system finds it: a name missing in this spelling matches one that differs in case only.</summary>
+        private static string MatchCase(string path)
+        {
+            if (File.Exists(path) || Directory.Exists(path))
+                return path;
+            string dir = Path.GetDirectoryName(path);
+            if (string.IsNullOrEmpty(dir))
+                return path;
+            dir = MatchCase(dir);
+            string name = Path.GetFileName(path);
+            if (!Directory.Exists(dir))
+                return Path.Combine(dir, name);
+            string found = Directory.EnumerateFileSystemEntries(dir).FirstOrDefault(e => string.Equals(Path.GetFileName(e), name, StringComparison.OrdinalIgnoreCase));
+            return found ?? Path.Combine(dir, name);
         }
 
         /// <summary>The name the database keeps: the caller's own spelling when it is a full path.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's .NET API (Valrolio.Quavirel): Window, the host's wrapper of a window. A window backed by
 // a WinForms form (a palette set) hands its properties to that form; the others (main window, document windows) only
-// keep the values, with no native window behind them.
+// keep the values; a document window has a native handle of its own (a hidden control), so that forms can be owned by it.
 using System;
 using System.Drawing;
 using Valrolio.Quavirel.Runtime;
@@ -15,9 +15,16 @@ namespace Valrolio.Quavirel.Windows
         private Point _location;
         private Icon _icon;
         private bool _visible;
+        private WinForms.Control _native;
 
         internal Window()
         {
+        }
+
+        /// <summary>A document's window: it has a native window (handle) of its own.</summary>
+        internal static Window ForDocument()
+        {
+            return new Window { _native = new WinForms.Control() };
         }
 
         internal Window(IntPtr unmanagedObject, bool autoDelete)
@@ -31,10 +38,17 @@ namespace Valrolio.Quavirel.Windows
             get { return null; }
         }
 
-        /// <summary>Window handle: the form's, else none.</summary>
+        /// <summary>Window handle: the form's, else the document window's own, else none.</summary>
         public IntPtr Handle
         {
-            get { return Form != null ? Form.Handle : IntPtr.Zero; }
+            get { return Form != null ? Form.Handle : _native != null && !_native.IsDisposed ? _native.Handle : IntPtr.Zero; }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _native != null)
+                _native.Dispose();
+            base.Dispose(disposing);
         }
 
         public Size Size
