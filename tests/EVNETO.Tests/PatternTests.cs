@@ -270,5 +270,64 @@ namespace EVNETO.Tests
             HostSession.OnHost(() => Field<Button>(form, "btnOK").PerformClick());
             Assert.True(HostSession.OnHost(() => form.IsDisposed));
         }
+    
+        /// <summary>Rewrites the pattern group's XData value (as another or an older drawing carries it), then closes the page saved and opens it again.</summary>
+        private static void ReopenWithGroupValue(PageNode page, TypedValue value)
+        {
+            HostSession.OnHost(() =>
+            {
+                Database db = ProjectSupport.DocumentOf(page).Database;
+                using (var tr = db.TransactionManager.StartTransaction())
+                {
+                    var dict = (DBDictionary)tr.GetObject(db.GroupDictionaryId, OpenMode.ForRead);
+                    foreach (DBDictionaryEntry entry in dict)
+                    {
+                        var g = (Group)tr.GetObject(entry.Value, OpenMode.ForWrite);
+                        if (g.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX) != null)
+                            g.XData = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, SpecHolderMarkManager.APP_PATTERNBOX), value);
+                    }
+                    tr.Commit();
+                }
+            });
+            WireNumberTests.ClosePage(page);
+            ProjectSupport.OpenPage(page);
+        }
+
+        [Fact]
+        public void OpeningADrawing_DropsTheMarksOfPatternGroupsTheSpecDbDoesNotDefine()
+        {
+            string name = ProjectSupport.UniqueName("PatGone");
+            var page = PageWithSymbol(name);
+            AnswerPatternBox(name, frame: true);
+            session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+            ReopenWithGroupValue(page, new TypedValue((int)DxfCode.ExtendedDataInteger32, int.MaxValue));
+
+            var group = PatternGroups().Single();
+            Assert.DoesNotContain(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_BASEPOINT) != null);
+            Assert.DoesNotContain(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX_FRAME) != null);
+            Assert.DoesNotContain(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX_MEMBER) != null);
+            var d = WireTests.Read(page);
+            Assert.Single(d.Others.OfType<BlockReference>(), b => b.GetXDataForApplication("CircuitSymbol") != null);
+            Assert.Equal(2, d.Wires.Count);
+            Assert.DoesNotContain(d.Others, e => e is DBPoint || e is Polyline);
+        }
+
+        [Fact]
+        public void OpeningADrawing_GivesAPatternGroupNamedTheOldWayItsId_AndKeepsItsMarks()
+        {
+            string name = ProjectSupport.UniqueName("PatOld");
+            var page = PageWithSymbol(name);
+            AnswerPatternBox(name);
+            session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+            ReopenWithGroupValue(page, new TypedValue((int)DxfCode.ExtendedDataAsciiString, name));
+
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            var group = PatternGroups().Single();
+            var value = group.Key.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX).AsArray()[1];
+            Assert.Equal((int)DxfCode.ExtendedDataInteger32, value.TypeCode);
+            Assert.Equal(id, Convert.ToInt64(value.Value));
+            Assert.Single(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_BASEPOINT) != null);
+            Assert.Single(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX_MEMBER) != null);
+        }
     }
 }
