@@ -329,5 +329,146 @@ namespace EVNETO.Tests
             Assert.Single(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_BASEPOINT) != null);
             Assert.Single(group.Value, o => o.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX_MEMBER) != null);
         }
+    
+        [Fact]
+        public void PatternPolygon_GroupsThePolygon_AndRegistersThePattern()
+        {
+            string name = ProjectSupport.UniqueName("PatPoly");
+            PageWithSymbol(name);
+            AnswerPatternBox(name);
+            session.Run("PatternPolygon\n-10,-30\n110,-30\n110,30\n-10,30\n\n\n10,0\n");
+
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            Assert.Contains(name, SpecRows()[id]);
+            var group = PatternGroups().Single();
+            Assert.Equal(id, XInt(group.Key, SpecHolderMarkManager.APP_PATTERNBOX));
+            Assert.Equal(4, group.Value.Count);
+            Assert.Equal(1, XInt(group.Value.OfType<BlockReference>().Single(), SpecHolderMarkManager.APP_PATTERNBOX_MEMBER));
+            Assert.True(File.Exists(PatternFile(name)));
+        }
+
+        [Fact]
+        public void PatternPolygon_AnOutlineCancelledPartWayOrOfTwoPoints_SelectsNothing()
+        {
+            string name = ProjectSupport.UniqueName("PatPolyPart");
+            var page = PageWithSymbol(name);
+            AnswerPatternBox(name);
+            // An outline around the left wire given up with Esc, then two points closed with Enter, then the outline
+            // around the symbol alone (its wires reach outside).
+            session.Run("PatternPolygon\n-10,-30\n40,-30\n*Cancel*\n-10,-30\n40,30\n\n44,-30\n56,-30\n56,30\n44,30\n\n\n50,0\n");
+
+            var group = PatternGroups().Single();
+            Assert.Single(group.Value.OfType<BlockReference>());
+            Assert.Empty(group.Value.OfType<Line>());
+            Assert.Empty(WireTests.Read(page).Others.OfType<Polyline>());
+            Assert.True(File.Exists(PatternFile(name)));
+        }
+
+        [Fact]
+        public void PatternBox_NumbersOnlyBlocksWithAttributes_AndKeepsTheFrameWhenAsked()
+        {
+            string name = ProjectSupport.UniqueName("PatTwo");
+            var page = WireTests.NewPage(session, name);
+            session.Run("InsertSegment\n0,0\n100,0\n\n");
+            session.Run("TestPlaceSymbol\nCircuit\n30,0\n*Cancel*\n");
+            session.Run("TestPlaceSymbol\nCircuit\n70,0\n*Cancel*\n");
+            AnswerPatternBox(name, frame: true);
+            // Two windows, the second overlapping the first.
+            session.Run("PatternBox\n-10,-30\n66,30\n20,-30\n110,30\n\n0,0\n");
+
+            var group = PatternGroups().Single();
+            var symbols = group.Value.OfType<BlockReference>().Where(b => b.GetXDataForApplication("CircuitSymbol") != null).ToList();
+            Assert.Equal(new[] { 1, 2 }, symbols.Select(b => XInt(b, SpecHolderMarkManager.APP_PATTERNBOX_MEMBER)).OrderBy(n => n));
+            Assert.Equal(3, group.Value.OfType<Line>().Count());
+            Assert.All(group.Value.OfType<Line>(), l => Assert.Null(l.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX_MEMBER)));
+            Assert.Equal(group.Value.Count, group.Value.Select(o => o.ObjectId).Distinct().Count());
+            // Both frames are kept, in the group and in the drawing.
+            Assert.Equal(2, group.Value.OfType<Polyline>().Count(p => p.GetXDataForApplication(SpecHolderMarkManager.APP_PATTERNBOX_FRAME) != null));
+            Assert.Equal(2, WireTests.Read(page).Others.OfType<Polyline>().Count());
+            Assert.Equal(2, ReadModelSpace(PatternFile(name)).OfType<Polyline>().Count());
+        }
+
+        [Fact]
+        public void PatternBox_CancelledAtTheDialogOrByEsc_RegistersNothing_AndRemovesTheFrames()
+        {
+            string name = ProjectSupport.UniqueName("PatCancel");
+            var page = PageWithSymbol(name);
+            HostSession.AnswerDialog<FormPatternBox>(f =>
+            {
+                Assert.False(Field<Button>(f, "btnOK").Enabled);
+                Field<TextBox>(f, "txtPatternName").Text = name;
+                Field<Button>(f, "btnCancel").PerformClick();
+            });
+            session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+            session.Run("PatternBox\n-10,-30\n110,30\n*Cancel*\n");
+
+            Assert.Empty(PatternGroups());
+            var d = WireTests.Read(page);
+            Assert.Empty(d.Others.OfType<Polyline>());
+            Assert.Empty(d.Others.OfType<DBPoint>());
+            Assert.Equal(-1, HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name)));
+            Assert.DoesNotContain(SpecRows().Values, v => v.Contains(name));
+            Assert.False(File.Exists(PatternFile(name)));
+        }
+
+        [Fact]
+        public void PatternBox_ANameRegisteredBefore_KeepsItsIdAndItsOneEntry()
+        {
+            string name = RegisterPattern("PatAgain");
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            PageWithSymbol(name + "b");
+            AnswerPatternBox(name);
+            session.Run("PatternBox\n40,-30\n60,30\n\n50,0\n");
+
+            Assert.Equal(id, XInt(PatternGroups().Single().Key, SpecHolderMarkManager.APP_PATTERNBOX));
+            Assert.Single(SpecRows().Values, v => v.Contains("\"" + name + "\""));
+            // The pattern drawing is the new one: the symbol alone, at the origin.
+            Assert.True(ReadModelSpace(PatternFile(name)).OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null).Position.IsEqualTo(Point3d.Origin));
+        }
+
+        [Fact]
+        public void PatternBox_WithoutThePatternFolder_SaysSoAndAsksNothing()
+        {
+            string dir = Path.GetDirectoryName(PatternFile("x"));
+            PageWithSymbol("PatNoDir");
+            string output;
+            using (var boxes = new WireNumberTests.MessageBoxAnswers())
+            {
+                Directory.Move(dir, dir + ".away");
+                try
+                {
+                    output = session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+                }
+                finally
+                {
+                    Directory.Move(dir + ".away", dir);
+                }
+                Assert.Equal(new[] { "システム設定のパターンパスのフォルダが存在しないため処理できません。" }, boxes.Texts);
+            }
+            Assert.DoesNotContain("1点目を指示", output);
+            Assert.Empty(PatternGroups());
+        }
+
+        [Fact]
+        public void DeployPattern_CancelledAtThePoint_PlacesNothing_AndDropsThePreviewBlock()
+        {
+            string name = RegisterPattern("PatDeployEsc");
+            var page = WireTests.NewPage(session, name + "Dst");
+            Func<int> blocks = () => HostSession.OnHost(() =>
+            {
+                Database db = ProjectSupport.DocumentOf(page).Database;
+                using (var tr = db.TransactionManager.StartTransaction())
+                    return ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead)).Cast<ObjectId>().Count(id => !id.IsErased);
+            });
+            int before = blocks();
+            AnswerInsertPatternBox(name);
+            session.Run("DeployPattern\n*Cancel*\n");
+
+            Assert.Empty(PatternGroups());
+            Assert.Equal(before, blocks());
+            var d = WireTests.Read(page);
+            Assert.Empty(d.Wires);
+            Assert.DoesNotContain(d.Others, e => e.GetXDataForApplication("CircuitSymbol") != null);
+        }
     }
 }

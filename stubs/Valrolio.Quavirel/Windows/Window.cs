@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's .NET API (Valrolio.Quavirel): Window, the host's wrapper of a window. A window backed by
 // a WinForms form (a palette set) hands its properties to that form; the others (main window, document windows) only
-// keep the values; a document window has a native handle of its own (a hidden control), so that forms can be owned by it.
+// keep the values; a document window has a native handle of its own (a hidden control, made when first asked for), so that forms can be owned by it.
 using System;
 using System.Drawing;
 using Valrolio.Quavirel.Runtime;
@@ -15,6 +15,7 @@ namespace Valrolio.Quavirel.Windows
         private Point _location;
         private Icon _icon;
         private bool _visible;
+        private bool _hasNative;
         private WinForms.Control _native;
 
         internal Window()
@@ -24,7 +25,7 @@ namespace Valrolio.Quavirel.Windows
         /// <summary>A document's window: it has a native window (handle) of its own.</summary>
         internal static Window ForDocument()
         {
-            return new Window { _native = new WinForms.Control() };
+            return new Window { _hasNative = true };
         }
 
         internal Window(IntPtr unmanagedObject, bool autoDelete)
@@ -41,7 +42,14 @@ namespace Valrolio.Quavirel.Windows
         /// <summary>Window handle: the form's, else the document window's own, else none.</summary>
         public IntPtr Handle
         {
-            get { return Form != null ? Form.Handle : _native != null && !_native.IsDisposed ? _native.Handle : IntPtr.Zero; }
+            get
+            {
+                if (Form != null)
+                    return Form.Handle;
+                if (_hasNative && !IsDisposed && _native == null)
+                    _native = new WinForms.Control();
+                return _native != null && !_native.IsDisposed ? _native.Handle : IntPtr.Zero;
+            }
         }
 
         protected override void Dispose(bool disposing)
