@@ -259,6 +259,9 @@ namespace EVNETO.Tests
                     Field<Button>(form, "btnSave").PerformClick();
                 });
                 Assert.Equal(new[] { "保存しました。" }, boxes.Texts);
+                // What the form sent on the command line (the symbol's highlight) runs.
+                session.Run("");
+                Assert.Equal(new[] { "保存しました。" }, boxes.Texts);
             }
 
             long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
@@ -469,6 +472,142 @@ namespace EVNETO.Tests
             var d = WireTests.Read(page);
             Assert.Empty(d.Wires);
             Assert.DoesNotContain(d.Others, e => e.GetXDataForApplication("CircuitSymbol") != null);
+        }
+    
+        /// <summary>Answers the next FormSpecHolderProperty: each name in turn is typed in its new-name box and OK pressed; then Cancel if it is still open.</summary>
+        private static void AnswerProperty(string box, params string[] names)
+        {
+            HostSession.AnswerDialog<FormSpecHolderProperty>(p =>
+            {
+                foreach (string n in names)
+                {
+                    if (p.DialogResult == DialogResult.OK)
+                        return;
+                    Field<TextBox>(p, box).Text = n;
+                    Field<Button>(p, "btnOK").PerformClick();
+                }
+                if (p.DialogResult != DialogResult.OK)
+                    Field<Button>(p, "btnCancel").PerformClick();
+            });
+        }
+
+        private static string[] PropertyNames(FormSpecHolder form)
+        {
+            return HostSession.OnHost(() => Field<ListBox>(form, "lbPropertyName").Items.Cast<string>().ToArray());
+        }
+
+        private static void Click(FormSpecHolder form, string button, string selectProperty = null)
+        {
+            HostSession.OnHost(() =>
+            {
+                if (selectProperty != null)
+                    Field<ListBox>(form, "lbPropertyName").SelectedItem = selectProperty;
+                Field<Button>(form, button).PerformClick();
+            });
+        }
+
+        [Fact]
+        public void SpecHolder_PropertyNamesAreChecked_AndSetsAreRenamedCopiedAndDeleted()
+        {
+            string name = RegisterPattern("PatNames");
+            var form = OpenSpecHolder(name);
+            AddProperty(form, "SetA");
+
+            using (var boxes = new WireNumberTests.MessageBoxAnswers(DialogResult.Yes))
+            {
+                // A name in use, then no name: both refused, the dialog stays until cancelled.
+                AnswerProperty("tbPropertyName1", "SetA", "");
+                Click(form, "btnAddProperty");
+                Assert.Equal(new[] { "SetAはすでに登録されています。", "プロパティ名が入力されていません。" }, boxes.Texts);
+                Assert.Equal(new[] { "SetA" }, PropertyNames(form));
+                boxes.Texts.Clear();
+
+                AnswerProperty("tbPropertyName2", "SetB");
+                Click(form, "btnEditProperty", "SetA");
+                Assert.Equal(new[] { "SetB" }, PropertyNames(form));
+
+                // A copy under the name of the set copied is refused.
+                AnswerProperty("tbPropertyName2", "SetB", "SetC");
+                Click(form, "btnCopyProperty", "SetB");
+                Assert.Equal(new[] { "SetB", "SetC" }, PropertyNames(form));
+                Assert.Equal(new[] { "SetBはすでに登録されています。" }, boxes.Texts);
+                boxes.Texts.Clear();
+
+                Click(form, "btnDeleteProperty", "SetB");
+                Assert.Equal(new[] { "SetBを削除しますか？" }, boxes.Texts);
+                Assert.Equal(new[] { "SetC" }, PropertyNames(form));
+                session.Run("");
+
+                // Closing with the edits unsaved asks, and Yes saves them.
+                boxes.Texts.Clear();
+                Click(form, "btnOK");
+                Assert.Equal(new[] { "編集結果を保存しますか？" }, boxes.Texts);
+            }
+            Assert.True(HostSession.OnHost(() => form.IsDisposed));
+
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            var box = Newtonsoft.Json.JsonConvert.DeserializeObject<PatternBox>(SpecRows()[id]);
+            Assert.Equal(new[] { "SetC" }, box.Keys);
+            Assert.Equal(new[] { 1 }, box["SetC"].Keys);
+        }
+
+        [Fact]
+        public void SpecHolder_ClosingWithUnsavedEdits_CancelKeepsTheEditorOpen_NoDropsThem()
+        {
+            string name = RegisterPattern("PatDiscard");
+            var form = OpenSpecHolder(name);
+            AddProperty(form, "SetX");
+            session.Run("");
+
+            using (var boxes = new WireNumberTests.MessageBoxAnswers(DialogResult.Cancel))
+            {
+                Click(form, "btnOK");
+                Assert.Equal(new[] { "編集結果を保存しますか？" }, boxes.Texts);
+            }
+            Assert.False(HostSession.OnHost(() => form.IsDisposed));
+
+            using (var boxes = new WireNumberTests.MessageBoxAnswers(DialogResult.No))
+            {
+                Click(form, "btnOK");
+                Assert.Equal(new[] { "編集結果を保存しますか？" }, boxes.Texts);
+            }
+            Assert.True(HostSession.OnHost(() => form.IsDisposed));
+            Assert.Null(HostSession.OnHost(() => ExtendApplication.SpecHolderManager[name]["SetX"]));
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            Assert.Empty(Newtonsoft.Json.JsonConvert.DeserializeObject<PatternBox>(SpecRows()[id]).Keys);
+            // The pattern drawing opened for the editor is closed with it.
+            Assert.DoesNotContain(HostSession.OnHost(() => CoreApplication.DocumentManager.Cast<Document>().Select(d => d.Name).ToList()),
+                n => string.Equals(Path.GetFileName(n), name + ".dwg", StringComparison.OrdinalIgnoreCase));
+        }
+
+        [Fact]
+        public void SetSpecHolderHighlight_RunsWhileTheEditorIsOpen_OtherCommandsAreRefused_AndANonNumberIsReported()
+        {
+            string name = RegisterPattern("PatLight");
+            var form = OpenSpecHolder(name);
+            Func<int> lines = () => HostSession.OnHost(() =>
+            {
+                Database db = CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                using (var tr = db.TransactionManager.StartTransaction())
+                    return ((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead)).Cast<ObjectId>().Count(id => tr.GetObject(id, OpenMode.ForRead) is Line);
+            });
+            int before = lines();
+
+            using (var boxes = new WireNumberTests.MessageBoxAnswers())
+            {
+                session.Run("SetSpecHolderHighlight\n1\n");
+                session.Run("SetSpecHolderHighlight\n7\n");
+                Assert.Empty(boxes.Texts);
+                session.Run("SetSpecHolderHighlight\nabc\n");
+                Assert.Single(boxes.Texts, t => t.StartsWith("スペックホルダコマンド実行中にエラーが発生しました。"));
+
+                string output = session.Run("InsertSegment\n0,50\n100,50\n\n");
+                Assert.DoesNotContain("配線の始端を選択", output);
+                Assert.Single(boxes.Texts);
+                Assert.Equal(before, lines());
+            }
+            HostSession.OnHost(() => Field<Button>(form, "btnOK").PerformClick());
+            Assert.True(HostSession.OnHost(() => form.IsDisposed));
         }
     }
 }
