@@ -32,6 +32,17 @@ namespace EVNETO.Tests
             }
         }
 
+        /// <summary>
+        /// A pattern name not used before: the spec DB and the pattern folder are shared by the whole session and outlive
+        /// it, so the name carries a tag of this process too.
+        /// </summary>
+        private static string Unique(string prefix)
+        {
+            return ProjectSupport.UniqueName(prefix) + RunTag;
+        }
+
+        private static readonly string RunTag = "_" + Guid.NewGuid().ToString("N").Substring(0, 6);
+
         private static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o);
@@ -126,7 +137,7 @@ namespace EVNETO.Tests
         [Fact]
         public void PatternBox_GroupsTheWindow_SavesThePatternDrawing_AndAddsItToTheSpecDb()
         {
-            string name = ProjectSupport.UniqueName("PatBox");
+            string name = Unique("PatBox");
             PageWithSymbol(name);
             AnswerPatternBox(name);
             session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
@@ -153,7 +164,7 @@ namespace EVNETO.Tests
         /// <summary>Registers a pattern of the page's wire and symbol (base point 10,0) under a new name; returns the name.</summary>
         private string RegisterPattern(string prefix)
         {
-            string name = ProjectSupport.UniqueName(prefix);
+            string name = Unique(prefix);
             PageWithSymbol(name);
             AnswerPatternBox(name);
             session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
@@ -299,7 +310,7 @@ namespace EVNETO.Tests
         [Fact]
         public void OpeningADrawing_DropsTheMarksOfPatternGroupsTheSpecDbDoesNotDefine()
         {
-            string name = ProjectSupport.UniqueName("PatGone");
+            string name = Unique("PatGone");
             var page = PageWithSymbol(name);
             AnswerPatternBox(name, frame: true);
             session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
@@ -318,7 +329,7 @@ namespace EVNETO.Tests
         [Fact]
         public void OpeningADrawing_GivesAPatternGroupNamedTheOldWayItsId_AndKeepsItsMarks()
         {
-            string name = ProjectSupport.UniqueName("PatOld");
+            string name = Unique("PatOld");
             var page = PageWithSymbol(name);
             AnswerPatternBox(name);
             session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
@@ -336,7 +347,7 @@ namespace EVNETO.Tests
         [Fact]
         public void PatternPolygon_GroupsThePolygon_AndRegistersThePattern()
         {
-            string name = ProjectSupport.UniqueName("PatPoly");
+            string name = Unique("PatPoly");
             PageWithSymbol(name);
             AnswerPatternBox(name);
             session.Run("PatternPolygon\n-10,-30\n110,-30\n110,30\n-10,30\n\n\n10,0\n");
@@ -353,7 +364,7 @@ namespace EVNETO.Tests
         [Fact]
         public void PatternPolygon_AnOutlineCancelledPartWayOrOfTwoPoints_SelectsNothing()
         {
-            string name = ProjectSupport.UniqueName("PatPolyPart");
+            string name = Unique("PatPolyPart");
             var page = PageWithSymbol(name);
             AnswerPatternBox(name);
             // An outline around the left wire given up with Esc, then two points closed with Enter, then the outline
@@ -370,7 +381,7 @@ namespace EVNETO.Tests
         [Fact]
         public void PatternBox_NumbersOnlyBlocksWithAttributes_AndKeepsTheFrameWhenAsked()
         {
-            string name = ProjectSupport.UniqueName("PatTwo");
+            string name = Unique("PatTwo");
             var page = WireTests.NewPage(session, name);
             session.Run("InsertSegment\n0,0\n100,0\n\n");
             session.Run("TestPlaceSymbol\nCircuit\n30,0\n*Cancel*\n");
@@ -394,7 +405,7 @@ namespace EVNETO.Tests
         [Fact]
         public void PatternBox_CancelledAtTheDialogOrByEsc_RegistersNothing_AndRemovesTheFrames()
         {
-            string name = ProjectSupport.UniqueName("PatCancel");
+            string name = Unique("PatCancel");
             var page = PageWithSymbol(name);
             HostSession.AnswerDialog<FormPatternBox>(f =>
             {
