@@ -56,6 +56,9 @@ namespace EVNETO.Tests
             });
             if (!done.Wait(TimeSpan.FromMinutes(3)))
                 throw new TimeoutException("the host did not come back; it last wrote: " + Tail(sessionOutput));
+            if (error == null && dialogError != null)
+                error = new InvalidOperationException("answering a dialog failed", dialogError);
+            dialogError = null;
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
             return result;
@@ -67,6 +70,7 @@ namespace EVNETO.Tests
         }
 
         private static StringWriter sessionOutput;
+        private static Exception dialogError;
 
         private static string Tail(StringWriter writer)
         {
@@ -117,7 +121,16 @@ namespace EVNETO.Tests
                 if (form == null)
                     return;
                 WinFormsApplication.Idle -= handler;
-                answer(form);
+                try
+                {
+                    answer(form);
+                }
+                catch (Exception error)
+                {
+                    // A failed answer closes the dialog and fails the test, instead of leaving the host waiting.
+                    dialogError = error;
+                    form.DialogResult = DialogResult.Cancel;
+                }
             };
             WinFormsApplication.Idle += handler;
         }

@@ -47,7 +47,11 @@ namespace EVNETO.Tests
             {
                 string spec = saved.Copy(SystemManager.Instance.SpecDBPath);
                 using (var db = new DBConnection(spec, false))
+                {
+                    // the copy holds only this test's row, whatever other tests registered
+                    db.Execute("DELETE FROM SPEC_HOLDER");
                     db.Execute("INSERT INTO SPEC_HOLDER (ID, DATA) VALUES (42, '{\"PatternBoxName\":\"PB-42\"}')");
+                }
                 string master = saved.Copy(SystemManager.Instance.MasterDBPath);
                 string symbols = Path.Combine(saved.Folder, "Symbol");
 
@@ -82,7 +86,11 @@ namespace EVNETO.Tests
             {
                 string spec = saved.Copy(SystemManager.Instance.SpecDBPath);
                 using (var db = new DBConnection(spec, false))
-                    db.Execute("INSERT INTO SPEC_HOLDER (ID, DATA) VALUES (7, '{\"PatternBoxName\":\"PB-7\"}')");
+                {
+                    // the copy holds only this test's row, whatever other tests registered
+                    db.Execute("DELETE FROM SPEC_HOLDER");
+                    db.Execute("INSERT INTO SPEC_HOLDER (ID, DATA) VALUES (900007, '{\"PatternBoxName\":\"PB-7\"}')");
+                }
                 string profileBefore = File.ReadAllText(ProfileFile);
 
                 // Cancel: nothing is written, nothing reloaded.
@@ -94,7 +102,7 @@ namespace EVNETO.Tests
                 session.Run("ConfigSystem\n");
                 Assert.Equal(profileBefore, File.ReadAllText(ProfileFile));
                 Assert.Equal(saved.SpecDBPath, SystemManager.Instance.SpecDBPath);
-                Assert.DoesNotContain(ExtendApplication.SpecHolderManager.PatternBoxes, b => b.Key == 7);
+                Assert.DoesNotContain(ExtendApplication.SpecHolderManager.PatternBoxes, b => b.Key == 900007);
 
                 // OK with the copy: its row is loaded.
                 HostSession.AnswerDialog<FormConfigSystem>(f =>
@@ -103,7 +111,7 @@ namespace EVNETO.Tests
                     Ui.Click(f, "btnOK");
                 });
                 session.Run("ConfigSystem\n");
-                Assert.Contains(ExtendApplication.SpecHolderManager.PatternBoxes, b => b.Key == 7);
+                Assert.Contains(ExtendApplication.SpecHolderManager.PatternBoxes, b => b.Key == 900007);
 
                 // OK with a path where no database is: the path is written, the loaded boxes stay.
                 string missing = Path.Combine(saved.Folder, "none.sqlite3");
@@ -115,7 +123,7 @@ namespace EVNETO.Tests
                 session.Run("ConfigSystem\n");
                 Assert.Contains("Spec=" + missing, File.ReadAllText(ProfileFile));
                 Assert.Equal(missing, SystemManager.Instance.SpecDBPath);
-                Assert.Contains(ExtendApplication.SpecHolderManager.PatternBoxes, b => b.Key == 7);
+                Assert.Contains(ExtendApplication.SpecHolderManager.PatternBoxes, b => b.Key == 900007);
             }
         }
 
