@@ -61,6 +61,7 @@ namespace EVNETO.PageObject
                 ReadLocations(db, pageNodeId, locations);
                 ReadZuwakuAddresses(db, pageNodeId, addresses);
                 ReadSeparators(db, pageNodeId, separators);
+                var reports = ReadReports(db);
 
                 using (var conn = new DBConnection(_dbPath, true))
                 {
@@ -92,6 +93,8 @@ namespace EVNETO.PageObject
                         conn.RollbackTransaction();
                         throw;
                     }
+                    // 帳票（DWG_Report）：図面の帳票ブロックのXDataから置き換える
+                    EVNETO.DBManager.DBTreeManager.Instance.UpdateReportTable(conn, pageNodeId, reports);
                 }
 
                 // 盤（DWG_Cabinet, DWG_Board）：開いている図面は図面から読み直して保存する
@@ -305,6 +308,23 @@ namespace EVNETO.PageObject
         /// <summary>
         /// モデル空間の全図形のID（ロックされた画層も含む）
         /// </summary>
+        /// <summary>
+        /// 帳票（帳票XDataを持つエンティティ）
+        /// </summary>
+        private static List<EVNETO.DBManager.ReportXData> ReadReports(Database db)
+        {
+            var reports = new List<EVNETO.DBManager.ReportXData>();
+            foreach (var id in GetModelSpaceIds(db))
+            {
+                var report = EVNETO.DBManager.ReportXData.FromObjectId(id);
+                if (report != null && report.ReportHandle != null)
+                {
+                    reports.Add(report);
+                }
+            }
+            return reports;
+        }
+
         private static List<ObjectId> GetModelSpaceIds(Database db)
         {
             using (var tr = db.TransactionManager.StartTransaction())

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EVNETO.GUI;
+using EVNETO.ProjectObject;
+using Valrolio.Quavirel.DatabaseServices;
+using Xunit;
+
+namespace EVNETO.Tests
+{
+    /// <summary>O5 ReportOutput, O6 EditReport: reports of the selected pages to CSV, Excel and DWG tables, and editing a placed report.</summary>
+    [Collection("Host")]
+    public class ReportTests
+    {
+        private readonly HostSession session;
+
+        public ReportTests(HostSession session)
+        {
+            this.session = session;
+        }
+
+        private static readonly string OutDir = Path.Combine(HostSession.AppDataRoot, "reports");
+
+        /// <summary>Files the desktop was asked to open (the plug-in opens a written CSV/Excel file in its application).</summary>
+        private static readonly string OpenedLog = Path.Combine(HostSession.AppDataRoot, "opened.txt");
+
+        static ReportTests()
+        {
+            // The desktop's file opener (Mono hands a document given to Process.Start to xdg-open): here it only
+            // notes the file.
+            string bin = Path.Combine(HostSession.AppDataRoot, "bin");
+            Directory.CreateDirectory(bin);
+            string opener = Path.Combine(bin, "xdg-open");
+            File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" >> '" + OpenedLog + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x '" + opener + "'").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        private static string[] Opened()
+        {
+            return File.Exists(OpenedLog) ? File.ReadAllLines(OpenedLog) : new string[0];
+        }
+
+        /// <summary>
+        /// A project with two pages: page 1 a coil K1 (+A, MK RY-1) and a device S1 (+B, MK SW-1), page 2 a device S2
+        /// (+A, AB PB-2) and a coil K2 (+A, AB RY-9); all saved.
+        /// </summary>
+        private TestProject ProjectWithParts(string prefix)
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(prefix), 2);
+            HostSession.OnHost(() =>
+            {
+                OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Place(project.Pages[0], "Device", 100, 100, OutputSupport.Values("S1", "+B", "MK", "SW-1"));
+                OutputSupport.Save(project.Pages[0]);
+                OutputSupport.Place(project.Pages[1], "Device", 80, 120, OutputSupport.Values("S2", "+A", "AB", "PB-2"));
+                OutputSupport.Place(project.Pages[1], "Coil", 40, 120, OutputSupport.Values("K2", "+A", "AB", "RY-9"));
+                OutputSupport.Save(project.Pages[1]);
+            });
+            session.Run("");
+            return project;
+        }
+
+        /// <summary>
+        /// Answers the next FormOutput: the category's radio (rdbBuhin1, rdbBuhin2, ...), the form as set in the
+        /// profile, the output radio (rdbOutputCSV, rdbOutputExcel, rdbOutputCurrent, rdbOutputNew) with its file,
+        /// the consistency box ticked, OK.
+        /// </summary>
+        private static void AnswerOutput(string category, string output, string file = null, string[] columns = null, Action<FormOutput> more = null)
+        {
+            if (columns != null)
+                AnswerCreateForm(columns);
+            HostSession.AnswerDialog<FormOutput>(f =>
+            {
+                ProjectSupport.ControlOf<RadioButton>(f, category).Checked = true;
+                ProjectSupport.ControlOf<RadioButton>(f, columns != null ? "rdbSelectItem" : "rdbForm").Checked = true;
+                ProjectSupport.ControlOf<Button>(f, "btnProfile").PerformClick();
+                ProjectSupport.ControlOf<RadioButton>(f, output).Checked = true;
+                if (output == "rdbOutputCSV")
+                    ProjectSupport.ControlOf<TextBox>(f, "txtCSV").Text = file;
+                if (output == "rdbOutputExcel")
+                    ProjectSupport.ControlOf<TextBox>(f, "txtExcel").Text = file;
+                ProjectSupport.ControlOf<CheckBox>(f, "chkConsis").Checked = true;
+                more?.Invoke(f);
+                ProjectSupport.ControlOf<Button>(f, "btnOK").PerformClick();
+            });
+        }
+
+        /// <summary>
+        /// Answers the next FormCreateForm (item selection): the given attributes are picked in the left grid,
+        /// added, and the form inserted.
+        /// </summary>
+        private static void AnswerCreateForm(string[] columns)
+        {
+            HostSession.AnswerDialog<FormCreateForm>(f =>
+            {
+                var before = ProjectSupport.ControlOf<DataGridView>(f, "gridBefore");
+                var after = ProjectSupport.ControlOf<DataGridView>(f, "gridAfter");
+                after.Rows.Clear();
+                foreach (string column in columns)
+                {
+                    before.ClearSelection();
+                    before.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells[1].Value) == column).Selected = true;
+                    ProjectSupport.ControlOf<Button>(f, "btnAdd").PerformClick();
+                }
+                ProjectSupport.ControlOf<Button>(f, "btnInsert").PerformClick();
+            });
+        }
+
+        /// <summary>Runs command lines on the host, collecting the message boxes nobody answered (closed after a second).</summary>
+        private static List<string> RunCollecting(string lines)
+        {
+            return HostSession.OnHost(() => ProjectSupport.CollectingMessages(() =>
+            {
+                Valrolio.Quavirel.ApplicationServices.CommandLine.Input = new StringReader(lines);
+                Valrolio.Quavirel.ApplicationServices.CommandLine.Run();
+            }));
+        }
+
+        /// <summary>The used cells of the first sheet of a workbook that has data, a row a line joined by "|".</summary>
+        private static string[] XlsxRows(string path)
+        {
+            using (var book = new ClosedXML.Excel.XLWorkbook(path))
+            {
+                var sheet = book.Worksheets.First(w => w.RangeUsed() != null);
+                return sheet.RangeUsed().Rows().Select(r => string.Join("|", r.Cells().Select(c => c.GetString()))).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The texts of a report table in a page drawing (texts and attributes in its block), after checking it
+        /// carries the report XData.
+        /// </summary>
+        private static List<string> TableTexts(string dwgPath, string handle)
+        {
+            return HostSession.OnHost(() =>
+            {
+                using (var db = new Database(false, true))
+                {
+                    db.ReadDwgFile(dwgPath, FileShare.Read, true, "");
+                    using (var tr = db.TransactionManager.StartTransaction())
+                    {
+                        var br = (BlockReference)tr.GetObject(db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForRead);
+                        Assert.NotNull(br.GetXDataForApplication(EVNETO.DBManager.ReportXData.XDataName));
+                        var texts = new List<string>();
+                        foreach (ObjectId id in (BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead))
+                        {
+                            var obj = tr.GetObject(id, OpenMode.ForRead);
+                            if (obj is DBText)
+                                texts.Add(((DBText)obj).TextString);
+                            else if (obj is MText)
+                                texts.Add(((MText)obj).Contents);
+                        }
+                        foreach (ObjectId id in br.AttributeCollection)
+                            texts.Add(((AttributeReference)tr.GetObject(id, OpenMode.ForRead)).TextString);
+                        return texts;
+                    }
+                }
+            });
+        }
+
+        private static string[] CsvLines(string path)
+        {
+            return File.ReadAllLines(path, System.Text.Encoding.GetEncoding("shift_jis"));
+        }
+
+        [Fact]
+        public void ReportOutputWritesThePartsListToCsvAndExcelAndAsATableOnThePage()
+        {
+            var project = ProjectWithParts("Report");
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            string xlsx = Path.Combine(OutDir, project.Project.Name + ".xlsx");
+            string[] columns = { "TAG", "LOCATION", "MAKER", "CATALOGNO" };
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+
+            // CSV: only the primary symbols (the coils) are parts; one row each, in the order of their tags.
+            // The written file is then handed to the desktop to open, which Mono cannot do for a document here
+            // (its error is reported by the command's own message); the file is complete before that.
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCSV", csv, columns));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[]
+            {
+                "\"器具番号\",\"ロケーション\",\"製造元\",\"型番\"",
+                "\"K1\",\"+A\",\"MK\",\"RY-1\"",
+                "\"K2\",\"+A\",\"AB\",\"RY-9\"",
+            }, CsvLines(csv));
+
+            // Excel: a real workbook with the same header and rows
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputExcel", xlsx, columns));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[] { "器具番号|ロケーション|製造元|型番", "K1|+A|MK|RY-1", "K2|+A|AB|RY-9" }, XlsxRows(xlsx));
+
+            // a table on the current page, dragged to where it is placed
+            ProjectSupport.OpenPage(project.Pages[0]);
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCurrent", null, columns));
+            var messages = RunCollecting("ReportOutput\n200,50\n");
+            Assert.Empty(messages);
+
+            // the page was saved: its report row names the table, the category, the pages and the symbols of its rows
+            var report = ProjectSupport.Query(project.DbPath, "SELECT PageNodeId, Handle, Category, Items, Pages FROM DWG_Report").Rows.Cast<DataRow>().Single();
+            Assert.Equal(project.Pages[0].Id.Id, Convert.ToInt64(report["PageNodeId"]));
+            Assert.Equal(0L, Convert.ToInt64(report["Category"]));
+            var symbols = ProjectSupport.Query(project.DbPath, "SELECT PageNodeId, Handle FROM DWG_PageSymbol WHERE Tag IN ('K1', 'K2') ORDER BY Tag").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(string.Format("[{0}|{1}|0][{2}|{3}|1]", symbols[0][0], symbols[0][1], symbols[1][0], symbols[1][1]), report["Items"]);
+            Assert.Equal(string.Format("[{0},{1}]", project.Pages[0].Id.Id, project.Pages[1].Id.Id), report["Pages"]);
+            // the table in the page drawing carries the report XData and the rows' texts
+            var texts = TableTexts(project.PagePath(0), (string)report["Handle"]);
+            Assert.Contains("K1", texts);
+            Assert.Contains("RY-9", texts);
+        }
+    }
+}
