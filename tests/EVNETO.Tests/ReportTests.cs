@@ -24,26 +24,6 @@ namespace EVNETO.Tests
 
         private static readonly string OutDir = Path.Combine(HostSession.AppDataRoot, "reports");
 
-        /// <summary>Files the desktop was asked to open (the plug-in opens a written CSV/Excel file in its application).</summary>
-        private static readonly string OpenedLog = Path.Combine(HostSession.AppDataRoot, "opened.txt");
-
-        static ReportTests()
-        {
-            // The desktop's file opener (Mono hands a document given to Process.Start to xdg-open): here it only
-            // notes the file.
-            string bin = Path.Combine(HostSession.AppDataRoot, "bin");
-            Directory.CreateDirectory(bin);
-            string opener = Path.Combine(bin, "xdg-open");
-            File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" >> '" + OpenedLog + "'\n");
-            System.Diagnostics.Process.Start("chmod", "+x '" + opener + "'").WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-        }
-
-        private static string[] Opened()
-        {
-            return File.Exists(OpenedLog) ? File.ReadAllLines(OpenedLog) : new string[0];
-        }
-
         /// <summary>
         /// A project with two pages: page 1 a coil K1 (+A, MK RY-1) and a device S1 (+B, MK SW-1), page 2 a device S2
         /// (+A, AB PB-2) and a coil K2 (+A, AB RY-9); all saved.
@@ -162,6 +142,26 @@ namespace EVNETO.Tests
             });
         }
 
+        /// <summary>The attribute values of a report table in a page drawing, in their order.</summary>
+        private static List<string> TableAttributes(string dwgPath, string handle)
+        {
+            return HostSession.OnHost(() =>
+            {
+                using (var db = new Database(false, true))
+                {
+                    db.ReadDwgFile(dwgPath, FileShare.Read, true, "");
+                    using (var tr = db.TransactionManager.StartTransaction())
+                    {
+                        var br = (BlockReference)tr.GetObject(db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForRead);
+                        var values = new List<string>();
+                        foreach (ObjectId id in br.AttributeCollection)
+                            values.Add(((AttributeReference)tr.GetObject(id, OpenMode.ForRead)).TextString);
+                        return values;
+                    }
+                }
+            });
+        }
+
         private static string[] CsvLines(string path)
         {
             return File.ReadAllLines(path, System.Text.Encoding.GetEncoding("shift_jis"));
@@ -212,6 +212,52 @@ namespace EVNETO.Tests
             var texts = TableTexts(project.PagePath(0), (string)report["Handle"]);
             Assert.Contains("K1", texts);
             Assert.Contains("RY-9", texts);
+        }
+    
+        /// <summary>Outputs the parts list (the given columns) as a table on the open page 1, placed at 200,50; returns its DWG_Report row.</summary>
+        private static DataRow TableOnFirstPage(TestProject project, string[] columns)
+        {
+            ProjectSupport.OpenPage(project.Pages[0]);
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCurrent", null, columns));
+            Assert.Empty(RunCollecting("ReportOutput\n200,50\n"));
+            return ProjectSupport.Query(project.DbPath, "SELECT PageNodeId, Handle, Category, Items, Pages FROM DWG_Report").Rows.Cast<DataRow>().Single();
+        }
+
+        [Fact]
+        public void EditReportShowsThePlacedTableAndWritesTheEditsIntoTheTableAndTheSymbols()
+        {
+            var project = ProjectWithParts("EditReport");
+            var report = TableOnFirstPage(project, new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" });
+            string k2 = (string)ProjectSupport.Query(project.DbPath, "SELECT Handle FROM DWG_PageSymbol WHERE Tag = 'K2'").Rows[0][0];
+
+            // the grid shows the table's rows; K2's catalog number is changed and the row of K1 deleted
+            var shown = new List<string>();
+            HostSession.OnHost(() => HostSession.AnswerDialog<EVNETO.GUI.General.FormDataTable>(f =>
+            {
+                var grid = ProjectSupport.ControlOf<DataGridView>(f, "gridData");
+                foreach (DataGridViewRow row in grid.Rows)
+                {
+                    var item = row.DataBoundItem as DataRowView;
+                    if (item != null)
+                        shown.Add(string.Join("|", new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" }.Select(c => Convert.ToString(item[c]))));
+                }
+                var rows = grid.Rows.Cast<DataGridViewRow>().Select(r => (DataRowView)r.DataBoundItem).ToList();
+                rows[1]["CATALOGNO"] = "RY-10";
+                rows[1].EndEdit();
+                rows[0].Delete();
+                ProjectSupport.ControlOf<Button>(f, "btnOK").PerformClick();
+            }));
+            Assert.Empty(RunCollecting("EditReport\n" + report["Handle"] + "\n"));
+            Assert.Equal(new[] { "K1|+A|MK|RY-1", "K2|+A|AB|RY-9" }, shown);
+
+            // the table has one row left, with the edit; its report links only K2 now, in its first row
+            HostSession.OnHost(() => project.Pages[0].Save());
+            var values = TableAttributes(project.PagePath(0), (string)report["Handle"]);
+            Assert.Equal(new[] { "K2", "+A", "AB", "RY-10" }, values);
+            var after = ProjectSupport.Query(project.DbPath, "SELECT Handle, Items FROM DWG_Report").Rows.Cast<DataRow>().Single();
+            Assert.Equal(report["Handle"], after["Handle"]);
+            Assert.Equal(string.Format("[{0}|{1}|0]", project.Pages[1].Id.Id, k2), after["Items"]);
         }
     }
 }

@@ -312,9 +312,24 @@ namespace EVNETO.Report.Editor
 				return;
 			}
 
-			reportEditor.Commit();
+			// The rows' symbols are rebuilt from the edited table; the report's XData keeps them.
+			if(reportEditor.Commit() && xdata != null)
+				WriteXData(objId, xdata);
 
 			doc.Editor.Regen();
+		}
+
+		/// <summary>
+		/// 帳票(符号)のXDataを書き込む
+		/// </summary>
+		static void WriteXData(ObjectId id, ReportXData xdata)
+		{
+			using(Transaction tr = id.Database.TransactionManager.StartTransaction())
+			{
+				Entity ent  = tr.GetObject(id, OpenMode.ForWrite, false, true) as Entity;
+				ent.XData   = xdata.ToResultBuffer(id.Database);
+				tr.Commit();
+			}
 		}
 
 		/// <summary>
@@ -502,7 +517,8 @@ namespace EVNETO.Report.Editor
 						}
 					}
 					rowsCount                  += editor.Report.Rows.Count ;
-					editor.Commit();
+					if(editor.Commit())
+						WriteXData(repEditorId, xdata);
 					if(repEditor.Doc != null)
 					{
 						Application.DocumentManager.MdiActiveDocument   = repEditor.Doc;

@@ -267,7 +267,8 @@ namespace Valrolio.Quavirel.DatabaseServices
         {
             foreach (var id in _owner.AttributeIds)
             {
-                if (!id.IsErased)
+                // an attribute erased before the drawing was saved is not in the file read back
+                if (id.IsValid && !id.IsErased)
                     yield return id;
             }
         }
