@@ -259,5 +259,37 @@ namespace EVNETO.Tests
             Assert.Equal(report["Handle"], after["Handle"]);
             Assert.Equal(string.Format("[{0}|{1}|0]", project.Pages[1].Id.Id, k2), after["Items"]);
         }
+    
+        [Fact]
+        public void ATableSplitByRowCountIsPlacedAsTablesSideBySideRecordedAsOneSet()
+        {
+            var project = ProjectWithParts("Split");
+            ProjectSupport.OpenPage(project.Pages[0]);
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            // the split settings: divide the table, a fixed row count of 1
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCurrent", null, new[] { "TAG", "CATALOGNO" }, f =>
+            {
+                HostSession.AnswerDialog<FormTableDivideSettings>(d =>
+                {
+                    ProjectSupport.ControlOf<RadioButton>(d, "radioDivTableOn").Checked = true;
+                    ProjectSupport.ControlOf<RadioButton>(d, "radioRowNumFix").Checked = true;
+                    ProjectSupport.ControlOf<NumericUpDown>(d, "numRowNumFix").Value = 1;
+                    ProjectSupport.ControlOf<Button>(d, "buttonComplete").PerformClick();
+                });
+                ProjectSupport.ControlOf<Button>(f, "btnTableDivideSettings").PerformClick();
+            }));
+            Assert.Empty(RunCollecting("ReportOutput\n"));
+
+            // one table a row, both on the current page (placed without a drag)
+            var reports = ProjectSupport.Query(project.DbPath, "SELECT PageNodeId, Handle, Items FROM DWG_Report ORDER BY Handle").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(2, reports.Count);
+            Assert.All(reports, r => Assert.Equal(project.Pages[0].Id.Id, Convert.ToInt64(r["PageNodeId"])));
+            Assert.Equal(new[] { "K1", "RY-1" }, TableAttributes(project.PagePath(0), (string)reports[0]["Handle"]));
+            Assert.Equal(new[] { "K2", "RY-9" }, TableAttributes(project.PagePath(0), (string)reports[1]["Handle"]));
+            // the tables form one report set, in their order
+            var set = ProjectSupport.Query(project.DbPath, "SELECT Number, Handle, PageIndex FROM DWG_ReportSet ORDER BY PageIndex").Rows.Cast<DataRow>()
+                .Select(r => string.Join("|", r.ItemArray)).ToList();
+            Assert.Equal(new[] { "1|" + reports[0]["Handle"] + "|0", "1|" + reports[1]["Handle"] + "|1" }, set);
+        }
     }
 }
