@@ -46,10 +46,11 @@ namespace EVNETO.Tests
 
         /// <summary>
         /// Answers the next FormOutput: the category's radio (rdbBuhin1, rdbBuhin2, ...), the form as set in the
-        /// profile, the output radio (rdbOutputCSV, rdbOutputExcel, rdbOutputCurrent, rdbOutputNew) with its file,
-        /// the consistency box ticked, OK.
+        /// profile or the given columns picked in FormCreateForm, the output radio (rdbOutputCSV, rdbOutputExcel,
+        /// rdbOutputCurrent, rdbOutputNew) with its file or its split (rows per table, 0: none), the consistency box
+        /// ticked, OK.
         /// </summary>
-        private static void AnswerOutput(string category, string output, string file = null, string[] columns = null, Action<FormOutput> more = null)
+        private static void AnswerOutput(string category, string output, string file = null, string[] columns = null, int rowsPerTable = 0)
         {
             if (columns != null)
                 AnswerCreateForm(columns);
@@ -64,7 +65,19 @@ namespace EVNETO.Tests
                 if (output == "rdbOutputExcel")
                     ProjectSupport.ControlOf<TextBox>(f, "txtExcel").Text = file;
                 ProjectSupport.ControlOf<CheckBox>(f, "chkConsis").Checked = true;
-                more?.Invoke(f);
+                if (output == "rdbOutputCurrent" || output == "rdbOutputNew")
+                {
+                    // the split settings (kept in User.ini): a fixed row count per table, or no split
+                    HostSession.AnswerDialog<FormTableDivideSettings>(d =>
+                    {
+                        ProjectSupport.ControlOf<RadioButton>(d, rowsPerTable > 0 ? "radioDivTableOn" : "radioDivTableOff").Checked = true;
+                        ProjectSupport.ControlOf<RadioButton>(d, "radioRowNumFix").Checked = rowsPerTable > 0;
+                        if (rowsPerTable > 0)
+                            ProjectSupport.ControlOf<NumericUpDown>(d, "numRowNumFix").Value = rowsPerTable;
+                        ProjectSupport.ControlOf<Button>(d, "buttonComplete").PerformClick();
+                    });
+                    ProjectSupport.ControlOf<Button>(f, "btnTableDivideSettings").PerformClick();
+                }
                 ProjectSupport.ControlOf<Button>(f, "btnOK").PerformClick();
             });
         }
@@ -267,17 +280,7 @@ namespace EVNETO.Tests
             ProjectSupport.OpenPage(project.Pages[0]);
             HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
             // the split settings: divide the table, a fixed row count of 1
-            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCurrent", null, new[] { "TAG", "CATALOGNO" }, f =>
-            {
-                HostSession.AnswerDialog<FormTableDivideSettings>(d =>
-                {
-                    ProjectSupport.ControlOf<RadioButton>(d, "radioDivTableOn").Checked = true;
-                    ProjectSupport.ControlOf<RadioButton>(d, "radioRowNumFix").Checked = true;
-                    ProjectSupport.ControlOf<NumericUpDown>(d, "numRowNumFix").Value = 1;
-                    ProjectSupport.ControlOf<Button>(d, "buttonComplete").PerformClick();
-                });
-                ProjectSupport.ControlOf<Button>(f, "btnTableDivideSettings").PerformClick();
-            }));
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCurrent", null, new[] { "TAG", "CATALOGNO" }, 1));
             Assert.Empty(RunCollecting("ReportOutput\n"));
 
             // one table a row, both on the current page (placed without a drag)
@@ -287,7 +290,7 @@ namespace EVNETO.Tests
             Assert.Equal(new[] { "K1", "RY-1" }, TableAttributes(project.PagePath(0), (string)reports[0]["Handle"]));
             Assert.Equal(new[] { "K2", "RY-9" }, TableAttributes(project.PagePath(0), (string)reports[1]["Handle"]));
             // the tables form one report set, in their order
-            var set = ProjectSupport.Query(project.DbPath, "SELECT Number, Handle, PageIndex FROM DWG_ReportSet ORDER BY PageIndex").Rows.Cast<DataRow>()
+            var set = ProjectSupport.Query(project.DbPath, "SELECT Number, Handle, pIndex FROM DWG_ReportSet ORDER BY pIndex").Rows.Cast<DataRow>()
                 .Select(r => string.Join("|", r.ItemArray)).ToList();
             Assert.Equal(new[] { "1|" + reports[0]["Handle"] + "|0", "1|" + reports[1]["Handle"] + "|1" }, set);
         }
