@@ -294,5 +294,36 @@ namespace EVNETO.Tests
                 .Select(r => string.Join("|", r.ItemArray)).ToList();
             Assert.Equal(new[] { "1|" + reports[0]["Handle"] + "|0", "1|" + reports[1]["Handle"] + "|1" }, set);
         }
+    
+        [Fact]
+        public void ThePartsSummaryCountsThePartsOfOneLocationMakerAndCatalogNumberInOneRow()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Summary"), 2);
+            HostSession.OnHost(() =>
+            {
+                OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Place(project.Pages[0], "Coil", 100, 100, OutputSupport.Values("K3", "+B", "AB", "RY-9"));
+                OutputSupport.Save(project.Pages[0]);
+                OutputSupport.Place(project.Pages[1], "Coil", 40, 120, OutputSupport.Values("K2", "+A", "MK", "RY-1"));
+                OutputSupport.Place(project.Pages[1], "Coil", 90, 120, OutputSupport.Values("K4", "+B", "MK", "RY-1"));
+                OutputSupport.Save(project.Pages[1]);
+            });
+            session.Run("");
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin2", "rdbOutputCSV", csv, new[] { "LOCATION", "MAKER", "CATALOGNO", "COUNT" }));
+            RunCollecting("ReportOutput\n");
+
+            // K1 and K2 (one location, across the pages) are one row of two, K4 of another location its own row;
+            // the rows are in location, maker, catalog order
+            Assert.Equal(new[]
+            {
+                "\"ロケーション\",\"製造元\",\"型番\",\"数\"",
+                "\"+A\",\"MK\",\"RY-1\",\"2\"",
+                "\"+B\",\"AB\",\"RY-9\",\"1\"",
+                "\"+B\",\"MK\",\"RY-1\",\"1\"",
+            }, CsvLines(csv));
+        }
     }
 }
