@@ -541,6 +541,14 @@ namespace Valrolio.Quavirel.DatabaseServices
             if (ms != null)
                 foreach (var id in ms)
                     added.Add(session.ClonePrimary(dataBase.Lookup(id.HandleValue), Roots.ModelSpace));
+            // The inserted drawing's named blocks come along, used in it or not (the plug-in carries blocks in its
+            // clipboard drawing that way); blocks of the same name here are kept.
+            foreach (var id in dataBase.Get<BlockTable>(dataBase.Roots.BlockTable))
+            {
+                var block = dataBase.Lookup(id.HandleValue) as BlockTableRecord;
+                if (block != null && !block.IsErased && !block.IsLayout && !block.Name.StartsWith("*", StringComparison.Ordinal))
+                    session.CloneRecord(block);
+            }
             foreach (var id in added)
             {
                 var ent = Lookup(id.HandleValue) as Entity;

@@ -216,6 +216,8 @@ namespace EVNETO.Common.Interaction
                     }
 
                     insertedList.RemoveAll(id => !id.IsValid);
+                    // An object is reported both as appended and in the insert's mapping: each is handled once.
+                    insertedList = insertedList.Distinct().ToList();
                     foreach (ObjectId id in insertedList)
                     {
                         var ent = tran.GetObject(id, OpenMode.ForWrite, false, true) as Entity;
