@@ -17,7 +17,7 @@ namespace EVNETO.Tests
             this.session = session;
         }
 
-        [Fact(Skip = "FormEditMultiSymbol's grid shows its bound records' rows but no values under Mono's DataGridView, so nothing can be typed in")]
+        [Fact(Skip = "Mono WinForms defect: FormEditMultiSymbol's Load binds gridEdit to a new, empty BindingSource and only then sets the BindingSource's DataSource to the record list. Mono's DataGridView does not remap its bound columns on the BindingSource's PropertyDescriptorChanged/Reset that follows (the .NET grid does), so the rows come but every bound cell's value is null; a plain WinForms sample binding in that order inside Form.Load shows the same under Mono.")]
         public void EditSymbolFamilyEditsEverySymbolWithTheSameTagAndLocation()
         {
             var page = Placing.NewPage(session);

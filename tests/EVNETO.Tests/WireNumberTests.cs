@@ -332,7 +332,7 @@ namespace EVNETO.Tests
 
         // ---- W11 ----
 
-        [Fact(Skip = "Mono's DataGridView throws (ArgumentOutOfRange in OnCellLeave) when FormEditMultiSenban rebinds its BindingSource to the filled table on Load, so the grid keeps one row; the form runs on the host's .NET Framework.")]
+        [Fact(Skip = "Mono WinForms defect: FormEditMultiSenban's Load binds gridEdit to a new, empty BindingSource and only then sets the BindingSource's DataSource to the filled DataTable. On the reset that follows, Mono's DataGridView (OnListChanged > ResetRows > OnListPositionChanged > MoveCurrentCell) leaves a current cell of the rows it made for the empty source and throws ArgumentOutOfRange from DataGridViewCellCollection in OnCellLeave, which ends Load; nor does it remap its bound columns to the table's (the .NET grid does both right). A plain WinForms sample binding in that order inside Form.Load gives null cells and an extra row under Mono.")]
         public void EditMultiSenbanWritesTheGridBackToOpenAndClosedPages()
         {
             var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W11_"), 2);
