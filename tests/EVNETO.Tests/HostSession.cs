@@ -55,7 +55,7 @@ namespace EVNETO.Tests
                 finally { done.Set(); }
             });
             if (!done.Wait(TimeSpan.FromMinutes(3)))
-                throw new TimeoutException("the host did not come back; it last wrote: " + Tail(sessionOutput));
+                throw new TimeoutException("the host did not come back; open forms: " + OpenFormNames() + "; it last wrote: " + Tail(sessionOutput));
             if (error == null && dialogError != null)
                 error = new InvalidOperationException("answering a dialog failed", dialogError);
             dialogError = null;
@@ -71,6 +71,18 @@ namespace EVNETO.Tests
 
         private static StringWriter sessionOutput;
         private static Exception dialogError;
+
+        private static string OpenFormNames()
+        {
+            try
+            {
+                return string.Join(", ", WinFormsApplication.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "' " + f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(f)));
+            }
+            catch (Exception e)
+            {
+                return "(" + e.Message + ")";
+            }
+        }
 
         private static string Tail(StringWriter writer)
         {
