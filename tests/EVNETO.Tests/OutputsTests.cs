@@ -32,8 +32,14 @@ namespace EVNETO.Tests
         /// <summary>A symbol drawing of the given kind ("Coil", "ContactNO", "Device"), made once.</summary>
         public static string SymbolPath(string kind)
         {
-            Directory.CreateDirectory(SymbolDir);
-            string path = Path.Combine(SymbolDir, kind + ".dwg");
+            return SymbolPath(SymbolDir, Tags, kind);
+        }
+
+        /// <summary>A symbol drawing of the given kind with the given attribute tags, made once in the folder.</summary>
+        public static string SymbolPath(string folder, string[] tags, string kind)
+        {
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, kind + ".dwg");
             if (File.Exists(path))
                 return path;
             using (var db = new Database(true, true))
@@ -45,7 +51,7 @@ namespace EVNETO.Tests
                     ms.AppendEntity(line);
                     tr.AddNewlyCreatedDBObject(line, true);
                     double y = 5;
-                    foreach (string tag in Tags)
+                    foreach (string tag in tags)
                     {
                         var def = new AttributeDefinition(new Point3d(0, y, 0), "", tag, tag, db.Textstyle);
                         def.Height = 2.5;
@@ -77,7 +83,12 @@ namespace EVNETO.Tests
         /// </summary>
         public static string Place(PageNode page, string kind, double x, double y, IDictionary<string, string> values)
         {
-            string blockPath = SymbolPath(kind);
+            return PlaceDrawing(page, SymbolPath(kind), x, y, values);
+        }
+
+        /// <summary>Places the symbol drawing on an open page at (x, y) with the given attribute values; returns its handle. Host thread.</summary>
+        public static string PlaceDrawing(PageNode page, string blockPath, double x, double y, IDictionary<string, string> values)
+        {
             Document doc = page.Open();
             string handle = null;
             using (doc.LockDocument())
