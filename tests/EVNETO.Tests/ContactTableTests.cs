@@ -37,10 +37,10 @@ namespace EVNETO.Tests
         }
 
         /// <summary>The relay RY-2C of the shipped catalog as its coil carries it: model, counts, pin list and group.</summary>
-        private static Dictionary<string, string> Relay(string tag, string model = "RY", string countA = "2", string groupNo = "Coil1")
+        private static Dictionary<string, string> Relay(string tag, string model = "RY", string countA = "2", string countB = "2", string pinList = "P,A1,A2;C,11,14,12;C,21,24,22")
         {
             return V("TAG", tag, "LOCATION", "+A", "MAKER", "MAKER-A", "CATALOGNO", "RY-2C", "MODEL", model,
-                     "COUNTA", countA, "COUNTB", "2", "PINLIST", "P,A1,A2;C,11,14,12;C,21,24,22", "GROUPNO", groupNo);
+                     "COUNTA", countA, "COUNTB", countB, "PINLIST", pinList);
         }
 
         /// <summary>A one-page project with the given coil at (50,100), its NO contact at (150,100) and NC contact at (150,150), saved.</summary>
@@ -142,7 +142,8 @@ namespace EVNETO.Tests
             Assert.Equal(new[] { "14", "11", "1-4-E" }, new[] { table.Atts["SA01T"], table.Atts["SA01C"], table.Atts["SA01XREF"] });
             Assert.Equal(new[] { "12", "11", "1-4-D" }, new[] { table.Atts["SB01T"], table.Atts["SB01C"], table.Atts["SB01XREF"] });
             Assert.Equal("1-2-E", table.Atts["COIL_XREF"]);
-            // The assignment was written into the contacts.
+            // The assignment was written into the coil (its group, from the pin list's coil item) and the contacts.
+            Assert.Equal("Coil1", blocks[h["coil"]].Atts["GROUPNO"]);
             Assert.Equal(new[] { "Coil1", "1", "14", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h["no"]].Atts[t]));
             Assert.Equal(new[] { "Coil1", "1", "12", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h["nc"]].Atts[t]));
 
@@ -161,6 +162,135 @@ namespace EVNETO.Tests
             Assert.Equal(new Point3d(150, 150, 0), updated.Position);
             Assert.Equal("1-6-E", updated.Atts["SA01XREF"]);
             Assert.Equal("1-4-D", updated.Atts["SB01XREF"]);
+        }
+
+        /// <summary>A one-page project with the given shipped symbols placed (name, x, y, values), saved; returns their handles in order.</summary>
+        private List<string> PageWith(string prefix, params Tuple<string, double, double, Dictionary<string, string>>[] symbols)
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(prefix), 1);
+            var handles = new List<string>();
+            HostSession.OnHost(() =>
+            {
+                foreach (var s in symbols)
+                    handles.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped(s.Item1), s.Item2, s.Item3, s.Item4));
+                project.Pages[0].Save();
+            });
+            session.Run("");
+            return handles;
+        }
+
+        private static Tuple<string, double, double, Dictionary<string, string>> At(string symbol, double x, double y, Dictionary<string, string> values)
+        {
+            return Tuple.Create(symbol, x, y, values);
+        }
+
+        [Fact]
+        public void ShowContactTableRefusesWhatLeadsToNoParentAndTakesAPreselectedSymbol()
+        {
+            var h = PageWith("SettenPick",
+                At("Coil", 50, 100, Relay("K1")),
+                At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")),
+                At("Device", 250, 100, V("TAG", "D1")));
+
+            Assert.Equal(new[] { "選択されたシンボル（親以外の回路シンボル）は接点表の表示対象外です。\n親回路シンボル、あるいは接点表シンボルを選択してください。" }, ShowContactTable(h[1]));
+            Assert.Equal(new[] { "選択されたシンボル（機器シンボル）は接点表の表示対象外です。\n親回路シンボル、あるいは接点表シンボルを選択してください。" }, ShowContactTable(h[2]));
+            Assert.DoesNotContain(Blocks().Values, b => b.Name == "RY");
+
+            // The coil selected before the command (UsePickSet) is taken without a prompt.
+            HostSession.OnHost(() =>
+            {
+                var doc = CoreApplication.DocumentManager.MdiActiveDocument;
+                doc.Editor.SetImpliedSelection(new[] { doc.Database.GetObjectId(false, new Handle(Convert.ToInt64(h[0], 16)), 0) });
+            });
+            Assert.Empty(ShowContactTable(""));
+            var table = Assert.Single(Blocks().Values, b => b.Name == "RY");
+            Assert.Equal("K1", table.Atts["TAG"]);
+
+            // A table whose parent is gone leads nowhere.
+            HostSession.OnHost(() =>
+            {
+                var doc = CoreApplication.DocumentManager.MdiActiveDocument;
+                using (doc.LockDocument())
+                using (var tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    tr.GetObject(doc.Database.GetObjectId(false, new Handle(Convert.ToInt64(h[0], 16)), 0), OpenMode.ForWrite).Erase();
+                    tr.Commit();
+                }
+            });
+            Assert.Equal(new[] { "選択されたシンボルは接点表の表示対象外です。\n親回路シンボル、あるいは接点表シンボルを選択してください。" }, ShowContactTable(table.Handle));
+        }
+
+        [Fact]
+        public void ShowContactTableSaysWhatThePrimaryLacks()
+        {
+            var h = PageWith("SettenLack",
+                At("Coil", 50, 250, Relay("K1", pinList: "")),                 // no group: nothing to take it from
+                At("Coil", 100, 250, Relay("K2", countA: "0", countB: "x")),   // no contact counted
+                At("Coil", 150, 250, Relay("K3")),                             // two primaries of one device
+                At("Coil", 200, 250, Relay("K3")));
+
+            Assert.Equal(new[] { "親回路シンボルにグループ番号(GroupNo)が定義されていません" }, ShowContactTable(h[0]));
+            Assert.Equal(new[] { "接点表作成に必要な情報が設定されていません。\nA接点最大数(COUNTA)あるいはB接点最大数(COUNTB)の\n少なくとも一方が1以上の値である必要があります。" }, ShowContactTable(h[1]));
+            Assert.Equal(new[] { "プライマリの回路シンボルが複数（2個）存在します : Tag=K3, Location=+A" }, ShowContactTable(h[2]));
+            Assert.DoesNotContain(Blocks().Values, b => b.Name == "RY");
+        }
+
+        [Fact]
+        public void TheFormFollowsTheModelThenThePagesDefaultFileThenTheSystemTemplate()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("SettenForm"), 1);
+            var h = new List<string>();
+            HostSession.OnHost(() =>
+            {
+                h.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped("Coil"), 50, 250, Relay("K1", model: "ＲＹ")));   // full-width
+                h.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped("Coil"), 100, 250, Relay("K2", model: "XX")));
+                h.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped("Coil"), 150, 250, Relay("K3", model: "XX")));
+                project.Pages[0].Save();
+            });
+            session.Run("");
+
+            ShowContactTable(h[0]);
+            ShowContactTable(h[1]);
+            // The page's settings name a form of the library and a distance from the parent.
+            HostSession.OnHost(() =>
+            {
+                ProjectSupport.Select(project.Pages[0].Id);
+                HostSession.AnswerDialog<EVNETO.GUI.FormSetting>(f =>
+                {
+                    f.txtBaseSettenFileName.Text = "Default.dwg";
+                    f.numDistX.Value = 20;
+                    f.numDistY.Value = -10;
+                    f.btnOK.PerformClick();
+                });
+                ProjectSupport.Click("menuPageSetting");
+            });
+            ShowContactTable(h[2]);
+
+            var tables = Blocks().Values.Where(b => b.Atts.ContainsKey("SA01XREF")).ToDictionary(b => b.Atts["TAG"], b => b.Name + " " + b.Position);
+            Assert.Equal(new Dictionary<string, string>
+            {
+                { "K1", "RY (50,250,0)" },                    // Setten/RY.dwg, by the model made half-width
+                { "K2", "DefaultContactTable (100,250,0)" },  // no form of the model, no default file: the system template
+                { "K3", "Default (170,240,0)" },              // the page's default file, at its distance
+            }, tables);
+        }
+
+        [Fact]
+        public void AContactThatHoldsItsGroupAndIndexKeepsThem()
+        {
+            var h = PageWith("SettenKeep",
+                At("Coil", 50, 100, Relay("K1")),
+                At("ContactNO", 100, 150, V("TAG", "K1", "LOCATION", "+A", "GROUPNO", "Coil1", "INDEX", "2")),
+                At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")));
+
+            Assert.Empty(ShowContactTable(h[0]));
+
+            var blocks = Blocks();
+            // The first contact keeps the pin list's second changeover; the other gets the first.
+            Assert.Equal(new[] { "Coil1", "2" }, new[] { blocks[h[1]].Atts["GROUPNO"], blocks[h[1]].Atts["INDEX"] });
+            Assert.Equal(new[] { "Coil1", "1", "14", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h[2]].Atts[t]));
+            var table = Assert.Single(blocks.Values, b => b.Name == "RY");
+            Assert.Equal(new[] { "14", "11", "1-4-E" }, new[] { table.Atts["SA01T"], table.Atts["SA01C"], table.Atts["SA01XREF"] });
         }
     }
 }
