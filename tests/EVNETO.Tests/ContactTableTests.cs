@@ -36,29 +36,32 @@ namespace EVNETO.Tests
             return d;
         }
 
-        /// <summary>The relay RY-2C of the shipped catalog as its coil carries it: model, counts, pin list and group.</summary>
+        /// <summary>The relay RY-2C of the shipped catalog as its coil carries it: model, contact counts and pin list.</summary>
         private static Dictionary<string, string> Relay(string tag, string model = "RY", string countA = "2", string countB = "2", string pinList = "P,A1,A2;C,11,14,12;C,21,24,22")
         {
             return V("TAG", tag, "LOCATION", "+A", "MAKER", "MAKER-A", "CATALOGNO", "RY-2C", "MODEL", model,
                      "COUNTA", countA, "COUNTB", countB, "PINLIST", pinList);
         }
 
-        /// <summary>A one-page project with the given coil at (50,100), its NO contact at (150,100) and NC contact at (150,150), saved.</summary>
-        private TestProject CoilWithContacts(string prefix, Dictionary<string, string> coil, out Dictionary<string, string> handles)
+        /// <summary>A one-page project with the given shipped symbols placed (name, x, y, values), saved; returns their handles in order.</summary>
+        private TestProject PageWith(string prefix, out List<string> placed, params Tuple<string, double, double, Dictionary<string, string>>[] symbols)
         {
             var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(prefix), 1);
-            var h = new Dictionary<string, string>();
+            var handles = new List<string>();
             HostSession.OnHost(() =>
             {
-                var page = project.Pages[0];
-                h["coil"] = OutputSupport.PlaceDrawing(page, Shipped("Coil"), 50, 100, coil);
-                h["no"] = OutputSupport.PlaceDrawing(page, Shipped("ContactNO"), 150, 100, V("TAG", coil["TAG"], "LOCATION", "+A"));
-                h["nc"] = OutputSupport.PlaceDrawing(page, Shipped("ContactNC"), 150, 150, V("TAG", coil["TAG"], "LOCATION", "+A"));
-                page.Save();
+                foreach (var s in symbols)
+                    handles.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped(s.Item1), s.Item2, s.Item3, s.Item4));
+                project.Pages[0].Save();
             });
-            handles = h;
             session.Run("");
+            placed = handles;
             return project;
+        }
+
+        private static Tuple<string, double, double, Dictionary<string, string>> At(string symbol, double x, double y, Dictionary<string, string> values)
+        {
+            return Tuple.Create(symbol, x, y, values);
         }
 
         /// <summary>A block reference of the active drawing: its block, position and attributes.</summary>
@@ -125,10 +128,13 @@ namespace EVNETO.Tests
         [Fact]
         public void ShowContactTableDrawsTheParentsTableAndUpdatesItInPlace()
         {
-            Dictionary<string, string> h;
-            var project = CoilWithContacts("Setten", Relay("K1"), out h);
+            List<string> h;
+            var project = PageWith("Setten", out h,
+                At("Coil", 50, 100, Relay("K1")),
+                At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")),
+                At("ContactNC", 150, 150, V("TAG", "K1", "LOCATION", "+A")));
 
-            var messages = ShowContactTable(h["coil"]);
+            var messages = ShowContactTable(h[0]);
 
             Assert.Empty(messages);
             var blocks = Blocks();
@@ -143,15 +149,15 @@ namespace EVNETO.Tests
             Assert.Equal(new[] { "12", "11", "1-4-D" }, new[] { table.Atts["SB01T"], table.Atts["SB01C"], table.Atts["SB01XREF"] });
             Assert.Equal("1-2-E", table.Atts["COIL_XREF"]);
             // The assignment was written into the coil (its group, from the pin list's coil item) and the contacts.
-            Assert.Equal("Coil1", blocks[h["coil"]].Atts["GROUPNO"]);
-            Assert.Equal(new[] { "Coil1", "1", "14", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h["no"]].Atts[t]));
-            Assert.Equal(new[] { "Coil1", "1", "12", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h["nc"]].Atts[t]));
+            Assert.Equal("Coil1", blocks[h[0]].Atts["GROUPNO"]);
+            Assert.Equal(new[] { "Coil1", "1", "14", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h[1]].Atts[t]));
+            Assert.Equal(new[] { "Coil1", "1", "12", "11" }, new[] { "GROUPNO", "INDEX", "TERMINAL01", "TERMINAL02" }.Select(t => blocks[h[2]].Atts[t]));
 
             // The table moved aside, the NO contact moved elsewhere; picking the table updates it where it stands.
             HostSession.OnHost(() =>
             {
                 Move(project.Pages[0], table.Handle, 100, 50);
-                Move(project.Pages[0], h["no"], 100, 0);
+                Move(project.Pages[0], h[1], 100, 0);
             });
             messages = ShowContactTable(table.Handle);
 
@@ -164,30 +170,11 @@ namespace EVNETO.Tests
             Assert.Equal("1-4-D", updated.Atts["SB01XREF"]);
         }
 
-        /// <summary>A one-page project with the given shipped symbols placed (name, x, y, values), saved; returns their handles in order.</summary>
-        private List<string> PageWith(string prefix, params Tuple<string, double, double, Dictionary<string, string>>[] symbols)
-        {
-            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(prefix), 1);
-            var handles = new List<string>();
-            HostSession.OnHost(() =>
-            {
-                foreach (var s in symbols)
-                    handles.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped(s.Item1), s.Item2, s.Item3, s.Item4));
-                project.Pages[0].Save();
-            });
-            session.Run("");
-            return handles;
-        }
-
-        private static Tuple<string, double, double, Dictionary<string, string>> At(string symbol, double x, double y, Dictionary<string, string> values)
-        {
-            return Tuple.Create(symbol, x, y, values);
-        }
-
         [Fact]
         public void ShowContactTableRefusesWhatLeadsToNoParentAndTakesAPreselectedSymbol()
         {
-            var h = PageWith("SettenPick",
+            List<string> h;
+            PageWith("SettenPick", out h,
                 At("Coil", 50, 100, Relay("K1")),
                 At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")),
                 At("Device", 250, 100, V("TAG", "D1")));
@@ -223,7 +210,8 @@ namespace EVNETO.Tests
         [Fact]
         public void ShowContactTableSaysWhatThePrimaryLacks()
         {
-            var h = PageWith("SettenLack",
+            List<string> h;
+            PageWith("SettenLack", out h,
                 At("Coil", 50, 250, Relay("K1", pinList: "")),                 // no group: nothing to take it from
                 At("Coil", 100, 250, Relay("K2", countA: "0", countB: "x")),   // no contact counted
                 At("Coil", 150, 250, Relay("K3")),                             // two primaries of one device
@@ -238,16 +226,11 @@ namespace EVNETO.Tests
         [Fact]
         public void TheFormFollowsTheModelThenThePagesDefaultFileThenTheSystemTemplate()
         {
-            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("SettenForm"), 1);
-            var h = new List<string>();
-            HostSession.OnHost(() =>
-            {
-                h.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped("Coil"), 50, 250, Relay("K1", model: "ＲＹ")));   // full-width
-                h.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped("Coil"), 100, 250, Relay("K2", model: "XX")));
-                h.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped("Coil"), 150, 250, Relay("K3", model: "XX")));
-                project.Pages[0].Save();
-            });
-            session.Run("");
+            List<string> h;
+            var project = PageWith("SettenForm", out h,
+                At("Coil", 50, 250, Relay("K1", model: "ＲＹ")),     // full-width
+                At("Coil", 100, 250, Relay("K2", model: "XX")),
+                At("Coil", 150, 250, Relay("K3", model: "XX")));
 
             ShowContactTable(h[0]);
             ShowContactTable(h[1]);
@@ -278,7 +261,8 @@ namespace EVNETO.Tests
         [Fact]
         public void AContactThatHoldsItsGroupAndIndexKeepsThem()
         {
-            var h = PageWith("SettenKeep",
+            List<string> h;
+            PageWith("SettenKeep", out h,
                 At("Coil", 50, 100, Relay("K1")),
                 At("ContactNO", 100, 150, V("TAG", "K1", "LOCATION", "+A", "GROUPNO", "Coil1", "INDEX", "2")),
                 At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")));
