@@ -463,7 +463,7 @@ namespace EVNETO.Tests
             Assert.Empty(PatternGroups());
         }
 
-        [Fact(Skip = "After this cancel, the next EditSymbol in the shared session fails with a NullReferenceException (its error box then waits); the cause is not found yet.")]
+        [Fact]
         public void DeployPattern_CancelledAtThePoint_PlacesNothing_AndDropsThePreviewBlock()
         {
             string name = RegisterPattern("PatDeployEsc");

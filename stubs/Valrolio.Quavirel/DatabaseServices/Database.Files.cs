@@ -179,6 +179,7 @@ namespace Valrolio.Quavirel.DatabaseServices
                 obj._createdBy = null;
             }
             _objects.Clear();
+            _takenOut.Clear();
             var ctx = new IdContext { ReadDatabase = this };
             var ser = DwgJson.CreateSerializer(ctx);
             Roots = root["Roots"]?.ToObject<DatabaseRoots>(ser) ?? new DatabaseRoots();

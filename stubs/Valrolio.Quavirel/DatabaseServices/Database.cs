@@ -13,6 +13,8 @@ namespace Valrolio.Quavirel.DatabaseServices
     public sealed partial class Database : DisposableWrapper
     {
         private readonly Dictionary<long, DBObject> _objects = new Dictionary<long, DBObject>();
+        // Handles of objects taken out again by an abort or an undo: their ids read as erased, as the host's do.
+        private readonly HashSet<long> _takenOut = new HashSet<long>();
         private long _nextHandle = 1;
         private readonly TransactionManager _transactionManager;
         internal DatabaseHeader Header = new DatabaseHeader();
@@ -50,6 +52,9 @@ namespace Valrolio.Quavirel.DatabaseServices
             DBObject obj;
             return _objects.TryGetValue(handle, out obj) ? obj : null;
         }
+
+        /// <summary>True when the handle named an object that an abort or an undo took out again.</summary>
+        internal bool WasTakenOut(long handle) => _takenOut.Contains(handle);
 
         internal IEnumerable<DBObject> AllObjects => _objects.Values;
 
@@ -93,6 +98,7 @@ namespace Valrolio.Quavirel.DatabaseServices
             obj._database = this;
             obj._handle = handle;
             _objects[handle] = obj;
+            _takenOut.Remove(handle);
             if (handle >= _nextHandle)
                 _nextHandle = handle + 1;
         }
@@ -101,7 +107,10 @@ namespace Valrolio.Quavirel.DatabaseServices
         {
             DBObject current;
             if (_objects.TryGetValue(obj._handle, out current) && current == obj)
+            {
                 _objects.Remove(obj._handle);
+                _takenOut.Add(obj._handle);
+            }
             obj._database = null;
             obj._handle = 0;
         }

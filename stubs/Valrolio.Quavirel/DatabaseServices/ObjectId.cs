@@ -73,7 +73,7 @@ namespace Valrolio.Quavirel.DatabaseServices
             get
             {
                 var obj = IsNull ? null : _database.Lookup(_handle);
-                return obj != null && obj.IsErased;
+                return obj != null ? obj.IsErased : !IsNull && _database.WasTakenOut(_handle);
             }
         }
 
@@ -84,6 +84,8 @@ namespace Valrolio.Quavirel.DatabaseServices
             {
                 if (IsNull)
                     return false;
+                if (IsErased)
+                    return true;
                 var obj = _database.Lookup(_handle);
                 int guard = 0;
                 while (obj != null && guard++ < 64)
