@@ -620,5 +620,157 @@ namespace EVNETO.Tests
             HostSession.OnHost(() => Field<Button>(form, "btnOK").PerformClick());
             Assert.True(HostSession.OnHost(() => form.IsDisposed));
         }
+
+        /// <summary>The X display the tests' pointer and clicks go to (the one the host's WinForms draws on).</summary>
+        private static class X11
+        {
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+            public static extern IntPtr XOpenDisplay(IntPtr name);
+
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+            public static extern int XCloseDisplay(IntPtr display);
+
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+            public static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+            public static extern bool XQueryPointer(IntPtr display, IntPtr window, out IntPtr root, out IntPtr child,
+                out int rootX, out int rootY, out int winX, out int winY, out uint mask);
+
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+            public static extern int XFlush(IntPtr display);
+
+            [System.Runtime.InteropServices.DllImport("libXtst.so.6")]
+            public static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool isPress, ulong delay);
+
+            /// <summary>A left click where the pointer is.</summary>
+            public static void Click()
+            {
+                IntPtr d = XOpenDisplay(IntPtr.Zero);
+                XTestFakeButtonEvent(d, 1, true, 0);
+                XTestFakeButtonEvent(d, 1, false, 0);
+                XFlush(d);
+                XCloseDisplay(d);
+            }
+
+            /// <summary>The innermost window under the pointer.</summary>
+            public static IntPtr WindowUnderPointer()
+            {
+                IntPtr d = XOpenDisplay(IntPtr.Zero);
+                IntPtr window = XDefaultRootWindow(d), root, child;
+                int rx, ry, wx, wy;
+                uint mask;
+                while (XQueryPointer(d, window, out root, out child, out rx, out ry, out wx, out wy, out mask) && child != IntPtr.Zero)
+                    window = child;
+                XCloseDisplay(d);
+                return window;
+            }
+        }
+
+        /// <summary>Lets the host handle its window messages until the condition holds (or two seconds pass).</summary>
+        private static bool PumpUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                if (HostSession.OnHost(() => { System.Windows.Forms.Application.DoEvents(); return condition(); }))
+                    return true;
+                System.Threading.Thread.Sleep(10);
+            }
+            return false;
+        }
+
+        /// <summary>Gives the property set the value of 器具番号 for the pattern's symbol, in the open editor.</summary>
+        private static void SetDeviceNumber(FormSpecHolder form, string property, string value)
+        {
+            HostSession.OnHost(() =>
+            {
+                Field<ListBox>(form, "lbPropertyName").SelectedItem = property;
+                Field<ListBox>(form, "lbSymbolSegment").SelectedIndex = 0;
+                var grid = Field<DataGridView>(form, "dgvAttribute");
+                int row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.HeaderCell.Value == "器具番号").Index;
+                grid.CurrentCell = grid[0, row];
+                grid[0, row].Value = value;
+                grid.BeginEdit(true);
+                grid.EndEdit();
+                Field<Button>(form, "btnSave").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void SpecHolderMark_ClickedOnTheDrawing_ListsThePropertySets_AndTheChosenOneFillsTheGroupsBlocks()
+        {
+            string name = RegisterPattern("PatClick");
+            var form = OpenSpecHolder(name);
+            using (var boxes = new WireNumberTests.MessageBoxAnswers())
+            {
+                AddProperty(form, "SetA");
+                SetDeviceNumber(form, "SetA", "K1");
+                AddProperty(form, "SetB");
+                SetDeviceNumber(form, "SetB", "K2");
+                session.Run("");
+                HostSession.OnHost(() => Field<Button>(form, "btnOK").PerformClick());
+                session.Run("");
+            }
+            long id = HostSession.OnHost(() => ExtendApplication.SpecHolderManager.GetPatternBoxId(name));
+            string tag = HostSession.OnHost(() => ExtendApplication.SpecHolderManager[id]["SetB"][1].AttributeFields.Single(a => a.Prompt == "器具番号").Tag);
+
+            // The page's drawing window, shown on the screen as the host shows it in its frame.
+            var doc = HostSession.OnHost(() => CoreApplication.DocumentManager.MdiActiveDocument);
+            var frame = HostSession.OnHost(() =>
+            {
+                var window = Control.FromHandle(doc.Window.Handle);
+                var f = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(50, 50), ClientSize = window.Size, ShowInTaskbar = false };
+                f.Controls.Add(window);
+                f.Show();
+                return f;
+            });
+            try
+            {
+                Assert.True(PumpUntil(() => frame.Visible));
+                // The pointer on the wire where the group's name is marked (the base point is 10,0 on the wire; the
+                // view shows world x,y at its pixel x,y).
+                HostSession.OnHost(() => Cursor.Position = Control.FromHandle(doc.Window.Handle).PointToScreen(new System.Drawing.Point(14, 1)));
+                Assert.True(PumpUntil(() => ExtendApplication.SpecHolderMarkManager.GetSpecHolderMarkPositionCount(doc) == 1), "no mark under the pointer");
+
+                X11.Click();
+                Assert.True(PumpUntil(() => ExtendApplication.SpecHolderMarkManager.GetSpecHolderMarkClicked(doc)), "the click was not taken");
+                session.Run("");
+
+                ListView list = null;
+                Assert.True(PumpUntil(() =>
+                {
+                    // The drop-down opens where the mark was clicked, under the pointer.
+                    var dropDown = Control.FromChildHandle(X11.WindowUnderPointer()) as ToolStripDropDown;
+                    list = dropDown?.Items.OfType<ToolStripControlHost>().Select(h => h.Control).OfType<ListView>().FirstOrDefault();
+                    return list != null && list.Visible;
+                }), "no drop-down");
+                Assert.Equal(new[] { "SetA", "SetB" }, HostSession.OnHost(() => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+
+                HostSession.OnHost(() =>
+                {
+                    var b = list.Items.Cast<ListViewItem>().Single(i => i.Text == "SetB").Bounds;
+                    Cursor.Position = list.PointToScreen(new System.Drawing.Point(b.X + b.Width / 2, b.Y + b.Height / 2));
+                });
+                X11.Click();
+                Assert.True(PumpUntil(() => !ExtendApplication.SpecHolderMarkManager.GetSpecHolderMarkClicked(doc)), "the drop-down stayed open");
+            }
+            finally
+            {
+                HostSession.OnHost(() =>
+                {
+                    // The drawing window goes back out of the frame, its handle kept.
+                    frame.Controls.Clear();
+                    frame.Dispose();
+                });
+            }
+
+            var symbol = PatternGroups().Single().Value.OfType<BlockReference>().Single(b => b.GetXDataForApplication("CircuitSymbol") != null);
+            var values = HostSession.OnHost(() =>
+            {
+                using (var tr = doc.Database.TransactionManager.StartTransaction())
+                    return symbol.AttributeCollection.Cast<ObjectId>().Select(a => (AttributeReference)tr.GetObject(a, OpenMode.ForRead)).ToDictionary(a => a.Tag, a => a.TextString);
+            });
+            Assert.Equal("K2", values[tag]);
+        }
     }
 }

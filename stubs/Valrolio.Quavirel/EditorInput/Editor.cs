@@ -256,7 +256,7 @@ namespace Valrolio.Quavirel.EditorInput
             }
         }
 
-        private void RaisePointMonitor(Point3d worldPoint)
+        internal void RaisePointMonitor(Point3d worldPoint)
         {
             var handler = PointMonitor;
             if (handler == null)

@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's .NET API (Valrolio.Quavirel): Window, the host's wrapper of a window. A window backed by
 // a WinForms form (a palette set) hands its properties to that form; the others (main window, document windows) only
-// keep the values; a document window has a native handle of its own (a hidden control, made when first asked for), so that forms can be owned by it.
+// keep the values; a document window has a native handle of its own (a hidden drawing window, DrawingWindow.cs, made when first asked for), so that forms can be owned by it.
 using System;
 using System.Drawing;
 using Valrolio.Quavirel.Runtime;
@@ -47,10 +47,13 @@ namespace Valrolio.Quavirel.Windows
                 if (Form != null)
                     return Form.Handle;
                 if (_hasNative && !IsDisposed && _native == null)
-                    _native = new WinForms.Control();
+                    _native = new DrawingWindow();
                 return _native != null && !_native.IsDisposed ? _native.Handle : IntPtr.Zero;
             }
         }
+
+        /// <summary>The document window's native control, once made.</summary>
+        internal WinForms.Control NativeControl => _native;
 
         protected override void Dispose(bool disposing)
         {
