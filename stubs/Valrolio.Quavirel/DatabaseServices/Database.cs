@@ -13,7 +13,8 @@ namespace Valrolio.Quavirel.DatabaseServices
     public sealed partial class Database : DisposableWrapper
     {
         private readonly Dictionary<long, DBObject> _objects = new Dictionary<long, DBObject>();
-        // Handles of objects taken out again by an abort or an undo: their ids read as erased, as the host's do.
+        // Handles of objects taken out again by an abort or an undo: their ids read as erased (callers that keep ids, such
+        // as the plug-in's page reactor, skip erased ones).
         private readonly HashSet<long> _takenOut = new HashSet<long>();
         private long _nextHandle = 1;
         private readonly TransactionManager _transactionManager;
