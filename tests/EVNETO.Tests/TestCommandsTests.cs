@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using EVNETO.Catalog;
 using EVNETO.Common.IJEApp;
@@ -12,7 +13,7 @@ using Xunit;
 
 namespace EVNETO.Tests
 {
-    /// <summary>T1-T8: the code's own test and debug commands.</summary>
+    /// <summary>T1-T8: the code's own test and debug commands; S7: the project DB changes shown on activation.</summary>
     [Collection("Host")]
     public class TestCommandsTests
     {
@@ -136,6 +137,88 @@ namespace EVNETO.Tests
 
             Assert.Contains("Select Segment:", output);
             Assert.DoesNotContain("Error", output);
+        }
+    
+        private static readonly Assembly Plugin = typeof(ExtendApplication).Assembly;
+
+        /// <summary>Writes a row into the project's temporary DB table of changed symbols (made as the plug-in makes it).</summary>
+        private static void LeaveChange(TestProject project, string handle, string tag, string reports)
+        {
+            ProjectSupport.Query(project.TemporaryDbPath, (string)Plugin.GetType("EVNETO.DBManager.ChangedSymbol").GetField("QueryCreateTempTable").GetValue(null));
+            ProjectSupport.Query(project.TemporaryDbPath,
+                "INSERT INTO DIFF_Symbol (PageNodeId, Handle, State, Location, Tag, Maker, CatalogNo, Reports, FromTo, SymbolGroupType) VALUES (@p0, @p1, 3, '+A', @p2, 'MAKER-A', 'RY-2C', @p3, '', 0)",
+                project.Pages[0].Id.Id, handle, tag, reports);
+        }
+
+        /// <summary>The parts rows of the DB manager's error box for the project: page|location|tag|catalog no.|status.</summary>
+        private static string[] ErrorBoxRows(TestProject project)
+        {
+            return HostSession.OnHost(() =>
+            {
+                var box = (Control)Plugin.GetType("EVNETO.DBManager.DBTreeManager").GetField("_errBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                if (box == null || !box.Visible)
+                    return null;
+                var grid = box.Controls.Find("grid", true).OfType<DataGridView>().Single();
+                Func<DataGridViewRow, string, object> cell = (r, name) => r.Cells[grid.Columns.Cast<DataGridViewColumn>().Single(c => c.DataPropertyName == name).Index].Value;
+                return grid.Rows.Cast<DataGridViewRow>()
+                    .Where(r => (string)r.DataBoundItem.GetType().GetProperty("DBPath").GetValue(r.DataBoundItem) == project.DbPath)
+                    .Select(r => string.Join("|", new[] { "Page", "Location", "Tag", "CatalogNo", "StatusString" }.Select(c => cell(r, c)))).ToArray();
+            });
+        }
+
+        /// <summary>Runs body with the plug-in's edition set to PRO (the test's own call; restored after).</summary>
+        private static void AsPro(Action body)
+        {
+            var edition = Plugin.GetType("EVNETO.Common.IJEApp.AppConstants").GetField("AppEdition", BindingFlags.Static | BindingFlags.NonPublic);
+            object saved = edition.GetValue(null);
+            try
+            {
+                edition.SetValue(null, Enum.Parse(edition.FieldType, "PRO"));
+                body();
+            }
+            finally
+            {
+                edition.SetValue(null, saved);
+            }
+        }
+
+        private static string PartsReport(TestProject project)
+        {
+            return "[" + project.Pages[0].Id.Id + "|30|" + (int)SheetAttribute.Category.Buhin + "]";
+        }
+
+        /// <summary>
+        /// S7 (PRO edition): another session changed a symbol that a parts list of the project shows and left the change
+        /// in the project's temporary DB; when a page of the project becomes the active drawing, the change is shown in
+        /// the DB manager's error box.
+        /// </summary>
+        [Fact]
+        public void ActivatingAPage_ShowsTheSymbolChangesLeftInTheTemporaryDB()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Diff"), 2);
+            LeaveChange(project, "2F", "X1", PartsReport(project));
+
+            AsPro(() => ProjectSupport.OpenPage(project.Pages[0]));
+
+            Assert.Equal(new[] { "001|+A|X1|RY-2C|変更" }, ErrorBoxRows(project));
+        }
+
+        /// <summary>S7: a project's temporary DB is looked at once per session: a change left after that is not shown on a later activation.</summary>
+        [Fact]
+        public void ActivatingAPageAgain_DoesNotLookAtTheProjectAgain()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("DiffOnce"), 2);
+            LeaveChange(project, "2F", "X1", PartsReport(project));
+
+            AsPro(() =>
+            {
+                ProjectSupport.OpenPage(project.Pages[0]);
+                LeaveChange(project, "3A", "X2", PartsReport(project));
+                ProjectSupport.OpenPage(project.Pages[1]);
+                ProjectSupport.OpenPage(project.Pages[0]);
+            });
+
+            Assert.Equal(new[] { "001|+A|X1|RY-2C|変更" }, ErrorBoxRows(project));
         }
     }
 }
