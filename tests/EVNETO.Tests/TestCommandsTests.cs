@@ -84,7 +84,7 @@ namespace EVNETO.Tests
         }
 
         [Fact]
-        public void CatalogTest_RegeneratesTheCatalogAndOpensItFilteredToItsMaker()
+        public void CatalogTest_OpensTheCatalogFilteredToItsMaker()
         {
             using (var saved = new SavedSettings())
             {
@@ -138,7 +138,7 @@ namespace EVNETO.Tests
             Assert.Contains("Select Segment:", output);
             Assert.DoesNotContain("Error", output);
         }
-    
+
         private static readonly Assembly Plugin = typeof(ExtendApplication).Assembly;
 
         /// <summary>Writes a row into the project's temporary DB table of changed symbols (made as the plug-in makes it).</summary>
