@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using Valrolio.Quavirel.Geometry;
 using Valrolio.Quavirel.Runtime;
 
@@ -245,8 +246,31 @@ namespace Valrolio.Quavirel.DatabaseServices
                 _values.AddRange(values);
         }
 
-        /// <summary>Native resbuf pointer: the stand-in has none.</summary>
-        public IntPtr ResbufObject => IntPtr.Zero;
+        private GCHandle _resbuf;
+
+        /// <summary>
+        /// The pointer handed to the engine library (stubs/GcCore) in place of a native resbuf: a handle to this buffer,
+        /// which the host's side turns back into it (<see cref="FromResbuf"/>); it lives until the buffer is disposed.
+        /// </summary>
+        public IntPtr ResbufObject
+        {
+            get
+            {
+                if (!_resbuf.IsAllocated)
+                    _resbuf = GCHandle.Alloc(this);
+                return GCHandle.ToIntPtr(_resbuf);
+            }
+        }
+
+        /// <summary>The buffer behind a <see cref="ResbufObject"/> pointer (null for none).</summary>
+        internal static ResultBuffer FromResbuf(IntPtr resbuf) => resbuf == IntPtr.Zero ? null : GCHandle.FromIntPtr(resbuf).Target as ResultBuffer;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (_resbuf.IsAllocated)
+                _resbuf.Free();
+            base.Dispose(disposing);
+        }
 
         public void Add(TypedValue value) => _values.Add(value);
 
