@@ -275,8 +275,8 @@ namespace EVNETO.Tests
         {
             HostSession.OnHost(() => CommandLine.RegisterCommands(typeof(TestPlaceSymbolCommand).Assembly));
             var page = PageWithBoard("RefEdit", out var cabi, out var board);
-            // The board's left edge is picked for the in-place edit.
-            string output = session.Run("-REFEDIT\n1000,-350\nOK\nA\nY\n");
+            // AddBoard leaves the new board edited in place (InsertToBoardBlock runs -REFEDIT on it).
+            string output = session.Output.ToString();
             var doc = HostSession.OnHost(() => ProjectSupport.DocumentOf(page));
             Assert.True("Board-CAB-B1-eFront" == HostSession.OnHost(() => (string)CoreApplication.GetSystemVariable("REFEDITNAME")), output);
             // S6: the UCS sits on the board's insertion point.
@@ -298,7 +298,6 @@ namespace EVNETO.Tests
         {
             HostSession.OnHost(() => CommandLine.RegisterCommands(typeof(TestPlaceSymbolCommand).Assembly));
             var page = PageWithBoard("OffBoard", out var cabi, out var board);
-            session.Run("-REFEDIT\n1000,-350\nOK\nA\nY\n");
             session.Run("TestPlaceSymbol\nCircuit\n100,-200\n");
             session.Run("TestPlaceSymbol\nCircuit\n600,-200\n");
             session.Run("SaveRefEdit\n");

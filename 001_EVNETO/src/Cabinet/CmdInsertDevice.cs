@@ -517,7 +517,8 @@ namespace EVNETO.Cabinet
             {
                 // A page open in the editor is read from its drawing; a closed page falls back to
                 // the saved project database.
-                var pageReactor = IJEPageObjectManager.Instance.Reactors.FirstOrDefault(x => x.PageNodeId == pageNodeId);
+                // Page node ids repeat across projects: the open page must belong to the current page's project.
+                var pageReactor = IJEPageObjectManager.Instance.Reactors.FirstOrDefault(x => x.PageNodeId == pageNodeId && x.OwnerProjectName == page.OwnerProjectName);
                 if (pageReactor == null)
                 {
                     using(var conn = new DBConnection(page.ProjectDBPath, true))

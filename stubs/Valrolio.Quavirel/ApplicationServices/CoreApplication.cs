@@ -79,6 +79,9 @@ namespace Valrolio.Quavirel.ApplicationServices.Core
             object value;
             if (name == null || !s_systemVariables.TryGetValue(name, out value))
                 throw new Runtime.Exception(ErrorStatus.InvalidInput, "system variable " + name);
+            // The active drawing's own in-place edit (RefEdit.cs).
+            if (string.Equals(name, "REFEDITNAME", StringComparison.OrdinalIgnoreCase))
+                return RefEdit.EditName(s_documents.MdiActiveDocument);
             return value;
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's in-place reference editing at the command line: REFEDIT (also -REFEDIT) opens a block
-// reference for editing, REFCLOSE ends it. Plain behaviour only: while the edit is open, REFEDITNAME holds the block's
-// name and what is added to the current space belongs to the edit; REFCLOSE S moves those entities into the block's
+// reference for editing, REFCLOSE ends it. Plain behaviour only: each drawing has its own edit; while one is open,
+// REFEDITNAME (read in that drawing) holds the block's name and what is added to the current space belongs to the edit; REFCLOSE S moves those entities into the block's
 // definition (into the block's own coordinates), REFCLOSE D erases them.
 using System;
 using System.Collections.Generic;
@@ -11,9 +11,22 @@ namespace Valrolio.Quavirel.ApplicationServices
 {
     internal static class RefEdit
     {
-        private static Document s_document;
-        private static ObjectId s_reference;
-        private static HashSet<ObjectId> s_before;
+        /// <summary>An open edit: the reference, its block's name, what lay in the current space when it began.</summary>
+        private sealed class Session
+        {
+            internal ObjectId Reference;
+            internal string Name;
+            internal HashSet<ObjectId> Before;
+        }
+
+        private static readonly Dictionary<Document, Session> s_sessions = new Dictionary<Document, Session>();
+
+        /// <summary>REFEDITNAME in the drawing: the block edited in place there, else empty.</summary>
+        internal static string EditName(Document doc)
+        {
+            Session session;
+            return doc != null && s_sessions.TryGetValue(doc, out session) ? session.Name : string.Empty;
+        }
 
         internal static bool IsCommand(string name)
         {
@@ -50,7 +63,7 @@ namespace Valrolio.Quavirel.ApplicationServices
         /// </summary>
         private static bool Edit(Document doc)
         {
-            if (s_document != null)
+            if (s_sessions.ContainsKey(doc))
             {
                 CommandLine.Write("** A reference is already being edited **" + Environment.NewLine);
                 return false;
@@ -85,15 +98,13 @@ namespace Valrolio.Quavirel.ApplicationServices
                 if (doc.Editor.GetString(question).Status != PromptStatus.OK)
                     return false;
             }
-            s_before = new HashSet<ObjectId>();
+            var before = new HashSet<ObjectId>();
             using (var tr = doc.Database.TransactionManager.StartTransaction())
             {
                 foreach (ObjectId child in (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForRead))
-                    s_before.Add(child);
+                    before.Add(child);
             }
-            s_document = doc;
-            s_reference = id;
-            Core.Application.SetSystemVariable("REFEDITNAME", blockName);
+            s_sessions[doc] = new Session { Reference = id, Name = blockName, Before = before };
             return true;
         }
 
@@ -104,7 +115,8 @@ namespace Valrolio.Quavirel.ApplicationServices
             if (option.Status != PromptStatus.OK)
                 return false;
             string answer = option.StringResult ?? string.Empty;
-            if (s_document != doc)
+            Session session;
+            if (!s_sessions.TryGetValue(doc, out session))
             {
                 CommandLine.Write("** Not editing a reference **" + Environment.NewLine);
                 return false;
@@ -117,12 +129,12 @@ namespace Valrolio.Quavirel.ApplicationServices
                 var added = new ObjectIdCollection();
                 foreach (ObjectId child in space)
                 {
-                    if (!s_before.Contains(child) && !child.IsErased)
+                    if (!session.Before.Contains(child) && !child.IsErased)
                         added.Add(child);
                 }
                 if (save && added.Count > 0)
                 {
-                    var br = (BlockReference)tr.GetObject(s_reference, OpenMode.ForRead, true);
+                    var br = (BlockReference)tr.GetObject(session.Reference, OpenMode.ForRead, true);
                     var toBlock = br.BlockTransform.Inverse();
                     var mapping = new IdMapping();
                     db.DeepCloneObjects(added, br.BlockTableRecord, mapping, false);
@@ -136,10 +148,7 @@ namespace Valrolio.Quavirel.ApplicationServices
                     tr.GetObject(original, OpenMode.ForWrite).Erase();
                 tr.Commit();
             }
-            s_document = null;
-            s_reference = ObjectId.Null;
-            s_before = null;
-            Core.Application.SetSystemVariable("REFEDITNAME", string.Empty);
+            s_sessions.Remove(doc);
             return true;
         }
     }
