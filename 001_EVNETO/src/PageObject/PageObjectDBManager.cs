@@ -195,6 +195,8 @@ namespace EVNETO.PageObject
             {
                 var factory = new PageObjectFactory(tr, db, pageNodeId);
                 var keys = new HashSet<string>();
+                // 配線端の回路シンボル：リンクが持たない場合は端点に端子があるシンボル
+                var circuits = factory.GetPageSymbols(GetModelSpaceIds(db)).OfType<CircuitSymbol>().ToList();
                 foreach (var elem in factory.GetAllWireElements(db))
                 {
                     string wireNoHandle = elem.GetWireNoSymbolHandle();
@@ -208,8 +210,8 @@ namespace EVNETO.PageObject
                         }
                         Point3d from = link.GetFromPoint();
                         Point3d to = link.GetToPoint();
-                        CircuitSymbol fromSym = link.GetFromCircuitSymbol(db);
-                        CircuitSymbol toSym = link.GetToCircuitSymbol(db);
+                        CircuitSymbol fromSym = link.GetFromCircuitSymbol(db) ?? circuits.FirstOrDefault(s => s.Handle != elem.Handle && s.GetTerminalAtPoint(from) != null);
+                        CircuitSymbol toSym = link.GetToCircuitSymbol(db) ?? circuits.FirstOrDefault(s => s.Handle != elem.Handle && s.GetTerminalAtPoint(to) != null);
                         wires.Add(new object[]
                         {
                             elem.Handle, pageNodeId, (long)index, elem.GetSignalCode(), elem.GetWireNo(),

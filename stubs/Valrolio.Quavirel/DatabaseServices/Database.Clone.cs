@@ -481,6 +481,9 @@ namespace Valrolio.Quavirel.DatabaseServices
         {
             if (dataBase == null)
                 throw new ArgumentNullException(nameof(dataBase));
+            // A bare "*" asks for a new anonymous block, as "*U" does.
+            if (blockName == "*")
+                blockName = "*U";
             BeginInsert?.Invoke(this, new BeginInsertEventArgs(dataBase, blockName, Matrix3d.Identity));
             var session = new CloneSession(dataBase, this, new IdMapping(), DeepCloneType.Insert)
             {
