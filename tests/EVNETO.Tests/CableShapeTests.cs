@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using EVNETO.Catalog;
 using EVNETO.Command.Cable;
+using EVNETO.Common.IJEApp;
 using EVNETO.GUI;
 using Valrolio.Quavirel.DatabaseServices;
 using Valrolio.Quavirel.Geometry;
@@ -193,6 +194,27 @@ namespace EVNETO.Tests
             Assert.InRange(bent[1].MinPoint.X, -1, 0);
             Assert.Equal(right[1].MinPoint.X, bent[1].MaxPoint.X, 6);
             Assert.Equal(new[] { "W1:15m" }, shape.Dims);
+        }
+
+        /// <summary>A catalog item whose front names a drawing is drawn from that drawing as it is, not as its size rectangle.</summary>
+        [Fact]
+        public void InsertCableShapeDrawsACatalogItemFromItsFrontDrawing()
+        {
+            using (var saved = new SavedSettings())
+            {
+                string catalog = SystemManager.Instance.CatalogDBPath = saved.Copy(saved.CatalogDBPath);
+                ProjectSupport.Query(catalog, "UPDATE JIS SET Front = @p0 WHERE CATALOGNO = 'RY-2C'", Library("Device"));
+                var project = CableCrossing("ShapeFront", new[] { "RY-2C" }, new[] { "MC-10" });
+
+                AnswerCableShape("W1");
+                session.Run("InsertCableShape\n0,300\n");
+
+                // The library's Device drawing is a 20 x 30 rectangle; the other item keeps its size rectangle.
+                var shape = ShapeOf(project, "W1");
+                var from = shape.Devices.Single(d => d.Key == "RY-2C").Value;
+                var to = shape.Devices.Single(d => d.Key == "MC-10").Value;
+                Assert.Equal(new[] { 20.0, 30.0, 45.0, 75.0 }, new[] { Width(from), Height(from), Width(to), Height(to) });
+            }
         }
 
         /// <summary>
