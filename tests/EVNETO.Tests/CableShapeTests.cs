@@ -200,11 +200,12 @@ namespace EVNETO.Tests
         [Fact]
         public void InsertCableShapeDrawsACatalogItemFromItsFrontDrawing()
         {
+            // Made before the settings are saved, so that their restore keeps the project in User.ini.
+            var project = CableCrossing("ShapeFront", new[] { "RY-2C" }, new[] { "MC-10" });
             using (var saved = new SavedSettings())
             {
                 string catalog = SystemManager.Instance.CatalogDBPath = saved.Copy(saved.CatalogDBPath);
                 ProjectSupport.Query(catalog, "UPDATE JIS SET Front = @p0 WHERE CATALOGNO = 'RY-2C'", Library("Device"));
-                var project = CableCrossing("ShapeFront", new[] { "RY-2C" }, new[] { "MC-10" });
 
                 AnswerCableShape("W1");
                 session.Run("InsertCableShape\n0,300\n");
