@@ -106,6 +106,11 @@ namespace EVNETO.Tests
         public void InsertCableShapeBuildsTheBlockOfTheCableAndItsEndDevices()
         {
             var project = CableCrossing("Shape", new[] { "RY-2C" }, new[] { "MC-10" });
+            // What the job traces: the saved wires name the symbols (and their terminals) at their ends.
+            Assert.Equal(new[] { "RY-2C", "2" }, Query(project, "SELECT S.CatalogNo, W.FromTerminalNo FROM DWG_WireElement W JOIN DWG_PageSymbol S"
+                + " ON S.PageNodeId = W.PageNodeId AND S.Handle = W.FromHandle WHERE W.FromX = 15 AND W.FromY = 20").Single());
+            Assert.Equal(new[] { "MC-10", "1" }, Query(project, "SELECT S.CatalogNo, W.ToTerminalNo FROM DWG_WireElement W JOIN DWG_PageSymbol S"
+                + " ON S.PageNodeId = W.PageNodeId AND S.Handle = W.ToHandle WHERE W.ToX = 85 AND W.ToY = 20").Single());
 
             AnswerCableShape("W1", xPitch: 100);
             session.Run("InsertCableShape\n200,300\n");
