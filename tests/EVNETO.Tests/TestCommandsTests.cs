@@ -220,5 +220,19 @@ namespace EVNETO.Tests
 
             Assert.Equal(new[] { "001|+A|X1|RY-2C|変更" }, ErrorBoxRows(project));
         }
+
+        /// <summary>S7: a row whose report list does not parse clears every row the temporary DB holds, and nothing is shown.</summary>
+        [Fact]
+        public void ActivatingAPage_WithARowThatDoesNotParse_ClearsAllRows()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("DiffBad"), 2);
+            LeaveChange(project, "2F", "X1", PartsReport(project));
+            LeaveChange(project, "3A", "X2", "[x|30|1]");
+
+            AsPro(() => ProjectSupport.OpenPage(project.Pages[0]));
+
+            Assert.True(ErrorBoxRows(project) == null || ErrorBoxRows(project).Length == 0);
+            Assert.Equal(0L, ProjectSupport.Query(project.TemporaryDbPath, "SELECT COUNT(*) FROM DIFF_Symbol").Rows[0][0]);
+        }
     }
 }

@@ -512,6 +512,7 @@ namespace EVNETO.DBManager
                 sym.FromToList.AddRange(TerminalFromTo.ParseDBString(ft));
             } catch (Exception ex) {
                 IJEApp.SystemManager.Instance.LOGGER.Error(ex);
+                sym = null;
             }
             return sym;
         }
