@@ -10,7 +10,7 @@ using static EVNETO.Tests.LocationTests;
 
 namespace EVNETO.Tests
 {
-    /// <summary>D21, D22: cables and cable connection drawings on a project page.</summary>
+    /// <summary>D21: cables on a project page (D22, the cable connection drawing, is in CableShapeTests).</summary>
     [Collection("Host")]
     public class CableTests
     {
