@@ -201,6 +201,38 @@ namespace EVNETO.Tests
             Assert.Equal(new[] { "W1:15m" }, shape.Dims);
         }
 
+        /// <summary>
+        /// A second cable that leaves the same From device (its wire from the device's other terminal, down and across
+        /// through W2 to its own To device) is merged: its To device joins the To column, joined through the
+        /// middle with W2's own dimension.
+        /// </summary>
+        [Fact]
+        public void InsertCableShapeMergesAnotherCableFromTheSameDevice()
+        {
+            var project = CableTests.CableProject(session, "ShapeMerge");
+            string from = PlaceSymbol(project, "Circuit", 10, 150), to1 = PlaceSymbol(project, "Circuit", 90, 150), to2 = PlaceSymbol(project, "Circuit", 90, 110);
+            LinkCatalog(from, "RY-2C");
+            LinkCatalog(to1, "MC-10");
+            LinkCatalog(to2, "MC-10");
+            session.Run("InsertSegment\n15,150\n85,150\n\n");
+            session.Run("InsertSegment\n5,150\n5,110\n85,110\n\n");
+            foreach (var c in new[] { new { Tag = "W1", Length = "15m", Pick = "50,140\n50,160" }, new { Tag = "W2", Length = "20m", Pick = "50,100\n50,120" } })
+            {
+                CableTests.AnswerSelectBlock(@internal: true);
+                CableTests.AnswerCable(new Dictionary<string, string> { { "TAG", c.Tag }, { "CABLELENGTH", c.Length } });
+                session.Run("InsertCable\n" + c.Pick + "\n");
+            }
+            session.Run("BatchSaveAll\n");
+
+            AnswerCableShape("W1");
+            session.Run("InsertCableShape\n0,300\n");
+
+            var shape = ShapeOf(project, "W1");
+            Assert.Equal(new[] { "MC-10", "MC-10", "RY-2C" }, shape.Devices.Select(d => d.Key).OrderBy(k => k));
+            Assert.Equal(2, shape.Lines.Count);
+            Assert.Equal(new[] { "W1:15m", "W2:20m" }, shape.Dims);
+        }
+
         /// <summary>A catalog item whose front names a drawing is drawn from that drawing as it is, not as its size rectangle.</summary>
         [Fact]
         public void InsertCableShapeDrawsACatalogItemFromItsFrontDrawing()
