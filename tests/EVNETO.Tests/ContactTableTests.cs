@@ -111,20 +111,6 @@ namespace EVNETO.Tests
             return messages;
         }
 
-        /// <summary>Moves a block reference of the active drawing and saves the page. Host thread.</summary>
-        private static void Move(PageNode page, string handle, double dx, double dy)
-        {
-            var doc = ProjectSupport.DocumentOf(page);
-            using (doc.LockDocument())
-            using (var tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var br = (BlockReference)tr.GetObject(doc.Database.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForWrite);
-                br.TransformBy(Matrix3d.Displacement(new Vector3d(dx, dy, 0)));
-                tr.Commit();
-            }
-            page.Save();
-        }
-
         [Fact]
         public void ShowContactTableDrawsTheParentsTableAndUpdatesItInPlace()
         {
@@ -156,8 +142,8 @@ namespace EVNETO.Tests
             // The table moved aside, the NO contact moved elsewhere; picking the table updates it where it stands.
             HostSession.OnHost(() =>
             {
-                Move(project.Pages[0], table.Handle, 100, 50);
-                Move(project.Pages[0], h[1], 100, 0);
+                CheckTests.Move(project.Pages[0], table.Handle, 100, 50);
+                CheckTests.Move(project.Pages[0], h[1], 100, 0);
             });
             messages = ShowContactTable(table.Handle);
 
