@@ -47,7 +47,7 @@ namespace EVNETO.Tests
         /// A page with cabinet CAB at 0,0, its front board B1 (500 x 700) placed at 1000,0, and a primary circuit K1 at
         /// 3000,0 whose catalog item is the relay RY-2C of the shipped catalog (W 30, H 40, no shape file).
         /// </summary>
-        private TestProject ProjectWithBoardAndPrimary(string name, out BlockReference board)
+        private TestProject ProjectWithBoardAndPrimary(string name, out BlockReference board, bool right = false)
         {
             var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(name), 1);
             var page = project.Pages[0];
@@ -70,7 +70,7 @@ namespace EVNETO.Tests
                     tr.Commit();
                 }
             });
-            CabinetTests.AnswerCabinet("CAB", 600, 800, 400);
+            CabinetTests.AnswerCabinet("CAB", 600, 800, 400, right);
             session.Run("AddCabinet\n0,0\n");
             var cabi = CabinetTests.References(page).Single(b => b.GetXDataForApplication("CabinetShape") != null);
             CabinetTests.AnswerBoard("B1", CabinetShape.eFace.eFront, 500, 700, 50, 50, 10, "+P1");
@@ -169,6 +169,60 @@ namespace EVNETO.Tests
                 output = session.Run("InsertDevice\n");
             });
             Assert.True(listed["K1"] == "済", output);
+        }
+
+        /// <summary>The device views (right view and the like) drawn in the cabinet's block.</summary>
+        private static List<BlockReference> DeviceViews(BlockReference cabinet)
+        {
+            return CabinetTests.Contents(cabinet.BlockTableRecord).OfType<BlockReference>().Where(b => b.GetXDataForApplication("DeviceView") != null).ToList();
+        }
+
+        [Fact]
+        public void SaveRefEdit_AfterInsertDevice_RebuildsTheCabinetWithTheDeviceInItsRightView_OnlyForThatEdit()
+        {
+            var project = ProjectWithBoardAndPrimary("DeviceCabinet", out var board, right: true);
+            var cabinet = CabinetTests.References(project.Pages[0]).Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            string output = null;
+            InEdition("PRO", () =>
+            {
+                AnswerInsertDevice("B1", "K1");
+                output = session.Run("InsertDevice\n200,-300\n");
+            });
+            Assert.Empty(DeviceViews(cabinet));
+            output += session.Run("SaveRefEdit\n");
+
+            // Closing the edit rebuilt the cabinet: its right view shows the relay's right shape (D 60 x H 40).
+            var device = CabinetTests.Contents(board.BlockTableRecord).OfType<BlockReference>().Single(b => b.GetXDataForApplication("DeviceSymbol") != null);
+            var view = DeviceViews(cabinet).SingleOrDefault();
+            Assert.True(view != null, output);
+            Assert.Contains(device.Handle.ToString(), view.GetXDataForApplication("DeviceView").AsArray().Select(v => v.Value as string));
+            var outline = CabinetTests.Contents(view.BlockTableRecord).OfType<Polyline>().Single().GeometricExtents;
+            Assert.Equal(new[] { 60.0, 40.0 }, new[] { outline.MaxPoint.X - outline.MinPoint.X, outline.MaxPoint.Y - outline.MinPoint.Y });
+
+            // The handlers went with that close: a later edit of the board closed by hand leaves the cabinet as it is.
+            var before = CabinetTests.Contents(cabinet.BlockTableRecord).Select(e => e.ObjectId).ToList();
+            HostSession.OnHost(() => ProjectSupport.DocumentOf(project.Pages[0]).Editor.SetImpliedSelection(new[] { board.ObjectId }));
+            output = session.Run("REFEDIT\nOK\nA\nY\nREFCLOSE\nS\n");
+            Assert.True("" == HostSession.OnHost(() => (string)CoreApplication.GetSystemVariable("REFEDITNAME")), output);
+            Assert.Equal(before, CabinetTests.Contents(cabinet.BlockTableRecord).Select(e => e.ObjectId).ToList());
+        }
+
+        [Fact]
+        public void ACancelledRefClose_DropsTheHandlers_SoTheLaterCloseDoesNotRebuildTheCabinet()
+        {
+            var project = ProjectWithBoardAndPrimary("DeviceCancel", out var board, right: true);
+            var cabinet = CabinetTests.References(project.Pages[0]).Single(b => b.GetXDataForApplication("CabinetShape") != null);
+            string output = null;
+            InEdition("PRO", () =>
+            {
+                AnswerInsertDevice("B1", "K1");
+                output = session.Run("InsertDevice\n200,-300\n");
+            });
+            output += session.Run("REFCLOSE\n*Cancel*\n");
+            Assert.True("Board-CAB-B1-eFront" == HostSession.OnHost(() => (string)CoreApplication.GetSystemVariable("REFEDITNAME")), output);
+            output += session.Run("SaveRefEdit\n");
+            Assert.Single(CabinetTests.Contents(board.BlockTableRecord).OfType<BlockReference>().Where(b => b.GetXDataForApplication("DeviceSymbol") != null));
+            Assert.True(DeviceViews(cabinet).Count == 0, output);
         }
 
         [Fact]

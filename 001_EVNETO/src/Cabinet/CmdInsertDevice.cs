@@ -277,6 +277,8 @@ namespace EVNETO.Cabinet
                         var res = IntPtr.Zero;
                         UnmanagedFunc.acedInvoke(rb.ResbufObject, ref res);
                     }
+                    // The board's cabinet blocks are rebuilt when this edit is closed (REFCLOSE).
+                    doc.CommandWillStart += new CommandEventHandler(BeginRefClose);
                     //AutoUCSの調整
                     var reactor = AutoUCSManager.Instance.GetReactor(doc);
                     if (reactor != null)
