@@ -226,6 +226,39 @@ namespace EVNETO.Tests
         }
 
         [Fact]
+        public void SavingThePage_RecordsTheDeviceOnTheBoard_SoTheCircuitStaysPlacedWhenThePageIsClosed()
+        {
+            var project = ProjectWithBoardAndPrimary("DeviceSaved", out var board);
+            var page = project.Pages[0];
+            string output = null;
+            InEdition("PRO", () =>
+            {
+                AnswerInsertDevice("B1", "K1");
+                output = session.Run("InsertDevice\n200,-300\nSaveRefEdit\n");
+            });
+            var device = CabinetTests.Contents(board.BlockTableRecord).OfType<BlockReference>().Single(b => b.GetXDataForApplication("DeviceSymbol") != null);
+            DBManagerTests.SavePage(page);
+
+            // The device's row, with its board as parent, as the dialog and the cabinet tree read it back.
+            var row = ProjectSupport.Query(project.DbPath, "SELECT * FROM DWG_PageSymbol WHERE PageNodeId = @p0 AND Handle = @p1", page.Id.Id, device.Handle.ToString()).Rows.Cast<System.Data.DataRow>().SingleOrDefault();
+            Assert.True(row != null, output);
+            Assert.Equal(new[] { "K1", "+P1", "RY-2C" }, new[] { row["Tag"], row["LocationNo"], row["CatalogNo"] });
+            Assert.True(SymbolGroupTypeExt.FromNumber(Convert.ToInt16(row["SymbolGroupType"])).IsDeviceSymbol());
+            Assert.Contains("\"XDATA.PARENTHANDLE\":\"" + board.Handle + "\"", (string)row["Attributes"]);
+
+            // With its page closed, InsertDevice on another page of the project lists the circuit as placed.
+            ProjectSupport.AddPage(project.ProjectId, "002");
+            DBManagerTests.ClosePage(page);
+            Dictionary<string, string> listed = null;
+            InEdition("PRO", () =>
+            {
+                listed = AnswerInsertDevice("B1", null);
+                output = session.Run("InsertDevice\n");
+            });
+            Assert.True(listed.Count == 1 && listed["K1"] == "済", output);
+        }
+
+        [Fact]
         public void InsertDevice_DoesNothingInTheLtEdition()
         {
             ProjectWithBoardAndPrimary("DeviceLT", out var board);

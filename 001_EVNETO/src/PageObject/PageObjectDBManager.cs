@@ -127,6 +127,13 @@ namespace EVNETO.PageObject
             IList<PageSymbol> pageSymbols;
             using (var tr = db.TransactionManager.StartTransaction())
             {
+                // 盤（入れ子の盤も）に配置された機器は盤のブロック定義の中にある（ページリアクタと同じ範囲）
+                for (int i = 0; i < ids.Count; i++)
+                {
+                    var board = tr.GetObject(ids[i], OpenMode.ForRead) as BlockReference;
+                    if (board != null && board.GetXDataForApplication(Cabinet.InnerBoard.XD_BOARD) != null)
+                        ids.AddRange(((BlockTableRecord)tr.GetObject(board.BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>().Where(x => !x.IsErased));
+                }
                 var factory = new PageObjectFactory(tr, db, pageNodeId);
                 pageSymbols = factory.GetPageSymbols(ids);
                 tr.Commit();
