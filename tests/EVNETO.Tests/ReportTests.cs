@@ -228,7 +228,7 @@ namespace EVNETO.Tests
         }
     
         /// <summary>Outputs the parts list (the given columns) as a table on the open page 1, placed at 200,50; returns its DWG_Report row.</summary>
-        private static DataRow TableOnFirstPage(TestProject project, string[] columns)
+        internal static DataRow TableOnFirstPage(TestProject project, string[] columns)
         {
             ProjectSupport.OpenPage(project.Pages[0]);
             HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));

@@ -234,5 +234,59 @@ namespace EVNETO.Tests
             Assert.True(ErrorBoxRows(project) == null || ErrorBoxRows(project).Length == 0);
             Assert.Equal(0L, ProjectSupport.Query(project.TemporaryDbPath, "SELECT COUNT(*) FROM DIFF_Symbol").Rows[0][0]);
         }
+
+        /// <summary>Sets the TAG attribute of a symbol on an open page, as editing the attribute does. Host thread inside.</summary>
+        private static void SetTag(PageNode page, string handle, string tag)
+        {
+            HostSession.OnHost(() =>
+            {
+                var doc = ProjectSupport.DocumentOf(page);
+                using (doc.LockDocument())
+                using (var tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    var br = (BlockReference)tr.GetObject(doc.Database.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForRead);
+                    foreach (ObjectId id in br.AttributeCollection)
+                    {
+                        var attr = (AttributeReference)tr.GetObject(id, OpenMode.ForWrite);
+                        if (attr.Tag == "TAG")
+                            attr.TextString = tag;
+                    }
+                    tr.Commit();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Report monitoring (PRO edition): a symbol that a placed parts list shows is changed and its page saved; on
+        /// the idle after the save the change is detected and the question to update the reports appears; answered No,
+        /// the change is kept in the project's temporary DB and shown in the DB manager's error box.
+        /// </summary>
+        [Fact]
+        public void SavingAPageWithAChangedSymbolOfAReport_AsksToUpdateTheReports_NoKeepsTheChange()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Monitor"), 1);
+            string k1 = HostSession.OnHost(() =>
+            {
+                string h = OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Save(project.Pages[0]);
+                return h;
+            });
+            session.Run("");
+            ReportTests.TableOnFirstPage(project, new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" });
+
+            System.Runtime.CompilerServices.StrongBox<string> question = null;
+            AsPro(() =>
+            {
+                SetTag(project.Pages[0], k1, "K9");
+                question = ProjectSupport.AnswerMessage(DialogResult.No);
+                DBManagerTests.SavePage(project.Pages[0]);
+            });
+
+            Assert.Equal("シンボルが変更されました。帳票を更新しますか?", question.Value);
+            Assert.Equal(new[] { "001|+A|K9|RY-1|変更" }, ErrorBoxRows(project));
+            var kept = ProjectSupport.Query(project.TemporaryDbPath, "SELECT Handle, Tag FROM DIFF_Symbol").Rows.Cast<System.Data.DataRow>()
+                .Select(r => r[0] + "|" + r[1]).ToArray();
+            Assert.Equal(new[] { k1 + "|K9" }, kept);
+        }
     }
 }

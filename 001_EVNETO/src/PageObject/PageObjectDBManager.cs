@@ -67,6 +67,8 @@ namespace EVNETO.PageObject
                 using (var conn = new DBConnection(_dbPath, true))
                 {
                     ProjectObject.WorkDbSchema.CreateMissingTables(conn);
+                    // PRO版：変更前のプロジェクトDBを記録する（帳票の更新確認用）
+                    EVNETO.DBManager.DBTreeManager.Instance.BeforeUpdateDB(conn);
                     conn.BeginTransaction();
                     try
                     {
@@ -103,6 +105,8 @@ namespace EVNETO.PageObject
 
                 // 盤（DWG_Cabinet, DWG_Board）：開いている図面は図面から読み直して保存する
                 EVNETO.Cabinet.CabinetManager.GetManager(_dbPath, true).UpdateItems(pageNodeId);
+                // PRO版：アイドル時に変更を検出し、帳票の更新を確認する
+                EVNETO.DBManager.DBTreeManager.Instance.AfterUpdateDB();
 
                 SystemManager.Instance.LOGGER.InfoFormat(
                     "ページオブジェクト保存終了 pageNodeId={0} : シンボル={1} 線番={2} 配線={3} 渡り={4} ロケーション={5} アドレス={6} 区割={7}",
