@@ -156,7 +156,7 @@ namespace EVNETO.Tests
         }
 
         /// <summary>The attribute values of a report table in a page drawing, in their order.</summary>
-        private static List<string> TableAttributes(string dwgPath, string handle)
+        internal static List<string> TableAttributes(string dwgPath, string handle)
         {
             return HostSession.OnHost(() =>
             {

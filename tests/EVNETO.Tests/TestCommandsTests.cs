@@ -288,5 +288,33 @@ namespace EVNETO.Tests
                 .Select(r => r[0] + "|" + r[1]).ToArray();
             Assert.Equal(new[] { k1 + "|K9" }, kept);
         }
+
+        /// <summary>Report monitoring (PRO edition): answered Yes, the placed parts list is updated with the change and nothing is kept.</summary>
+        [Fact]
+        public void SavingAPageWithAChangedSymbolOfAReport_AnsweredYes_UpdatesTheReport()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("MonitorYes"), 1);
+            string k1 = HostSession.OnHost(() =>
+            {
+                string h = OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Save(project.Pages[0]);
+                return h;
+            });
+            session.Run("");
+            var report = ReportTests.TableOnFirstPage(project, new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" });
+
+            System.Runtime.CompilerServices.StrongBox<string> question = null;
+            AsPro(() =>
+            {
+                SetTag(project.Pages[0], k1, "K9");
+                question = ProjectSupport.AnswerMessage(DialogResult.Yes);
+                DBManagerTests.SavePage(project.Pages[0]);
+            });
+
+            Assert.Equal("シンボルが変更されました。帳票を更新しますか?", question.Value);
+            Assert.Equal(new[] { "K9", "+A", "MK", "RY-1" }, ReportTests.TableAttributes(project.PagePath(0), (string)report["Handle"]));
+            Assert.Empty(ErrorBoxRows(project) ?? new string[0]);
+            Assert.Equal(0L, ProjectSupport.Query(project.TemporaryDbPath, "SELECT COUNT(*) FROM DIFF_Symbol").Rows[0][0]);
+        }
     }
 }
