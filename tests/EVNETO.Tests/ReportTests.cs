@@ -71,7 +71,7 @@ namespace EVNETO.Tests
                     HostSession.AnswerDialog<FormTableDivideSettings>(d =>
                     {
                         ProjectSupport.ControlOf<RadioButton>(d, rowsPerTable > 0 ? "radioDivTableOn" : "radioDivTableOff").Checked = true;
-                        ProjectSupport.ControlOf<RadioButton>(d, "radioRowNumFix").Checked = rowsPerTable > 0;
+                        ProjectSupport.ControlOf<RadioButton>(d, rowsPerTable > 0 ? "radioRowNumFix" : "radioRowNumAuto").Checked = true;
                         if (rowsPerTable > 0)
                             ProjectSupport.ControlOf<NumericUpDown>(d, "numRowNumFix").Value = rowsPerTable;
                         ProjectSupport.ControlOf<Button>(d, "buttonComplete").PerformClick();
