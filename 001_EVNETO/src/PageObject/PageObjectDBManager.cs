@@ -55,9 +55,9 @@ namespace EVNETO.PageObject
                 var addresses = new List<object[]>();
                 var separators = new List<object[]>();
 
-                ReadPageSymbols(db, pageNodeId, symbols, wataris);
+                var circuits = ReadPageSymbols(db, pageNodeId, symbols, wataris);
                 ReadWireNoSymbols(db, pageNodeId, senbans);
-                ReadWireElements(db, pageNodeId, wires);
+                ReadWireElements(db, pageNodeId, wires, circuits);
                 ReadLocations(db, pageNodeId, locations);
                 ReadZuwakuAddresses(db, pageNodeId, addresses);
                 ReadSeparators(db, pageNodeId, separators);
@@ -125,9 +125,11 @@ namespace EVNETO.PageObject
         /// <summary>
         /// シンボル（DWG_PageSymbol）と渡り線シンボル（DWG_WatariSymbol）
         /// </summary>
-        private static void ReadPageSymbols(Database db, long pageNodeId, List<object[]> symbols, List<object[]> wataris)
+        /// <returns>モデル空間の回路シンボル（配線端の判定用）</returns>
+        private static List<CircuitSymbol> ReadPageSymbols(Database db, long pageNodeId, List<object[]> symbols, List<object[]> wataris)
         {
             var ids = GetModelSpaceIds(db);
+            var modelSpace = new HashSet<string>(ids.Select(x => x.Handle.ToString()));
             IList<PageSymbol> pageSymbols;
             using (var tr = db.TransactionManager.StartTransaction())
             {
@@ -171,6 +173,7 @@ namespace EVNETO.PageObject
                     });
                 }
             }
+            return pageSymbols.OfType<CircuitSymbol>().Where(s => modelSpace.Contains(s.Handle)).ToList();
         }
 
         /// <summary>
@@ -200,14 +203,13 @@ namespace EVNETO.PageObject
         /// <summary>
         /// 配線要素（DWG_WireElement）。リンク毎に1行。
         /// </summary>
-        private static void ReadWireElements(Database db, long pageNodeId, List<object[]> wires)
+        /// <param name="circuits">モデル空間の回路シンボル：リンクが持たない場合は端点に端子があるシンボルを配線端とする</param>
+        private static void ReadWireElements(Database db, long pageNodeId, List<object[]> wires, List<CircuitSymbol> circuits)
         {
             using (var tr = db.TransactionManager.StartTransaction())
             {
                 var factory = new PageObjectFactory(tr, db, pageNodeId);
                 var keys = new HashSet<string>();
-                // 配線端の回路シンボル：リンクが持たない場合は端点に端子があるシンボル
-                var circuits = factory.GetPageSymbols(GetModelSpaceIds(db)).OfType<CircuitSymbol>().ToList();
                 foreach (var elem in factory.GetAllWireElements(db))
                 {
                     string wireNoHandle = elem.GetWireNoSymbolHandle();
