@@ -22,24 +22,10 @@ namespace EVNETO.Tests
             this.session = session;
         }
 
-        /// <summary>A symbol of the shipped library (out/Data/Symbol).</summary>
-        private static string Shipped(string name)
-        {
-            return Path.Combine(Path.GetDirectoryName(typeof(SystemManager).Assembly.Location), "Data", "Symbol", name + ".dwg");
-        }
-
-        private static Dictionary<string, string> V(params string[] pairs)
-        {
-            var d = new Dictionary<string, string>();
-            for (int i = 0; i + 1 < pairs.Length; i += 2)
-                d[pairs[i]] = pairs[i + 1];
-            return d;
-        }
-
         /// <summary>The relay RY-2C of the shipped catalog as its coil carries it: model, contact counts and pin list.</summary>
         private static Dictionary<string, string> Relay(string tag, string model = "RY", string countA = "2", string countB = "2", string pinList = "P,A1,A2;C,11,14,12;C,21,24,22")
         {
-            return V("TAG", tag, "LOCATION", "+A", "MAKER", "MAKER-A", "CATALOGNO", "RY-2C", "MODEL", model,
+            return CheckTests.V("TAG", tag, "LOCATION", "+A", "MAKER", "MAKER-A", "CATALOGNO", "RY-2C", "MODEL", model,
                      "COUNTA", countA, "COUNTB", countB, "PINLIST", pinList);
         }
 
@@ -51,7 +37,7 @@ namespace EVNETO.Tests
             HostSession.OnHost(() =>
             {
                 foreach (var s in symbols)
-                    handles.Add(OutputSupport.PlaceDrawing(project.Pages[0], Shipped(s.Item1), s.Item2, s.Item3, s.Item4));
+                    handles.Add(OutputSupport.PlaceDrawing(project.Pages[0], LocationTests.Library(s.Item1), s.Item2, s.Item3, s.Item4));
                 project.Pages[0].Save();
             });
             session.Run("");
@@ -117,8 +103,8 @@ namespace EVNETO.Tests
             List<string> h;
             var project = PageWith("Setten", out h,
                 At("Coil", 50, 100, Relay("K1")),
-                At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")),
-                At("ContactNC", 150, 150, V("TAG", "K1", "LOCATION", "+A")));
+                At("ContactNO", 150, 100, CheckTests.V("TAG", "K1", "LOCATION", "+A")),
+                At("ContactNC", 150, 150, CheckTests.V("TAG", "K1", "LOCATION", "+A")));
 
             var messages = ShowContactTable(h[0]);
 
@@ -162,8 +148,8 @@ namespace EVNETO.Tests
             List<string> h;
             PageWith("SettenPick", out h,
                 At("Coil", 50, 100, Relay("K1")),
-                At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")),
-                At("Device", 250, 100, V("TAG", "D1")));
+                At("ContactNO", 150, 100, CheckTests.V("TAG", "K1", "LOCATION", "+A")),
+                At("Device", 250, 100, CheckTests.V("TAG", "D1")));
 
             Assert.Equal(new[] { "選択されたシンボル（親以外の回路シンボル）は接点表の表示対象外です。\n親回路シンボル、あるいは接点表シンボルを選択してください。" }, ShowContactTable(h[1]));
             Assert.Equal(new[] { "選択されたシンボル（機器シンボル）は接点表の表示対象外です。\n親回路シンボル、あるいは接点表シンボルを選択してください。" }, ShowContactTable(h[2]));
@@ -250,8 +236,8 @@ namespace EVNETO.Tests
             List<string> h;
             PageWith("SettenKeep", out h,
                 At("Coil", 50, 100, Relay("K1")),
-                At("ContactNO", 100, 150, V("TAG", "K1", "LOCATION", "+A", "GROUPNO", "Coil1", "INDEX", "2")),
-                At("ContactNO", 150, 100, V("TAG", "K1", "LOCATION", "+A")));
+                At("ContactNO", 100, 150, CheckTests.V("TAG", "K1", "LOCATION", "+A", "GROUPNO", "Coil1", "INDEX", "2")),
+                At("ContactNO", 150, 100, CheckTests.V("TAG", "K1", "LOCATION", "+A")));
 
             Assert.Empty(ShowContactTable(h[0]));
 

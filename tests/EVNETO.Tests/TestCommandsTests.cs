@@ -166,22 +166,6 @@ namespace EVNETO.Tests
             });
         }
 
-        /// <summary>Runs body with the plug-in's edition set to PRO (the test's own call; restored after).</summary>
-        private static void AsPro(Action body)
-        {
-            var edition = Plugin.GetType("EVNETO.Common.IJEApp.AppConstants").GetField("AppEdition", BindingFlags.Static | BindingFlags.NonPublic);
-            object saved = edition.GetValue(null);
-            try
-            {
-                edition.SetValue(null, Enum.Parse(edition.FieldType, "PRO"));
-                body();
-            }
-            finally
-            {
-                edition.SetValue(null, saved);
-            }
-        }
-
         private static string PartsReport(TestProject project)
         {
             return "[" + project.Pages[0].Id.Id + "|30|" + (int)SheetAttribute.Category.Buhin + "]";
@@ -198,7 +182,7 @@ namespace EVNETO.Tests
             var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Diff"), 2);
             LeaveChange(project, "2F", "X1", PartsReport(project));
 
-            AsPro(() => ProjectSupport.OpenPage(project.Pages[0]));
+            DeviceTests.InEdition("PRO", () => ProjectSupport.OpenPage(project.Pages[0]));
 
             Assert.Equal(new[] { "001|+A|X1|RY-2C|変更" }, ErrorBoxRows(project));
         }
@@ -210,7 +194,7 @@ namespace EVNETO.Tests
             var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("DiffOnce"), 2);
             LeaveChange(project, "2F", "X1", PartsReport(project));
 
-            AsPro(() =>
+            DeviceTests.InEdition("PRO", () =>
             {
                 ProjectSupport.OpenPage(project.Pages[0]);
                 LeaveChange(project, "3A", "X2", PartsReport(project));
@@ -229,7 +213,7 @@ namespace EVNETO.Tests
             LeaveChange(project, "2F", "X1", PartsReport(project));
             LeaveChange(project, "3A", "X2", "[x|30|1]");
 
-            AsPro(() => ProjectSupport.OpenPage(project.Pages[0]));
+            DeviceTests.InEdition("PRO", () => ProjectSupport.OpenPage(project.Pages[0]));
 
             Assert.True(ErrorBoxRows(project) == null || ErrorBoxRows(project).Length == 0);
             Assert.Equal(0L, ProjectSupport.Query(project.TemporaryDbPath, "SELECT COUNT(*) FROM DIFF_Symbol").Rows[0][0]);
@@ -257,6 +241,34 @@ namespace EVNETO.Tests
         }
 
         /// <summary>
+        /// A project whose coil K1 is shown by a parts list placed on page 001; in the PRO edition K1's tag is changed to
+        /// K9 and the page saved, the report-update question answered with answer. Returns the question.
+        /// </summary>
+        private string ChangeReportedSymbolAndSave(string prefix, DialogResult answer, out TestProject project, out string k1, out System.Data.DataRow report)
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(prefix), 1);
+            string h = HostSession.OnHost(() =>
+            {
+                string placed = OutputSupport.Place(p.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
+                OutputSupport.Save(p.Pages[0]);
+                return placed;
+            });
+            session.Run("");
+            report = ReportTests.TableOnFirstPage(p, new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" });
+
+            System.Runtime.CompilerServices.StrongBox<string> question = null;
+            DeviceTests.InEdition("PRO", () =>
+            {
+                SetTag(p.Pages[0], h, "K9");
+                question = ProjectSupport.AnswerMessage(answer);
+                DBManagerTests.SavePage(p.Pages[0]);
+            });
+            project = p;
+            k1 = h;
+            return question.Value;
+        }
+
+        /// <summary>
         /// Report monitoring (PRO edition): a symbol that a placed parts list shows is changed and its page saved; on
         /// the idle after the save the change is detected and the question to update the reports appears; answered No,
         /// the change is kept in the project's temporary DB and shown in the DB manager's error box.
@@ -264,25 +276,10 @@ namespace EVNETO.Tests
         [Fact]
         public void SavingAPageWithAChangedSymbolOfAReport_AsksToUpdateTheReports_NoKeepsTheChange()
         {
-            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Monitor"), 1);
-            string k1 = HostSession.OnHost(() =>
-            {
-                string h = OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
-                OutputSupport.Save(project.Pages[0]);
-                return h;
-            });
-            session.Run("");
-            ReportTests.TableOnFirstPage(project, new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" });
-
-            System.Runtime.CompilerServices.StrongBox<string> question = null;
-            AsPro(() =>
-            {
-                SetTag(project.Pages[0], k1, "K9");
-                question = ProjectSupport.AnswerMessage(DialogResult.No);
-                DBManagerTests.SavePage(project.Pages[0]);
-            });
-
-            Assert.Equal("シンボルが変更されました。帳票を更新しますか?", question.Value);
+            TestProject project;
+            string k1;
+            System.Data.DataRow report;
+            Assert.Equal("シンボルが変更されました。帳票を更新しますか?", ChangeReportedSymbolAndSave("Monitor", DialogResult.No, out project, out k1, out report));
             Assert.Equal(new[] { "001|+A|K9|RY-1|変更" }, ErrorBoxRows(project));
             var kept = ProjectSupport.Query(project.TemporaryDbPath, "SELECT Handle, Tag FROM DIFF_Symbol").Rows.Cast<System.Data.DataRow>()
                 .Select(r => r[0] + "|" + r[1]).ToArray();
@@ -293,25 +290,10 @@ namespace EVNETO.Tests
         [Fact]
         public void SavingAPageWithAChangedSymbolOfAReport_AnsweredYes_UpdatesTheReport()
         {
-            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("MonitorYes"), 1);
-            string k1 = HostSession.OnHost(() =>
-            {
-                string h = OutputSupport.Place(project.Pages[0], "Coil", 50, 100, OutputSupport.Values("K1", "+A", "MK", "RY-1"));
-                OutputSupport.Save(project.Pages[0]);
-                return h;
-            });
-            session.Run("");
-            var report = ReportTests.TableOnFirstPage(project, new[] { "TAG", "LOCATION", "MAKER", "CATALOGNO" });
-
-            System.Runtime.CompilerServices.StrongBox<string> question = null;
-            AsPro(() =>
-            {
-                SetTag(project.Pages[0], k1, "K9");
-                question = ProjectSupport.AnswerMessage(DialogResult.Yes);
-                DBManagerTests.SavePage(project.Pages[0]);
-            });
-
-            Assert.Equal("シンボルが変更されました。帳票を更新しますか?", question.Value);
+            TestProject project;
+            string k1;
+            System.Data.DataRow report;
+            Assert.Equal("シンボルが変更されました。帳票を更新しますか?", ChangeReportedSymbolAndSave("MonitorYes", DialogResult.Yes, out project, out k1, out report));
             Assert.Equal(new[] { "K9", "+A", "MK", "RY-1" }, ReportTests.TableAttributes(project.PagePath(0), (string)report["Handle"]));
             Assert.Empty(ErrorBoxRows(project) ?? new string[0]);
             Assert.Equal(0L, ProjectSupport.Query(project.TemporaryDbPath, "SELECT COUNT(*) FROM DIFF_Symbol").Rows[0][0]);
