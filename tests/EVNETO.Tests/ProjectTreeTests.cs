@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using EVNETO.Common.Utility;
 using EVNETO.GUI;
 using EVNETO.ProjectObject;
 using Xunit;
@@ -270,6 +271,9 @@ namespace EVNETO.Tests
             Assert.Equal(Row(p, "Sub")["NodeId"], Row(p, "002")["ParentNodeId"]);
             Assert.True(File.Exists(Path.Combine(p.Folder, "Sub", "002.dwg")));
             Assert.Equal(Path.Combine("Sub", "002.dwg"), (string)Row(p, "002")["SavePath"]);
+            // the tree shows the page once, under the folder only
+            var pageNodes = HostSession.OnHost(() => ControlUtility.GetAllNodes(NodeOf(p.ProjectId).Nodes).Where(t => p.Pages[1].Id.Equals(t.Tag)).ToList());
+            Assert.Equal(folder, Assert.Single(pageNodes).Parent.Tag);
 
             // sort (FormPageSort): Main moves up before 001
             Assert.Equal(new[] { "001", "Main", "002" }, PageOrder(p));

@@ -1464,10 +1464,8 @@ namespace EVNETO.GUI
             // ドラッグ元（oldSelectedNodeはTreeNode型のListオブジェクトを格納する）をノード削除
             if (e.Effect == DragDropEffects.Move)
             {
-                // The originals are looked up only in the root collection. Nodes nested under a
-                // project are not in that collection, so this Remove does not reach them.
                 foreach (TreeNode oldSelectedNode in this.aryMoveTreeNode)
-                    treeProject.Nodes.Remove(oldSelectedNode);
+                    oldSelectedNode.Remove();
             }
 
         }// MoveDraggedTreeNodes
