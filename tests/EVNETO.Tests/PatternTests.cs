@@ -161,6 +161,24 @@ namespace EVNETO.Tests
             Assert.True(saved.OfType<DBPoint>().Single().Position.IsEqualTo(Point3d.Origin));
         }
     
+        [Fact]
+        public void PatternBox_OnTheFirstOfTwoOpenPages_LeavesThatPageActive()
+        {
+            string name = Unique("PatActive");
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName(name), 2);
+            Document first = ProjectSupport.OpenPage(project.Pages[0]);
+            session.Run("InsertSegment\n0,0\n100,0\n\n");
+            session.Run("TestPlaceSymbol\nCircuit\n50,0\n*Cancel*\n");
+            AnswerPatternBox(name);
+            session.Run("PatternBox\n-10,-30\n110,30\n\n10,0\n");
+
+            // The pattern drawing opened and closed by the command gives the activation back to the page worked on.
+            Assert.True(File.Exists(PatternFile(name)));
+            Assert.Same(first, HostSession.OnHost(() => CoreApplication.DocumentManager.MdiActiveDocument));
+            session.Run("InsertSegment\n0,50\n100,50\n\n");
+            Assert.NotNull(WireTests.Read(project.Pages[0]).Wire(0, 50, 100, 50));
+        }
+
         /// <summary>Registers a pattern of the page's wire and symbol (base point 10,0) under a new name; returns the name.</summary>
         private string RegisterPattern(string prefix)
         {

@@ -50,6 +50,9 @@ namespace Valrolio.Quavirel.ApplicationServices
     public sealed class DocumentCollection : IEnumerable
     {
         private readonly List<Document> _documents = new List<Document>();
+
+        /// <summary>The documents in the order they were last activated, the active one last.</summary>
+        private readonly List<Document> _activationOrder = new List<Document>();
         private Document _active;
         private int _newDrawings;
 
@@ -145,14 +148,15 @@ namespace Valrolio.Quavirel.ApplicationServices
                 return;
             DocumentToBeDestroyed?.Invoke(this, new DocumentCollectionEventArgs(document));
             _documents.Remove(document);
+            _activationOrder.Remove(document);
             CommandLine.ForgetDocument(document);
             if (_active == document)
             {
                 _active = null;
                 if (Database.WorkingDatabase == document.Database)
                     Database.WorkingDatabase = null;
-                if (_documents.Count > 0)
-                    Activate(_documents[_documents.Count - 1]);
+                if (_activationOrder.Count > 0)
+                    Activate(_activationOrder[_activationOrder.Count - 1]);
             }
             document.Close();
         }
@@ -171,6 +175,8 @@ namespace Valrolio.Quavirel.ApplicationServices
                 return;
             DocumentToBeActivated?.Invoke(this, new DocumentCollectionEventArgs(document));
             _active = document;
+            _activationOrder.Remove(document);
+            _activationOrder.Add(document);
             Database.WorkingDatabase = document.Database;
             DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(document));
         }
