@@ -179,17 +179,19 @@ namespace EVNETO.GUI
             }
             // データソースを紐付ける
             BindingSource bs = new BindingSource();
-            // The handler is attached before the table is assigned to the binding source, so the
-            // Reset raised by that assignment greys out and locks the DBNull cells.
+            // A later Reset of the binding source greys out and locks the DBNull cells again.
             bs.ListChanged += bs_ListChanged;
 
-            this.gridEdit.DataSource = bs;
             // Marking the loaded rows as unchanged before the table is bound makes GetChanges
             // return only rows the user edits. Both the OK result and the cancel prompt rely on
             // this.
             _dataTable.AcceptChanges();
             // データソースを付け替える
             bs.DataSource = _dataTable;
+            // The grid is bound once the binding source holds the table, then its DBNull cells
+            // are greyed out and locked.
+            this.gridEdit.DataSource = bs;
+            SetReadOnlyCell();
 
             foreach (DataGridViewRow row in gridEdit.Rows)
             {
@@ -419,8 +421,9 @@ namespace EVNETO.GUI
                 return;
             }
 
-            string prefix = row.Cells[ClmPrefix.Name].Value.ToString();
-            string suffix = row.Cells[ClmSuffix.Name].Value.ToString();
+            // The edited text, as CellValidated can come before the edit reaches Value (Mono's grid).
+            string prefix = row.Cells[ClmPrefix.Name].EditedFormattedValue.ToString();
+            string suffix = row.Cells[ClmSuffix.Name].EditedFormattedValue.ToString();
 
             EVNETO.Common.Number.MultiDecoratedNumberCreator num =
                 new EVNETO.Common.Number.MultiDecoratedNumberCreator(prefix, number.ToString(), suffix, -1);
@@ -451,7 +454,8 @@ namespace EVNETO.GUI
         {
             DataGridViewRow row = gridEdit.Rows[rowIndex];
             string baseStr = row.Cells[ClmCountUpType.Name].Value.ToString();
-            string value = row.Cells[ClmDisplayNumber.Name].Value.ToString();
+            // The edited text, as CellValidated can come before the edit reaches Value (Mono's grid).
+            string value = row.Cells[ClmDisplayNumber.Name].EditedFormattedValue.ToString();
             string trueValue = string.Empty;
 
             int number = 0;
