@@ -332,7 +332,7 @@ namespace EVNETO.Tests
 
         // ---- W11 ----
 
-        [Fact(Skip = "Mono WinForms defect: FormEditMultiSenban's Load binds gridEdit to a new, empty BindingSource and only then sets the BindingSource's DataSource to the filled DataTable. On the reset that follows, Mono's DataGridView (OnListChanged > ResetRows > OnListPositionChanged > MoveCurrentCell) leaves a current cell of the rows it made for the empty source and throws ArgumentOutOfRange from DataGridViewCellCollection in OnCellLeave, which ends Load; nor does it remap its bound columns to the table's (the .NET grid does both right). A plain WinForms sample binding in that order inside Form.Load gives null cells and an extra row under Mono.")]
+        [Fact]
         public void EditMultiSenbanWritesTheGridBackToOpenAndClosedPages()
         {
             var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W11_"), 2);
@@ -354,8 +354,9 @@ namespace EVNETO.Tests
                 foreach (DataGridViewRow row in grid.Rows)
                 {
                     bool onClosed = row.Cells["ClmPageNodeId"].Value.ToString() == p.Pages[0].Id.Id.ToString();
-                    EditCell(grid, row.Index, "ClmPrefix", onClosed ? "C" : "O");
                     EditCell(grid, row.Index, "ClmDisplayNumber", onClosed ? "30" : "20");
+                    EditCell(grid, row.Index, "ClmPrefix", onClosed ? "C" : "O");
+                    Assert.Equal(onClosed ? "C30" : "O20", row.Cells["ClmDisplayName"].Value);
                 }
                 ((DataGridViewCheckBoxCell)grid.Rows[0].Cells["ClmKakutei"]).Value = true;
                 grid.CurrentCell = grid.Rows[1].Cells["ClmPrefix"];
@@ -377,11 +378,11 @@ namespace EVNETO.Tests
 
         // ---- helpers ----
 
-        /// <summary>Types a value into a grid cell as the user does: the cell is made current, edited, then left.</summary>
+        /// <summary>Types a value into a grid cell as the user does: the cell is made current, its editing box typed in, then left.</summary>
         internal static void EditCell(DataGridView grid, int row, string column, object value)
         {
             grid.CurrentCell = grid.Rows[row].Cells[column];
-            grid.CurrentCell.Value = value;
+            grid.EditingControl.Text = value.ToString();
             grid.CurrentCell = grid.Rows[row].Cells["ClmWire"];
         }
 
