@@ -1466,7 +1466,6 @@ namespace EVNETO.GUI
             var bs = new BindingSource();
             bs.ListChanged += new System.ComponentModel.ListChangedEventHandler(bs_ListChanged);
 
-            gridEdit.DataSource = bs;
             if (_symbolRecordsView == null)
             {
                 _dataTable.AcceptChanges();
@@ -1482,6 +1481,10 @@ namespace EVNETO.GUI
                 bs.DataSource = _symbolRecordsView;
                 _symbolRecordsView.Comparison += TagNameComparison;
             }
+            // Bound once the BindingSource holds the records, so the bound columns map to their properties;
+            // the greying of missing values that the Reset above did on the bound grid is done here.
+            gridEdit.DataSource = bs;
+            SetReadOnlyCell();
 
             string indexFilter = this.Text + "_Index";
             string displayFilter = this.Text + "_Display";
