@@ -155,17 +155,11 @@ namespace EVNETO.Tests
         }
 
         /// <summary>
-        /// Commits a value into a bound grid cell as the .NET grid does when the user leaves an edited cell: through the
-        /// property of the bound item named by the column's DataPropertyName, matched without case. (Mono's grid matches
-        /// the name with case, and leaves these columns unbound and read-only.)
+        /// Commits a value into a bound grid cell, as the grid does when the user leaves an edited cell.
         /// </summary>
         public static void CommitCell(DataGridView grid, DataGridViewRow row, string column, string text)
         {
-            object item = row.DataBoundItem;
-            var prop = System.ComponentModel.TypeDescriptor.GetProperties(item).Find(grid.Columns[column].DataPropertyName, true);
-            prop.SetValue(item, text);
-            typeof(DataGridView).GetMethod("OnCellValueChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns[column].Index, row.Index) });
+            row.Cells[column].Value = text;
         }
 
         public static Dictionary<string, string> Values(string tag, string location = "", string maker = "", string catalog = "")
