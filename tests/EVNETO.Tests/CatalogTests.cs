@@ -107,6 +107,32 @@ namespace EVNETO.Tests
             }
         }
 
+        [Fact]
+        public void EditCatalogRefusesAnItemWithoutAMaker()
+        {
+            using (var saved = new SavedSettings())
+            using (var boxes = new MessageBoxes())
+            {
+                string catalog = SystemManager.Instance.CatalogDBPath = saved.Copy(saved.CatalogDBPath);
+                HostSession.AnswerDialog<FormCatalog>(f =>
+                {
+                    Ui.Click(f, "buttonEdit");
+                    var added = (DataRowView)((BindingSource)Ui.Find<DataGridView>(f, "gridMain").DataSource).AddNew();
+                    added["CATALOGNO"] = "TM-1";
+                    added.EndEdit();
+                    Ui.Click(f, "buttonUpdate");
+                    // refused, the form stays in edit mode (closing is disabled there): the edit is cancelled
+                    Ui.Click(f, "buttonCancelEdit");
+                    Ui.Click(f, "buttonClose");
+                });
+                session.Run("EditCatalog\n");
+                boxes.Dispose();
+
+                Assert.Equal(new[] { "製造元、型番を入力してください。" }, boxes.Texts);
+                Assert.Equal(new[] { "RY-2C", "MC-10", "TB-10" }, Column(catalog, "SELECT CATALOGNO FROM JIS ORDER BY SEQNUMBER"));
+            }
+        }
+
         /// <summary>A key pressed in the control, as the user would.</summary>
         private static void InvokeKeyDown(Control control, Keys keys)
         {

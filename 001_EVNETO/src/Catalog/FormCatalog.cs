@@ -1498,7 +1498,10 @@ namespace EVNETO.Catalog
             if (HasErrorText(gridMain, CatalogManager.CatalogFields.MAKER.ToString()) ||
                 HasErrorText(gridMain, CatalogManager.CatalogFields.CATALOGNO.ToString()) ||
                 HasErrorText(gridOption, CatalogManager.CatalogFields.MAKER.ToString()) ||
-                HasErrorText(gridOption, CatalogManager.CatalogFields.CATALOGNO.ToString()))
+                HasErrorText(gridOption, CatalogManager.CatalogFields.CATALOGNO.ToString()) ||
+                // Mono's grid raises no CellErrorTextNeeded, so the bound rows are checked for the same empty cells.
+                GetMainTable().Select().Concat(GetOptionTable().Select()).Any(r => string.IsNullOrEmpty(r[CatalogManager.CatalogFields.MAKER.ToString()].ToString()) ||
+                    string.IsNullOrEmpty(r[CatalogManager.CatalogFields.CATALOGNO.ToString()].ToString())))
             {
                 MessageBox.Show("製造元、型番を入力してください。",
                     "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
