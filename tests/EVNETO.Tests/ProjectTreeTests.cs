@@ -402,26 +402,7 @@ namespace EVNETO.Tests
             var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Batch"), 3);
             var doc = ProjectSupport.OpenPage(p.Pages[0]);
             HostSession.OnHost(() => ProjectSupport.AddLine(doc));
-            var confirm = HostSession.OnHost(() =>
-            {
-                ProjectSupport.Select(p.ProjectId);
-                var text = ProjectSupport.AnswerMessage(DialogResult.OK);
-                HostSession.AnswerDialog<FormBatch>(f =>
-                {
-                    var combo = ProjectSupport.ControlOf<ComboBox>(f, "cmbProject");
-                    combo.SelectedIndex = combo.Items.Cast<KeyValuePair<string, NodeId>>().ToList().FindIndex(kv => kv.Key == p.Project.Name);
-                    var tree = ProjectSupport.ControlOf<TreeView>(f, "treeProject");
-                    foreach (TreeNode n in EVNETO.Common.Utility.ControlUtility.GetAllNodes(tree.Nodes))
-                    {
-                        var id = n.Tag as NodeId;
-                        if (id != null && (id.Name == "001" || id.Name == "003"))
-                            n.Checked = true;
-                    }
-                    ProjectSupport.ControlOf<Button>(f, "btnOK").PerformClick();
-                });
-                ProjectSupport.Click("menuProjectBatch");
-                return text;
-            });
+            var confirm = ProjectSupport.ChooseBatchPages(p, "001", "003");
             // open pages of the project were saved first
             Assert.Contains("保存", confirm.Value);
             Assert.Equal(1, ProjectSupport.LineCount(p.PagePath(0)));
