@@ -99,18 +99,30 @@ namespace EVNETO.Tests
         public void ScootMSymbol_SlidesTheSelectedSymbols_AndScootOneSymbol()
         {
             var page = PageWithSymbolOnWire("ScootSym");
-            session.Run("ScootMSymbol\nc 48,-1 52,1\n50,0\n30,0\n*Cancel*\n");
+            session.Run("InsertSegment\n0,20\n100,20\n\n");
+            session.Run("TestPlaceSymbol\nCircuit\n70,20\n*Cancel*\n");
+            // Both symbols move by the displacement from the base point (70,20 to 50,20), whatever their own positions.
+            session.Run("ScootMSymbol\nc 48,-1 72,21\n70,20\n50,20\n*Cancel*\n");
             var d = WireTests.Read(page);
-            Assert.True(Symbol(d, "CircuitSymbol").Position.IsEqualTo(new Point3d(30, 0, 0)));
+            Assert.Equal(new[] { 30.0, 50.0 }, SymbolsX(d));
             Assert.NotNull(d.Wire(0, 0, 25, 0));
             Assert.NotNull(d.Wire(35, 0, 100, 0));
+            Assert.NotNull(d.Wire(0, 20, 45, 20));
+            Assert.NotNull(d.Wire(55, 20, 100, 20));
 
             session.Run("Scoot\n30,0\n40,0\n*Cancel*\n");
             d = WireTests.Read(page);
-            Assert.True(Symbol(d, "CircuitSymbol").Position.IsEqualTo(new Point3d(40, 0, 0)));
-            Assert.Equal(2, d.Wires.Count);
+            Assert.Equal(new[] { 40.0, 50.0 }, SymbolsX(d));
+            Assert.Equal(4, d.Wires.Count);
             Assert.NotNull(d.Wire(0, 0, 35, 0));
             Assert.NotNull(d.Wire(45, 0, 100, 0));
+        }
+
+        /// <summary>The X of each circuit symbol, the lowest symbol first.</summary>
+        private static double[] SymbolsX(WireTests.Drawing d)
+        {
+            return d.Others.OfType<BlockReference>().Where(b => b.GetXDataForApplication("CircuitSymbol") != null)
+                .OrderBy(b => b.Position.Y).Select(b => b.Position.X).ToArray();
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace EVNETO.Command.Scoot
             // Example: a cursor offset of 10 with limits 6 and 4 gives 4.
             foreach (var exec in _singleExecuter)
             {
-                var v = exec.GetMoveVector(pt);
+                var v = exec.GetMoveVector(exec.PreviewStartPoint + (pt - PreviewStartPoint));
                 // If any symbol must move the opposite way, the whole group stays still rather
                 // than splitting apart.
                 if (!v.IsZeroLength() && !vec.IsCodirectionalTo(v))

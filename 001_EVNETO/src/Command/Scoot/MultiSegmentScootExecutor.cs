@@ -149,7 +149,7 @@ namespace EVNETO.Command.Scoot
             // group does not move.
             foreach (var exec in _singleExecuter)
             {
-                var v = exec.GetMoveVector(pt);
+                var v = exec.GetMoveVector(exec.PreviewStartPoint + (pt - PreviewStartPoint));
                 if (!v.IsZeroLength() && !vec.IsCodirectionalTo(v))
                 {
                     vec = new Vector3d();
