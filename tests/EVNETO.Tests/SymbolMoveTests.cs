@@ -127,5 +127,25 @@ namespace EVNETO.Tests
             Assert.Equal(150.0, duct.GeometricExtents.MaxPoint.X - duct.GeometricExtents.MinPoint.X, 6);
             Assert.Equal(40.0, duct.GeometricExtents.MaxPoint.Y - duct.GeometricExtents.MinPoint.Y, 6);
         }
+
+        [Fact]
+        public void ResizeSymbol_MakesARailTallerKeepingItsTopEdge()
+        {
+            var page = WireTests.NewPage(session, "ResizeRail");
+            session.Run("TestPlaceSymbol\nRail\n200,200\n300,200\n");
+
+            session.Run("ResizeSymbol\n250,220\n250,180\n\n");
+
+            // the drawn outline (the hidden base outline keeps the original size), in the block at 200,200
+            var d = WireTests.Read(page);
+            var body = HostSession.OnHost(() =>
+            {
+                using (var tr = d.Db.TransactionManager.StartTransaction())
+                    return ((BlockTableRecord)tr.GetObject(Symbol(d, "RailDeviceSymbol").BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>()
+                        .Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<Polyline>().Single(p => p.Visible).GeometricExtents;
+            });
+            Assert.Equal(-20.0, body.MinPoint.Y, 6);
+            Assert.Equal(35.0, body.MaxPoint.Y, 6);
+        }
     }
 }

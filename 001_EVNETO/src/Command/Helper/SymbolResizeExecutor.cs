@@ -97,7 +97,7 @@ namespace EVNETO.Command.Helper
                     }
                     break;
                 case eResizeType.Vertical:
-                    using (var mon = new ExpandBothPointMonitor(ed, p1.Value, p2.Value, blockTransform, null, -1))
+                    using (var mon = new ExpandBothPointMonitor(ed, new Point3d(p1.Value.X, p2.Value.Y, 0), new Point3d(p2.Value.X, p1.Value.Y, 0), blockTransform, null, -1))
                     {
                         var per = ed.GetPoint(mon.GetEndPointOptions("\n終点:"));
                         if (false == per.IsCancel())
