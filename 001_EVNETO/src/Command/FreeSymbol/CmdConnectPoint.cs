@@ -656,7 +656,7 @@ namespace EVNETO.Command.FreeSymbol
                         continue;
                     }
 
-                    var pt = termref.Position;
+                    var pt = termref.IsDefaultAlignment ? termref.Position : termref.AlignmentPoint;
                     // 線分の端点と一致するか
                     var pts = new List<Point3d>();
                     foreach (var segId in segIds)
@@ -672,7 +672,7 @@ namespace EVNETO.Command.FreeSymbol
                     }
 
                     // A point is removed only if no segment end lies within 0.01 of its POINT
-                    // attribute position. The segment list was read once when the command started,
+                    // attribute's point. The segment list was read once when the command started,
                     // so wires drawn during the loop are not counted.
                     if (pts.Exists(a => a.DistanceTo(pt) < tolerance))
                     {
