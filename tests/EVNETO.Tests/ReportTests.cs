@@ -227,6 +227,29 @@ namespace EVNETO.Tests
             Assert.Contains("RY-9", texts);
         }
     
+        [Fact]
+        public void ReportOutputThroughTheShippedFormWritesThePartsListToCsvAndExcel()
+        {
+            var project = ProjectWithParts("ReportForm");
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            string xlsx = Path.Combine(OutDir, project.Project.Name + ".xlsx");
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+
+            // フォーム使用: the columns are those of the profile's form Form/Buhin.dwg
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCSV", csv));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[]
+            {
+                "\"No\",\"器具番号\",\"ロケーション\",\"製造元\",\"型番\",\"数\"",
+                "\"1\",\"K1\",\"+A\",\"MK\",\"RY-1\",\"1\"",
+                "\"2\",\"K2\",\"+A\",\"AB\",\"RY-9\",\"1\"",
+            }, CsvLines(csv));
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputExcel", xlsx));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[] { "No|器具番号|ロケーション|製造元|型番|数", "1|K1|+A|MK|RY-1|1", "2|K2|+A|AB|RY-9|1" }, XlsxRows(xlsx));
+        }
+
         /// <summary>Outputs the parts list (the given columns) as a table on the open page 1, placed at 200,50; returns its DWG_Report row.</summary>
         internal static DataRow TableOnFirstPage(TestProject project, string[] columns)
         {

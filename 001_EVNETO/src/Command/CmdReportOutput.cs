@@ -785,7 +785,7 @@ namespace EVNETO.Command
             // or empty input returns without writing a file.
             if (info == null || info.TypeOutput == Output.NewPage
                 || info.TypeOutput == Output.CurrentPage
-                || repinfo == null || records == null || !records.Any() || generator == null || aryPageId == null || !aryPageId.Any())
+                || records == null || !records.Any() || generator == null || aryPageId == null || !aryPageId.Any())
             {
                 return;
             }
