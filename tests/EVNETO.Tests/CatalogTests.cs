@@ -102,7 +102,7 @@ namespace EVNETO.Tests
                 Assert.Equal("TM-1", found);
                 Assert.Equal(new[] { "1|RY-2C|", "2|MC-10|", "3|TB-10|12", "4|TM-1|" },
                     Column(catalog, "SELECT SEQNUMBER, CATALOGNO, CASE WHEN W = 12 THEN W ELSE '' END FROM JIS ORDER BY SEQNUMBER"));
-                Assert.Equal(new[] { "RY-2C|1|True|1", "SET-MC|1|True|1", "SET-MC|2|False|1" },
+                Assert.Equal(new[] { "RY-2C|1|False|1", "RY-2C|1|True|1", "SET-MC|1|True|1", "SET-MC|2|False|1" },
                     Column(catalog, "SELECT Name, ItemNumber, IsOption, Count FROM JIS_Assembly ORDER BY Name, ItemNumber"));
             }
         }
@@ -214,9 +214,7 @@ namespace EVNETO.Tests
                         Ui.Click(box, "btnCancel");
                     });
                     Ui.Click(f, "buttonAddAssembly");
-                    // the relay's assembly gets the relay, then the contactor in its place
-                    Select(main, "RY-2C");
-                    Ui.Click(f, "buttonAddMainItem");
+                    // the relay's assembly gets the contactor in place of the relay
                     Select(main, "MC-10");
                     Ui.Click(f, "buttonAddMainItem");
                     // renamed
@@ -281,7 +279,7 @@ namespace EVNETO.Tests
                 Assert.Equal(Column(catalog, "SELECT SEQNUMBER, MAKER, CATALOGNO, W FROM JIS ORDER BY SEQNUMBER"),
                     Column(catalog, "SELECT SEQNUMBER, MAKER, CATALOGNO, W FROM JIS2 ORDER BY SEQNUMBER"));
                 Assert.Equal(new[] { "1|AUX-11" }, Column(catalog, "SELECT SEQNUMBER, CATALOGNO FROM JIS2_Options"));
-                Assert.Equal(new[] { "RY-2C|1|True|1" }, Column(catalog, "SELECT Name, ItemNumber, IsOption, Count FROM JIS2_Assembly"));
+                Assert.Equal(new[] { "RY-2C|1|False|1", "RY-2C|1|True|1" }, Column(catalog, "SELECT Name, ItemNumber, IsOption, Count FROM JIS2_Assembly ORDER BY IsOption"));
             }
         }
     }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using EVNETO.Catalog;
 using EVNETO.Common.IJEApp;
 using EVNETO.GUI;
 using EVNETO.ProjectObject;
@@ -107,6 +108,37 @@ namespace EVNETO.Tests
             Assert.Equal("X-9", symbol.Attributes["CATALOGNO"]);
             Placing.Save(page);
             Assert.Equal(new[] { "K40|X-9" }, Placing.Query(page, "SELECT Tag, CatalogNo FROM DWG_PageSymbol WHERE PageNodeId = @p", page.Id.Id));
+        }
+
+        /// <summary>D5's options: the shipped assembly RY-2C linked from the catalog, its option ticked in the options dialog, is written to the symbol.</summary>
+        [Fact]
+        public void EditSymbolWritesTheOptionPickedForALinkedAssembly()
+        {
+            var page = Placing.NewPage(session);
+            string handle = Placing.InsertSymbol(session, "Relay", "50,50", new Dictionary<string, string> { { "TAG", "K6" } });
+
+            HostSession.AnswerDialog<FormEditPageSymbol>(f =>
+            {
+                HostSession.AnswerDialog<FormCatalog>(c =>
+                {
+                    var list = Placing.Field<ListBox>(c, "listBoxAssembly");
+                    var at = list.GetItemRectangle(list.Items.Cast<object>().ToList().FindIndex(a => a.ToString() == "RY-2C"));
+                    typeof(ListBox).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 2, at.X + 1, at.Y + 1, 0) });
+                });
+                Placing.Press(f, "btnCatalog");
+                HostSession.AnswerDialog<FormOptionDataEdit>(o =>
+                {
+                    Placing.Field<DataGridView>(o, "gridOption").Rows[0].Cells["IsNeed"].Value = true;
+                    Placing.Press(o, "OKButtun");
+                });
+                Placing.Press(f, "btnOptions");
+                Placing.Press(f, "btnOK");
+            });
+            session.Run("EditSymbol\n" + handle + "\n\n");
+
+            Placing.Save(page);
+            Assert.Contains("\"OPTIONS\":\"[V2]|JIS|RY-2C|1|1,1\"", Placing.Query(page, "SELECT Attributes FROM DWG_PageSymbol WHERE PageNodeId = @p", page.Id.Id).Single());
         }
 
         [Fact]

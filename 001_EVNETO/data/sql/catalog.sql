@@ -10,4 +10,5 @@ INSERT INTO JIS (SEQNUMBER, Category, MAKER, CATALOGNO, FAMILY, MODEL, HEIGHT, D
   VALUES (3, '端子台', 'MAKER-B', 'TB-10', 'TB', 'TB', 0, 0, 10, 50, 40, 0);
 INSERT INTO JIS_Options (SEQNUMBER, Required, Category, MAKER, CATALOGNO, W, H, D, Obsolete)
   VALUES (1, 0, '補助接点', 'MAKER-A', 'AUX-11', 10, 40, 50, 0);
+INSERT INTO JIS_Assembly (Name, ItemNumber, IsOption, Count) VALUES ('RY-2C', 1, 0, 1);
 INSERT INTO JIS_Assembly VALUES ('RY-2C', 1, 1, 1, 'ソケット');

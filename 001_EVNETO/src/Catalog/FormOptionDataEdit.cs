@@ -117,8 +117,8 @@ namespace EVNETO.Catalog
         table.Columns.Add(COLUMN_ISNEED, typeof(bool));
       }
 
-      // Places IsNeed right after REQUIRED; throws if the table has no REQUIRED column.
-      gridOption.Columns[COLUMN_ISNEED].DisplayIndex = gridOption.Columns["REQUIRED"].DisplayIndex + 1;
+      // Places IsNeed right after Required; throws if the table has no Required column.
+      gridOption.Columns[COLUMN_ISNEED].DisplayIndex = gridOption.Columns[CatalogManager.CatalogOptionFields.Required.ToString()].DisplayIndex + 1;
     }
 
     /// <summary>
@@ -161,7 +161,7 @@ namespace EVNETO.Catalog
 
       foreach (DataGridViewRow row in gridOption.Rows)
       {
-        bool isRequired = (row.Cells["REQUIRED"].Value.ToString() == true.ToString());
+        bool isRequired = (row.Cells[CatalogManager.CatalogOptionFields.Required.ToString()].Value.ToString() == true.ToString());
 
         int seqnumber = 0;
         if (!int.TryParse(row.Cells["SEQNUMBER"].Value.ToString(), out seqnumber))
@@ -198,7 +198,7 @@ namespace EVNETO.Catalog
       }
 
       DataGridViewColumn column = gridOption.Columns[e.ColumnIndex];
-      if (column == gridOption.Columns["REQUIRED"])
+      if (column == gridOption.Columns[CatalogManager.CatalogOptionFields.Required.ToString()])
       {
         e.CellStyle.BackColor = Color.Gray;
         return;
@@ -232,7 +232,7 @@ namespace EVNETO.Catalog
         return false;
       }
       
-      object requiredValue = gridOption.Rows[rowIndex].Cells["REQUIRED"].Value;
+      object requiredValue = gridOption.Rows[rowIndex].Cells[CatalogManager.CatalogOptionFields.Required.ToString()].Value;
       bool ret = false;
 
       if (requiredValue != DBNull.Value)
