@@ -181,7 +181,7 @@ namespace EVNETO.Tests
         }
 
         [Fact]
-        public void ReportOutputWritesThePartsListToCsvAndExcelAndAsATableOnThePage()
+        public void ReportOutputWritesThePartsListToCsvAndExcelByColumnsAndThroughTheFormAndAsATableOnThePage()
         {
             var project = ProjectWithParts("Report");
             Directory.CreateDirectory(OutDir);
@@ -207,6 +207,21 @@ namespace EVNETO.Tests
             RunCollecting("ReportOutput\n");
             Assert.Equal(new[] { "器具番号|ロケーション|製造元|型番", "K1|+A|MK|RY-1", "K2|+A|AB|RY-9" }, XlsxRows(xlsx));
 
+            // フォーム使用: the columns are those of the profile's form Form/Buhin.dwg
+            csv = Path.ChangeExtension(csv, ".form.csv");
+            xlsx = Path.ChangeExtension(xlsx, ".form.xlsx");
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCSV", csv));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[]
+            {
+                "\"No\",\"器具番号\",\"ロケーション\",\"製造元\",\"型番\",\"数\"",
+                "\"1\",\"K1\",\"+A\",\"MK\",\"RY-1\",\"1\"",
+                "\"2\",\"K2\",\"+A\",\"AB\",\"RY-9\",\"1\"",
+            }, CsvLines(csv));
+            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputExcel", xlsx));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[] { "No|器具番号|ロケーション|製造元|型番|数", "1|K1|+A|MK|RY-1|1", "2|K2|+A|AB|RY-9|1" }, XlsxRows(xlsx));
+
             // a table on the current page, dragged to where it is placed
             ProjectSupport.OpenPage(project.Pages[0]);
             HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
@@ -225,29 +240,6 @@ namespace EVNETO.Tests
             var texts = TableTexts(project.PagePath(0), (string)report["Handle"]);
             Assert.Contains("K1", texts);
             Assert.Contains("RY-9", texts);
-        }
-    
-        [Fact]
-        public void ReportOutputThroughTheShippedFormWritesThePartsListToCsvAndExcel()
-        {
-            var project = ProjectWithParts("ReportForm");
-            Directory.CreateDirectory(OutDir);
-            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
-            string xlsx = Path.Combine(OutDir, project.Project.Name + ".xlsx");
-            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
-
-            // フォーム使用: the columns are those of the profile's form Form/Buhin.dwg
-            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputCSV", csv));
-            RunCollecting("ReportOutput\n");
-            Assert.Equal(new[]
-            {
-                "\"No\",\"器具番号\",\"ロケーション\",\"製造元\",\"型番\",\"数\"",
-                "\"1\",\"K1\",\"+A\",\"MK\",\"RY-1\",\"1\"",
-                "\"2\",\"K2\",\"+A\",\"AB\",\"RY-9\",\"1\"",
-            }, CsvLines(csv));
-            HostSession.OnHost(() => AnswerOutput("rdbBuhin1", "rdbOutputExcel", xlsx));
-            RunCollecting("ReportOutput\n");
-            Assert.Equal(new[] { "No|器具番号|ロケーション|製造元|型番|数", "1|K1|+A|MK|RY-1|1", "2|K2|+A|AB|RY-9|1" }, XlsxRows(xlsx));
         }
 
         /// <summary>Outputs the parts list (the given columns) as a table on the open page 1, placed at 200,50; returns its DWG_Report row.</summary>
