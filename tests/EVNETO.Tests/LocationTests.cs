@@ -307,7 +307,7 @@ namespace EVNETO.Tests
 
         // ---- terminal blocks ----
 
-        private static void AnswerTerminalBlock(string tag, string location, int next, bool show1st, Action<FormTerminalBlock> look = null)
+        internal static void AnswerTerminalBlock(string tag, string location, int next, bool show1st, Action<FormTerminalBlock> look = null)
         {
             HostSession.AnswerDialog<FormTerminalBlock>(f =>
             {

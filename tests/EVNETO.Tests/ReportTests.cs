@@ -340,5 +340,29 @@ namespace EVNETO.Tests
                 "\"+B\",\"MK\",\"RY-1\",\"1\"",
             }, CsvLines(csv));
         }
+
+        [Fact]
+        public void TheCableListNamesTheRelayTerminalAsFromDeviceWhenRelayTerminalsAreKept()
+        {
+            // two wires ending on terminal block TB1, crossed by cable W1 whose relay terminals are XT1
+            var project = CableTests.CableProject(session, "CableList");
+            LocationTests.PlaceSymbol(project, "Terminal", 80, 20);
+            LocationTests.PlaceSymbol(project, "Terminal", 80, 50);
+            LocationTests.AnswerTerminalBlock("TB1", "", 1, true);
+            session.Run("SetTerminalBlock\n80,50\n80,20\n*Cancel*\n");
+            CableTests.AnswerSelectBlock(@internal: true);
+            CableTests.AnswerCable(new Dictionary<string, string> { { "TAG", "W1" }, { "TERMINALBLOCKNO", "XT1" }, { "TERMINAL", "1" } });
+            session.Run("InsertCable\n30,10\n30,80\nBatchSaveAll\n");
+
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput("rdbCable", "rdbOutputCSV", csv));
+            RunCollecting("ReportOutput\n");
+            // the form's last two columns: 器具番号(From), 器具番号(To)
+            var rows = CsvLines(csv).Skip(1).ToArray();
+            Assert.Equal(2, rows.Length);
+            Assert.All(rows, r => Assert.EndsWith("\"XT1\",\"TB1\"", r));
+        }
     }
 }

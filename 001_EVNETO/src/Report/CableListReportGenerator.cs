@@ -177,7 +177,7 @@ namespace EVNETO.Report
                         // through and the first source symbol with its wire is used.
                         if (!type.IgnoreCableTerminal)
                         {
-                            netFrom = nets.FirstOrDefault(net => terminal.Handle.Equals(net.WireInfoRecord.FromSymbolHandle));
+                            netFrom = nets.FirstOrDefault(net => terminal.Handle.Equals(net.WireInfoRecord.FromSymbolHandle) && terminal.Equals(net.PageSymbol.IJEId));
                         }
                         else if (froms.Any())
                         {
