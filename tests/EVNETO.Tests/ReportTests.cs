@@ -311,6 +311,34 @@ namespace EVNETO.Tests
         }
     
         [Fact]
+        public void TheShippedNetListFormTellsTheTwoRowsOfAWireApartByTheirDevice()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("NetList"), 1);
+            HostSession.OnHost(() =>
+            {
+                OutputSupport.PlaceDrawing(project.Pages[0], LocationTests.Library("Circuit"), 20, 50, OutputSupport.Values("K1"));
+                OutputSupport.PlaceDrawing(project.Pages[0], LocationTests.Library("Circuit"), 80, 50, OutputSupport.Values("K2"));
+            });
+            session.Run("InsertSegment\n25,50\n75,50\n\n");
+            HostSession.AnswerDialog<FormSenban>(f => WireNumberTests.Press(f, "btnOK"));
+            session.Run("InsertSenban\n50,50\n");
+            HostSession.OnHost(() => OutputSupport.Save(project.Pages[0]));
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput("rdbNetList", "rdbOutputCSV", csv));
+            RunCollecting("ReportOutput\n");
+
+            // one row per end of the numbered wire, each naming its own device
+            Assert.Equal(new[]
+            {
+                "\"No\",\"器具番号\",\"器具番号(From)\",\"端子番号(From)\",\"器具番号(To)\",\"端子番号(To)\",\"線番\"",
+                "\"1\",\"K1\",\"K1\",\"\",\"K2\",\"\",\"1\"",
+                "\"2\",\"K2\",\"K1\",\"\",\"K2\",\"\",\"1\"",
+            }, CsvLines(csv));
+        }
+
+        [Fact]
         public void ThePartsSummaryCountsThePartsOfOneLocationMakerAndCatalogNumberInOneRow()
         {
             var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Summary"), 2);
