@@ -242,6 +242,30 @@ namespace EVNETO.Tests
             Assert.Contains("RY-9", texts);
         }
 
+        /// <summary>Item selection for a category other than the parts lists: the terminal block TB1 (terminals 2 and 1) to CSV, in terminal order.</summary>
+        [Fact]
+        public void ReportOutputWritesTheTerminalListToCsvByColumns()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Tanshi"), 1);
+            HostSession.OnHost(() =>
+            {
+                foreach (string no in new[] { "2", "1" })
+                {
+                    var values = OutputSupport.Values("TB1", "+CP1");
+                    values["TERMINAL01"] = no;
+                    OutputSupport.PlaceDrawing(project.Pages[0], LocationTests.Library("Terminal"), 20 * int.Parse(no), 50, values);
+                }
+                OutputSupport.Save(project.Pages[0]);
+            });
+            session.Run("");
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput("rdbTanshi", "rdbOutputCSV", csv, new[] { "TAG", "LOCATION", "TERMINAL" }));
+            RunCollecting("ReportOutput\n");
+            Assert.Equal(new[] { "\"器具番号\",\"ロケーション\",\"端子番号\"", "\"TB1\",\"+CP1\",\"1\"", "\"TB1\",\"+CP1\",\"2\"" }, CsvLines(csv));
+        }
+
         /// <summary>Outputs the parts list (the given columns) as a table on the open page 1, placed at 200,50; returns its DWG_Report row.</summary>
         internal static DataRow TableOnFirstPage(TestProject project, string[] columns)
         {

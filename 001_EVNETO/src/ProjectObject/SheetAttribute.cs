@@ -20,13 +20,17 @@ namespace EVNETO.ProjectObject
     }
 
     /// <summary>
-    /// Only the two parts report categories are listed, so CategoryToString returns null for every
-    /// other category.
+    /// Every report category, in enum order, by the name shown to the user.
     /// </summary>
     public static Dictionary<string, Category> OutputLists = new Dictionary<string, Category>()
     {
         { "部品表(器具番号＋ロケーション)", Category.Buhin },
         { "部品集計表(メーカー＋型番)", Category.BuhinShukei },
+        { "ネットリスト", Category.NetList },
+        { "端子台", Category.Tanshidai },
+        { "目次", Category.Mokuji },
+        { "機器一覧", Category.DeviceList },
+        { "ケーブル一覧", Category.CableList },
     };
 
     public static string CategoryToString(Category category)
