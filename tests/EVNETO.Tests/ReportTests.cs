@@ -180,6 +180,17 @@ namespace EVNETO.Tests
             return File.ReadAllLines(path, System.Text.Encoding.GetEncoding("shift_jis"));
         }
 
+        /// <summary>Outputs the report of the given category of the whole project to CSV, by the given columns or through the form; returns its lines.</summary>
+        private static string[] ReportToCsv(TestProject project, string category, string[] columns = null)
+        {
+            Directory.CreateDirectory(OutDir);
+            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            HostSession.OnHost(() => AnswerOutput(category, "rdbOutputCSV", csv, columns));
+            RunCollecting("ReportOutput\n");
+            return CsvLines(csv);
+        }
+
         [Fact]
         public void ReportOutputWritesThePartsListToCsvAndExcelByColumnsAndThroughTheFormAndAsATableOnThePage()
         {
@@ -258,12 +269,8 @@ namespace EVNETO.Tests
                 OutputSupport.Save(project.Pages[0]);
             });
             session.Run("");
-            Directory.CreateDirectory(OutDir);
-            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
-            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
-            HostSession.OnHost(() => AnswerOutput("rdbTanshi", "rdbOutputCSV", csv, new[] { "TAG", "LOCATION", "TERMINAL" }));
-            RunCollecting("ReportOutput\n");
-            Assert.Equal(new[] { "\"器具番号\",\"ロケーション\",\"端子番号\"", "\"TB1\",\"+CP1\",\"1\"", "\"TB1\",\"+CP1\",\"2\"" }, CsvLines(csv));
+            string[] lines = ReportToCsv(project, "rdbTanshi", new[] { "TAG", "LOCATION", "TERMINAL" });
+            Assert.Equal(new[] { "\"器具番号\",\"ロケーション\",\"端子番号\"", "\"TB1\",\"+CP1\",\"1\"", "\"TB1\",\"+CP1\",\"2\"" }, lines);
         }
 
         /// <summary>Outputs the parts list (the given columns) as a table on the open page 1, placed at 200,50; returns its DWG_Report row.</summary>
@@ -347,11 +354,7 @@ namespace EVNETO.Tests
             HostSession.AnswerDialog<FormSenban>(f => WireNumberTests.Press(f, "btnOK"));
             session.Run("InsertSenban\n50,50\n");
             HostSession.OnHost(() => OutputSupport.Save(project.Pages[0]));
-            Directory.CreateDirectory(OutDir);
-            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
-            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
-            HostSession.OnHost(() => AnswerOutput("rdbNetList", "rdbOutputCSV", csv));
-            RunCollecting("ReportOutput\n");
+            string[] lines = ReportToCsv(project, "rdbNetList");
 
             // one row per end of the numbered wire, each naming its own device
             Assert.Equal(new[]
@@ -359,7 +362,7 @@ namespace EVNETO.Tests
                 "\"No\",\"器具番号\",\"器具番号(From)\",\"端子番号(From)\",\"器具番号(To)\",\"端子番号(To)\",\"線番\"",
                 "\"1\",\"K1\",\"K1\",\"\",\"K2\",\"\",\"1\"",
                 "\"2\",\"K2\",\"K1\",\"\",\"K2\",\"\",\"1\"",
-            }, CsvLines(csv));
+            }, lines);
         }
 
         [Fact]
@@ -376,11 +379,7 @@ namespace EVNETO.Tests
                 OutputSupport.Save(project.Pages[1]);
             });
             session.Run("");
-            Directory.CreateDirectory(OutDir);
-            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
-            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
-            HostSession.OnHost(() => AnswerOutput("rdbBuhin2", "rdbOutputCSV", csv, new[] { "LOCATION", "MAKER", "CATALOGNO", "COUNT" }));
-            RunCollecting("ReportOutput\n");
+            string[] lines = ReportToCsv(project, "rdbBuhin2", new[] { "LOCATION", "MAKER", "CATALOGNO", "COUNT" });
 
             // K1 and K2 (one location, across the pages) are one row of two, K4 of another location its own row;
             // the rows are in location, maker, catalog order
@@ -390,7 +389,7 @@ namespace EVNETO.Tests
                 "\"+A\",\"MK\",\"RY-1\",\"2\"",
                 "\"+B\",\"AB\",\"RY-9\",\"1\"",
                 "\"+B\",\"MK\",\"RY-1\",\"1\"",
-            }, CsvLines(csv));
+            }, lines);
         }
 
         [Fact]
@@ -406,13 +405,9 @@ namespace EVNETO.Tests
             CableTests.AnswerCable(new Dictionary<string, string> { { "TAG", "W1" }, { "TERMINALBLOCKNO", "XT1" }, { "TERMINAL", "1" } });
             session.Run("InsertCable\n30,10\n30,80\nBatchSaveAll\n");
 
-            Directory.CreateDirectory(OutDir);
-            string csv = Path.Combine(OutDir, project.Project.Name + ".csv");
-            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
-            HostSession.OnHost(() => AnswerOutput("rdbCable", "rdbOutputCSV", csv));
-            RunCollecting("ReportOutput\n");
+            string[] lines = ReportToCsv(project, "rdbCable");
             // the form's last two columns: 器具番号(From), 器具番号(To)
-            var rows = CsvLines(csv).Skip(1).ToArray();
+            var rows = lines.Skip(1).ToArray();
             Assert.Equal(2, rows.Length);
             Assert.All(rows, r => Assert.EndsWith("\"XT1\",\"TB1\"", r));
         }
