@@ -189,15 +189,15 @@ namespace EVNETO.Cabinet
             List<string> cols = new List<string>();
             List<string> colsTEXT = new List<string>();
 
-            // The rebuild maps each enum column to the column of the same name, except these four,
-            // which are read from their TEXT-suffixed source. Every other enum column must exist
-            // in the backup table or the INSERT fails.
+            // The rebuild maps each enum column to the column of the same name, except any of these
+            // four that has a TEXT-suffixed column, which is read from that source. Every other enum
+            // column must exist in the backup table or the INSERT fails.
             foreach (DWG_Board col1 in Enum.GetValues(typeof(DWG_Board)))
             {
                 cols.Add(col1.ToString());
 
-                if (col1.Equals(DWG_Board.Location) || col1.Equals(DWG_Board.Maker) ||
-                    col1.Equals(DWG_Board.CatalogNo) || col1.Equals(DWG_Board.Option))
+                if ((col1.Equals(DWG_Board.Location) && hasLocation) || (col1.Equals(DWG_Board.Maker) && isHaveMaker) ||
+                    (col1.Equals(DWG_Board.CatalogNo) && isHaveCatNo) || (col1.Equals(DWG_Board.Option) && isHaveOption))
                     colsTEXT.Add(col1.ToString() + "TEXT");
                 else
                     colsTEXT.Add(col1.ToString());
