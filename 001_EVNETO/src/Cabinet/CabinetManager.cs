@@ -279,7 +279,7 @@ namespace EVNETO.Cabinet
                 if (isUpdatedCabi)
                     updatePageIds.AddRange(_cabinetShapes.Select(x => x.PageNodeId));
                 if (isUpdatedBoard)
-                    updatePageIds.AddRange(innerBoards.Select(x => x.PageNodeId));
+                    updatePageIds.AddRange(_cabinetShapes.SelectMany(x => x).Select(x => x.PageNodeId));
 
                 this.UpdateItems(updatePageIds.Distinct());
             }
