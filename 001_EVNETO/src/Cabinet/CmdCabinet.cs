@@ -1146,7 +1146,7 @@ namespace EVNETO.Cabinet
             if (parent != null)
             {
                 parent.Remove(board);
-                RegenCabinet(parent, db);
+                if (!parent.IsDummy) RegenCabinet(parent, db);
             }
 
             return erased;
