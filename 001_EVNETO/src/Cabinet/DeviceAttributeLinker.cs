@@ -126,7 +126,7 @@ namespace EVNETO.Cabinet
 
                         if (pageSymbol != null &&
                             deviceSymbol != null &&
-                            deviceSymbol.GetSymbolGroupType() == default(SymbolGroupType) &&
+                            deviceSymbol.GetSymbolGroupType() == SymbolGroupType.Device &&
                             !string.IsNullOrEmpty(pageSymbol.Tag) &&
                             !string.IsNullOrEmpty(deviceSymbol.ParentHandle))
                         {
