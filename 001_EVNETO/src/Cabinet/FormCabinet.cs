@@ -134,15 +134,17 @@ namespace EVNETO.Cabinet
 			{
 				// Maximum must be raised before Value is set, because NumericUpDown rejects a
 				// value above its maximum.
+				decimal diffW = _diffW;
 				numDoorW.Maximum = numW.Value;
 				// Setting the door value fires this handler again for numDoorW, which stores the
 				// same gap back.
-				numDoorW.Value = numW.Value - _diffW;
+				numDoorW.Value = Math.Max(numDoorW.Minimum, numW.Value - diffW);
 			}
 			else if (num == numH)
 			{
+				decimal diffH = _diffH;
 				numDoorH.Maximum = numH.Value;
-				numDoorH.Value = numH.Value - _diffH;
+				numDoorH.Value = Math.Max(numDoorH.Minimum, numH.Value - diffH);
 			}
 			else if (num == numD)
 			{
