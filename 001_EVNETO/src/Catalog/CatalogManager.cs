@@ -373,7 +373,7 @@ namespace EVNETO.Catalog
 
                     #region 新方式で作成済みのバックアップ利用
                     // グループを含むバックアップテーブルを取得する。
-                    var bks = backUpGroups.Where(g => g.EndsWith(group)).ToList();
+                    var bks = backUpGroups.Where(g => g.EndsWith(group) && !grps.Any(o => o.Length > group.Length && g.EndsWith(o))).ToList();
                     // もっとも最近作成されたバックアップ
                     var bk = bks.FirstOrDefault();
 
@@ -389,7 +389,7 @@ namespace EVNETO.Catalog
                     // グループを含むすべてのバックアップテーブルを削除。
                     foreach ( var table in tableNames)
                     {
-                        if( table.StartsWith("Old_") && table.Contains(group))
+                        if( table.StartsWith("Old_") && table.Contains(group) && !grps.Any(o => o.Length > group.Length && table.Contains(o)))
                         {
                             conn.Execute(DropTableSQL(table));
                         }
@@ -450,9 +450,21 @@ namespace EVNETO.Catalog
                     columns.AddRange(fields);
                     columns.Remove(CatalogFields.Obsolete.ToString());
 
+                    // 形状テーブルにのみ存在する新カタログのカラム
+                    bool shapeExist = tableNames.Contains(shapeName);
+                    var shapeColumns = new List<string>();
+                    if (shapeExist)
+                    {
+                        var newFields = Misc.EnumToStrings(typeof(CatalogFields)).ToList();
+                        newFields.Remove(CatalogFields.Obsolete.ToString());
+                        shapeColumns.AddRange(conn.Execute(SQLCreater.GetTableInfo(shapeName)).AsEnumerable()
+                            .Select(r => r.Field<string>(SQLCreater.TableInfoFields.name.ToString()))
+                            .Where(f => newFields.Contains(f, StringComparer.OrdinalIgnoreCase) && !columns.Contains(f, StringComparer.OrdinalIgnoreCase)));
+                    }
+
                     // 通常の更新クエリだと　No の捉え方（String, Long)が異なるため、SQLのキャストでは更新ができない。
                     // テンポラリテーブル ->　ターゲットテーブル　に変更
-                    var columnString = string.Join(",", columns);
+                    var columnString = string.Join(",", columns.Concat(shapeColumns));
 
                     // いま作った（表示に出てくる）テーブルの順番
                     for (int i = 0; i < columns.Count; i++)
@@ -463,12 +475,11 @@ namespace EVNETO.Catalog
                             break;
                         }
                     }
-                    var columnString2 = string.Join(",", columns);
+                    var columnString2 = string.Join(",", columns.Concat(shapeColumns.Select(f => oldShapeName + "." + f)));
                     // テンポラルの順番
                     var stmt = "INSERT INTO " + group + "(" + columnString + ") SELECT " + columnString2 + " FROM " + oldGroupName;
 
                     // 形状テーブルが存在する時だけ、平面図、側面図を使って、値をいれてやる。
-                    bool shapeExist = tableNames.Contains(shapeName);
                     if (shapeExist)
                     {
                         conn.Execute(RenameTableSQL(shapeName, oldShapeName));
@@ -504,6 +515,14 @@ namespace EVNETO.Catalog
                         var optFields = new List<string>();
                         optFields.AddRange(Misc.EnumToStrings(typeof(CatalogOptionFields)));
                         optFields.Remove(CatalogOptionFields.Obsolete.ToString());
+
+                        // 旧テーブルに存在するカラムのみを対象とする
+                        var oldOptFields = conn.Execute(SQLCreater.GetTableInfo(oldOptionName)).AsEnumerable().Select(r => r.Field<string>(SQLCreater.TableInfoFields.name.ToString())).ToList();
+                        if (optOld)
+                        {
+                            oldOptFields.AddRange(conn.Execute(SQLCreater.GetTableInfo(optionShapeName)).AsEnumerable().Select(r => r.Field<string>(SQLCreater.TableInfoFields.name.ToString())));
+                        }
+                        optFields.RemoveAll(f => !oldOptFields.Contains(f, StringComparer.OrdinalIgnoreCase));
 
                         var optColumn = string.Join(",", optFields);
                         for (int i = 0; i < optFields.Count; i++)
@@ -726,6 +745,7 @@ namespace EVNETO.Catalog
                 {
                     dt.ImportRow(r);
                 }
+                dt.AcceptChanges();
                 foreach (var r in dt.AsEnumerable())
                 {
                     r.SetAdded();
@@ -737,6 +757,7 @@ namespace EVNETO.Catalog
                 {
                     dt.ImportRow(r);
                 }
+                dt.AcceptChanges();
                 foreach (var r in dt.AsEnumerable())
                 {
                     r.SetAdded();
@@ -748,6 +769,7 @@ namespace EVNETO.Catalog
                 {
                     dt.ImportRow(r);
                 }
+                dt.AcceptChanges();
                 foreach (var r in dt.AsEnumerable())
                 {
                     r.SetAdded();
