@@ -191,10 +191,12 @@ namespace EVNETO.Catalog
 
             // X and Y are centred on pt. Z runs from pt.Z + (D − E) to pt.Z − E, flipped by zmul.
             // Example: D=100, E=10, pt.Z=0 gives Z from 90 to −10, or from −90 to 10 when
-            // reversed. Extents3d takes min and max as given, so this assumes the order matches
-            // its expectations.
-            var min = new Point3d(pt.X - shape.W * 0.5, pt.Y - shape.H * 0.5, pt.Z + (shape.D - shape.E) * zmul);
-            var max = new Point3d(pt.X + shape.W * 0.5, pt.Y + shape.H * 0.5, pt.Z - shape.E *  zmul);
+            // reversed. Extents3d takes min and max as given, so the two Z values are ordered
+            // before use.
+            var z1 = pt.Z + (shape.D - shape.E) * zmul;
+            var z2 = pt.Z - shape.E * zmul;
+            var min = new Point3d(pt.X - shape.W * 0.5, pt.Y - shape.H * 0.5, Math.Min(z1, z2));
+            var max = new Point3d(pt.X + shape.W * 0.5, pt.Y + shape.H * 0.5, Math.Max(z1, z2));
 
             return new Extents3d(min, max);
         }
