@@ -365,7 +365,10 @@ namespace EVNETO.Catalog
 
             // Edit mode can only be switched here because the grids already have data sources;
             // with no groups they do not, and GetMainTable would fail.
-            SwitchEditMode(false);
+            if (regGroups.Any())
+            {
+                SwitchEditMode(false);
+            }
 
             // 表示カラムの状態を復元
             EVNETO.Common.Utility.ControlUtility.LoadVisibleState(MainGridVisibleStatePath, gridMain);
@@ -2039,6 +2042,7 @@ namespace EVNETO.Catalog
             }
 
             //### 編集モードの場合に、ファイル選択
+            if ((e.RowIndex < 0) || (e.ColumnIndex < 0)) return;
             var col = grid.Columns[e.ColumnIndex].Name;
             if (col == CatalogManager.CatalogFields.Front.ToString() ||
                 col == CatalogManager.CatalogFields.Left.ToString() ||
