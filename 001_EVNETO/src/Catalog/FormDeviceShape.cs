@@ -821,14 +821,20 @@ namespace EVNETO.Catalog
                     // These casts rely on the bound values being a long sequence number, double
                     // dimensions and string paths.
                     long seqNumber = (long)row.Cells[this._seqNumberColIndex].Value;
+                    // A dimension that is not a double, such as DBNull from a pasted empty cell, cannot be saved.
+                    if (!(row.Cells[this._wColIndex].Value is double) || !(row.Cells[this._hColIndex].Value is double) ||
+                        !(row.Cells[this._dColIndex].Value is double) || !(row.Cells[this._eColIndex].Value is double))
+                    {
+                        return false;
+                    }
                     double w = (double)row.Cells[this._wColIndex].Value;
 					double h = (double)row.Cells[this._hColIndex].Value;
                     double d = (double)row.Cells[this._dColIndex].Value;
                     double e = (double)row.Cells[this._eColIndex].Value;
-                    string frontPath = (string)row.Cells[this._frontColIndex].Value;
-                    string rightPath = (string)row.Cells[this._rightColIndex].Value;
-                    string leftPath = (string)row.Cells[this._leftColIndex].Value;
-                    string topPath = (string)row.Cells[this._topColIndex].Value;
+                    string frontPath = Convert.ToString(row.Cells[this._frontColIndex].Value);
+                    string rightPath = Convert.ToString(row.Cells[this._rightColIndex].Value);
+                    string leftPath = Convert.ToString(row.Cells[this._leftColIndex].Value);
+                    string topPath = Convert.ToString(row.Cells[this._topColIndex].Value);
 
                     bool exist = false;
                     foreach (DataRow dataRow in dt.Rows)
@@ -951,7 +957,7 @@ namespace EVNETO.Catalog
             }
             else if (e.ColumnIndex == _frontColIndex || e.ColumnIndex == _rightColIndex || e.ColumnIndex == _leftColIndex || e.ColumnIndex == _topColIndex)
             {
-                string path = (string)val;
+                string path = val as string;
                 bool empty = string.IsNullOrEmpty(path);
                 if (!empty)
                 {
