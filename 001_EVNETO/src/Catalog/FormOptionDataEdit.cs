@@ -128,6 +128,13 @@ namespace EVNETO.Catalog
     /// <param name="e"></param>
     private void OKButtun_Click(object sender, EventArgs e)
     {
+      if (_options == null)
+      {
+        DialogResult = DialogResult.Cancel;
+        Close();
+        return;
+      }
+
       // Rebuilt from the grid, so keys not shown as rows are dropped.
       _options.OptionItems.Clear();
 
