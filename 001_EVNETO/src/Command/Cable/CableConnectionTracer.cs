@@ -419,7 +419,7 @@ namespace EVNETO.Command.Cable
                         pts.Add(toP);
                         list3.Add(DrawMultiLine(pts, db, Weight, bTblRec));
 
-                        if (!list2.Contains(cable))
+                        if (cable != null && !list2.Contains(cable))
                         {
                             list2.Add(cable);
                             Vector3d v = Vector3d.YAxis * YPitch * 0.5;
