@@ -124,6 +124,7 @@ namespace EVNETO.Command.Cable
 					// terminal block number.
 					if(string.Compare(attr.Tag, "TAG", true) == 0)
 					{
+						((DBObject)(attr)).UpgradeOpen();
 						((DBText)(attr)).TextString = _record.TerminalBlockNo;
 					}
 				}
