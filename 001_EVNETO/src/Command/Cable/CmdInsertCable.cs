@@ -601,9 +601,12 @@ namespace EVNETO.Command.Cable
 
             var modified = dlg.GetModifiedDataItems();
 
-            coreColor.IsDisplay = false;
+            if (coreColor != null)
+            {
+                coreColor.IsDisplay = false;
 
-            modified.Add(coreColor.Tag, coreColor);
+                modified.Add(coreColor.Tag, coreColor);
+            }
 
             SystemManager.Instance.LOGGER.InfoFormat("属性値編集 : 件数={0}", modified.Count);
             if (0 < modified.Count)
