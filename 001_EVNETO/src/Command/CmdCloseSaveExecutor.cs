@@ -65,7 +65,7 @@ namespace EVNETO.Command
                         IJEApp.SystemManager.Instance.LOGGER.DebugFormat("Ele図面を保存 [{0}]", document.Name);
                         DwgInfoUtils.SaveWithoutUpdateWindow(document.Database);
 
-                        // Only non-active pages are added to the list for the XREF update below.
+                        // Non-active pages are added to the list here; the active page is added after it is saved.
                         XREFUpdateIdList.Add(pn.Id.Id);
                     }
                 }
@@ -74,6 +74,7 @@ namespace EVNETO.Command
                 {
                     IJEApp.SystemManager.Instance.LOGGER.DebugFormat("カレントEle図面を保存 [{0}]", moveDoc.Name);
                     DwgInfoUtils.SaveWithoutUpdateWindow(moveDoc.Database);
+                    XREFUpdateIdList.Add(pageNode.Id.Id);
                 }
 
                 // XREF更新
