@@ -61,10 +61,10 @@ namespace EVNETO.Command
                             if (1 <= aryPoints.Count)
                             {
                                 // Clicking the start point again closes the box, but only after
-                                // two or more points so that it is not degenerate.
+                                // three or more points so that it is not degenerate.
                                 if (aryPoints.First().IsEqualTo(ppr.Value))
                                 {
-                                    if (2 <= aryPoints.Count)
+                                    if (3 <= aryPoints.Count)
                                     {
                                         // 終了判定
                                         blnLoop = true;
@@ -72,7 +72,7 @@ namespace EVNETO.Command
                                     else
                                     {
                                         // 警告文
-                                        ed.WriteMessage("\n2点以上指定してから、始点を選択してください。");
+                                        ed.WriteMessage("\n3点以上指定してから、始点を選択してください。");
                                         continue;
                                     }
                                 }
