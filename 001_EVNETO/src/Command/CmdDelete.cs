@@ -60,9 +60,8 @@ namespace EVNETO.Command
           continue;
         }
 
-        // Dictionary.Add throws on a duplicate key, so two deleted segments that are primary for
-        // the same label symbol would raise here.
-        tmpPrimaryWireNoSymbols.Add(primaryWireNo.Handle, primaryWireNo);
+        // Two deleted segments that are primary for the same label symbol share one entry.
+        tmpPrimaryWireNoSymbols[primaryWireNo.Handle] = primaryWireNo;
         seg.IsWireNoPrimary = false;
         seg.AppSave(tr, db);
       }
