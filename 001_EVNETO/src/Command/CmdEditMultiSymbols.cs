@@ -285,7 +285,7 @@ namespace EVNETO.Command
                 {
                     errorRows.Add(row);
                     SystemManager.Instance.LOGGER.WarnFormat("オブジェクトが取得できない（対象シンボルが図面に存在しない？） : handle={0}, pageNodeId={1}, tag={2}, location={3}, maker={4}, catalogNo={5}",
-                        handle, (string)row["PAGENODEID"], (string)row["TAG"], (string)row["LOCATION"], (string)row["MAKER"], (string)row["CATALOGNO"]);
+                        handle, row["PAGENODEID"], row["TAG"], row["LOCATION"], row["MAKER"], row["CATALOGNO"]);
                     continue;
                 }
 
