@@ -465,10 +465,19 @@ public class CmdEditSenban : CmdSenbanBase
         StyleLineNumber style = wireNo.GetStyle();
         style.StartNumber = wireNo.Number;
 
-        SenbanFormInfo formInfo = new SenbanFormInfo();
+        SenbanFormInfo formInfo = new SenbanFormInfo
+        {
+            Style = style,
+            WireDef = wireNo.GetWireDef(),
+            Color = wireNo.WireColor,
+            ColorName = wireNo.WireColorName,
+            AryInvisible = wireNo.GetInvisibleList(),
+            IsKakutei = wireNo.Kakutei,
+            WireNumberType = wireNo.WireNumberType
+        };
 
-        // An empty form info is used, so the default style values shape the formed symbol that is
-        // copied into wireNo.
+        // The form info is filled from the symbol, so its own style and number shape the formed
+        // symbol that is copied into wireNo.
         CurrentPageTransaction.ExecuteThrowOnError((tran, database, pageNodeId) =>
         {
             SystemManager.Instance.LOGGER.InfoFormat("カレント図面線番編集: pageNodeId={0}", pageNodeId);
