@@ -51,10 +51,11 @@ namespace EVNETO.Command
               }
               catch ( System.Exception excep )
               {
-                // A failed pass is aborted and logged, and the loop then goes on to prompt again
-                // instead of ending the command.
+                // A failed pass is aborted and logged, and the exception is then passed on so the
+                // command ends and reports the error.
                 tr.Abort();
                 SystemManager.Instance.LOGGER.Error( excep );
+                throw;
               }
             }
       }
