@@ -196,7 +196,7 @@ namespace EVNETO.Command
                 if (dic != null)
                 {
                     //削除対象の印刷設定情報が残っているかを確認
-                    foreach (DBDictionaryEntry plotSetting in dic)
+                    foreach (DBDictionaryEntry plotSetting in dic.Cast<DBDictionaryEntry>().ToList())
                     {
                         //既に同名の印刷設定が存在する場合、一度削除しておく
                         if (dwgPlotNames.Contains(plotSetting.Key))
