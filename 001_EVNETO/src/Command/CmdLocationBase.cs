@@ -262,6 +262,7 @@ namespace EVNETO.Command
                 }
                 catch (System.Exception ex)
                 {
+                    loc = null;
                     EVNETO.Common.IJEApp.SystemManager.Instance.LOGGER.Error(ex);
                 }
 
