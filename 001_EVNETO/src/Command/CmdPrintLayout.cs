@@ -69,15 +69,23 @@ namespace EVNETO.Command
                     else
                     {
                         // 開いていない図面
-                        using (var page = new CadDatabase(false))
+                        try
                         {
-                            // The file is opened with shared read access, so other users can keep
-                            // it open while it prints.
-                            page.ReadDwgFile(pageNode.GetDwgFullPath(), FileShare.Read, false, "");
-                            if (!PlotLayout(page.Database, pageNode.DwgPath))
+                            using (var page = new CadDatabase(false))
                             {
-                                failedList.Add(pageNode.Id.Id);
+                                // The file is opened with shared read access, so other users can keep
+                                // it open while it prints.
+                                page.ReadDwgFile(pageNode.GetDwgFullPath(), FileShare.Read, false, "");
+                                if (!PlotLayout(page.Database, pageNode.DwgPath))
+                                {
+                                    failedList.Add(pageNode.Id.Id);
+                                }
                             }
+                        }
+                        catch (System.Exception ex)
+                        {
+                            IJEApp.SystemManager.Instance.LOGGER.ErrorFormat("図面の読込に失敗 filename={0}, ex={1}", pageNode.DwgPath, ex);
+                            failedList.Add(pageNode.Id.Id);
                         }
                     }
                 }
@@ -176,9 +184,16 @@ namespace EVNETO.Command
                                             progressDialog.LowerSheetProgressRange = 0;
                                             progressDialog.UpperSheetProgressRange = 100;
                                             progressDialog.SheetProgressPos = 0;
-                                            // A single sheet is plotted, so sheet progress jumps
-                                            // straight from 0 to 100.
-                                            progressDialog.SheetProgressPos = 100;
+                                            using (var pageInfo = new PlotPageInfo())
+                                            {
+                                                plotEngine.BeginPage(pageInfo, plotInfo, true, null);
+                                                plotEngine.BeginGenerateGraphics(null);
+                                                plotEngine.EndGenerateGraphics(null);
+                                                // A single sheet is plotted, so sheet progress jumps
+                                                // straight from 0 to 100.
+                                                progressDialog.SheetProgressPos = 100;
+                                                plotEngine.EndPage(null);
+                                            }
                                             progressDialog.OnEndSheet();
                                             plotEngine.EndDocument(null);
                                             progressDialog.PlotProgressPos = 100;

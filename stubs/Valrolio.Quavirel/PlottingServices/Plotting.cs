@@ -46,6 +46,12 @@ namespace Valrolio.Quavirel.PlottingServices
         public void Dispose() { }
     }
 
+    /// <summary>A page of a plot document.</summary>
+    public class PlotPageInfo : IDisposable
+    {
+        public void Dispose() { }
+    }
+
     /// <summary>Checks a plot info before plotting. The stand-in accepts every plot info.</summary>
     public class PlotInfoValidator : IDisposable
     {
@@ -132,6 +138,8 @@ namespace Valrolio.Quavirel.PlottingServices
         private bool _plotToFile;
         private string _fileName;
         private int _copies;
+        private bool _inPage;
+        private bool _generated;
 
         internal PlotEngine() { }
 
@@ -156,6 +164,33 @@ namespace Valrolio.Quavirel.PlottingServices
             _copies = copies;
             _plotToFile = plotToFile;
             _fileName = fileName;
+            _generated = false;
+        }
+
+        public void BeginPage(PlotPageInfo pageInfo, PlotInfo plotInfo, bool lastPage, object parameters)
+        {
+            if (_info == null)
+                throw new InvalidOperationException("BeginDocument must come first.");
+            _inPage = true;
+        }
+
+        public void BeginGenerateGraphics(object parameters)
+        {
+            if (!_inPage)
+                throw new InvalidOperationException("BeginPage must come first.");
+        }
+
+        /// <summary>The page's graphics are generated: the document ends with output.</summary>
+        public void EndGenerateGraphics(object parameters)
+        {
+            if (!_inPage)
+                throw new InvalidOperationException("BeginPage must come first.");
+            _generated = true;
+        }
+
+        public void EndPage(object parameters)
+        {
+            _inPage = false;
         }
 
         public void EndDocument(object parameters)
@@ -164,7 +199,8 @@ namespace Valrolio.Quavirel.PlottingServices
                 throw new InvalidOperationException("BeginDocument must come first.");
             try
             {
-                Output();
+                if (_generated)
+                    Output();
             }
             finally
             {
