@@ -325,6 +325,7 @@ namespace EVNETO.Command
             Editor editor = doc.Editor;
 
             string errorString = null;
+            bool isInserted = false;
 
             if (symbol == null)
             {
@@ -353,13 +354,15 @@ namespace EVNETO.Command
                 string handle = string.Empty;
                 // Insertion runs in its own transaction so that the position of the new block is
                 // fixed before its attributes and wires are handled.
-                if (!this.InsertSymbol(doc, editor, symbol.GetPosition(), isHrizontal, ref handle))
+                if (!this.InsertSymbol(doc, editor, symbol.GetPosition(), isHrizontal, ref handle)
+                    || string.IsNullOrEmpty(handle))
                 {
                     SystemManager.Instance.LOGGER.Info(
                         "シンボル配置：属性編集キャンセルによる処理終了");
                 }
                 else
                 {
+                    isInserted = true;
                     // 挿入したシンボルデータの取得
                     CurrentPageTransaction.ExecuteThrowOnError((tran, db, pageId) =>
                     {
@@ -447,6 +450,7 @@ namespace EVNETO.Command
             CurrentPageTransaction.ExecuteThrowOnError((tran, db, pageId) =>
             {
                 // 置換したい対象シンボルを削除
+                if (!isInserted) return true;
                 symbol.Delete();
                 symbol.AppSave(tran, db);
                 return true;
@@ -1084,20 +1088,18 @@ namespace EVNETO.Command
 
             if (!MathUtility.IsEqualRealPoint(cmpPointX.X, cmpPointY.X))
             {
-                // The casts truncate through Math.Floor, so an X gap of 0.4 gives 0 and reports
-                // the points as equal even though IsEqualRealPoint said they differ; a gap of -0.4
-                // gives -1. Only gaps of a whole unit or more order points reliably.
-                return (int)Math.Floor(cmpPointX.X - cmpPointY.X);
+                // Points whose X values differ beyond the tolerance are ordered by X.
+                return cmpPointX.X.CompareTo(cmpPointY.X);
             }
 
             if (!MathUtility.IsEqualRealPoint(cmpPointX.Y, cmpPointY.Y))
             {
-                return (int)Math.Floor(cmpPointX.Y - cmpPointY.Y);
+                return cmpPointX.Y.CompareTo(cmpPointY.Y);
             }
 
             if (!MathUtility.IsEqualRealPoint(cmpPointX.Z, cmpPointY.Z))
             {
-                return (int)Math.Floor(cmpPointX.Z - cmpPointY.Z);
+                return cmpPointX.Z.CompareTo(cmpPointY.Z);
             }
 
             return 0;
