@@ -558,7 +558,7 @@ namespace EVNETO.Command
                         double pageMargin = rowHeight * 2;     //すでに埋まっている表のを除いて、いくら余白を作っておくか
                         // Rows that fit on the page after a two-row margin at each end, minus one;
                         // e.g. pageSize 250 and rowHeight 10 give (250 - 40) / 10 - 1 = 20 rows.
-                        fixedCount = (int)((pageSize - (pageMargin * 2)) / rowHeight) - 1;
+                        fixedCount = Math.Max(1, (int)((pageSize - (pageMargin * 2)) / rowHeight) - 1);
 
                         //指定行数があるなら、「今回は」上書きする。
                         if (info.TableDivideSetting.FixedRowCount > 0)
@@ -1021,7 +1021,7 @@ namespace EVNETO.Command
                 else
                 {
                     //上からなら引く
-                    basePoint = pageSize - rowHeight;
+                    basePoint = inf.MarginBottom + pageSize - rowHeight;
                 }
 
                 return new Point3d(rowHeight, basePoint, 0);    //余白だから・・・　行の高さだから・・・。適当にずらす
