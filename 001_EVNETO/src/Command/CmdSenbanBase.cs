@@ -375,6 +375,10 @@ namespace EVNETO.Command
                 {
                     return PromptStatus.Cancel;
                 }
+                if (res.Status != PromptStatus.OK)
+                {
+                    return PromptStatus.None;
+                }
                 var ids = res.Value.GetObjectIds();
                 // An empty selection ends with None rather than re-prompting.
                 if (ids.Count() == 0)
