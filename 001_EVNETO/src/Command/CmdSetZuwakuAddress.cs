@@ -199,7 +199,7 @@ namespace EVNETO.Command
             var MessageForGetting = string.Format("\n{0}ピッチ指定[線分選択(E)/次へ(N)]:", PitchTypeTitle[mode]);
 
             ///実数指定
-            var opt = new PromptDistanceOptions(MessageForGetting, "E");
+            var opt = new PromptDistanceOptions(MessageForGetting, "E N");
             // The prompt text already lists the keywords in brackets, so they are not appended
             // again.
             opt.AppendKeywordsToMessage = false;
