@@ -35,6 +35,8 @@ namespace EVNETO.Command
             // The dialog is never shown if Init fails, so CurrentPageTransaction is only read
             // after a successful Init.
             if (!Init()) { return; }
+            try
+            {
 
             Document doc = Valrolio.Quavirel.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
@@ -137,6 +139,11 @@ namespace EVNETO.Command
                             info.NextNumber++;
                         }
                     }
+            }
+            }
+            finally
+            {
+                Exit();
             }
         }
 
