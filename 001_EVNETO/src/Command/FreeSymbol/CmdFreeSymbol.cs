@@ -332,6 +332,7 @@ namespace EVNETO.Command.FreeSymbol
                 }
                 else if (res.Status == PromptStatus.Cancel)
                 {
+                    vertex.Clear();
                     return;
                 }
                 else if (res.Status == PromptStatus.OK)
