@@ -91,7 +91,7 @@ namespace EVNETO.Command.Helper
 
                 // Segments that moved with the symbol are skipped; only those left behind are
                 // bridged back together.
-                if (!connectSymbols.Any() || !connectSymbols.Exists(con => ((ConnectSegment)con).Segment.Handle == seg.Key.Handle))
+                if (!connectSymbols.Any() || !connectSymbols.OfType<ConnectSegment>().Any(con => con.Segment.Handle == seg.Key.Handle))
                 {
                     trimSegments.Add(seg);
                 }
