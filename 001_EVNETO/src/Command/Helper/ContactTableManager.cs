@@ -435,8 +435,8 @@ namespace EVNETO.Command.Helper
         }
 
         /// <summary>
-        /// Returns 1 when a table was placed and 0 otherwise. Any existing table is deleted first,
-        /// and its position is reused so that a refresh keeps the table where it was.
+        /// Returns 1 when a table was placed and 0 otherwise. Any existing table is deleted once the
+        /// template has loaded, and its position is reused so that a refresh keeps the table where it was.
         /// </summary>
         public int ShowContactTable(Transaction tran, Database db, Matrix3d ucs, long pageId, CircuitSymbol parentSymbol, ref string errmsg)
         {
@@ -459,15 +459,14 @@ namespace EVNETO.Command.Helper
 
             Point3d? pos = null;
             var isAlreadyCreated = false;
+            ContactTableSymbol oldSymbol = null;
             if (!string.IsNullOrEmpty(parentSymbol.TableHandle))
             {
-                var oldSymbol = ContactTableSymbol.GetSymbol(tran, db, parentSymbol.TableHandle);
+                oldSymbol = ContactTableSymbol.GetSymbol(tran, db, parentSymbol.TableHandle);
                 if (oldSymbol != null)
                 {
                     SystemManager.Instance.LOGGER.InfoFormat("対応する接点表が存在、値の更新実行 : oldHandle={0}", parentSymbol.TableHandle);
                     pos = oldSymbol.GetPosition(tran, db);
-                    oldSymbol.Delete();
-                    oldSymbol.AppSave(tran, db);
                     isAlreadyCreated = true;
                 }
 
@@ -484,8 +483,8 @@ namespace EVNETO.Command.Helper
                 pos = parentSymbol.GetPosition() + RelativePosition;
             }
 
-            // This check comes after the deletion above. In update-only mode a table that already
-            // existed has been removed and is rebuilt below.
+            // This check comes after the lookup above. In update-only mode a table that already
+            // existed is removed and rebuilt below.
             if (UpdateOnly && !isAlreadyCreated)
             {
                 return 0;
@@ -504,6 +503,12 @@ namespace EVNETO.Command.Helper
                 SystemManager.Instance.LOGGER.Error(string.Format("接点表テンプレート読み込みエラー : path={0}", templatePath), e);
                 errmsg = "接点表テンプレートの読み込みに失敗しました。\n対象の接点表テンプレートdwgファイルを開いている場合は閉じてから再試行してください。";
                 return 0;
+            }
+
+            if (oldSymbol != null)
+            {
+                oldSymbol.Delete();
+                oldSymbol.AppSave(tran, db);
             }
 
             tableSymbol.UpdateAttributes(tran, db, lookupFromMap);
