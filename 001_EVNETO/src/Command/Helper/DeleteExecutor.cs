@@ -212,7 +212,7 @@ namespace EVNETO.Command.Helper
             // A segment taken from the selection set may not report its jump state until it is
             // reloaded, so AppLoad is called to refresh the object's data before connections are
             // searched.
-            if ( segment.IsJumpSegment )
+            if ( !segment.IsJumpSegment )
             {
                 // #CCTT0000001 SelectSetに入っているセグメントはジャンプシンボルが属性つめ込みされたものなのでsegmentでジャンプセグメント判定されない。
                 // SelectSetのセグメントをロードしなおすと判定される。
