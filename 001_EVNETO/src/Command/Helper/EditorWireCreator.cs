@@ -134,10 +134,16 @@ namespace EVNETO.Command.Helper
                     return element.GetLinks();
                 }
 
-                // The map holds every non-null signal code found by the full-drawing scan, but a
-                // symbol absent from that selection (for example one filtered out) would make this
-                // indexer throw.
-                return watariLinks[(element as WatariSymbol).SignalCode];
+                // The map holds every non-null signal code found by the full-drawing scan; a
+                // symbol absent from that selection (for example one filtered out) falls back to
+                // its own geometric links.
+                IList<WireElementLink> signalLinks;
+                if (watariLinks.TryGetValue((element as WatariSymbol).SignalCode, out signalLinks))
+                {
+                    return signalLinks;
+                }
+
+                return element.GetLinks();
             }
 
             return element.GetLinks();
