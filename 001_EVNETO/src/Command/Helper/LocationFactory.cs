@@ -311,10 +311,9 @@ namespace EVNETO.Command.Helper
             // ロケーション内シンボル挿入
             foreach (var sym in symbols)
             {
-                // Item1 is the narrowest box that holds the symbol's centre. Item2 is whatever
-                // Item1 held just before it was last replaced. For nested boxes 100 > 60 > 30
-                // checked in that order, the result is (30, 60). If the order is 30 then 100,
-                // Item1 is 30 and Item2 stays null, so Item2 depends on iteration order.
+                // Item1 is the narrowest box that holds the symbol's centre. Item2 is the next
+                // narrowest box that holds it. For nested boxes 100 > 60 > 30 the result is
+                // (30, 60) whatever the order in which the boxes are checked.
                 dicSymbolLocation.Add(sym, new Tuple<PageObject.LocationSymbol, PageObject.LocationSymbol>(null, null));
 
                 // シンボルの足の座標より中心の座標取得
@@ -335,6 +334,10 @@ namespace EVNETO.Command.Helper
                         if (dicSymbolLocation[sym].Item1 == null || loc.ExtentsWidth < dicSymbolLocation[sym].Item1.ExtentsWidth)
                         {
                             dicSymbolLocation[sym] = new Tuple<PageObject.LocationSymbol, PageObject.LocationSymbol>(loc, dicSymbolLocation[sym].Item1);
+                        }
+                        else if (dicSymbolLocation[sym].Item2 == null || loc.ExtentsWidth < dicSymbolLocation[sym].Item2.ExtentsWidth)
+                        {
+                            dicSymbolLocation[sym] = new Tuple<PageObject.LocationSymbol, PageObject.LocationSymbol>(dicSymbolLocation[sym].Item1, loc);
                         }
                     }
                 }
