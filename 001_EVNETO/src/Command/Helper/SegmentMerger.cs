@@ -641,15 +641,14 @@ namespace EVNETO.Command.Helper
                     foreach (var seg in ret)
                     {
                         // A piece spanning the whole original segment lies on both endpoints and
-                        // is added to both lists.
+                        // is added to the From list only.
                         if (!seg.IsDeleted)
                         {
                             if (seg.IsOn(_originalSegment.StartPoint))
                             {
                                 overlapAtFrom.Add(seg);
                             }
-
-                            if (seg.IsOn(_originalSegment.EndPoint))
+                            else if (seg.IsOn(_originalSegment.EndPoint))
                             {
                                 overlapAtTo.Add(seg);
                             }
