@@ -711,12 +711,13 @@ namespace EVNETO.Command.Helper
 					}
 					else if (duplicate(right, left) && !deleted.Contains(left))
 					{
-						// After left is deleted the inner loop keeps running, but every later pair
-						// with left is skipped by the deleted check.
+						// After left is deleted the inner loop stops, so left is not compared with
+						// any later item.
 						deleted.Add(left);
 						deletes.Add(left);
 						//元データ線から削除
 						targets.Remove(left);
+						break;
 					}
 				}
 			}
