@@ -30,6 +30,7 @@ namespace EVNETO.Command.Helper
         readonly string workDbPath;
         List<NodeId> targetPageIds;
         Dictionary<long, PageWireNo> dictNoWire = new Dictionary<long, PageWireNo>();
+        int wireKeyCounter = 0;
         IEnumerable<PageTransactionManager> pageTransactions;
         StyleLineNumber projectStyle = new StyleLineNumber();
         /// <summary>
@@ -57,8 +58,8 @@ namespace EVNETO.Command.Helper
         {
             public long PageNoId = -1;
             /// <summary>
-            /// Keyed by wire number, so elements from different wires that resolve to the same
-            /// number on one page are merged into a single entry and share one number symbol.
+            /// Keyed per wire, so elements of one wire on one page share a single entry and number
+            /// symbol, while different wires keep separate entries even when their numbers match.
             /// </summary>
             public Dictionary<int, PageWireNoElement> DictWireNoElement = new Dictionary<int, PageWireNoElement>();
         }
@@ -526,6 +527,7 @@ namespace EVNETO.Command.Helper
             string wrkSuffix = "";
             int wrkDigit = -1;
             bool isRegistered = false;
+            int wireKey = this.wireKeyCounter++;
             if (!this.IsReset)
             {
                 var elem = wire.GetElements().FirstOrDefault(dat => !string.IsNullOrEmpty(dat.GetWireNoSymbolHandle()));
@@ -557,14 +559,16 @@ namespace EVNETO.Command.Helper
                         PageWireNoElement wrkWireNo = null;
                         if (wrkWireNumber >= 0)
                         {
-                            wrkWireNo = CreateWireNoElement(dictNo, elem, wrkWireNumber);
+                            wrkWireNo = CreateWireNoElement(dictNo, elem, wireKey);
+                            wrkWireNo.WireNumber = wrkWireNumber;
                             wrkWireNo.Prefix = wrkPrefix;
                             wrkWireNo.Suffix = wrkSuffix;
                             wrkWireNo.Digits = wrkDigit;
                         }
                         else
                         {
-                            wrkWireNo = CreateWireNoElement(dictNo, elem, wireNumber);
+                            wrkWireNo = CreateWireNoElement(dictNo, elem, wireKey);
+                            wrkWireNo.WireNumber = wireNumber;
                             wrkWireNo.Prefix = this.projectStyle.Prefix;
                             wrkWireNo.Suffix = this.projectStyle.Suffix;
                             wrkWireNo.Digits = this.projectStyle.Digits;
