@@ -910,14 +910,15 @@ namespace EVNETO.Command.Helper
             }
 
             // 再取得
-            closed.Clear();
+            closed.ExceptWith(mainWireUnit.Wire.Select(elem => elem.Handle));
             WireUnit wireUnit = new WireUnit(new WireElementInfo(tran, db, choice));
             Func<WireElement, bool> seachNext = GetFillOrClearSearcher(wireUnit, null, closed);
-            // The new unit starts at the chosen segment, but the walk still begins at the jumper
-            // element. The unit is used only if IsValid holds, else the first result is kept.
-            creator.SearchWire(start.Element, seachNext);
+            // The new unit starts at the chosen segment, and the walk begins there too.
+            // The unit is used only if IsValid holds, else the first result is kept.
+            creator.SearchWire(choice, seachNext);
             if (!wireUnit.IsValid())
             {
+                closed.UnionWith(mainWireUnit.Wire.Select(elem => elem.Handle));
                 return mainWireUnit;
             }
 
