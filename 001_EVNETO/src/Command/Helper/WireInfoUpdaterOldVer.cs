@@ -85,10 +85,10 @@ namespace EVNETO.Command.Helper
       var clearCount = 0;
 
       var numberedElemHandles = new List<string>();
-      // This is a read-only pass. Clearing happens inside it, before the copy transaction below
+      // This pass is committed. Clearing happens inside it, before the copy transaction below
       // runs, so InternalExecuteUpdate only sees numbered starting points and the segments
       // connected to them.
-      PageTransactionManager.GetForCurrentPage(doc, _currentPage, _isSessionMode).ReadThrowOnError((tran, db, pageId) =>
+      PageTransactionManager.GetForCurrentPage(doc, _currentPage, _isSessionMode).ExecuteThrowOnError((tran, db, pageId) =>
       {
         var fac = new PageObjectFactory(tran, db, pageId);
         var workSegments = new HashSet<WireElement>();
@@ -381,6 +381,10 @@ namespace EVNETO.Command.Helper
       {
         // 線番余剰シンボル検出処理用
         WireNoSymbol refWireNoSymbol = refWire.GetWireNoSymbol(tran, db);
+        if (refWireNoSymbol == null)
+        {
+          return true;
+        }
         var closed = new HashSet<string>();
 
         // 線番コピーシンボル改名処理用
