@@ -846,6 +846,7 @@ namespace EVNETO.Command.Helper
             }
 
             var wireNoMap = new Dictionary<string, Segment>();
+            var replacedHandles = new HashSet<string>();
 
             // 同一配線ハンドルをグループとして、配線をソート順で返す
             var sortData = GetSortedWireData(tran, db, editor, pageNodeId, wireData);
@@ -863,12 +864,13 @@ namespace EVNETO.Command.Helper
                 var wireNoSymbol = elem.GetWireNoSymbol(tran, db);
 
                 ReplaceWireNoSymbol(tran, db, editor, wireNoSymbol, wire, wireNoMap);
+                replacedHandles.Add(wireNoSymbol.Handle);
 
                 count += 1;
             }
 
             // 更新前の線番を削除
-            DeleteWireNoBaseSymbols(tran, db, symbols.Values);
+            DeleteWireNoBaseSymbols(tran, db, symbols.Values.Where(symbol => replacedHandles.Contains(symbol.Handle)));
 
             SystemManager.Instance.LOGGER.InfoFormat("線番選択による線番配置 -- END -- : pageNodeId={0}, count={1}", pageNodeId, count);
 
