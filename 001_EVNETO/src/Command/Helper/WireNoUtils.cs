@@ -434,7 +434,7 @@ namespace EVNETO.Command.Helper
         public static int ReplaceWireNoForWireElements(Transaction tran, Database db, long pageNodeId, Editor editor,
             WireNoSymbol fromWireNo, WireNoSymbol toWireNo, string primarySegmentHandle = null)
         {
-            if (fromWireNo == null && toWireNo == null)
+            if (fromWireNo == null)
             {
                 SystemManager.Instance.LOGGER.WarnFormat("付け替え前後の線番シンボルが空 : from={0}, to={1}", fromWireNo, toWireNo);
                 return -1;
@@ -444,8 +444,8 @@ namespace EVNETO.Command.Helper
             var allWireElements = fac.GetAllWireElements(db);
             Segment oldPrimary = null;
             bool primarySet = false;
-            // fromWireNo is dereferenced here. Only the case where both are null returns -1 above,
-            // so a null from with a non-null to is not guarded.
+            // fromWireNo is dereferenced here. A null from returns -1 above, so it is always set
+            // at this point.
             string fromHandle = fromWireNo.Handle;
             int count = 0;
             foreach (var wireElem in allWireElements)
