@@ -132,7 +132,7 @@ namespace EVNETO.Command.Helper
             {
                 // Read with the first title block found; the transaction is always aborted, so the
                 // drawing is never modified.
-                orgDb.ReadDwgFile(filePath, FileShare.Write, true, "");
+                orgDb.ReadDwgFile(filePath, FileShare.Read, true, "");
 
                 ZuwakuFactory zwkFact = new ZuwakuFactory();
                 List<EVNETO.ProjectObject.TitleBlockInfo> ary = new List<EVNETO.ProjectObject.TitleBlockInfo>();
