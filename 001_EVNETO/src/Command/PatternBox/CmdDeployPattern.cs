@@ -97,7 +97,7 @@ namespace EVNETO.Command.PatternBox
                 // was rolled back.
                 Exit();
                 // おまじない
-                if (_blockTableRecordId.IsValid)
+                if (_blockTableRecordId.IsValid && !_blockTableRecordId.IsErased)
                 {
                     // 一時ブロック削除
                     using (Valrolio.Quavirel.DatabaseServices.Transaction tr = acDoc.TransactionManager.StartTransaction())
@@ -143,7 +143,14 @@ namespace EVNETO.Command.PatternBox
 
             // Inserting under "*U" makes an anonymous block definition from the whole pattern
             // drawing. Its id is kept in the field so the finally block can erase it.
-            _blockTableRecordId = acDoc.Database.Insert("*U", db, true);
+            try
+            {
+                _blockTableRecordId = acDoc.Database.Insert("*U", db, true);
+            }
+            finally
+            {
+                db.Dispose();
+            }
             if (!_blockTableRecordId.IsValid)
                 return null;
 
@@ -159,6 +166,8 @@ namespace EVNETO.Command.PatternBox
             Valrolio.Quavirel.DatabaseServices.Database dstDb = Application.DocumentManager.MdiActiveDocument.Database;
 
             Valrolio.Quavirel.DatabaseServices.Database srcDb = CreateDatabase(patternFile);
+            try
+            {
 
             Valrolio.Quavirel.DatabaseServices.ObjectIdCollection orgObjIds = new Valrolio.Quavirel.DatabaseServices.ObjectIdCollection();
             Valrolio.Quavirel.DatabaseServices.IdMapping idMap = new Valrolio.Quavirel.DatabaseServices.IdMapping();
@@ -219,6 +228,11 @@ namespace EVNETO.Command.PatternBox
                 return true;
 
             return false;
+            }
+            finally
+            {
+                srcDb.Dispose();
+            }
         }
 
         /// <summary>
