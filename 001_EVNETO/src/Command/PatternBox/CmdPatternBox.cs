@@ -471,15 +471,15 @@ namespace EVNETO.Command.PatternBox {
                     ResultBuffer rbEx = dstEnt.GetXData(typeof(WireNoCloneSymbol).Name);    // arrayを次ループで使い回したいのでrbは使用しない。
                     TypedValue[] tvs = rbEx.AsArray();
 
-                    // The loop stops one short of the end so that tvs[i + 1] is always within
-                    // range.
-                    for (int i = 0; i < tvs.Count() - 1; i++) {
+                    // The look-ahead at tvs[i + 1] is checked against the end of the array so
+                    // that it is always within range.
+                    for (int i = 0; i < tvs.Count(); i++) {
                         rb.Add(tvs[i]);
                         if (tvs[i].TypeCode == (int)DxfCode.ExtendedDataAsciiString) {
                             if (tvs[i].Value.ToString() == "SourceWireNoHandle"
                                 || tvs[i].Value.ToString() == "TargetSegmentHandle") {
 
-                                if (tvs[i + 1].TypeCode == (int)DxfCode.ExtendedDataAsciiString && handleDict.Keys.Contains(tvs[i + 1].Value.ToString())) {
+                                if (i + 1 < tvs.Count() && tvs[i + 1].TypeCode == (int)DxfCode.ExtendedDataAsciiString && handleDict.Keys.Contains(tvs[i + 1].Value.ToString())) {
                                     rb.Add(DxfCode.ExtendedDataAsciiString, handleDict[tvs[i + 1].Value.ToString()]);
                                     // This skips the old handle, which has just been replaced by
                                     // the clone's handle.
