@@ -171,15 +171,15 @@ namespace EVNETO.Command.PatternBox
                     foreach (ObjectId id in ids)
                     {
                         // A negative number means the reference is not a pattern-box member, so it
-                        // is skipped. Each member starts its own group keyed by that number.
+                        // is skipped. Members are grouped by that number.
                         int id_number = SpecHolderManager.GetPatternBoxMember(trans.GetObject(id, OpenMode.ForRead));
                         if (id_number >= 0)
                         {
-                            var list = new List<ObjectId>();
+                            var list = _groupMembers.ContainsKey(id_number) ? _groupMembers[id_number] : new List<ObjectId>();
                             list.Add(id);
-                            // Dictionary.Add throws on a repeated number. The outer catch then
-                            // logs it, and the map holds only the groups added before that point.
-                            _groupMembers.Add(id_number, list);
+                            // A repeated number adds the reference to the group already stored
+                            // for that number.
+                            _groupMembers[id_number] = list;
                         }
                     }
                     //ビューポートの情報の取得
@@ -594,6 +594,7 @@ namespace EVNETO.Command.PatternBox
             // A stale or erased group id writes nothing.
             if (pair.Key.IsValid)
             {
+                using (acDoc.LockDocument())
                 using (Transaction trans = acDoc.TransactionManager.StartTransaction())
                 {
                     var patternBox = trans.GetObject(pair.Key, OpenMode.ForRead) as Group;
