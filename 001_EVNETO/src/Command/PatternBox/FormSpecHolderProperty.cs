@@ -191,7 +191,7 @@ namespace EVNETO.Command.PatternBox
                         else
                         {
                             // 新規名称が重複していたらNG
-                            if (FormType != FORM_TYPE.FORM_TYPE_PROP_EDIT && ExtendApplication.SpecHolderManager[this.PatternBox][tbPropertyName2.Text] != null)
+                            if (ExtendApplication.SpecHolderManager[this.PatternBox][tbPropertyName2.Text] != null)
                             {
                                 EVNETO.Common.Interaction.Message.Warning(String.Format(MB_MESSAGE_02, tbPropertyName2.Text));
                                 return;
