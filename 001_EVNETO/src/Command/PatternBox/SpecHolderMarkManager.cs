@@ -39,6 +39,11 @@ namespace EVNETO.Command.PatternBox
         /// Stays null because no code here assigns it; the text drawn below never uses it.
         /// </summary>
         protected ObjectId _textStyleId = ObjectId.Null;
+
+        /// <summary>
+        /// Hit range of each drawn label, keyed by its pattern box group.
+        /// </summary>
+        private readonly Dictionary<ObjectId, Extents3d> _hitRanges = new Dictionary<ObjectId, Extents3d>();
         #endregion
 
         /// <summary>
@@ -165,13 +170,14 @@ namespace EVNETO.Command.PatternBox
             {
                 foreach (var pair in patternBoxMark.Positions)
                 {
-                    // Every box is tested against the same HitRange, so the first box in the table
-                    // is returned whenever the cursor falls inside it. With no positions the loop
-                    // never runs and the result is false.
-                    if (point.X >= patternBoxMark.HitRange.MinPoint.X &&
-                        point.X <= patternBoxMark.HitRange.MaxPoint.X &&
-                        point.Y >= patternBoxMark.HitRange.MinPoint.Y &&
-                        point.Y <= patternBoxMark.HitRange.MaxPoint.Y)
+                    // Each box is tested against the range of its own drawn label. With no
+                    // positions the loop never runs and the result is false.
+                    Extents3d range;
+                    if (_hitRanges.TryGetValue(pair.Key, out range) &&
+                        point.X >= range.MinPoint.X &&
+                        point.X <= range.MaxPoint.X &&
+                        point.Y >= range.MinPoint.Y &&
+                        point.Y <= range.MaxPoint.Y)
                     {
                         HitPatternBox = pair;
                         return true;
@@ -401,6 +407,7 @@ namespace EVNETO.Command.PatternBox
                         // HitRange is overwritten for each box drawn, so after the loop it covers
                         // only the last label.
                         patternBoxMark.HitRange = dbText.GeometricExtents;
+                        _hitRanges[pair.Key] = dbText.GeometricExtents;
                     }
                 }
             }
