@@ -480,6 +480,7 @@ namespace EVNETO.Command.Scoot
                 {
                     split(seg, segment.GetFromPoint());
                 }
+                seg = arySegments[i];
                 if (true == seg.IsOn(segment.GetToPoint()))
                 {
                     split(seg, segment.GetToPoint());
