@@ -180,12 +180,14 @@ namespace EVNETO.Common.Attribute
                         obId, OpenMode.ForWrite, false, true)
                         as AttributeDefinition;
 
-                    if (attrDef != null)
+                    if (attrDef != null
+                        && (!existAtts.ContainsKey(attrDef.Tag)
+                            || existAtts[attrDef.Tag].IsErased))
                     {
-                        // Add throws on a duplicate key, so two definitions sharing a tag in the
-                        // same record make the whole call fail. Matching here is case-sensitive,
+                        // When definitions share a tag in the same record, the first one that is
+                        // not erased is kept. Matching here is case-sensitive,
                         // unlike GetExistAttributesInDwg.
-                        existAtts.Add(attrDef.Tag, attrDef);
+                        existAtts[attrDef.Tag] = attrDef;
                     }
                 }
             }
