@@ -197,7 +197,7 @@ namespace EVNETO.Common.IJEApp
 
 			}
 
-			if ( WinMessageListener != null )
+			if ( WinMessageListener != null && e.Document.Window != null && WinMessageListener.Handle == e.Document.Window.Handle )
 			{
 				WinMessageListener.ReleaseHandle();
 			}
