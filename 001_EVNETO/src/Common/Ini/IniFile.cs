@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -260,7 +261,7 @@ namespace EVNETO.Common.Ini
             {
                 for (int i = 0; i < 3; ++i)
                 {
-                    if (!double.TryParse(posArr[i], out retVal[i]))
+                    if (!double.TryParse(posArr[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out retVal[i]))
                     {
                         return null;
                     }
@@ -334,7 +335,7 @@ namespace EVNETO.Common.Ini
             Param.Point3d val
         )
         {
-            SetValue(section, key, string.Format("{0},{1},{2}", val.X, val.Y, val.Z));
+            SetValue(section, key, string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", val.X, val.Y, val.Z));
         }
 
         /// <summary>
@@ -346,7 +347,7 @@ namespace EVNETO.Common.Ini
             Param.Vector3d val
         )
         {
-            SetValue(section, key, string.Format("{0},{1},{2}", val.X, val.Y, val.Z));
+            SetValue(section, key, string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", val.X, val.Y, val.Z));
         }
 
         /// <summary>
@@ -474,7 +475,10 @@ namespace EVNETO.Common.Ini
                     // If newKey already exists in the section, its value is overwritten in place,
                     // and the key order is not restored.
                     SetValue(section, newKey, newValue ?? GetValue(section, key, ""));
-                    DeleteKey(section, oldKey);
+                    if (newKey != oldKey)
+                    {
+                        DeleteKey(section, oldKey);
+                    }
                     exist = true;
                 }
                 else if (exist)
