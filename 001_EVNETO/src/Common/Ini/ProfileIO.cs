@@ -272,9 +272,10 @@ namespace EVNETO.Common.Ini
                 set
                 {
                     //依存する図面サイズ引数をiniに新設
+                    var values = value.ToList();
                     SysIni.DeleteSection(Section);
                     var i = 1;
-                    foreach (string text in value)
+                    foreach (string text in values)
                     {
                         // Each entry must hold at least three comma-separated fields, or indexing
                         // throws. Fields beyond the third are dropped. For example, "A4,297,210,x"
