@@ -32,6 +32,11 @@ namespace EVNETO.Common.Interaction
 
             PromptPointResult pr = prompts.AcquirePoint(jppo);
 
+            if (pr.Status == PromptStatus.Cancel)
+                return SamplerStatus.Cancel;
+            if (pr.Status != PromptStatus.OK)
+                return SamplerStatus.NoChange;
+
             if (_pos.DistanceTo(pr.Value) < Tolerance.Global.EqualPoint)
                 return SamplerStatus.NoChange;
 
