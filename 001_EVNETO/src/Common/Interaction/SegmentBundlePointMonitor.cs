@@ -699,7 +699,7 @@ namespace EVNETO.Common.Interaction
         {
             // Returns the candidate closest to pos, or null when none were found in the last
             // search.
-            if (_connPointsNearCursor.Count > 0)
+            if (_connPointsNearCursor != null && _connPointsNearCursor.Count > 0)
             {
                 double mindist = double.MaxValue;
                 Point3d? minpt = null;
