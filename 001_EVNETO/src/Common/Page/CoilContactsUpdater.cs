@@ -109,7 +109,7 @@ namespace EVNETO.Common.Page
                     // Groups are keyed by full DWG path; the open current drawing is edited
                     // through its own transaction, and other pages are edited through transactions
                     // that save after commit.
-                    if (group.Key.Equals(currentPage.GetDwgFullPath()))
+                    if (currentPage != null && group.Key.Equals(currentPage.GetDwgFullPath()))
                     {
                         //カレント図面更新
                         SystemManager.Instance.LOGGER.InfoFormat("カレント図面更新実行 : pageId={0}", currentPageTran.PageNodeId);
