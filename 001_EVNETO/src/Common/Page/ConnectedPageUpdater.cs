@@ -62,7 +62,7 @@ namespace EVNETO.Common.Page
       }
       // "N" is sent when there are no handles, so the command still receives one argument.
       if (!args.Any()) { return OptNone; }
-      return string.Join(",", args);
+      return string.Join(";", args);
     }
 
     static IDictionary<string, IEnumerable<string>> ParseArgument(string arg)
