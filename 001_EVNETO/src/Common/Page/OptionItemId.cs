@@ -87,7 +87,7 @@ namespace EVNETO.Common.Page
 
         public bool IsSameHandle(IJEObjId other)
         {
-            return Equals(other);
+            return !ReferenceEquals(other, null) && Equals(other);
         }
 
         /// <summary>
