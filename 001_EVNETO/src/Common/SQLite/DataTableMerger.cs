@@ -336,10 +336,25 @@ namespace EVNETO.Common.SQLite
                     return true;
                 }
 
+                int nextNum = 1;
+                foreach (DataRow row in baseTable.Rows.Cast<DataRow>().Concat(mergeTable.Rows.Cast<DataRow>()))
+                {
+                    int n;
+                    if (int.TryParse(row[PkSeqNumber].ToString(), out n) && n >= nextNum)
+                    {
+                        nextNum = n + 1;
+                    }
+                }
+
                 foreach (DataRow r in checkTable.Rows)
                 {
                     string key = null;
                     key = r[PkSeqNumber].ToString();
+                    if (string.IsNullOrWhiteSpace(key) || updataInfo.ContainsKey(key))
+                    {
+                        r[PkSeqNumber] = nextNum;
+                        key = (nextNum++).ToString();
+                    }
                     updataInfo.Add(key, r);
                 }
 
@@ -682,6 +697,11 @@ namespace EVNETO.Common.SQLite
         /// <param name="table"></param>
         public static void CheckMergeRows(DataTable table)
         {
+            if (!table.Columns.Contains(PkColumnMaker) || !table.Columns.Contains(PkColumnCatalogNo))
+            {
+                return;
+            }
+
             List<DataRow> errRows = new List<DataRow>();
             foreach (DataRow row in table.Rows)
             {
