@@ -201,9 +201,9 @@ GROUP BY LocationNo ORDER BY LocationNo;", nodeIdList);
 
         public static string FamilyTable(string standard, string family)
         {
-            // standard is used as the table name itself and is not bracketed or escaped, unlike
+            // standard is used as the table name itself and is bracketed and escaped, like
             // the catalog methods that go through EscapeName.
-            return "SELECT * FROM " + standard + " WHERE Family = '" + EscapeText(family) + "';";
+            return "SELECT * FROM [" + EscapeName(standard) + "] WHERE Family = '" + EscapeText(family) + "';";
         }
 
         public static string WireStyleList()
