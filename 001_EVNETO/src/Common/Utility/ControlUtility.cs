@@ -174,9 +174,9 @@ namespace EVNETO.Common.Utility
             // 시작위치 계산
             clipboardValue = clipboardValue.Replace("\r\n", "\r");
             clipboardValue = clipboardValue.Replace("\n", "\r");
-            // Text copied from a grid usually ends with a line break, which leaves an empty last
-            // entry here.
-            String[] lines = clipboardValue.Split('\r');
+            // Text copied from a grid usually ends with a line break, which is trimmed so that no
+            // empty last entry is left here.
+            String[] lines = clipboardValue.TrimEnd('\r').Split('\r');
             int curRowIndex = 0;
             int curColIndex = 0;
 
@@ -547,9 +547,9 @@ namespace EVNETO.Common.Utility
                 // 목표 노드가 없어도 생성 
                 string restOfNames = nodeName.Remove(0, nodeName.IndexOf(pathSeparator) + 1);
 
-                // Searches all descendants, not just children, so a same-named deeper node can be
-                // reused as the parent.
-                var findedNodes = parentNode.Nodes.Find(nodeNames[0], true);
+                // Searches direct children only, so a same-named deeper node is not reused as the
+                // parent.
+                var findedNodes = parentNode.Nodes.Find(nodeNames[0], false);
                 if (findedNodes.Count() == 0)
                 {
                     var newNode = parentNode.Nodes.Add(nodeNames.First(), nodeNames.First());
