@@ -41,6 +41,7 @@ namespace EVNETO.Common.Utility
                         {
                             // Skips ahead to the bit depth and data length in the stored header;
                             // the read position then moves on to the image bytes at startPos.
+                            fs.Seek(startPos, SeekOrigin.Begin);
                             reader.ReadBytes(0xE);
                             ushort bitsPerPixel = reader.ReadUInt16();
                             reader.ReadBytes(0x4);
@@ -67,8 +68,12 @@ namespace EVNETO.Common.Utility
                                     uint bitMapPad = 0x36 + colorsSize;
                                     writer.Write(bitMapPad);
                                     writer.Write(datas);
-                                    Bitmap bitmap = new Bitmap(ms);
-                                    return bitmap;
+                                    ms.Position = 0;
+                                    using (var image = new Bitmap(ms))
+                                    {
+                                        Bitmap bitmap = new Bitmap(image);
+                                        return bitmap;
+                                    }
                                 }
                             }
                         }
@@ -80,8 +85,12 @@ namespace EVNETO.Common.Utility
                                 // The second argument is the copy buffer size, so the whole rest
                                 // of the file is copied.
                                 fs.CopyTo(ms, startPos);
-                                Bitmap bitmap = (Bitmap)(Bitmap.FromStream(ms));
-                                return bitmap;
+                                ms.Position = 0;
+                                using (var image = Bitmap.FromStream(ms))
+                                {
+                                    Bitmap bitmap = new Bitmap(image);
+                                    return bitmap;
+                                }
                             }
                         }
                         else if (picType == 0x3)
