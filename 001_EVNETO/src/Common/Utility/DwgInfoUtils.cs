@@ -427,10 +427,9 @@ namespace EVNETO.Common.Utility
             foreach (ObjectId id in layerTbl)
             {
                 var layer = tr.GetObject(id, OpenMode.ForWrite) as LayerTableRecord;
-                if (layer != null)
+                if (layer != null && !(isFreeze && id == db.Clayer))
                 {
-                    // Freezing the current layer raises a runtime exception. Only an exception
-                    // whose status is OK is swallowed here.
+                    // The current layer cannot be frozen, so it is skipped above when freezing.
                     try
                     {
                         layer.IsFrozen = isFreeze;
@@ -1047,7 +1046,7 @@ namespace EVNETO.Common.Utility
                 }
                 // wide > x, height > y で画像が入る用紙
                 // wide > y, height > x で画像が入る用紙
-                PlotRotation rot = PlotRotation.Degrees090;
+                PlotRotation rot = PlotRotation.Degrees000;
                 if (layoutWidth < pageWidth || layoutHeight < pageHeight)
                 {
                     if (layoutHeight < pageWidth || layoutWidth < pageHeight)
