@@ -328,7 +328,11 @@ namespace EVNETO.Common.Utility
                     {
                         ent = t.GetObject(id, OpenMode.ForRead) as Entity;
                         if (hasFilter && !IsMatch(ent)) { continue; }
-                        if (option != null && !option(ent)) { continue; }
+                        if (option != null)
+                        {
+                            try { if (!option(ent)) { continue; } }
+                            catch (Exception) { continue; }
+                        }
                     }
 
                     objs.Add(id);
@@ -372,13 +376,14 @@ namespace EVNETO.Common.Utility
                         Where(x => { return (x.TypeCode == 1001); }).
                         Select(x => { return x.Value.ToString(); });
                     // The first application name found in a list decides; allow is checked before
-                    // except for each name. If no name is listed, the entity passes even when an
+                    // except for each name. If no name is listed, the entity passes only when no
                     // allow list is set.
                     foreach (var appName in appNames)
                     {
                         if (AllowXData.Exists(x => { return (string.Compare(x, appName, true) == 0); })) { return true; }
                         if (ExceptXData.Exists(x => { return (string.Compare(x, appName, true) == 0); })) { return false; }
                     }
+                    if (AllowXData.Any()) { return false; }
                 }
             }
 
