@@ -184,7 +184,10 @@ namespace EVNETO.Common.Utility
 
                     // ファイルのコピー
                     var toPath = Path.Combine(bkPath, string.Format("{0}_bk", i));
-                    CopyDirectory(formPath, toPath);
+                    if (!CopyDirectory(formPath, toPath))
+                    {
+                        throw new IOException($"ディレクトリのバックアップ取得に失敗:{formPath}=>{toPath}");
+                    }
 
                     SystemManager.Instance.LOGGER.DebugFormat("ディレクトリのバックアップ取得:{0}=>{1}", formPath, toPath);
                 }
