@@ -141,6 +141,7 @@ namespace EVNETO.Config
                 }
                 else if( tempLineWeights != null )
                 {
+                    using (doc.LockDocument())
                     using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                     {
                         foreach( KeyValuePair<ObjectId,LineWeight> pair in tempLineWeights )
