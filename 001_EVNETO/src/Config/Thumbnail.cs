@@ -178,6 +178,10 @@ namespace EVNETO.Config
                     {
                         engine.BeginPlot(null, null);
                         engine.BeginDocument(pinfo, doc.Name, null, 1, true, pngPath);
+                        engine.BeginPage(new PlotPageInfo(), pinfo, true, null);
+                        engine.BeginGenerateGraphics(null);
+                        engine.EndGenerateGraphics(null);
+                        engine.EndPage(null);
                         engine.EndDocument(null);
                         engine.EndPlot(null);
                     }
