@@ -1025,7 +1025,7 @@ namespace EVNETO.DBManager
                     // the To side.
                     if (fromTo.From == null)
                     {
-                        TerminalFromTo newFromTo = item.FromToList.FirstOrDefault(ft => ft.To.Index == fromTo.To.Index);
+                        TerminalFromTo newFromTo = item.FromToList.FirstOrDefault(ft => ft.To != null && ft.To.Index == fromTo.To.Index);
                         if (newFromTo != null)
                         {
                             fromTo.SetFrom(newFromTo.From);
@@ -1033,7 +1033,7 @@ namespace EVNETO.DBManager
                     }
                     else if (fromTo.To == null)
                     {
-                        TerminalFromTo token = item.FromToList.FirstOrDefault(ft => ft.From.Index == fromTo.From.Index);
+                        TerminalFromTo token = item.FromToList.FirstOrDefault(ft => ft.From != null && ft.From.Index == fromTo.From.Index);
                         if (token != null)
                         {
                             fromTo.SetTo(token.To);
@@ -1051,14 +1051,14 @@ namespace EVNETO.DBManager
                     {
                         if (fromTo.From != null)
                         {
-                            if (!dbItem.FromToList.Any(x => x.From.Index == fromTo.From.Index))
+                            if (!dbItem.FromToList.Any(x => x.From != null && x.From.Index == fromTo.From.Index))
                             {
                                 dbItem.FromToList.Add(new TerminalFromTo(fromTo));
                             }
                         }
                         else
                         {
-                            if (fromTo.To != null && !dbItem.FromToList.Any(x => x.To.Index == fromTo.To.Index))
+                            if (fromTo.To != null && !dbItem.FromToList.Any(x => x.To != null && x.To.Index == fromTo.To.Index))
                             {
                                 dbItem.FromToList.Add(new TerminalFromTo(fromTo));
                             }
