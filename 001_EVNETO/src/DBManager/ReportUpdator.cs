@@ -35,6 +35,7 @@ namespace EVNETO.DBManager
             }
             // Symbols are grouped per project database because each group opens its own connection
             // and resolves page paths against that database.
+            try {
             foreach (var dbGroup in symbols.GroupBy(x => x.DBPath)) {
                 IJEApp.SystemManager.Instance.LOGGER.Debug("ProjectDB " + dbGroup.Key);
                 // One report can list several changed symbols, so Distinct keeps each report
@@ -53,6 +54,8 @@ namespace EVNETO.DBManager
             if (doc != null) {
                 IJEApp.SystemManager.Instance.LOGGER.Debug("Regen document.");
                 doc.Editor.Regen();
+            }
+            } finally {
                 if (docLock != null) docLock.Dispose();
             }
 
@@ -139,11 +142,16 @@ namespace EVNETO.DBManager
                     // spread over several pages that must be edited together.
                     var rowSet = reportSetUtil.GetMambers(report.Handle, report.PageNodeId);
                     if (rowSet.Count <= 1) {
+                        if (dwg == null) {
+                            dwg = new DWGFileEditor(filePath);
+                            dwg.Open(true);
+                            db = dwg.Db;
+                        }
                         var idReport = db.ToObjectId(report.Handle);
                         var repData = ReportXData.FromObjectId(idReport);
                         // A report with no XData ends processing of this whole page, and the
-                        // drawing stays open without being saved.
-                        if (repData == null) return;
+                        // drawing is then saved and closed as usual.
+                        if (repData == null) break;
                         var editor = new IJEReportEditor(repData, idReport, conn);
                         editor.AddressTable = addrTable;
                         editor.Parse();
@@ -182,11 +190,13 @@ namespace EVNETO.DBManager
                     } else {
                         // 連帳表
                         if (dwg != null) {
-                            // The page drawing is closed without saving before the set editor
+                            // The page drawing is saved and closed before the set editor
                             // opens pages itself, this page included. Any single-page edits made
-                            // earlier in this loop are therefore discarded. Afterwards dwg is
-                            // null, so the final save is skipped.
-                            dwg.Close(false);
+                            // earlier in this loop are therefore kept. Afterwards dwg is
+                            // null until a later single-page report reopens it.
+                            using (var monitor = new DBMonitorDisabler()) {
+                                dwg.Close(true);
+                            }
                             dwg.Dispose();
                             dwg = null;
                         }
