@@ -109,10 +109,10 @@ namespace EVNETO.DebugFunc
                     }
 
                     ObjectId newOwnerId = ObjectId.Null;
-                    if (orgPnt != null)
+                    if (orgPnt != null && group.GetAllEntityIds().Length > 0)
                     {
                         // The point goes into the same block table record as the group's first
-                        // member. First() throws if the group has no members.
+                        // member. Groups with no members are left out.
                         ObjectId idFromEnt1st = group.GetAllEntityIds().First();
                         Entity entFrom1st = trFrom.GetObject(idFromEnt1st, OpenMode.ForRead) as Entity;
                         newOwnerId = entFrom1st.OwnerId;
@@ -240,7 +240,7 @@ namespace EVNETO.DebugFunc
                             // stored in the Xrecord when one exists.
                             boxId = Common.IJEApp.ExtendApplication.SpecHolderManager.GetPatternBoxId(patBoxName);
 
-                            DBDictionary groupExtDict = trFrom.GetObject(group.ExtensionDictionary, OpenMode.ForRead) as DBDictionary;
+                            DBDictionary groupExtDict = group.ExtensionDictionary.IsValid ? trFrom.GetObject(group.ExtensionDictionary, OpenMode.ForRead) as DBDictionary : null;
                             if (groupExtDict != null)
                             {
                                 if (groupExtDict.Contains("IJEPTN"))
@@ -306,9 +306,9 @@ namespace EVNETO.DebugFunc
                             toId = CmdDeployPattern.CreatePatternGroup(trTo, dbTo, patBoxName, toIds, false);
                         }
 
-                        // A destination with no file name also gets the old-format record and
-                        // "IJEPTN:" name. The old-format branch above can then recover name, id
-                        // and point.
+                        // A destination with no file name also gets the old-format record and,
+                        // when that name is free, the "IJEPTN:" name. The old-format branch above
+                        // can then recover name, id and point.
                         if (string.IsNullOrEmpty(dbTo.Filename))
                         {
                             Group toGroup = trTo.GetObject(toId, OpenMode.ForWrite) as Group;
@@ -324,7 +324,9 @@ namespace EVNETO.DebugFunc
                             x.Data = rb;
                             dict.SetAt("IJEPTN", x);
                             trTo.AddNewlyCreatedDBObject(x, true);
-                            toGroup.Name = "IJEPTN:" + patBoxName;
+                            DBDictionary toGroupDict = trTo.GetObject(dbTo.GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
+                            if (!toGroupDict.Contains("IJEPTN:" + patBoxName))
+                                toGroup.Name = "IJEPTN:" + patBoxName;
                         }
 
 

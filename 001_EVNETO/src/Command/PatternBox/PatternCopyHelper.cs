@@ -127,9 +127,7 @@ namespace EVNETO.Command.PatternBox
                             if (grp.Name.StartsWith("IJEPTN:")) {
                             // 拡張辞書からデータ情報を取得する(製番図面からペーストした場合にのみ使用するパターンボックス情報)
                             grp.UpgradeOpen();
-                            // Unlike in OnImportStart, the extension dictionary id is not checked
-                            // for validity before this open.
-                            DBDictionary pDic = t.GetObject(grp.ExtensionDictionary, OpenMode.ForRead) as DBDictionary;
+                            DBDictionary pDic = grp.ExtensionDictionary.IsValid ? t.GetObject(grp.ExtensionDictionary, OpenMode.ForRead) as DBDictionary : null;
                             if (pDic != null && pDic.Contains(PATBOX_TAG)) {
                                 Xrecord xrec = t.GetObject(pDic.GetAt(PATBOX_TAG), OpenMode.ForRead) as Xrecord;
                                 ResultBuffer buf = xrec.Data;
@@ -200,10 +198,10 @@ namespace EVNETO.Command.PatternBox
 
                         //グループのオーナーブロックに対し、起点を示すデータベースオブジェクトと、起点情報（XData)を設定する。
                         ObjectId id = ObjectId.Null;
-                        if (pt.HasValue)
+                        if (pt.HasValue && grp.GetAllEntityIds().Length > 0)
                         {
                             // The owner of the first member entity is taken as the block that
-                            // holds the group. First() throws on a group with no entities.
+                            // holds the group. Groups with no entities are left out.
                             ObjectId firstId = grp.GetAllEntityIds().First();
                             var entity = t.GetObject(firstId, OpenMode.ForRead) as Entity;
                             id = entity.OwnerId;
@@ -321,7 +319,9 @@ namespace EVNETO.Command.PatternBox
                                     xRec.Data = buf;
                                     pDic.SetAt(PATBOX_TAG, xRec);
                                     tNew.AddNewlyCreatedDBObject(xRec, true);
-                                    g.Name = "IJEPTN:" + strGrpName;
+                                    DBDictionary gDic = tNew.GetObject(destinatonDb.GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
+                                    if (!gDic.Contains("IJEPTN:" + strGrpName))
+                                        g.Name = "IJEPTN:" + strGrpName;
                                 }
                                 tNew.Commit();
                             }
