@@ -116,11 +116,12 @@ namespace EVNETO.DebugFunc
             //Delete
             if (blRev)
             {
-                int del = (int)0;
-                //Insertあり位置0、なしなら一個進んでいるので1
-                if (blInsert)
+                int del = ((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items.Count - 1;
+                //Insertありなら末尾（最古）を削除、なしなら選択値を先頭へ移動して元の位置を削除
+                if (!blInsert)
                 {
-                    del = (int)1;
+                    del = ((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items.IndexOf(checkStr) + 1;
+                    ((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items.Insert(0, checkStr);
                 }
 
                 ((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items.RemoveAt(del);
