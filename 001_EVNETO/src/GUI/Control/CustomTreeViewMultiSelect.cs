@@ -161,9 +161,10 @@ namespace EVNETO.GUI.Control
             }
             set
             {
-                // The old list is emptied before being replaced, so a list handed in earlier by a
+                // The old list is emptied before being replaced by a different one, so a list handed in earlier by a
                 // caller is cleared too; null leaves an empty list.
-                _selNodes.Clear();
+                if (!ReferenceEquals(value, _selNodes))
+                    _selNodes.Clear();
                 if (value != null)
                     _selNodes = value;
                 Invalidate();
@@ -191,6 +192,7 @@ namespace EVNETO.GUI.Control
                 // run for the deselect.
                 e.Cancel = true;
                 _selNodes.Remove(e.Node);
+                Invalidate();
                 return;
             }
 
@@ -205,7 +207,7 @@ namespace EVNETO.GUI.Control
             // 普通にノードを選択した場合は、どちらの処理にもかからない
             _lastNode = e.Node;
             // Shift keeps the range anchor; any other click moves it to the clicked node.
-            if (!isShiftPress)
+            if (!isShiftPress || _firstNode == null)
                 _firstNode = e.Node;
 
         }
