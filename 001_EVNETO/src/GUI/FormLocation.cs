@@ -87,8 +87,14 @@ namespace EVNETO.GUI
             }
             else
             {
-                selectSymbolPath.InitialDirectory = System.IO.Path.GetDirectoryName(txtSymbolPath.Text);
-                selectSymbolPath.FileName = System.IO.Path.GetFileName(txtSymbolPath.Text);
+                try
+                {
+                    selectSymbolPath.InitialDirectory = System.IO.Path.GetDirectoryName(txtSymbolPath.Text);
+                    selectSymbolPath.FileName = System.IO.Path.GetFileName(txtSymbolPath.Text);
+                }
+                catch (ArgumentException)
+                {
+                }
             }
             if (selectSymbolPath.ShowDialog(this) != DialogResult.OK)
             {

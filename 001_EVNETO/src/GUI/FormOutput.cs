@@ -335,8 +335,14 @@ namespace EVNETO.GUI
 			}
 			else
 			{
-				this.openFileDialog.InitialDirectory = Path.GetDirectoryName(txt.Text);
-				this.openFileDialog.FileName = Path.GetFileName(txt.Text);
+				try
+				{
+					this.openFileDialog.InitialDirectory = Path.GetDirectoryName(txt.Text);
+					this.openFileDialog.FileName = Path.GetFileName(txt.Text);
+				}
+				catch (ArgumentException)
+				{
+				}
 			}
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{
@@ -348,8 +354,14 @@ namespace EVNETO.GUI
 		{
 			if (!String.IsNullOrEmpty(txtExcel.Text))
 			{
-				this.outPathFileDialog.InitialDirectory = Path.GetDirectoryName(txtExcel.Text);
-				this.outPathFileDialog.FileName = Path.GetFileName(txtExcel.Text);
+				try
+				{
+					this.outPathFileDialog.InitialDirectory = Path.GetDirectoryName(txtExcel.Text);
+					this.outPathFileDialog.FileName = Path.GetFileName(txtExcel.Text);
+				}
+				catch (ArgumentException)
+				{
+				}
 			}
 
 			this.outPathFileDialog.Filter = "XLSXファイル|*.xlsx";
@@ -364,8 +376,14 @@ namespace EVNETO.GUI
 		{
 			if (!String.IsNullOrEmpty(txtCSV.Text))
 			{
-				this.outPathFileDialog.InitialDirectory = Path.GetDirectoryName(txtCSV.Text);
-				this.outPathFileDialog.FileName = Path.GetFileName(txtCSV.Text);
+				try
+				{
+					this.outPathFileDialog.InitialDirectory = Path.GetDirectoryName(txtCSV.Text);
+					this.outPathFileDialog.FileName = Path.GetFileName(txtCSV.Text);
+				}
+				catch (ArgumentException)
+				{
+				}
 			}
 
 			this.outPathFileDialog.Filter = "CSVファイル|*.csv";

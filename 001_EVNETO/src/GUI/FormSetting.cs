@@ -191,8 +191,14 @@ namespace EVNETO.GUI
             {
                 // The current path is split into folder and file name so the dialog opens
                 // preselected on that file.
-                selectLocPath.InitialDirectory = System.IO.Path.GetDirectoryName(txt.Text);
-                selectLocPath.FileName = System.IO.Path.GetFileName(txt.Text);
+                try
+                {
+                    selectLocPath.InitialDirectory = System.IO.Path.GetDirectoryName(txt.Text);
+                    selectLocPath.FileName = System.IO.Path.GetFileName(txt.Text);
+                }
+                catch (ArgumentException)
+                {
+                }
             }
             if (selectLocPath.ShowDialog(this) != DialogResult.OK)
             {
@@ -283,8 +289,14 @@ namespace EVNETO.GUI
             }
             else
             {
-                selectLocPath.InitialDirectory = System.IO.Path.GetDirectoryName(txtBaseSettenFileName.Text);
-                selectLocPath.FileName = System.IO.Path.GetFileName(txtBaseSettenFileName.Text);
+                try
+                {
+                    selectLocPath.InitialDirectory = System.IO.Path.GetDirectoryName(txtBaseSettenFileName.Text);
+                    selectLocPath.FileName = System.IO.Path.GetFileName(txtBaseSettenFileName.Text);
+                }
+                catch (ArgumentException)
+                {
+                }
             }
             if (selectLocPath.ShowDialog(this) != DialogResult.OK) return;
             txtBaseSettenFileName.Text = selectLocPath.FileName;

@@ -54,8 +54,15 @@ namespace EVNETO.GUI.Control
                     {
                         // Existing text seeds the dialog. For example, "C:\data\a.dwg" opens in
                         // "C:\data" with "a.dwg" preselected.
-                        this.fileDialog.InitialDirectory = System.IO.Path.GetDirectoryName(this.txtBox.Text);
-                        this.fileDialog.FileName = System.IO.Path.GetFileName(this.txtBox.Text);
+                        try
+                        {
+                            this.fileDialog.InitialDirectory = System.IO.Path.GetDirectoryName(this.txtBox.Text);
+                            this.fileDialog.FileName = System.IO.Path.GetFileName(this.txtBox.Text);
+                        }
+                        catch (ArgumentException)
+                        {
+                            // Text that is not a valid path leaves the dialog unseeded.
+                        }
                     }
                     // The file filter is looked up with the same Tag text.
                     this.fileDialog.Filter = AppConstants.Paths.Filter[type];
