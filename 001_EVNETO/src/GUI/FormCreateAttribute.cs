@@ -217,7 +217,7 @@ public class FormCreateAttribute : FormBase
                    new DBConnection(SystemManager.Instance.MasterDBPath, true))
             {
                 var dt = dbConnection.Execute("SELECT InfoName FROM M_Attribute WHERE InfoName = '" +
-                                              StringUtils.EscapeSql(txtBaseName.Text) + "';");
+                                              StringUtils.EscapeSql(txtBaseName.Text) + "' AND Category = 'Tag';");
 
                 var tagArray = new string[50];
                 var promptArray = new string[50];
@@ -249,7 +249,7 @@ public class FormCreateAttribute : FormBase
                     }
 
                     var dataTable = dbConnection.Execute("SELECT BaseID FROM M_Attribute WHERE InfoName = '" +
-                                                         StringUtils.EscapeSql(txtBaseName.Text) + "';");
+                                                         StringUtils.EscapeSql(txtBaseName.Text) + "' AND Category = 'Tag';");
                     // The first matching row's BaseID selects both the Tag and Prompt rows to
                     // update.
                     var result = dataTable.Rows[0][0];
