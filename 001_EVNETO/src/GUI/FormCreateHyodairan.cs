@@ -151,6 +151,7 @@ namespace EVNETO.GUI
                         this.Setting.InfoList.Add(new TitleBlockInfo()
                         {
                             Type = ti.Type,
+                            Info = ti.Info,
                             Tag = GetCell(row, (int)GridIndex.Tag),
                             Prompt = GetCell(row, (int)GridIndex.Prompt),
                             TextString = GetCell(row, (int)GridIndex.Value),
