@@ -766,6 +766,7 @@ namespace EVNETO.GUI
         {
             foreach (DataGridViewRow row in gridAtt.Rows)
             {
+                if (row.Cells[ClmInsert.Name].ReadOnly) continue;
                 SetCell(row, ClmInsert.Name, chkAllInsert.Checked);
             }
             if (!chkAllInsert.Checked)
