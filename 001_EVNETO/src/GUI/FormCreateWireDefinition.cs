@@ -176,13 +176,15 @@ namespace EVNETO.GUI
 				using (DBConnection oMaster = new DBConnection(SystemManager.Instance.MasterDBPath, true))
 				{
 					// 登録処理
+					List<string> savedNames = new List<string>();
 					foreach (WireDefinition wire in wires)
 					{
 						// 既存の名称の行はUPDATE文で、新規・名称を変更した行はINSERT文を実行する
 						string sqlText = string.Empty;
-						// Only names loaded at start and not yet saved or deleted are in
-						// _existWireNames, so a renamed row's new name is missing from it and goes
-						// to INSERT; its old name stays in the list and is deleted after the loop.
+						// Only names loaded at start or already written to the database, and not
+						// deleted, are in _existWireNames, so a renamed row's new name is missing
+						// from it and goes to INSERT; its old name stays in the list and is deleted
+						// after the loop.
 						if (_existWireNames.Contains(wire.WireName))
 						{
 							// Both WireName in SET and the WHERE key take the same trimmed name,
@@ -196,8 +198,6 @@ namespace EVNETO.GUI
 								StringUtils.EscapeSql(wire.Desc),
 								StringUtils.EscapeSql(wire.WireName));
 
-							// 更新した場合は存在した名称から削除
-							_existWireNames.Remove(wire.WireName);
 						}
 						else
 						{
@@ -211,10 +211,14 @@ namespace EVNETO.GUI
 						}
 						SystemManager.Instance.LOGGER.Debug(sqlText);
 						oMaster.Execute(sqlText);
+
+						// 登録済みの名称として保持する
+						if (!_existWireNames.Contains(wire.WireName)) { _existWireNames.Add(wire.WireName); }
+						savedNames.Add(wire.WireName);
 					}
 
 					// 結果に存在しない、かつ、既存データが残っている場合は、既存データを削除する
-					foreach (string wireName in _existWireNames.ToList())
+					foreach (string wireName in _existWireNames.Where(n => !savedNames.Contains(n)).ToList())
 					{
 						// Each name left here was loaded from the database but not saved again in
 						// this run, so it is deleted. ToList copies the list first because
