@@ -13,6 +13,8 @@ namespace EVNETO.GUI
         DataTable _table = new DataTable();
         readonly DBConnectionAdapter _masterDB;
         bool _kindIdChanged = false;
+        RadioButton _currentRdb;
+        bool _revertingRdb = false;
         public FormEditDataBase()
         {
             InitializeComponent();
@@ -32,7 +34,7 @@ namespace EVNETO.GUI
             var sendingRdb = (RadioButton)sender;
             // CheckedChanged fires for both the button being unchecked and the one being checked,
             // so only the newly checked one reloads the grid.
-            if (!sendingRdb.Checked)
+            if (!sendingRdb.Checked || _revertingRdb)
             {
                 return;
             }
@@ -46,6 +48,18 @@ namespace EVNETO.GUI
                     DialogResult result = MessageBox.Show("登録が未実行です。\n編集がキャンセルされますが、よろしいですか？", "確認", MessageBoxButtons.YesNo);
                     if (result == DialogResult.No)
                     {
+                        if (_currentRdb != null)
+                        {
+                            _revertingRdb = true;
+                            try
+                            {
+                                _currentRdb.Checked = true;
+                            }
+                            finally
+                            {
+                                _revertingRdb = false;
+                            }
+                        }
                         return;
                     }
                 }
@@ -61,6 +75,7 @@ namespace EVNETO.GUI
                 // A freshly loaded table has no changes, so saving is disabled until the next
                 // edit.
                 btnRegist.Enabled = false;
+                _currentRdb = sendingRdb;
             }
             catch (Exception exp)
             {
