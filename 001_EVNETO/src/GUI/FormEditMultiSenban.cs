@@ -66,6 +66,7 @@ namespace EVNETO.GUI
         public FormEditMultiSenban()
         {
             InitializeComponent();
+            this.btnCancel.DialogResult = DialogResult.None;
 
             this.gridEdit.CurrentCellDirtyStateChanged +=
                 new System.EventHandler(this.GridEdit_CurrentCellDirtyStateChanged);

@@ -1336,6 +1336,7 @@ namespace EVNETO.GUI
         public FormEditMultiSymbol()
         {
             InitializeComponent();
+            this.btnCancel.DialogResult = DialogResult.None;
 
             this.gridEdit.CellValueChanged += new DataGridViewCellEventHandler(this.gridEdit_CellValueChanged);
 
