@@ -286,9 +286,14 @@ namespace EVNETO.GUI
                     return;
                 }
 
-                // Once the user answers No to an error, every later call removes the root that
-                // owns the node being filled instead of listing it, so the rest of that scan and
-                // any later adds are dropped from the tree.
+                // Once the user answers No to an error, every later call in that scan removes the
+                // root that owns the node being filled instead of listing it, so the rest of that
+                // scan is dropped from the tree; each new root scan starts uninterrupted.
+                if (node.Level == 0)
+                {
+                    _Interruption = false;
+                }
+
                 if (_Interruption)
                 {
                     var node1 = node;
