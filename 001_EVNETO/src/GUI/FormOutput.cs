@@ -599,6 +599,9 @@ namespace EVNETO.GUI
 			if (!validForm(this.txtDevice))
 				return false;
 
+			if (!validForm(this.txtCable))
+				return false;
+
 
 			if (this.gridLocation.DataSource != null)
 			{
