@@ -148,6 +148,7 @@ namespace EVNETO.GUI
                 SetCheck(gBoxWireKind, 1);
                 // info.Color is an ARGB int, the same form btnOK_Click stores with ToArgb.
                 rdbColor.BackColor = System.Drawing.Color.FromArgb(info.Color);
+                rdbColor.Tag = info.ColorName;
                 isUpdateColor = true;
             }
 
@@ -420,14 +421,13 @@ namespace EVNETO.GUI
             setCheckBoxValue(chkWidth);
             setCheckBoxValue(chkDesc);
 
-            rdbByLayer.Checked = ini.GetValue(Name, rdbByLayer.Name, 0) == 1;
-            rdbColor.Checked = ini.GetValue(Name, rdbColor.Name, 0) == 1;
-            // A missing key gives FromArgb(0), which is fully transparent black, not the color
-            // chosen earlier in the constructor.
-            rdbColor.BackColor = System.Drawing.Color.FromArgb(ini.GetValue(Name, rdbColor.Name + "_Color", 0));
+            rdbByLayer.Checked = ini.GetValue(Name, rdbByLayer.Name, rdbByLayer.Checked ? 1 : 0) == 1;
+            rdbColor.Checked = ini.GetValue(Name, rdbColor.Name, rdbColor.Checked ? 1 : 0) == 1;
+            // A missing key keeps the color chosen earlier in the constructor.
+            rdbColor.BackColor = System.Drawing.Color.FromArgb(ini.GetValue(Name, rdbColor.Name + "_Color", rdbColor.BackColor.ToArgb()));
             // Tag is read back as a string here and cast with (string) when saved; btnOK_Click
             // calls ToString on it, so it must not be null when the color button is chosen.
-            rdbColor.Tag = ini.GetValue(Name, rdbColor.Name + "_ColorName", "");
+            rdbColor.Tag = ini.GetValue(Name, rdbColor.Name + "_ColorName", Convert.ToString(rdbColor.Tag));
         }
 
         /// <summary>
