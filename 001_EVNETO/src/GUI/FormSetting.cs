@@ -388,7 +388,7 @@ namespace EVNETO.GUI
             string[] parentItems = e.parentItems;
 
             //項目Value値調整処理を実行
-            usrCtrlProjectAtt.ConvertItems(ref items, false);
+            usrCtlPageAtt.ConvertItems(ref items, false);
         }
 
         /// <summary>
