@@ -199,7 +199,10 @@ namespace EVNETO.GUI
                 ini.SetValue(form.GetType().FullName, form.txtZuwaku.Name, form.txtZuwaku.Text);
             }
 
-            pageNode.ZuwakuPath = form.txtZuwaku.Text;
+            if (execMode == FormSetting.ExecMode.New)
+            {
+                pageNode.ZuwakuPath = form.txtZuwaku.Text;
+            }
             pageNode.StyleLineNumber = form.usrCtrlSenban.GetFormItem();
             GetStyleTab(form, ref pageNode.StyleType);
             pageNode.StyleContactTable.DefaultFile = form.txtBaseSettenFileName.Text;
