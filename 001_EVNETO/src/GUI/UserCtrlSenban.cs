@@ -65,7 +65,7 @@ namespace EVNETO.GUI
                 // A TextHeight of 0 means "do not change the size". In that case the box keeps its
                 // current value instead of showing 0.
                 numSize.Value = style.TextHeight != 0 ? (decimal)style.TextHeight : numSize.Value;
-                rdbSelectSize.Checked = numSize.Value != 0;
+                rdbSelectSize.Checked = style.TextHeight != 0;
 
                 // The defaults are added only once, so items added earlier through
                 // AddComboBoxFormatItem are kept.
