@@ -148,6 +148,13 @@ namespace EVNETO.PageObject
                 }
             }
 
+            // attrName と完全に一致するキーを先に探す
+            string exactKey = kv.Keys.FirstOrDefault(k => string.Compare(attrName, k, true) == 0);
+            if (exactKey != null)
+            {
+                return kv[exactKey];
+            }
+
             // attrName で参照できそうなキーを抽出し、補足文字列(現在は日本語)を返す
             foreach(KeyValuePair<string, string> pair in kv)
             {
