@@ -75,14 +75,14 @@ namespace EVNETO.PageObject
 
     public virtual WireElementLink GetLink(int index)
     {
-      // Link i runs from the first point to point i+1, so every link this returns starts at the
-      // first point.
+      // Link i runs from point i to point i+1.
       IEnumerator<Geometry.Point3d> points = _points.GetAllConnectPoint(GetPosition()).GetEnumerator();
       if (!points.MoveNext()) return null;
       Geometry.Point3d ret1 = points.Current;
 
       for (int i = 0; i <= index; i++)
       {
+        ret1 = points.Current;
         // An index past the last link returns null instead of throwing.
         if (!points.MoveNext()) return null;
       }
@@ -97,8 +97,7 @@ namespace EVNETO.PageObject
 
       Geometry.Point3d? before = null;
       int idx = 0;
-      // Links join each neighbouring pair of points, numbered from 0; the starting point of each
-      // link is the first point.
+      // Links join each neighbouring pair of points, numbered from 0.
       foreach (Geometry.Point3d p in points)
       {
         if (!before.HasValue)
@@ -107,6 +106,7 @@ namespace EVNETO.PageObject
           continue;
         }
         links.Add(new WireElementLinkImpl(before.Value, p, idx++));
+        before = p;
       }
 
       return links;
