@@ -88,9 +88,9 @@ namespace EVNETO.PageObject
         public ConnectionPoint GetAt(int index, Direction dir)
         {
             var dic = this._pointList.ContainsKey(index) ? this._pointList[index] : null;
-            // Returns null when the index is unknown, but the dictionary indexer throws if the
-            // index exists without this direction.
-            return dic?[dir];
+            // Returns null when the index is unknown or the index exists without this direction.
+            ConnectionPoint cp = null;
+            return dic != null && dic.TryGetValue(dir, out cp) ? cp : null;
         }
 
         private void CalcAllPairs()
