@@ -90,6 +90,7 @@ namespace EVNETO.PageObject
       br.UpgradeOpen();
       // The scale factors are replaced outright, not multiplied, so calling this again with the
       // same value does not make it grow.
+      double oldScale = br.ScaleFactors.X;
       br.ScaleFactors = new Geometry.Scale3d(scale);
 
       foreach (ObjectId id in br.AttributeCollection)
@@ -101,7 +102,7 @@ namespace EVNETO.PageObject
             ar.UpgradeOpen();
             // Attributes are scaled about their own alignment points, so each keeps its anchor
             // while the text size changes.
-            ar.TransformBy(Geometry.Matrix3d.Scaling(scale, ar.AlignmentPoint));
+            ar.TransformBy(Geometry.Matrix3d.Scaling(scale / oldScale, ar.AlignmentPoint));
           }
         }
       }
