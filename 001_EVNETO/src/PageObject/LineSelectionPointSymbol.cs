@@ -24,9 +24,9 @@ namespace EVNETO.PageObject
                 s.AppSave(tran, db);
                 s.AppLoad(tran, db);
             }
-            // s is used here outside the null check, so a failed creation throws here instead of
-            // returning null.
-            SystemManager.Instance.LOGGER.InfoFormat("LineSelectionPointSymbol生成処理終了 : handle={0}", s.Handle);
+            // s is null here when creation failed; the handle is logged only when s exists, and
+            // null is returned otherwise.
+            SystemManager.Instance.LOGGER.InfoFormat("LineSelectionPointSymbol生成処理終了 : handle={0}", s != null ? (object)s.Handle : null);
             return s;
         }
 
