@@ -389,7 +389,7 @@ namespace EVNETO.PageObject {
 			var filterSet = targetTypes.Select((x) => { return x.Name; });
 			using (var tran = db.TransactionManager.StartTransaction()) {
 
-				foreach (var e in DwgInfoUtils.IterateModelSpace(tran, _db, true)) {
+				foreach (var e in DwgInfoUtils.IterateModelSpace(tran, db, true)) {
 					if (XDataUtility.HasAnyRegAppName(e, filterSet)) {
 						symbolIds.Add(e.ObjectId);
 					}
