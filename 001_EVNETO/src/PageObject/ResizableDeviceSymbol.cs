@@ -350,8 +350,8 @@ namespace EVNETO.PageObject
 
             //円描画のスタート位置
             Point3d startPos = (Math.Abs(normalizedExpandDirection.Y) < Tolerance.Global.EqualVector) ?
-                new Point3d(basePolylineExtents.MinPoint.X, (basePolylineExtents.MinPoint.Y + basePolylineExtents.MaxPoint.Y) * 0.5, basePolylineExtents.MinPoint.Z) :
-                new Point3d((basePolylineExtents.MinPoint.X + basePolylineExtents.MaxPoint.X) * 0.5, basePolylineExtents.MinPoint.Y, basePolylineExtents.MinPoint.Z);
+                new Point3d(normalizedExpandDirection.X < 0 ? basePolylineExtents.MaxPoint.X : basePolylineExtents.MinPoint.X, (basePolylineExtents.MinPoint.Y + basePolylineExtents.MaxPoint.Y) * 0.5, basePolylineExtents.MinPoint.Z) :
+                new Point3d((basePolylineExtents.MinPoint.X + basePolylineExtents.MaxPoint.X) * 0.5, normalizedExpandDirection.Y < 0 ? basePolylineExtents.MaxPoint.Y : basePolylineExtents.MinPoint.Y, basePolylineExtents.MinPoint.Z);
             Point3d circleStartPos = startPos + normalizedExpandDirection * (this.HoleX + this.HoleDiameter * 0.5);
 
             int holeNumber = 0;
@@ -476,7 +476,7 @@ namespace EVNETO.PageObject
                     else
                     {
                         //左方向に伸びているので、x方向は指定の数値、y方向は0 0は指定できないとエラー
-                        expandDirection = new Point3d(expandPolylineExtents.MinPoint.X, basePolylineExtents.MinPoint.Y, 0) - basePolylineExtents.MinPoint;
+                        expandDirection = new Point3d(expandPolylineExtents.MinPoint.X, basePolylineExtents.MinPoint.Y, 0) - new Point3d(basePolylineExtents.MaxPoint.X, basePolylineExtents.MinPoint.Y, basePolylineExtents.MinPoint.Z);
                     }
                 }
             }
@@ -490,7 +490,7 @@ namespace EVNETO.PageObject
                 else
                 {
                     //下方向に伸びているので、x方向は0、y方向指定の数値 0は指定できないとエラー
-                    expandDirection = new Point3d(basePolylineExtents.MinPoint.X, expandPolylineExtents.MinPoint.Y, 0) - basePolylineExtents.MinPoint;
+                    expandDirection = new Point3d(basePolylineExtents.MinPoint.X, expandPolylineExtents.MinPoint.Y, 0) - new Point3d(basePolylineExtents.MinPoint.X, basePolylineExtents.MaxPoint.Y, basePolylineExtents.MinPoint.Z);
                 }
             }
 
