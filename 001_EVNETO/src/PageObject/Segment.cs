@@ -667,7 +667,7 @@ namespace EVNETO.PageObject
                     {
                         segments = new List<Segment>();
                         segments.Add(this);
-                        segments.Add(CreateSegment(tran, db, cs, pos2, toPoint, _pageNodeId));
+                        segments.Add(CreateSegment(tran, db, cs, pos2.TransformBy(cs.Inverse()), toPoint.TransformBy(cs.Inverse()), _pageNodeId));
                     }
                 }
                 else
@@ -676,7 +676,7 @@ namespace EVNETO.PageObject
                     {
                         segments = new List<Segment>();
                         segments.Add(this);
-                        segments.Add(CreateSegment(tran, db, cs, fromPoint, pos1, _pageNodeId));
+                        segments.Add(CreateSegment(tran, db, cs, fromPoint.TransformBy(cs.Inverse()), pos1.TransformBy(cs.Inverse()), _pageNodeId));
                     }
                 }
             }
@@ -688,7 +688,7 @@ namespace EVNETO.PageObject
                     {
                         segments = new List<Segment>();
                         segments.Add(this);
-                        segments.Add(CreateSegment(tran, db, cs, pos1, toPoint, _pageNodeId));
+                        segments.Add(CreateSegment(tran, db, cs, pos1.TransformBy(cs.Inverse()), toPoint.TransformBy(cs.Inverse()), _pageNodeId));
                     }
                 }
                 else
@@ -697,7 +697,7 @@ namespace EVNETO.PageObject
                     {
                         segments = new List<Segment>();
                         segments.Add(this);
-                        segments.Add(CreateSegment(tran, db, cs, fromPoint, pos2, _pageNodeId));
+                        segments.Add(CreateSegment(tran, db, cs, fromPoint.TransformBy(cs.Inverse()), pos2.TransformBy(cs.Inverse()), _pageNodeId));
                     }
                 }
             }
@@ -821,7 +821,7 @@ namespace EVNETO.PageObject
                 if (!SetPoints(tran, db, null, pos)) return null;
 
                 // 新規線分を生成
-                Segment seg = CreateSegment(tran, db, cs, pos, toPoint, _pageNodeId);
+                Segment seg = CreateSegment(tran, db, cs, pos.TransformBy(cs.Inverse()), toPoint.TransformBy(cs.Inverse()), _pageNodeId);
                 
                 // 番線記号を設定しなおす。
                 var wireNoSymbol = GetWireNoSymbol(tran, db);
@@ -843,7 +843,7 @@ namespace EVNETO.PageObject
                 if (!SetPoints(tran, db, pos, null)) return null;
 
                 // 新規線分を生成
-                Segment seg = CreateSegment(tran, db, cs, fromPoint, pos, _pageNodeId);
+                Segment seg = CreateSegment(tran, db, cs, fromPoint.TransformBy(cs.Inverse()), pos.TransformBy(cs.Inverse()), _pageNodeId);
                 
                 // 番線記号を設定しなおす。
                 var wireNoSymbol = GetWireNoSymbol(tran, db);
@@ -1148,6 +1148,7 @@ namespace EVNETO.PageObject
                 else if (entity is Polyline)
                 {
                     Polyline polyline = entity as Polyline;
+                    polyline.UpgradeOpen();
                     if (newFromPoint != null)
                     {
                         _fromPoint = newFromPoint.Value;
@@ -1689,16 +1690,28 @@ namespace EVNETO.PageObject
                     else retSegments.Add(vertical);
                 }
 
-                foreach (var hSeg in firstHorizontals)
+                var hList = new List<Segment>(firstHorizontals);
+                var vList = new List<Segment>(firstVerticals);
+                for (int i = 0; i < hList.Count; i++)
                 {
-                    foreach (var vSeg in firstVerticals)
+                    for (int j = 0; j < vList.Count; j++)
                     {
+                        var hSeg = hList[i];
+                        var vSeg = vList[j];
                         // Each crossing pair is split. The resulting pieces, not the original
                         // wires, are what get added.
                         var splitSegments = SplitByIntersection(tran, db, cs, order, hSeg, vSeg);
-                        if (splitSegments != null) retSegments.AddRange(splitSegments);
+                        if (splitSegments == null) continue;
+                        foreach (var piece in splitSegments)
+                        {
+                            if (ReferenceEquals(piece, hSeg) || ReferenceEquals(piece, vSeg)) continue;
+                            if (piece.IsHorizontal()) hList.Add(piece);
+                            else vList.Add(piece);
+                        }
                     }
                 }
+                retSegments.AddRange(hList);
+                retSegments.AddRange(vList);
             }
             else
             {
