@@ -104,15 +104,18 @@ namespace EVNETO.PageObject
             // Each list is one path from the start wire. Forked paths are appended at the end.
             List<List<WireInfoRecord>> nodesTrace = new List<List<WireInfoRecord>>();
             nodesTrace.Add(curNodes);
+            int traceIndex = 0;
             while (lstWires.Any())
             {
-                curNodes = nodesTrace.Last();
+                curNodes = nodesTrace[traceIndex++];
                 bool isContinue = true;
                 while (isContinue)
                 {
                     curWire = curNodes.Last();
-                    // Finds wires touching the current path's last wire at its end side.
-                    List<WireInfoRecord> toWires = lstWires.Where(w => IsConnectTo(curWire, w)).ToList();
+                    // A wire drawn toward the previous wire is followed from its start side.
+                    bool isReversed = curNodes.Count > 1 && IsConnectTo(curWire, curNodes[curNodes.Count - 2]);
+                    // Finds wires touching the current path's last wire at its open side.
+                    List<WireInfoRecord> toWires = lstWires.Where(w => isReversed ? IsConnectFrom(curWire, w) : IsConnectTo(curWire, w)).ToList();
                     if (!toWires.Any())
                     {
                         isContinue = false;
@@ -137,7 +140,7 @@ namespace EVNETO.PageObject
                         nodesTrace.Add(lstN);
                     }
                 }
-                // No new fork was added while extending this path, so the trace stops.
+                // No path is left to extend, so the trace stops.
                 if (nodesTrace.Last() == curNodes)
                 {
                     break;
