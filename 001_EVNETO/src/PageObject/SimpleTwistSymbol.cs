@@ -104,7 +104,7 @@ namespace EVNETO.PageObject
                 return false;
             }
 
-            Polyline line = tran.GetObject(objId, OpenMode.ForRead) as Polyline;
+            Polyline line = tran.GetObject(objId, OpenMode.ForWrite) as Polyline;
             if (line == null)
             {
                 return false;
