@@ -75,13 +75,14 @@ namespace EVNETO.PageObject
                 Extents3d bounds = optBounds.Value;
                 Vector3d size = bounds.MaxPoint - bounds.MinPoint;
 
-                // The ratio uses the bounds measured after the move and replaces ScaleFactors
-                // outright, so the old scale is dropped. A zero-size bound on that axis divides by
+                // The ratio uses the bounds measured after the move and multiplies the existing
+                // scale on the span axis. A zero-size bound on that axis divides by
                 // zero.
+                Scale3d scale = blockRef.ScaleFactors;
                 if (this.IsHorizontal)
-                    blockRef.ScaleFactors = new Scale3d(1, ph / size.Y, 1);
+                    blockRef.ScaleFactors = new Scale3d(1, scale.Y * ph / size.Y, 1);
                 else
-                    blockRef.ScaleFactors = new Scale3d(ph / size.X, 1, 1);
+                    blockRef.ScaleFactors = new Scale3d(scale.X * ph / size.X, 1, 1);
             }
 
             return true;
