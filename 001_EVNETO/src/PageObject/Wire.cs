@@ -240,7 +240,7 @@ namespace EVNETO.PageObject
         {
             // Gets the symbol for every element until the first segment is found, so it may load
             // many drawing objects.
-            return this._elements.FirstOrDefault(e => e.GetSymbol(tran, db) is Segment) as Segment;
+            return this._elements.Select(e => e.GetSymbol(tran, db) as Segment).FirstOrDefault(seg => seg != null);
         }
 
         public Segment GetPrimarySegment(Transaction tran, Database db)
