@@ -96,9 +96,9 @@ namespace EVNETO.ProjectObject
       // バージョンを最新にする
       CurrentVersion = "2015060501";
       ObjectId id = GetObjectID(db);
-      // The attribute is opened for read yet its properties are written below; the save fails
+      // The attribute is opened for write as its properties are written below; the save fails
       // before any change if the object is not an attribute definition.
-      var att = tran.GetObject(id, OpenMode.ForRead) as AttributeDefinition;
+      var att = tran.GetObject(id, OpenMode.ForWrite) as AttributeDefinition;
       if (att == null)
       {
         return false;
