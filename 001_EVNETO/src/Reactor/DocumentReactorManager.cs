@@ -102,8 +102,10 @@ namespace EVNETO.Reactor
         /// </summary>
         public void Dispose()
         {
-            // The DocumentCreated and DocumentToBeDestroyed handlers stay attached, so a document
-            // opened after this still gets a reactor.
+            // The DocumentCreated and DocumentToBeDestroyed handlers are detached, so a document
+            // opened after this gets no reactor.
+            Valrolio.Quavirel.ApplicationServices.Core.Application.DocumentManager.DocumentCreated -= OnDocumentCreated;
+            Valrolio.Quavirel.ApplicationServices.Core.Application.DocumentManager.DocumentToBeDestroyed -= OnDocumentToBeDestroyed;
             _reactors.ForEach(x => x.Dispose());
             _reactors.Clear();
         }
