@@ -185,7 +185,7 @@ namespace EVNETO.Report
                             
                             var fromWire = cConns.GetFromWire(terminal, fromSymId);
                             netFrom = nets.FirstOrDefault(net => fromSymId.Equals(net.PageSymbol.IJEId)
-                                                               && fromWire.Equals(net.WireInfoRecord.EVNETOId));
+                                                               && fromWire != null && fromWire.Equals(net.WireInfoRecord.EVNETOId));
                         }
 
                         // A row is emitted if either side resolved. The wire prefers the
