@@ -330,9 +330,9 @@ namespace EVNETO.Report.Editor
                         continue;
                     }
                     // The first handle in a row stands for the whole row; if its symbol can no
-                    // longer be read, prec is null and the comparison on the next line throws.
+                    // longer be read, the row is skipped.
                     var prec = GetPageSymbolRecord(handle.PageNodeId, handle.Handle, _conn);
-                    if (prec.LocationNo != rec.LocationNo || prec.CatalogNo != rec.CatalogNo || prec.Maker != rec.Maker)
+                    if (prec == null || prec.LocationNo != rec.LocationNo || prec.CatalogNo != rec.CatalogNo || prec.Maker != rec.Maker)
                     {
                         continue;
                     }
@@ -1033,6 +1033,10 @@ namespace EVNETO.Report.Editor
             for (int index = 0; index < this.Report.Rows.Count; index++)
             {
                 var r = this.Report.Rows[index];
+                if (r.RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
                 bool hasData = false;
                 foreach (DataColumn col in this.Report.Columns)
                 {
@@ -1165,9 +1169,9 @@ namespace EVNETO.Report.Editor
                 {
                     return 0;
                 }
-                // Convert.ToInt32 throws when the text is not a number, unlike the TryParse used
-                // when deleting.
-                return System.Convert.ToInt32(r[colName]);
+                // Text that is not a number counts as 0, like the TryParse used when deleting.
+                int n;
+                return int.TryParse(System.Convert.ToString(r[colName]), out n) ? n : 0;
             }
             return 0;
         }
