@@ -228,6 +228,8 @@ namespace EVNETO.Report.Editor
 						{
 							return;
 						}
+						i--;
+						continue;
 					}
 
 					PageNode node                       = WorkDbTool.GetNode(projManager.CurrentWorkDB, newPage.Id) as PageNode;
