@@ -77,6 +77,7 @@ namespace EVNETO.Report.Editor
         {
             // Page order matters: rows are appended in editor order, and Commit later slices the
             // merged table back in that same order.
+            Report = null;
             foreach (IReportEditor ed in _reports)
             {
                 // An editor that already holds a table is reused as is; only editors without one
@@ -105,6 +106,10 @@ namespace EVNETO.Report.Editor
             {
                 for (int i = 0; i < Report.Rows.Count; i++)
                 {
+                    if (Report.Rows[i].RowState == DataRowState.Deleted)
+                    {
+                        continue;
+                    }
                     Report.Rows[i]["NO"] = i + 1;
                 }
             }
