@@ -125,10 +125,10 @@ namespace EVNETO.Report.Editor
                 // row layout in table order.
                 if (_tbl.Columns.Count == 0)
                 {
-                    _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.Number), typeof(int));
-                    _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.PageNodeId), typeof(int));
+                    _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.Number), typeof(long));
+                    _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.PageNodeId), typeof(long));
                     _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.Handle), typeof(string));
-                    _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.pIndex), typeof(int));
+                    _tbl.Columns.Add(string.Format("{0}", ProjectDBDef.DWG_ReportSet.pIndex), typeof(long));
                 }
                 // Number and pIndex together form the primary key, so inserting the same pair
                 // twice makes the update fail.
@@ -150,8 +150,8 @@ namespace EVNETO.Report.Editor
             foreach (DataRow d in _tbl.Rows)
             {
                 // Rows come from the cached table, so they are only as recent as the last GetTable
-                // or AddNewRow. Field<long> needs Int64 columns, which the hand-built int columns
-                // are not.
+                // or AddNewRow. Field<long> needs Int64 columns, which the hand-built columns
+                // also are.
                 if (d.Field<long>(ProjectDBDef.DWG_ReportSet.PageNodeId) == pageId && d.Field<string>(ProjectDBDef.DWG_ReportSet.Handle) == handle)
                 {
                     long number = d.Field<long>(ProjectDBDef.DWG_ReportSet.Number);
