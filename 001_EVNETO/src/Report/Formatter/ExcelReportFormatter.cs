@@ -77,7 +77,7 @@ namespace EVNETO.Report.Formatter
             }
             
             // 列数
-            int colCount = (formData.ArySingleAttr.Any() ? Math.Max(2, header.Count) : header.Count);
+            int colCount = Math.Max(report.Columns.Count, (formData.ArySingleAttr.Any() ? Math.Max(2, header.Count) : header.Count));
             // 行数
             int rowCount = records.Count() + 1 + formData.ArySingleAttr.Count();
 
