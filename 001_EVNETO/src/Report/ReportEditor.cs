@@ -127,7 +127,7 @@ namespace EVNETO.Report
                             Direction = eDirection.eToBottom;
                         }
 
-                        lineEntities.OrderBy(en => en.GeometricExtents.MinPoint.Y);
+                        lineEntities = lineEntities.OrderBy(en => en.GeometricExtents.MinPoint.Y).ToList();
 
                         // The outermost polyline is used to measure the base row height: the first
                         // one for a downward table, the last one for an upward table.
@@ -548,7 +548,7 @@ namespace EVNETO.Report
                     }
                 }
 
-                attdefs.OrderBy(a => ReportGenerator.GetNumberFromTag(a.Tag));
+                attdefs = attdefs.OrderBy(a => ReportGenerator.GetNumberFromTag(a.Tag)).ToList();
                 var tags = attdefs.GroupBy(a => ReportGenerator.GetNumberFromTag(a.Tag));
                 int num = start;
                 Dictionary<string, string> dic = new Dictionary<string, string>();
@@ -651,9 +651,8 @@ namespace EVNETO.Report
                 // 그 숫자로 묶여진 그룹 내에서 x축을 기준으로 정렬하여 읽게되는 값을 표의 행으로 사용합니다.
                 attrRefs.RemoveAll(x => ReportGenerator.GetNumberFromTag(x.Tag) <= 0);
                 var grp = attrRefs.GroupBy(x => ReportGenerator.GetNumberFromTag(x.Tag));
-                // Groups are enumerated in their first appearance order within the attribute
-                // collection.
-                grp.OrderBy(r => r.Key);
+                // Groups are enumerated in ascending tag-number order.
+                grp = grp.OrderBy(r => r.Key);
 
                 int noIndex = -1;
                 List<string> columns = new List<string>();
@@ -680,8 +679,8 @@ namespace EVNETO.Report
                     {
                         // Attribute는 값을 단순하게 나타내야 하기 때문에, dataTable을 꾸미고, 이들을 Field에 채워 넣는 코드가 아쉬웠습니다.
                         // 그래서 mtext와 일반적인 text의 겸용으로 채우는 코드를 GetSchema에서 만들어 채택하였습니다.
-                        g.OrderBy(val => val.Position.X);
-                        object[] arr = g.Select(x => x.TextString).Cast<object>().ToArray();
+                        var sorted = g.OrderBy(val => val.Position.X);
+                        object[] arr = sorted.Select(x => x.TextString).Cast<object>().ToArray();
                         // Mtext의 줄바꿈을 CR LF로 변환합니다.
                         for (int i = 0; i < arr.Length; i++)
                         {
@@ -781,7 +780,7 @@ namespace EVNETO.Report
             // 해당 커서에 타입별로 배열한 BlockReference를 AttributReference로 캐스팅하여 물음표, 세미콜론, 숫자를 제거한 컬럼(DataColumn) 명을 가져옵니다.
             var defs = attdefs.Where(x => ReportGenerator.GetNumberFromTag(x.Tag) == number);
             // 오름차순 X축 오름차순 정렬합니다
-            defs.OrderBy(a => a.Position.X);
+            defs = defs.OrderBy(a => a.Position.X);
             // AttributeDefinition의 텍스트 값을 꺼냅니다.
             var titles = defs.Select(x => ReportGenerator.RemoveNumberFromTag(x.Tag));
 
