@@ -53,6 +53,8 @@ namespace EVNETO.Test.Raltara
 				ed.PointMonitor -= eh;
 				if (peo.Status != PromptStatus.OK)
 					return;
+				if (ml.NumberOfVertices == 2) ml.RemoveLastSegment(new Point3d());
+				ml.AppendSegment(new Point3d(peo.Value.X, sp.Y, sp.Z));
 
 				using (var trans = db.TransactionManager.StartTransaction())
 				{
