@@ -282,5 +282,33 @@ namespace EVNETO.Tests
                 Assert.Equal(new[] { "RY-2C|1|False|1", "RY-2C|1|True|1" }, Column(catalog, "SELECT Name, ItemNumber, IsOption, Count FROM JIS2_Assembly ORDER BY IsOption"));
             }
         }
+
+        /// <summary>
+        /// Regenerating the tables restores each group from its own backup, also when one group name ends with the other.
+        /// </summary>
+        [Fact]
+        public void RegenerateTablesRestoresEachGroupFromItsOwnBackup()
+        {
+            using (var saved = new SavedSettings())
+            {
+                string catalog = saved.Copy(saved.CatalogDBPath);
+                using (var db = new DBConnection(catalog, false))
+                {
+                    db.Execute("CREATE TABLE ZJIS AS SELECT * FROM JIS");
+                    db.Execute("UPDATE ZJIS SET CATALOGNO = 'Z-' || CATALOGNO");
+                    db.Execute("CREATE TABLE Old_JIS AS SELECT * FROM JIS");
+                    db.Execute("CREATE TABLE Old_ZJIS AS SELECT * FROM ZJIS");
+                }
+                // as after a start: the first catalog opened regenerates the tables
+                SystemManager.Instance.CatalogDBPath = catalog;
+                SystemManager.Instance.IsRegenerateTables = true;
+                HostSession.AnswerDialog<FormCatalog>(f => Ui.Click(f, "buttonClose"));
+                session.Run("EditCatalog\n");
+
+                Assert.Equal(new[] { "RY-2C", "MC-10", "TB-10" }, Column(catalog, "SELECT CATALOGNO FROM JIS ORDER BY SEQNUMBER"));
+                Assert.Equal(new[] { "Z-RY-2C", "Z-MC-10", "Z-TB-10" }, Column(catalog, "SELECT CATALOGNO FROM ZJIS ORDER BY SEQNUMBER"));
+                Assert.Empty(Column(catalog, "SELECT name FROM sqlite_master WHERE name LIKE 'Old_%'"));
+            }
+        }
     }
 }
