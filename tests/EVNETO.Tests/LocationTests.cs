@@ -236,7 +236,7 @@ namespace EVNETO.Tests
             AnswerLocation("+B");
             string output = session.Run("CreateLocationBox\n10,10\n10,10\n80,10\n30,10\n30,30\n10,10\n");
             Assert.Contains("他のロケーションBOXと交差しないように作成してください。", output);
-            Assert.Contains("2点以上指定してから、始点を選択してください。", output);
+            Assert.Contains("3点以上指定してから、始点を選択してください。", output);
             var b = OnPage(project, LocationBoxes).Single(x => x.NumberOfVertices != 4 || Corners(x)[0] != new Point2d(40, 0));
             Assert.Equal(new[] { new Point2d(10, 10), new Point2d(10, 10), new Point2d(30, 10), new Point2d(30, 30) }, Corners(b));
 
