@@ -310,5 +310,24 @@ namespace EVNETO.Tests
                 Assert.Empty(Column(catalog, "SELECT name FROM sqlite_master WHERE name LIKE 'Old_%'"));
             }
         }
+
+        [Fact]
+        public void EditCatalogOpensOnACatalogWithNoGroups()
+        {
+            using (var saved = new SavedSettings())
+            {
+                string catalog = SystemManager.Instance.CatalogDBPath = Path.Combine(saved.Folder, "Empty.sqlite3");
+                DBConnection.CreateFile(catalog);
+                bool shown = false;
+                HostSession.AnswerDialog<FormCatalog>(f =>
+                {
+                    shown = true;
+                    Ui.Click(f, "buttonClose");
+                });
+                string output = session.Run("EditCatalog\n");
+
+                Assert.True(shown, output);
+            }
+        }
     }
 }
