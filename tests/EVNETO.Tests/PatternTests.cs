@@ -790,5 +790,20 @@ namespace EVNETO.Tests
             });
             Assert.Equal("K2", values[tag]);
         }
+
+        [Fact]
+        public void DeployPattern_RunAgainAndCancelledAtTheDialog_EndsQuietly()
+        {
+            string name = RegisterPattern("PatDeployTwice");
+            WireTests.NewPage(session, name + "Dst");
+            AnswerInsertPatternBox(name);
+            session.Run("DeployPattern\n200,100\n");
+            int groups = PatternGroups().Count;
+            HostSession.AnswerDialog<FormInsertPatternBox>(f => Field<Button>(f, "btnCancel").PerformClick());
+            string output = session.Run("DeployPattern\n");
+
+            Assert.DoesNotContain("Error in command", output);
+            Assert.Equal(groups, PatternGroups().Count);
+        }
     }
 }
