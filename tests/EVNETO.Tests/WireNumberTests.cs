@@ -597,5 +597,27 @@ namespace EVNETO.Tests
             }
             return rows;
         }
+
+        [Fact]
+        public void SenbanAllSetStartingAtAKeptNumberGivesAnUnnumberedWireItsOwnSymbol()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W12_"), 1);
+            string a = DrawWire(20, 100, 20, 40);
+            string b = DrawWire(40, 100, 40, 40);
+            PlaceNumber(a, number: "5");
+            session.Run("");
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id));
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                f.Controls.Find("txtNumber", true).Single().Text = "5";
+                Press(f, "btnOK");
+            });
+            using (new MessageBoxAnswers())
+                session.Run("SenbanAllSet\n");
+
+            Assert.Equal(5, SegmentNumber(a));
+            Assert.Equal(5, SegmentNumber(b));
+            Assert.Equal(2, WireNumbers().Count);
+        }
     }
 }
