@@ -388,5 +388,21 @@ namespace EVNETO.Tests
             // Every TAG is hidden when the first-tag box is not checked.
             Assert.True(Invisible(project, a)["TAG"]);
         }
+
+        [Fact]
+        public void SymbolDeleteOfAnInnerLocationBoxGivesItsSymbolTheEnclosingBoxLocation()
+        {
+            var project = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("LocN"), 1);
+            string symbol = PlaceSymbol(project, "Circuit", 50, 50);
+            AnswerLocation("+IN");
+            session.Run("CreateLocationBoxRect\n40,40\n60,60\n");
+            AnswerLocation("+OUT");
+            session.Run("CreateLocationBoxRect\n10,10\n90,90\n");
+            Assert.Equal("+IN", AttributesOf(project, symbol)["LOCATION"]);
+
+            var inner = OnPage(project, LocationBoxes).Single(b => Corners(b)[0] == new Point2d(40, 40));
+            session.Run("SymbolDelete\n" + inner.Handle + "\n");
+            Assert.Equal("+OUT", AttributesOf(project, symbol)["LOCATION"]);
+        }
     }
 }
