@@ -339,5 +339,30 @@ namespace EVNETO.Tests
                 Assert.Equal("1,表紙,顧客名,,確認者", InfoRow(master, "Category = 'PAGE' AND InfoName = '表紙'"));
             }
         }
+
+        [Fact]
+        public void CreateAttributeStoresASetNamedLikeAPageSettingAsANewSet()
+        {
+            using (var saved = new SavedSettings())
+            using (var boxes = new MessageBoxes(text => text.StartsWith("基本属性を上書き") ? DialogResult.Yes : DialogResult.OK))
+            {
+                string master = SystemManager.Instance.MasterDBPath = saved.Copy(saved.MasterDBPath);
+                HostSession.AnswerDialog<FormCreateAttribute>(f =>
+                {
+                    var exchange = Ui.Find<UserCtrlExchange>(f, "usrCtrlBase");
+                    exchange.gridTo.Rows.Clear();
+                    exchange.gridTo.Rows.Add("DRAWNO", "図番");
+                    Ui.Find<TextBox>(f, "txtBaseName").Text = "標準ページ";
+                    Ui.Click(f, "btnRegistBase");
+                    Ui.Click(f, "btnEnd");
+                });
+                session.Run("CreateAttribute\n");
+                boxes.Dispose();
+
+                Assert.Empty(boxes.Texts);
+                Assert.Equal("1,標準,CUSTOMER,DRAWER,CHECKER", InfoRow(master, "Category = 'Tag' AND InfoID = 1"));
+                Assert.Equal("5,標準ページ,DRAWNO,,", InfoRow(master, "Category = 'Tag' AND InfoID = 5"));
+            }
+        }
     }
 }
