@@ -225,5 +225,31 @@ namespace EVNETO.Tests
             var saved = ProjectSupport.Query(project.DbPath, "SELECT CatalogNo FROM DWG_PageSymbol");
             Assert.All(saved.Rows.Cast<DataRow>(), r => Assert.Equal("RY-2", r[0]));
         }
+
+        [Fact]
+        public void EditMultiSymbolsCancelAnsweredNoKeepsTheDialogOpen()
+        {
+            string coil, contact;
+            var project = ProjectWithSymbols("EditCancel", out coil, out contact);
+            HostSession.OnHost(() => ProjectSupport.Select(project.ProjectId));
+            int asked = 0;
+            bool stayedOpen = false;
+            using (var boxes = new MessageBoxes(text => !text.StartsWith("登録が未実行です") ? DialogResult.OK : asked++ == 0 ? DialogResult.No : DialogResult.Yes))
+            {
+                HostSession.OnHost(() => HostSession.AnswerDialog<FormEditMultiSymbol>(f =>
+                {
+                    var grid = ProjectSupport.ControlOf<DataGridView>(f, "gridEdit");
+                    OutputSupport.CommitCell(grid, grid.Rows[0], "ClmCatalog", "RY-2");
+                    ProjectSupport.ControlOf<Button>(f, "btnCancel").PerformClick();
+                    stayedOpen = f.DialogResult == DialogResult.None;
+                    ProjectSupport.ControlOf<Button>(f, "btnCancel").PerformClick();
+                }));
+                session.Run("EditMultiSymbols\n");
+            }
+
+            Assert.Equal(2, asked);
+            Assert.True(stayedOpen);
+            Assert.Equal("RY-1", OutputSupport.AttributesInFile(project.PagePath(0), coil)["CATALOGNO"]);
+        }
     }
 }
