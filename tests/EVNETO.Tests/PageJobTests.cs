@@ -403,5 +403,51 @@ namespace EVNETO.Tests
             Assert.Equal("+B", AttributeOf(p.Pages[0], elsewhere, "LOCATION"));
             Assert.Equal("R1", AttributeOf(p.Pages[0], elsewhere, "TAG"));
         }
+
+        [Fact]
+        public void NormalAndForcedHandlesSentTogether_ForceTheDepartureNumberOverAConfirmedOne()
+        {
+            // Page 002's wire has the confirmed number 5, page 001's departure (signal S2 at first) its own number.
+            string departure;
+            var p = JoinedPages("P12F_", out departure, "S2");
+            Activate(p, 1);
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                f.Controls.Find("chkKakutei", true).OfType<CheckBox>().Single().Checked = true;
+                f.Controls.Find("txtNumber", true).Single().Text = "5";
+                Press(f, "btnOK");
+            });
+            session.Run("InsertSenban\n50,50\n");
+            Activate(p, 0);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertSenban\n50,50\n");
+            int number = WireNumberTests.WireNumbers().Single().Number;
+            // The departure now takes signal S1, and is sent as a forced handle beside a normal one.
+            HostSession.OnHost(() =>
+            {
+                var db = CoreApplication.DocumentManager.MdiActiveDocument.Database;
+                using (var tr = db.TransactionManager.StartTransaction())
+                {
+                    var br = (BlockReference)tr.GetObject(db.GetObjectId(false, new Handle(Convert.ToInt64(departure, 16)), 0), OpenMode.ForRead);
+                    br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForWrite))
+                        .Single(a => a.Tag == "SIGNALCODE").TextString = "S1";
+                    tr.Commit();
+                }
+            });
+            session.Run("BatchSaveAll\n");
+
+            string output;
+            using (var boxes = new WireNumberTests.MessageBoxAnswers())
+            {
+                HostSession.OnHost(() => EVNETO.Common.Page.ConnectedPageUpdater.ExecuteCommand(
+                    CoreApplication.DocumentManager.MdiActiveDocument, new[] { "0" }, new[] { departure }));
+                output = session.Run("");
+                Assert.Empty(boxes.Texts);
+            }
+            Assert.Contains("Command: UpdateConnectedPages", output);
+            Assert.DoesNotContain("Command: .UNDO", output);
+            Activate(p, 1);
+            Assert.Equal(new[] { number }, WireNumberTests.WireNumbers().Select(n => n.Number).ToArray());
+        }
     }
 }
