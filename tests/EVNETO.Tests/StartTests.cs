@@ -115,5 +115,23 @@ namespace EVNETO.Tests
             Assert.False(Directory.Exists(Path.Combine(appDataRoot, "QUAVIREL Electrical")));
             Directory.Delete(appDataRoot, true);
         }
+
+        /// <summary>Closing a drawing in the background leaves the click listener on the active drawing's window.</summary>
+        [Fact]
+        public void ClosingABackgroundDrawingKeepsListeningToTheActiveDrawingWindow()
+        {
+            HostSession.OnHost(() =>
+            {
+                var docs = CoreApplication.DocumentManager;
+                Document background = docs.Add(null);
+                Document active = docs.Add(null);
+                docs.MdiActiveDocument = active;
+                background.CloseAndDiscard();
+                var listener = (NativeWindow)typeof(ExtendApplication).GetProperty("WinMessageListener",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+                Assert.Equal(active.Window.Handle, listener.Handle);
+                active.CloseAndDiscard();
+            });
+        }
     }
 }
