@@ -413,6 +413,21 @@ namespace EVNETO.Tests
             Assert.Equal(new[] { p.Pages[0].Id.Id, p.Pages[2].Id.Id }, pages.OrderBy(i => i).ToArray());
             CloseAll(p);
         }
+
+        [Fact]
+        public void EditingAPageKeepsItsFramePath()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Frm"), 1);
+            HostSession.OnHost(() =>
+            {
+                ProjectSupport.Select(p.Pages[0].Id);
+                HostSession.AnswerDialog<FormSetting>(f => f.btnOK.PerformClick());
+                ProjectSupport.Click("menuPageSetting");
+            });
+            Assert.Equal(ProjectSupport.FramePath, ProjectSupport.Manager.GetPage(p.DbPath, p.Pages[0].Id.Id).ZuwakuPath);
+            CloseAll(p);
+        }
+
     }
 
     /// <summary>P11: saving and closing many pages by command.</summary>
