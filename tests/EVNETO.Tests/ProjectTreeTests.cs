@@ -428,6 +428,13 @@ namespace EVNETO.Tests
             CloseAll(p);
         }
 
+        [Fact]
+        public void NewPageLeavesTheWireNumberHeightUnchanged()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Hgt"), 1);
+            Assert.Equal(0, ProjectSupport.Manager.GetPage(p.DbPath, p.Pages[0].Id.Id).StyleLineNumber.TextHeight);
+            CloseAll(p);
+        }
     }
 
     /// <summary>P11: saving and closing many pages by command.</summary>
