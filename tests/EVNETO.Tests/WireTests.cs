@@ -355,5 +355,30 @@ namespace EVNETO.Tests
             Assert.NotNull(d.Wire(35, 0, 35, 10));
             Assert.Empty(d.Nodes);
         }
+
+        [Fact]
+        public void BridgeAll_SplitsAWireAtEveryWireItCrosses()
+        {
+            var page = NewPage(session, "Bridge");
+            session.Run("InsertSegment\n0,50\n100,50\n\n");
+            session.Run("InsertSegment\n30,0\n30,100\n\n");
+            session.Run("InsertSegment\n70,0\n70,100\n\n");
+            var wires = Read(page).Wires;
+            var pieces = HostSession.OnHost(() =>
+            {
+                using (var tr = wires[0].Database.TransactionManager.StartTransaction())
+                {
+                    var segments = wires.Select(l => new EVNETO.PageObject.Segment(l.ObjectId, page.Id.Id)).ToList();
+                    segments.ForEach(s => s.AppLoad(tr, wires[0].Database));
+                    var result = EVNETO.PageObject.Segment.BridgeAll(tr, wires[0].Database, Matrix3d.Identity, page.StyleType.OrderInPage, segments).Select(s => s.Handle).ToList();
+                    tr.Commit();
+                    return result;
+                }
+            });
+            // 0-30, 30-70 and 70-100 of the horizontal wire, and two halves of each vertical one.
+            Assert.Equal(7, pieces.Count);
+            Assert.Equal(7, pieces.Distinct().Count());
+            Assert.Equal(7, Read(page).Wires.Count);
+        }
     }
 }
