@@ -1372,7 +1372,7 @@ namespace EVNETO.GUI
                 }
             }
 
-            /// #3301対応のため、データテーブルのかわりに括弧付きの数値文字列（ループアドレスなど）をソートできるデータビュー利用に変更
+            /// データテーブルのかわりに括弧付きの数値文字列（ループアドレスなど）をソートできるデータビュー利用に変更
             _symbolRecordsView = new DataEx.SortableBindingListView<DataEx.BrowsablePageSymbolRecord>();
 
             foreach (var group in DeviceGroups)
@@ -1390,7 +1390,7 @@ namespace EVNETO.GUI
                     }
                     else
                     {
-                        /// #3301対応のため下記は使わない
+                        /// 下記は使わない
                         DataRow newRow = _dataTable.NewRow();
                         newRow[ClmAddress.DataPropertyName] = addressDataMap.GetAddress(record.PageNodeId, record.Handle);
                         if (record.SymbolGroupType == PageObject.SymbolGroupType.Primary)

@@ -569,7 +569,7 @@ namespace EVNETO.Command.Helper
 
                 if (symbols.First().PointDirection == Direction.Top || symbols.First().PointDirection == Direction.Bottom)
                 {
-                    newBundle.StartFlg = MultiSegmentsStartFlg.Vertical; // #3297
+                    newBundle.StartFlg = MultiSegmentsStartFlg.Vertical;
                     // For top or bottom points, the points are ordered left to right. The main
                     // wire starts at the leftmost point, and each offset is its distance minus i+1
                     // horizontal intervals. Example: points at X=0 and X=30 with an interval of 10
@@ -737,7 +737,7 @@ namespace EVNETO.Command.Helper
                 // wire's line, and the sub offsets are the other wires' distances from it.
                 if (segments[0].IsHorizontal())
                 {
-                    newBundle.StartFlg = MultiSegmentsStartFlg.Vertical; // #3297
+                    newBundle.StartFlg = MultiSegmentsStartFlg.Vertical;
                     newBundle.MainSegFromPoint = new Point3d(results[0].PickedPoint.X, segments[0].GetFromPoint().Y, 0);
                     for (int i = 0; i < segments.Count - 1; i++)
                     {
@@ -891,7 +891,7 @@ namespace EVNETO.Command.Helper
             if (config.MultiSegmentStartFlg == MultiSegmentsStartFlg.Wire && !isSubSegmentChange)
             {
                 // 回線移設で、直近の配線が移設対象線ではない場合
-                this.endPointOrderer.CalcSegmentBundleOrder(newBundle); // #3296 回帰対応
+                this.endPointOrderer.CalcSegmentBundleOrder(newBundle);
             }
 
             // 配線描画の終端位置
