@@ -1830,7 +1830,7 @@ namespace EVNETO.Catalog
         private void OnSearch(object sender, string query)
         {
             FormSearch search = sender as FormSearch;
-            var grid = search.TargetControl as DataGridView;
+            var grid = search.TargetControl;
 
             OnSearch(query, grid, grid.Columns["CATALOGNO"].Index);
         }

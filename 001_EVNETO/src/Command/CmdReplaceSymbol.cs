@@ -310,7 +310,7 @@ namespace EVNETO.Command
             // チップ実行コマンド反転フラグ
             bool isHorizontalSymbol = SymbolEditTool.IsHorizontalBlockName(blockName);
 
-            return this.EditSymbol(doc, symbol as PageSymbol, isHorizontalSymbol);
+            return this.EditSymbol(doc, symbol, isHorizontalSymbol);
         }
 
         /// <summary>

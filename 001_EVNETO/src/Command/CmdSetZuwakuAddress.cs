@@ -136,15 +136,15 @@ namespace EVNETO.Command
                     // Keyword makes GetPitch switch to numeric entry. N returns OK without
                     // touching value, so a pitch still at 0 means "skip this direction". Any other
                     // keyword returns None and the same prompt repeats.
-                    return (PromptStatus)PromptStatus.Keyword;  ////キーワードで線分先頭に戻る
+                    return PromptStatus.Keyword;  ////キーワードで線分先頭に戻る
                 }
                 else if ( resEntity.StringResult == "N" )
                 {
-                    return (PromptStatus)PromptStatus.OK; ////次へ
+                    return PromptStatus.OK; ////次へ
                 }
                 else
                 {
-                    return (PromptStatus)PromptStatus.None; ///それ以外
+                    return PromptStatus.None; ///それ以外
                 }
             }
 
@@ -172,7 +172,7 @@ namespace EVNETO.Command
                 ///値が0でない場合は次へに移行
                 if( !MathUtility.IsEqualRealVector( value , 0.0 ) )
                 {
-                    resEntity.Status = (PromptStatus)PromptStatus.OK; ////次へ
+                    resEntity.Status = PromptStatus.OK; ////次へ
                 }
             }
             else
@@ -210,15 +210,15 @@ namespace EVNETO.Command
             {
                 if (resReal.StringResult == "E")
                 {
-                    return (PromptStatus)PromptStatus.Keyword;  ////キーワードで先頭に戻る
+                    return PromptStatus.Keyword;  ////キーワードで先頭に戻る
                 }
                 else if (resReal.StringResult == "N")
                 {
-                    return (PromptStatus)PromptStatus.OK; ////次へ
+                    return PromptStatus.OK; ////次へ
                 }
                 else
                 {
-                    return (PromptStatus)PromptStatus.None; ///それ以外
+                    return PromptStatus.None; ///それ以外
                 }
             }
 

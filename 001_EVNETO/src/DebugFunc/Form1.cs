@@ -94,7 +94,7 @@ namespace EVNETO.DebugFunc
             }
 
             //先頭項目以外ならリバースあり
-            if (((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items.Count > (int)5 &&
+            if (((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items.Count > 5 &&
                 ((DataGridViewComboBoxCell)dgv.Rows[rowIndex].Cells[colIndex]).Items[0].ToString() != checkStr)
             {
                 blRev = true;

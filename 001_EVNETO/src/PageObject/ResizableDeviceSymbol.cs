@@ -207,8 +207,8 @@ namespace EVNETO.PageObject
                             var curValY = pline.GetPoint3dAt(i).Y;
                             // A vertex is replaced by removing and re-adding it at the same index.
                             // Bulge and widths are reset to 0 by this.
-                            pline.RemoveVertexAt((int)i);
-                            pline.AddVertexAt((int)i, new Point2d(nextValX, curValY), 0, 0, 0);
+                            pline.RemoveVertexAt(i);
+                            pline.AddVertexAt(i, new Point2d(nextValX, curValY), 0, 0, 0);
                         }
                     }
                 }
@@ -221,8 +221,8 @@ namespace EVNETO.PageObject
                         {
                             var curValX = pline.GetPoint3dAt(i).X;
                             var nextValY = pline.GetPoint3dAt(i).Y + (double)diffY;
-                            pline.RemoveVertexAt((int)i);
-                            pline.AddVertexAt((int)i, new Point2d(curValX, nextValY), 0, 0, 0);
+                            pline.RemoveVertexAt(i);
+                            pline.AddVertexAt(i, new Point2d(curValX, nextValY), 0, 0, 0);
                         }
                     }
                 }

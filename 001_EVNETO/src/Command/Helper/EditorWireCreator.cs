@@ -94,13 +94,13 @@ namespace EVNETO.Command.Helper
                 {
                     // A lone symbol still gets a self-link so that its own position is searched
                     // and its wires are reached.
-                    links.Add((WireElementLink)new WatariLink(start, start));
+                    links.Add(new WatariLink(start, start));
                 }
                 else
                 {
                     for (int i = 1; i < cnt; i++)
                     {
-                        links.Add((WireElementLink)new WatariLink(item.Value[i], start));
+                        links.Add(new WatariLink(item.Value[i], start));
                     }
                 }
 

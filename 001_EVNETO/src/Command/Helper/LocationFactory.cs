@@ -256,7 +256,7 @@ namespace EVNETO.Command.Helper
                 if (nowLocation != beforLocation)
                 {
                     confirmMessage += $"\n{sym.Tag} [{beforLocation}] → [{nowLocation}]";
-                    changeLocationSymbols.Add(new KeyValuePair<EVNETO.PageObject.PageSymbol, string>((EVNETO.PageObject.PageSymbol)sym, nowLocation));
+                    changeLocationSymbols.Add(new KeyValuePair<EVNETO.PageObject.PageSymbol, string>(sym, nowLocation));
                 }
             }
             if (changeLocationSymbols.Count > 0)

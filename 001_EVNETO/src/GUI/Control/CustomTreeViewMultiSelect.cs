@@ -306,7 +306,7 @@ namespace EVNETO.GUI.Control
                             {
                                 if (!_selNodes.Contains(currentNode))
                                     newNodesQueue.Enqueue(currentNode);
-                                currentNode = (TreeNode)currentNode.NextNode;
+                                currentNode = currentNode.NextNode;
                             }
                         }
                         // レベルが違う場合は、２つのノードを追加する
