@@ -775,7 +775,7 @@ namespace EVNETO.Cabinet
         /// </summary>
         public static void SetShapeScale(Transaction tr, Database db, long pageNodeId, double scale)
         {
-            if (db == null || scale < 0 || MathUtility.IsEqualReal(scale, 0, 0.0001))
+            if (db == null || scale < 0 || MathUtility.IsEqualReal(scale, 0, MathUtility.TOLERANCE))
                 return;
 
             var btr = tr.GetObject(DwgInfoUtils.GetBlockTableRecordId(db, null, false), OpenMode.ForRead) as BlockTableRecord;

@@ -109,7 +109,7 @@ namespace EVNETO.Cabinet
 			else
 			{
 				// A new shape starts with a face spacing of 300 mm and a dimension scale of 1.
-				this.numPitch.Value = 300.0.ToDecimal();
+				this.numPitch.Value = CabinetShape.DefaultPitch.ToDecimal();
 				this.numDimScale.Value = 1.0m;
 			}
 

@@ -187,7 +187,7 @@ namespace EVNETO.Cabinet
                 }
                 // Centered means the gap on both sides is equal: cabinet width 800 and board width
                 // 600 give a centered X of 100, compared within 0.0001.
-                return MathUtility.IsEqualReal((Parent.W - W) * 0.5, X, 0.0001);
+                return MathUtility.IsEqualReal((Parent.W - W) * 0.5, X, MathUtility.TOLERANCE);
             }
         }
         public bool IsCenterY
@@ -198,7 +198,7 @@ namespace EVNETO.Cabinet
                 {
                     return false;
                 }
-                return MathUtility.IsEqualReal((Parent.H - H) * 0.5, Y, 0.0001);
+                return MathUtility.IsEqualReal((Parent.H - H) * 0.5, Y, MathUtility.TOLERANCE);
             }
         }
         #endregion

@@ -216,10 +216,10 @@ namespace EVNETO.Catalog
                 return false;
 
             // Sizes are equal within 0.0001; a -1 from a missing column only matches another -1.
-            if ( MathUtility.IsEqualReal(W, other.W, 0.0001) == false ||
-                 MathUtility.IsEqualReal(H, other.H, 0.0001) == false ||
-                 MathUtility.IsEqualReal(D, other.D, 0.0001) == false ||
-                 MathUtility.IsEqualReal(E, other.E, 0.0001) == false)
+            if ( MathUtility.IsEqualReal(W, other.W, MathUtility.TOLERANCE) == false ||
+                 MathUtility.IsEqualReal(H, other.H, MathUtility.TOLERANCE) == false ||
+                 MathUtility.IsEqualReal(D, other.D, MathUtility.TOLERANCE) == false ||
+                 MathUtility.IsEqualReal(E, other.E, MathUtility.TOLERANCE) == false)
                 return false;
 
             Func<string, string, bool> fnExists = (val1, val2) =>

@@ -112,7 +112,7 @@ public class FormCreateAttribute : FormBase
             using (var dbConnection =
                    new DBConnection(SystemManager.Instance.MasterDBPath, true))
             {
-                var strSql = "SELECT InfoID, InfoName, Category, " + SQLCreater.InfoFields(50) +
+                var strSql = "SELECT InfoID, InfoName, Category, " + SQLCreater.InfoFields(AppConstants.Attribute.FieldCount) +
                              " FROM M_Attribute WHERE BaseID = " +
                              cmbBaseName.SelectedValue;
                 dataTable = dbConnection.Execute(strSql);
@@ -292,13 +292,13 @@ public class FormCreateAttribute : FormBase
                     // rows. This ties the combo's InfoID value to the set's BaseID.
                     insertTagSql = string.Format(
                         "INSERT INTO M_Attribute (InfoID, BaseID, Category, InfoName, {0} ) VALUES ( {1}, {2}, 'Tag', '{3}', {4} );",
-                        SQLCreater.InfoFields(50),
+                        SQLCreater.InfoFields(AppConstants.Attribute.FieldCount),
                         nextId,
                         nextId,
                         StringUtils.EscapeSql(txtBaseName.Text), string.Join(",", tagArray));
                     insertPromptSql = string.Format(
                         "INSERT INTO M_Attribute (InfoID, BaseID, Category, InfoName, {0} ) VALUES ( {1}, {2}, 'Prompt', '{3}', {4} );",
-                        SQLCreater.InfoFields(50), nextId, nextId,
+                        SQLCreater.InfoFields(AppConstants.Attribute.FieldCount), nextId, nextId,
                         StringUtils.EscapeSql(txtBaseName.Text), string.Join(",", promptArray));
                 }
 
@@ -532,7 +532,7 @@ public class FormCreateAttribute : FormBase
                                    new DBConnection(SystemManager.Instance.MasterDBPath, true))
             {
                 
-                var strSql = "SELECT InfoID, InfoName, Category, " + SQLCreater.InfoFields(50) +
+                var strSql = "SELECT InfoID, InfoName, Category, " + SQLCreater.InfoFields(AppConstants.Attribute.FieldCount) +
                              " FROM M_Attribute WHERE BaseID = " +
                              cmbBaseNameP.SelectedValue;
                 var dataTable = dbConnection.Execute(strSql);

@@ -479,7 +479,7 @@ namespace EVNETO.GUI
                 Func<object, string> quote = (value) => Convert.ToString(value).Replace("'", "''");
 
                 var sql = string.Format("SELECT {0} FROM M_Attribute WHERE Category = '{1}' AND BaseID = {2} AND InfoName = '{3}';",
-                                        SQLCreater.InfoFields(50), quote(kindCode), info.BaseID, quote(info.InfoName));
+                                        SQLCreater.InfoFields(AppConstants.Attribute.FieldCount), quote(kindCode), info.BaseID, quote(info.InfoName));
 
                 var dt = SystemManager.Instance.MasterDB.Execute(sql);
 

@@ -8,6 +8,7 @@ using EVNETO.Common.Attribute;
 using EVNETO.Common.Interaction;
 using EVNETO.Command.Helper;
 using EVNETO.Common.SQLite;
+using EVNETO.Common.IJEApp;
 using SystemManager = EVNETO.Common.IJEApp.SystemManager;
 using Message = EVNETO.Common.Interaction.Message;
 
@@ -171,7 +172,7 @@ namespace EVNETO.GUI
                 }
 
                 var query = string.Format("SELECT {0} FROM M_Attribute WHERE Category = '{1}' AND BaseID = {2} AND InfoName = '{3}';",
-                                     SQLCreater.InfoFields(50), EscapeSql(_category), cmbBaseName.SelectedValue, EscapeSql(cmbAttName.Text));
+                                     SQLCreater.InfoFields(AppConstants.Attribute.FieldCount), EscapeSql(_category), cmbBaseName.SelectedValue, EscapeSql(cmbAttName.Text));
 
                 var dt = SystemManager.Instance.MasterDB.Execute(query);
 
@@ -229,7 +230,7 @@ namespace EVNETO.GUI
                 //列範囲をデータベースから取得して、必要な分だけ作成
                 var itemList = new List<string>();
                 var query = string.Format("SELECT {0} FROM M_Attribute WHERE Category = '{1}' AND BaseID = {2} AND InfoName = '{3}';",
-                                     SQLCreater.InfoFields(50), "PROJECT", cmbBaseName.SelectedValue, EscapeSql(cmbAttName.Text));
+                                     SQLCreater.InfoFields(AppConstants.Attribute.FieldCount), "PROJECT", cmbBaseName.SelectedValue, EscapeSql(cmbAttName.Text));
 
                 var dt = SystemManager.Instance.MasterDB.Execute(query);
 

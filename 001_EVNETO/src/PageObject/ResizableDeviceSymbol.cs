@@ -369,7 +369,7 @@ namespace EVNETO.PageObject
                 }
 
                 // The circles are placed at Z=20, apart from the outline.
-                using (Circle circle = new Circle(new Point3d(circleCenter.X, circleCenter.Y, 20.0), Vector3d.ZAxis, this.HoleDiameter * 0.5))
+                using (Circle circle = new Circle(new Point3d(circleCenter.X, circleCenter.Y, AppConstants.Symbol.MountingHoleZ), Vector3d.ZAxis, this.HoleDiameter * 0.5))
                 {
                     circle.Layer = "Hole";
                     blockTableRecord.AppendEntity(circle);

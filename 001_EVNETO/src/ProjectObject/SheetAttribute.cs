@@ -167,7 +167,7 @@ namespace EVNETO.ProjectObject
             {
               // Reads up to 50 Info_ columns for the Tag and Prompt rows of the given base; baseID
               // must be a boxed Int64 or the cast throws.
-              string strInfo = string.Format("SELECT Category, {0} FROM M_Attribute WHERE BaseID = {1} AND (Category = 'Tag' OR Category = 'Prompt');", SQLCreater.InfoFields(50), (Int64)baseID);
+              string strInfo = string.Format("SELECT Category, {0} FROM M_Attribute WHERE BaseID = {1} AND (Category = 'Tag' OR Category = 'Prompt');", SQLCreater.InfoFields(AppConstants.Attribute.FieldCount), (Int64)baseID);
               st = helper.Execute(strInfo);
             }
             // An empty result gives no attribute columns; a result with only one row fails at

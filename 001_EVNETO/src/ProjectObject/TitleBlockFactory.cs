@@ -148,7 +148,7 @@ namespace EVNETO.ProjectObject
                 // The ORDER BY is expected to place each InfoName's Tag and Prompt rows next to
                 // each other, since the loop reads them two at a time.
                 string strSql = string.Format("SELECT Category, InfoName, {0} FROM {1} WHERE Category = 'Tag' OR Category = 'Prompt' ORDER BY InfoName;",
-                                                                SQLCreater.InfoFields(50),
+                                                                SQLCreater.InfoFields(IJEApp.AppConstants.Attribute.FieldCount),
                                                                 "M_Attribute");
                 DataTable table = master.Execute(strSql);
                 // Rows are read in pairs, i and i+1; an odd row count makes Rows[i + 1] go out of

@@ -944,7 +944,7 @@ namespace EVNETO.Command.Helper
             {
                 // The string inputs go through EscapeSql because the query is built by formatting.
                 // BaseID is numeric and is inserted as it is.
-                string cmd = string.Format("SELECT {0} FROM M_Attribute WHERE Category = '{1}' AND BaseID = {2} AND InfoName = '{3}';", SQLCreater.InfoFields(50), EscapeSql(kindCode), info.BaseID, EscapeSql(info.InfoName));
+                string cmd = string.Format("SELECT {0} FROM M_Attribute WHERE Category = '{1}' AND BaseID = {2} AND InfoName = '{3}';", SQLCreater.InfoFields(AppConstants.Attribute.FieldCount), EscapeSql(kindCode), info.BaseID, EscapeSql(info.InfoName));
                 dt = conn.Execute(cmd);
             }
             if (dt.Rows.Count <= 0)

@@ -361,9 +361,9 @@ namespace EVNETO.Common.IJEApp
 		{
 			// 0x0210 is WM_PARENTNOTIFY and WParam 0x0201 is WM_LBUTTONDOWN, so this sees left
 			// clicks on child windows of the drawing window.
-			if ( m.Msg == 0x0210 )//WM_PARENTNOTIFY送信メッセージが横取りできる
+			if ( m.Msg == UnmanagedFunc.WM_PARENTNOTIFY )//WM_PARENTNOTIFY送信メッセージが横取りできる
 			{
-				if ( m.WParam.ToInt32() == 0x0201 ) //WM_LBUTTONDOWN左クリック処理
+				if ( m.WParam.ToInt32() == UnmanagedFunc.WM_LBUTTONDOWN ) //WM_LBUTTONDOWN左クリック処理
 				{
 					var doc = Application.DocumentManager.MdiActiveDocument;
 					if ( doc == null )

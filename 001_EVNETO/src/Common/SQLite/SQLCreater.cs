@@ -1,4 +1,5 @@
 using System.Text;
+using EVNETO.Common.IJEApp;
 using EVNETO.Common.Utility;
 using EVNETO.PageObject;
 
@@ -33,7 +34,7 @@ namespace EVNETO.Common.SQLite
             StringBuilder sb = new StringBuilder();
             // Lists Info_1 through Info_50 explicitly, so the result column order is fixed by
             // InfoFields rather than by the table layout.
-            sb.Append("SELECT " + InfoFields(50) + " FROM M_Attribute");
+            sb.Append("SELECT " + InfoFields(AppConstants.Attribute.FieldCount) + " FROM M_Attribute");
             // Matches every row that shares the BaseID of the given InfoID; when no row has that
             // InfoID the subquery yields NULL and the query returns nothing.
             sb.Append(" WHERE BaseID = ( SELECT BaseID FROM M_Attribute WHERE InfoID = " + infoID + " )");
