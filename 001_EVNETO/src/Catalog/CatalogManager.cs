@@ -634,8 +634,7 @@ namespace EVNETO.Catalog
 
         private string CopyTableSQL(IEnumerable<string>fields, string srcGroup, string dstGruop)
         {
-            var sql = "INSERT INTO [" + dstGruop + "] SELECT " + string.Join(",", fields) + " FROM [" + srcGroup + "];";
-            return sql;
+            return "INSERT INTO [" + dstGruop + "] SELECT " + string.Join(",", fields) + " FROM [" + srcGroup + "];";
         }
 
         private string RenameTableSQL(string nameFrom, string nameTo)

@@ -432,8 +432,7 @@ namespace EVNETO.Catalog
             col.UseColumnTextForButtonValue = true;
             col.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCells;
             col.Resizable = DataGridViewTriState.False;
-            int retVal = this.dgvDeviceShape.Columns.Add(col);
-            return retVal;
+            return this.dgvDeviceShape.Columns.Add(col);
         }
 
         /// <summary>

@@ -168,8 +168,7 @@ namespace EVNETO.DBManager
 		private CabinetManager GetCabinetManager(TreeNode node)
 		{
 			SymbolNodeInfo inf = node.Tag as SymbolNodeInfo;
-			CabinetManager cabiMgr = EVNETO.Cabinet.CabinetManager.GetManager(inf.ProjectDBPath, true);
-			return cabiMgr;
+			return EVNETO.Cabinet.CabinetManager.GetManager(inf.ProjectDBPath, true);
 		}
 
 		private Valrolio.Quavirel.ApplicationServices.Document CurrentDocument

@@ -462,8 +462,7 @@ public partial class UserCtrlDBManager : UserControl
     private TreeNode GetNodeOfContextMenu(ToolStrip item)
     {
         if (CurrentTreeView == null || item == null) return null;
-        var node = CurrentTreeView.GetNodeAt(CurrentTreeView.PointToClient(item.Location));
-        return node;
+        return CurrentTreeView.GetNodeAt(CurrentTreeView.PointToClient(item.Location));
     }
 
     private void cMenuAddCabiToProj_Click(object sender, System.EventArgs e)

@@ -54,8 +54,7 @@ namespace EVNETO.Report
             // value log. It is skipped when no address table is given.
             if (key == "XREF" && address != null)
             {
-                var addr = address.QueryAddress(record.X, record.Y, record.PageNodeId);
-                return addr;
+                return address.QueryAddress(record.X, record.Y, record.PageNodeId);
             }
 
             // Case-insensitive match. Gives the page id and handle pair as one id string.
@@ -136,8 +135,7 @@ namespace EVNETO.Report
             var sbst = new NetListDataSource(dbPath);
             // Sorting relies on the record's own comparison, since OrderBy(r => r) uses the
             // default comparer.
-            var records = sbst.GetRecords(condition).OrderBy(r => r);
-            return records;
+            return sbst.GetRecords(condition).OrderBy(r => r);
         }
 
         public override string ParseCellValue(string colName, object obj)

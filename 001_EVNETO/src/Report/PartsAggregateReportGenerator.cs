@@ -366,11 +366,7 @@ namespace EVNETO.Report
             public string GetAttribute(string key)
             {
                 var tkey = key.ToUpper();
-                var valuelist = Options.Select(x =>
-                {
-                    var v = x.GetValue(key);
-                    return v;
-                }).Distinct().ToList();
+                var valuelist = Options.Select(x => x.GetValue(key)).Distinct().ToList();
                 return string.Join(",", valuelist);
             }
 

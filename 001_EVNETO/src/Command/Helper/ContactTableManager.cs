@@ -430,8 +430,7 @@ namespace EVNETO.Command.Helper
             var num = GetAttributeNumber(groupNo);
             // Only the number is compared, so "MS1" and "COIL1" fall in the same family. A missing
             // GROUPNO matches only when the parent's number is empty too.
-            var assignedGroup = groupRecord.Where(rec => GetAttributeNumber(rec.GetAttributeRow("GROUPNO")) == num);
-            return assignedGroup;
+            return groupRecord.Where(rec => GetAttributeNumber(rec.GetAttributeRow("GROUPNO")) == num);
         }
 
         /// <summary>
@@ -535,8 +534,7 @@ namespace EVNETO.Command.Helper
         public IEnumerable<PageSymbolDeviceGroup> QueryAllParentSymbols(IEnumerable<long> pageIds)
         {
             var managementData = CreateCondition(ConditionColumn.PageNodeId, (pageIds.Select(i => (object)i)), ConditionColumn.IsParent, new object[] { 1 });
-            var parentsGroups = _pageSymboleDataSource.GetDeviceGroups(managementData);
-            return parentsGroups;
+            return _pageSymboleDataSource.GetDeviceGroups(managementData);
         }
 
         private static IDictionary<ConditionColumn, IEnumerable<object>> CreateCondition(

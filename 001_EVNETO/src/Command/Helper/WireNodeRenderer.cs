@@ -315,11 +315,7 @@ namespace EVNETO.Command.Helper
         {
             // Candidate nodes are limited to those whose bounding box touches or overlaps the
             // given rectangle.
-            return RefreshNodes(doc, filter =>
-            {
-                var candidate = GetIntersectNodes(filter, doc, min, max);
-                return candidate;
-            });
+            return RefreshNodes(doc, filter => GetIntersectNodes(filter, doc, min, max));
         }
 
         /// <summary>

@@ -646,8 +646,7 @@ namespace EVNETO.Command.Scoot
                 pts[1] = con.Segment.GetToPoint().TransformBy(PreviewMatrix);
             }
 
-            LineSegment3d con1 = new LineSegment3d(pts[0], pts[1]);
-            return con1;
+            return new LineSegment3d(pts[0], pts[1]);
         }
 
         /// <summary>

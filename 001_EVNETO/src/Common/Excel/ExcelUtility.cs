@@ -19,8 +19,7 @@ namespace EVNETO.Common.Excel
             // wrapper leaves this method.
             using (var oWbs = new ComWrapper<Excel.Workbooks>(app.Workbooks))
             {
-                var oWb = new ComWrapper<Excel.Workbook>(oWbs.ComObject.Open(path));
-                return oWb;
+                return new ComWrapper<Excel.Workbook>(oWbs.ComObject.Open(path));
             }
         }
 
@@ -28,8 +27,7 @@ namespace EVNETO.Common.Excel
         {
             using (var oWbs = new ComWrapper<Excel.Workbooks>(app.Workbooks))
             {
-                var oWb = new ComWrapper<Excel.Workbook>(oWbs.ComObject.Add());
-                return oWb;
+                return new ComWrapper<Excel.Workbook>(oWbs.ComObject.Add());
             }
         }
 
@@ -40,8 +38,7 @@ namespace EVNETO.Common.Excel
         {
             using (var shts = new ComWrapper<Excel.Sheets>(book.ComObject.Sheets))
             {
-                var oSheet = new ComWrapper<Excel.Worksheet>(shts.ComObject[name]);
-                return oSheet;
+                return new ComWrapper<Excel.Worksheet>(shts.ComObject[name]);
             }
         }
 

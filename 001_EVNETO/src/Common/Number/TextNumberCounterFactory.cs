@@ -14,8 +14,7 @@ namespace EVNETO.Common.Number
         {
             // The order matters. Text ending in a letter becomes alphabetic first, and a pure
             // digit string falls through to the numeric counter.
-            TextNumberCounter counter = ParseAsAlphabetTextCounter(text) ?? ParseAsNumericTextCounter(text) ?? ParseAsUncountableTextCounter(text);
-            return counter;
+            return ParseAsAlphabetTextCounter(text) ?? ParseAsNumericTextCounter(text) ?? ParseAsUncountableTextCounter(text);
         }
 
         /// <summary>

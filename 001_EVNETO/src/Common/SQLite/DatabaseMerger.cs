@@ -336,8 +336,7 @@ namespace EVNETO.Common.SQLite
             // depend on the open connection.
             using (var con = DataTableMerger.CreateConnection(path))
             {
-                var result = DataTableMerger.QueryAllTableNames(con);
-                return result;
+                return DataTableMerger.QueryAllTableNames(con);
             }
         }
     }

@@ -71,8 +71,7 @@ namespace EVNETO.Common.Utility
                                     ms.Position = 0;
                                     using (var image = new Bitmap(ms))
                                     {
-                                        Bitmap bitmap = new Bitmap(image);
-                                        return bitmap;
+                                        return new Bitmap(image);
                                     }
                                 }
                             }
@@ -88,8 +87,7 @@ namespace EVNETO.Common.Utility
                                 ms.Position = 0;
                                 using (var image = Bitmap.FromStream(ms))
                                 {
-                                    Bitmap bitmap = new Bitmap(image);
-                                    return bitmap;
+                                    return new Bitmap(image);
                                 }
                             }
                         }

@@ -178,20 +178,17 @@ namespace EVNETO.Common.Utility
 
         public static IList<string> GetLayerNames(Transaction tran, Database db)
         {
-            var retList = GetSymbolTableNames(tran, db.LayerTableId);
-            return retList;
+            return GetSymbolTableNames(tran, db.LayerTableId);
         }
 
         public static IList<string> GetTextStyleNames(Transaction tran, Database db)
         {
-            var retList = GetSymbolTableNames(tran, db.TextStyleTableId);
-            return retList;
+            return GetSymbolTableNames(tran, db.TextStyleTableId);
         }
 
         public static IList<string> GetLineStyleNames(Transaction tran, Database db)
         {
-            var retList = GetSymbolTableNames(tran, db.LinetypeTableId);
-            return retList;
+            return GetSymbolTableNames(tran, db.LinetypeTableId);
         }
 
 
