@@ -632,9 +632,9 @@ namespace EVNETO.Catalog
             return CopyTableSQL(names, ToAssemblyTableName(srcGroup), ToAssemblyTableName(dstGroup));
         }
 
-        private string CopyTableSQL(IEnumerable<string>fields, string srcGroup, string dstGruop)
+        private string CopyTableSQL(IEnumerable<string>fields, string srcGroup, string dstGroup)
         {
-            return "INSERT INTO [" + dstGruop + "] SELECT " + string.Join(",", fields) + " FROM [" + srcGroup + "];";
+            return "INSERT INTO [" + dstGroup + "] SELECT " + string.Join(",", fields) + " FROM [" + srcGroup + "];";
         }
 
         private string RenameTableSQL(string nameFrom, string nameTo)

@@ -441,9 +441,9 @@ namespace EVNETO.GUI
 
         private void InsertSymbol()
         {
-            var shiems = this.lvSymbols.SelectedItems;
+            var selectedItems = this.lvSymbols.SelectedItems;
 
-            if (shiems.Count <= 0)
+            if (selectedItems.Count <= 0)
             {
                 return;
             }
@@ -468,7 +468,7 @@ namespace EVNETO.GUI
             iniFile.SetValue(this.Name, this.menuSymDisplay.Name, this.menuSymDisplay.SelectedIndex);
             iniFile.SetValue(this.Name, this.menuSymHV.Name, this.menuSymHV.SelectedIndex);
 
-            this.SymbolPath = (string)shiems[0].Tag;
+            this.SymbolPath = (string)selectedItems[0].Tag;
             this.DialogResult = DialogResult.OK;
             this.Close();
 
@@ -476,13 +476,13 @@ namespace EVNETO.GUI
 
         private void lvSymbols_Click(object sender, EventArgs e)
         {
-            var shiems = this.lvSymbols.SelectedItems;
+            var selectedItems = this.lvSymbols.SelectedItems;
 
-            if (shiems.Count <= 0)
+            if (selectedItems.Count <= 0)
             {
                 return;
             }
-            var itemPath = (string)shiems[0].Tag;
+            var itemPath = (string)selectedItems[0].Tag;
             this.picBox.ImageLocation = Path.ChangeExtension(itemPath, "png");
         }
 
@@ -493,14 +493,14 @@ namespace EVNETO.GUI
 
         private void EditLvSymbol()
         {
-            var shiems = this.lvSymbols.SelectedItems;
+            var selectedItems = this.lvSymbols.SelectedItems;
 
-            if (shiems.Count <= 0)
+            if (selectedItems.Count <= 0)
             {
                 return;
             }
 
-            var itemPath = (string)shiems[0].Tag;
+            var itemPath = (string)selectedItems[0].Tag;
             this.EditSymbolPath = itemPath;
             // Closes without setting DialogResult, so callers tell edit from place by
             // EditSymbolPath rather than by OK.
@@ -858,9 +858,9 @@ namespace EVNETO.GUI
 
         private void ShowMenuFileOperations()
         {
-            var shiems = this.lvSymbols.SelectedItems;
+            var selectedItems = this.lvSymbols.SelectedItems;
 
-            if (shiems.Count <= 0)
+            if (selectedItems.Count <= 0)
             {
                 this.menuFileOperationsInsertSymbol.Enabled = false;
                 this.menuFileOperationsOpenFile.Enabled = false;
