@@ -218,16 +218,7 @@ namespace EVNETO.Command
                     style.StartNumber = wireNo.Number;
 
                     // 線番書式
-                    var frmInfo = new GUI.FormSenban.SenbanFormInfo()
-                    {
-                        Style = style,
-                        WireDef = wireNo.GetWireDef(),
-                        Color = wireNo.WireColor,
-                        ColorName = wireNo.WireColorName,
-                        AryInvisible = wireNo.GetInvisibleList(),
-                        IsKakutei = wireNo.Kakutei,
-                        WireNumberType = wireNo.WireNumberType
-                    };
+                    var frmInfo = FormInfoOf(wireNo, style);
                     var formInfo = FromSenbanShow(frmInfo, _pageInfo, GUI.FormSenban.ExecMode.Copy);
                     // Closing the form without confirming ends the whole command, not just this
                     // copy.

@@ -174,16 +174,7 @@ public class CmdEditSenban : CmdSenbanBase
         // number.
         style.StartNumber = wireNo.Number;
 
-        SenbanFormInfo senbanInfo = new()
-        {
-            Style = style,
-            WireDef = wireNo.GetWireDef(),
-            Color = wireNo.WireColor,
-            ColorName = wireNo.WireColorName,
-            AryInvisible = wireNo.GetInvisibleList(),
-            IsKakutei = wireNo.Kakutei,
-            WireNumberType = wireNo.WireNumberType
-        };
+        SenbanFormInfo senbanInfo = FormInfoOf(wireNo, style);
         SenbanFormInfo formInfo = FromSenbanShow(senbanInfo, _pageInfo, ExecMode.Edit);
         // A cancelled dialog yields null. The command exits, and true tells the caller to stop
         // looping.
@@ -360,16 +351,7 @@ public class CmdEditSenban : CmdSenbanBase
     private bool EditAttributesOnly(WireNoBaseSymbol wireNo, Editor editor, Matrix3d cs)
     {
         StyleLineNumber style = wireNo.GetStyle();
-        SenbanFormInfo senbanInfo = new()
-        {
-            Style = style,
-            WireDef = wireNo.GetWireDef(),
-            Color = wireNo.WireColor,
-            ColorName = wireNo.WireColorName,
-            AryInvisible = wireNo.GetInvisibleList(),
-            IsKakutei = wireNo.Kakutei,
-            WireNumberType = wireNo.WireNumberType
-        };
+        SenbanFormInfo senbanInfo = FormInfoOf(wireNo, style);
         SenbanFormInfo formInfo = FromSenbanShow(senbanInfo, _pageInfo, ExecMode.EditAttributesOnly);
         if (formInfo == null) { OnExit(); return true; }
 
@@ -465,16 +447,7 @@ public class CmdEditSenban : CmdSenbanBase
         StyleLineNumber style = wireNo.GetStyle();
         style.StartNumber = wireNo.Number;
 
-        SenbanFormInfo formInfo = new SenbanFormInfo
-        {
-            Style = style,
-            WireDef = wireNo.GetWireDef(),
-            Color = wireNo.WireColor,
-            ColorName = wireNo.WireColorName,
-            AryInvisible = wireNo.GetInvisibleList(),
-            IsKakutei = wireNo.Kakutei,
-            WireNumberType = wireNo.WireNumberType
-        };
+        SenbanFormInfo formInfo = FormInfoOf(wireNo, style);
 
         // The form info is filled from the symbol, so its own style and number shape the formed
         // symbol that is copied into wireNo.

@@ -122,6 +122,23 @@ namespace EVNETO.Command
         }
 
         /// <summary>
+        /// 線番シンボルの書式・線定義・色・非表示・確定・種別をフォーム情報にする
+        /// </summary>
+        protected static SenbanFormInfo FormInfoOf(WireNoBaseSymbol wireNo, StyleLineNumber style)
+        {
+            return new SenbanFormInfo
+            {
+                Style = style,
+                WireDef = wireNo.GetWireDef(),
+                Color = wireNo.WireColor,
+                ColorName = wireNo.WireColorName,
+                AryInvisible = wireNo.GetInvisibleList(),
+                IsKakutei = wireNo.Kakutei,
+                WireNumberType = wireNo.WireNumberType
+            };
+        }
+
+        /// <summary>
         /// フォームを表示する
         /// </summary>
         /// <param name="info"></param>
