@@ -323,18 +323,7 @@ namespace EVNETO.Tests
         {
             // Page 002's wire carries a confirmed number 5; page 001's departure symbol has another signal, its wire number 1.
             string departure;
-            var p = JoinedPages("P12R_", out departure, "S2");
-            Activate(p, 1);
-            HostSession.AnswerDialog<FormSenban>(f =>
-            {
-                f.Controls.Find("chkKakutei", true).OfType<CheckBox>().Single().Checked = true;
-                f.Controls.Find("txtNumber", true).Single().Text = "5";
-                Press(f, "btnOK");
-            });
-            session.Run("InsertSenban\n50,50\n");
-            Activate(p, 0);
-            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
-            session.Run("InsertSenban\n50,50\n");
+            var p = ConfirmedArrival("P12R_", out departure);
             session.Run("BatchSaveAll\n");
 
             // Giving the departure symbol signal S1 would carry number 1 onto the confirmed 5: refused, undone.
@@ -349,6 +338,24 @@ namespace EVNETO.Tests
             Assert.Equal("S2", AttributeOf(p.Pages[0], departure, "SIGNALCODE"));
             Activate(p, 1);
             Assert.Equal(new[] { 5 }, WireNumberTests.WireNumbers().Select(n => n.Number).ToArray());
+        }
+
+        /// <summary>Joined pages whose page 002 wire has the confirmed number 5 and whose page 001 wire, leaving by a departure of signal S2, its own number.</summary>
+        private TestProject ConfirmedArrival(string name, out string departure)
+        {
+            var p = JoinedPages(name, out departure, "S2");
+            Activate(p, 1);
+            HostSession.AnswerDialog<FormSenban>(f =>
+            {
+                f.Controls.Find("chkKakutei", true).OfType<CheckBox>().Single().Checked = true;
+                f.Controls.Find("txtNumber", true).Single().Text = "5";
+                Press(f, "btnOK");
+            });
+            session.Run("InsertSenban\n50,50\n");
+            Activate(p, 0);
+            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertSenban\n50,50\n");
+            return p;
         }
 
         private static void Activate(TestProject p, int page)
@@ -409,18 +416,7 @@ namespace EVNETO.Tests
         {
             // Page 002's wire has the confirmed number 5, page 001's departure (signal S2 at first) its own number.
             string departure;
-            var p = JoinedPages("P12F_", out departure, "S2");
-            Activate(p, 1);
-            HostSession.AnswerDialog<FormSenban>(f =>
-            {
-                f.Controls.Find("chkKakutei", true).OfType<CheckBox>().Single().Checked = true;
-                f.Controls.Find("txtNumber", true).Single().Text = "5";
-                Press(f, "btnOK");
-            });
-            session.Run("InsertSenban\n50,50\n");
-            Activate(p, 0);
-            HostSession.AnswerDialog<FormSenban>(f => Press(f, "btnOK"));
-            session.Run("InsertSenban\n50,50\n");
+            var p = ConfirmedArrival("P12F_", out departure);
             int number = WireNumberTests.WireNumbers().Single().Number;
             // The departure now takes signal S1, and is sent as a forced handle beside a normal one.
             HostSession.OnHost(() =>
