@@ -457,8 +457,7 @@ namespace EVNETO.Catalog
                     {
                         var newFields = Misc.EnumToStrings(typeof(CatalogFields)).ToList();
                         newFields.Remove(CatalogFields.Obsolete.ToString());
-                        shapeColumns.AddRange(conn.Execute(SQLCreater.GetTableInfo(shapeName)).AsEnumerable()
-                            .Select(r => r.Field<string>(SQLCreater.TableInfoFields.name.ToString()))
+                        shapeColumns.AddRange(conn.GetFieldNames(shapeName)
                             .Where(f => newFields.Contains(f, StringComparer.OrdinalIgnoreCase) && !columns.Contains(f, StringComparer.OrdinalIgnoreCase)));
                     }
 
@@ -517,10 +516,10 @@ namespace EVNETO.Catalog
                         optFields.Remove(CatalogOptionFields.Obsolete.ToString());
 
                         // 旧テーブルに存在するカラムのみを対象とする
-                        var oldOptFields = conn.Execute(SQLCreater.GetTableInfo(oldOptionName)).AsEnumerable().Select(r => r.Field<string>(SQLCreater.TableInfoFields.name.ToString())).ToList();
+                        var oldOptFields = conn.GetFieldNames(oldOptionName);
                         if (optOld)
                         {
-                            oldOptFields.AddRange(conn.Execute(SQLCreater.GetTableInfo(optionShapeName)).AsEnumerable().Select(r => r.Field<string>(SQLCreater.TableInfoFields.name.ToString())));
+                            oldOptFields.AddRange(conn.GetFieldNames(optionShapeName));
                         }
                         optFields.RemoveAll(f => !oldOptFields.Contains(f, StringComparer.OrdinalIgnoreCase));
 
