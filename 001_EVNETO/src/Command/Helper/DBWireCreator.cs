@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
-using System.Globalization;
 using System.Linq;
 
 namespace EVNETO.Command.Helper
@@ -137,8 +136,8 @@ namespace EVNETO.Command.Helper
             // The match is an open box of ±_tolerance around the point on both axes. For tolerance
             // 0.01 and X = 10, only FromX or ToX strictly between 9.99 and 10.01 matches. With
             // tolerance 0 nothing can match.
-            string sql_search_by_point = $"SELECT Handle, PageNodeId, LinkIndex, SignalCode, WireNo, WireNoHandle, WireNoPageNodeId, FromX, FromY, FromHandle, ToX, ToY, ToHandle FROM DWG_WireElement WHERE (({fromX.ToString(CultureInfo.InvariantCulture)} < FromX AND FromX < {toX.ToString(CultureInfo.InvariantCulture)} AND {fromY.ToString(CultureInfo.InvariantCulture)} < FromY AND FromY < {toY.ToString(CultureInfo.InvariantCulture)}) "
-                + $" OR ({fromX.ToString(CultureInfo.InvariantCulture)} < ToX AND ToX < {toX.ToString(CultureInfo.InvariantCulture)} AND {fromY.ToString(CultureInfo.InvariantCulture)} < ToY AND ToY < {toY.ToString(CultureInfo.InvariantCulture)})) AND PageNodeId = {pos.PageId.ToString(CultureInfo.InvariantCulture)}";
+            string sql_search_by_point = FormattableString.Invariant($"SELECT Handle, PageNodeId, LinkIndex, SignalCode, WireNo, WireNoHandle, WireNoPageNodeId, FromX, FromY, FromHandle, ToX, ToY, ToHandle FROM DWG_WireElement WHERE (({fromX} < FromX AND FromX < {toX} AND {fromY} < FromY AND FromY < {toY}) ")
+                + FormattableString.Invariant($" OR ({fromX} < ToX AND ToX < {toX} AND {fromY} < ToY AND ToY < {toY})) AND PageNodeId = {pos.PageId}");
             Common.IJEApp.SystemManager.Instance.LOGGER.Debug(sql_search_by_point);
             DataTable works = conn.Execute(sql_search_by_point);
             int count = 0;
