@@ -87,14 +87,7 @@ namespace EVNETO.GUI
             }
             else
             {
-                try
-                {
-                    selectSymbolPath.InitialDirectory = System.IO.Path.GetDirectoryName(txtSymbolPath.Text);
-                    selectSymbolPath.FileName = System.IO.Path.GetFileName(txtSymbolPath.Text);
-                }
-                catch (ArgumentException)
-                {
-                }
+                EVNETO.Common.Utility.ControlUtility.SeedFileDialog(selectSymbolPath, txtSymbolPath.Text);
             }
             if (selectSymbolPath.ShowDialog(this) != DialogResult.OK)
             {

@@ -335,14 +335,7 @@ namespace EVNETO.GUI
 			}
 			else
 			{
-				try
-				{
-					this.openFileDialog.InitialDirectory = Path.GetDirectoryName(txt.Text);
-					this.openFileDialog.FileName = Path.GetFileName(txt.Text);
-				}
-				catch (ArgumentException)
-				{
-				}
+				ControlUtility.SeedFileDialog(this.openFileDialog, txt.Text);
 			}
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{
@@ -354,14 +347,7 @@ namespace EVNETO.GUI
 		{
 			if (!String.IsNullOrEmpty(txtExcel.Text))
 			{
-				try
-				{
-					this.outPathFileDialog.InitialDirectory = Path.GetDirectoryName(txtExcel.Text);
-					this.outPathFileDialog.FileName = Path.GetFileName(txtExcel.Text);
-				}
-				catch (ArgumentException)
-				{
-				}
+				ControlUtility.SeedFileDialog(this.outPathFileDialog, txtExcel.Text);
 			}
 
 			this.outPathFileDialog.Filter = "XLSXファイル|*.xlsx";
@@ -376,14 +362,7 @@ namespace EVNETO.GUI
 		{
 			if (!String.IsNullOrEmpty(txtCSV.Text))
 			{
-				try
-				{
-					this.outPathFileDialog.InitialDirectory = Path.GetDirectoryName(txtCSV.Text);
-					this.outPathFileDialog.FileName = Path.GetFileName(txtCSV.Text);
-				}
-				catch (ArgumentException)
-				{
-				}
+				ControlUtility.SeedFileDialog(this.outPathFileDialog, txtCSV.Text);
 			}
 
 			this.outPathFileDialog.Filter = "CSVファイル|*.csv";

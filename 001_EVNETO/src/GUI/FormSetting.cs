@@ -191,14 +191,7 @@ namespace EVNETO.GUI
             {
                 // The current path is split into folder and file name so the dialog opens
                 // preselected on that file.
-                try
-                {
-                    selectLocPath.InitialDirectory = System.IO.Path.GetDirectoryName(txt.Text);
-                    selectLocPath.FileName = System.IO.Path.GetFileName(txt.Text);
-                }
-                catch (ArgumentException)
-                {
-                }
+                EVNETO.Common.Utility.ControlUtility.SeedFileDialog(selectLocPath, txt.Text);
             }
             if (selectLocPath.ShowDialog(this) != DialogResult.OK)
             {
@@ -289,14 +282,7 @@ namespace EVNETO.GUI
             }
             else
             {
-                try
-                {
-                    selectLocPath.InitialDirectory = System.IO.Path.GetDirectoryName(txtBaseSettenFileName.Text);
-                    selectLocPath.FileName = System.IO.Path.GetFileName(txtBaseSettenFileName.Text);
-                }
-                catch (ArgumentException)
-                {
-                }
+                EVNETO.Common.Utility.ControlUtility.SeedFileDialog(selectLocPath, txtBaseSettenFileName.Text);
             }
             if (selectLocPath.ShowDialog(this) != DialogResult.OK) return;
             txtBaseSettenFileName.Text = selectLocPath.FileName;

@@ -11,6 +11,21 @@ namespace EVNETO.Common.Utility
     public static class ControlUtility
     {
         /// <summary>
+        /// パスからファイルダイアログの初期フォルダとファイル名を設定する。パスとして読めない文字列では設定しない。
+        /// </summary>
+        public static void SeedFileDialog(FileDialog dialog, string path)
+        {
+            try
+            {
+                dialog.InitialDirectory = Path.GetDirectoryName(path);
+                dialog.FileName = Path.GetFileName(path);
+            }
+            catch (ArgumentException)
+            {
+            }
+        }
+
+        /// <summary>
         /// 해당 데이터에 숫자 포함문자열을 정렬한다.
         /// </summary>
         /// <param name="lhs"></param>

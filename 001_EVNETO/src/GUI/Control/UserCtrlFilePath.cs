@@ -54,15 +54,7 @@ namespace EVNETO.GUI.Control
                     {
                         // Existing text seeds the dialog. For example, "C:\data\a.dwg" opens in
                         // "C:\data" with "a.dwg" preselected.
-                        try
-                        {
-                            this.fileDialog.InitialDirectory = System.IO.Path.GetDirectoryName(this.txtBox.Text);
-                            this.fileDialog.FileName = System.IO.Path.GetFileName(this.txtBox.Text);
-                        }
-                        catch (ArgumentException)
-                        {
-                            // Text that is not a valid path leaves the dialog unseeded.
-                        }
+                        EVNETO.Common.Utility.ControlUtility.SeedFileDialog(this.fileDialog, this.txtBox.Text);
                     }
                     // The file filter is looked up with the same Tag text.
                     this.fileDialog.Filter = AppConstants.Paths.Filter[type];
