@@ -304,16 +304,12 @@ namespace EVNETO.Command.FreeSymbol
                 return false;
             }
 
-            var ptmon = new PointMonitorEventHandler((sender, ev) =>
+            Func<Point3d, Point3d, Point3d> pushOntoOutline = (curPt, orgPt) =>
             {
-                ev.Context.DrawContext.SubEntityTraits.Color = 7;
-                Point3d orgPt = ev.Context.PointComputed ? ev.Context.ObjectSnappedPoint : ev.Context.RawPoint;
-                Point3d curPt = offsetPl.GetClosestPointTo(orgPt, false);
-
-                // With exactly one direction, the preview is pushed along that direction onto the
-                // outline. A ray from the cursor's closest point hits the outline, and the shape
-                // is drawn one radius back inside from the hit nearest the cursor. With two or
-                // more directions, the preview stays on the inner offset.
+                // With exactly one direction, the preview and the placed point are pushed along that
+                // direction onto the outline. A ray from the cursor's closest point hits the outline,
+                // and the shape is drawn one radius back inside from the hit nearest the cursor. With
+                // two or more directions, the point stays on the inner offset.
                 if (directions.Count == 1)
                 {
                     var dir = directions.First();
@@ -360,6 +356,14 @@ namespace EVNETO.Command.FreeSymbol
                         }
                     }
                 }
+                return curPt;
+            };
+
+            var ptmon = new PointMonitorEventHandler((sender, ev) =>
+            {
+                ev.Context.DrawContext.SubEntityTraits.Color = 7;
+                Point3d orgPt = ev.Context.PointComputed ? ev.Context.ObjectSnappedPoint : ev.Context.RawPoint;
+                Point3d curPt = pushOntoOutline(offsetPl.GetClosestPointTo(orgPt, false), orgPt);
 
                 using (var dEntity = CreatePointShape(radius, curPt, shape))
                 {
@@ -393,11 +397,8 @@ namespace EVNETO.Command.FreeSymbol
                 ppr = ed.GetPoint("\n挿入点を指示:");
             }
             // The monitor is removed right after the prompt. The lambda captures offsetPl, which
-            // is disposed just below, so it must not run after this point.
+            // is disposed below, so it must not run after this point.
             ed.PointMonitor -= ptmon;
-
-            // ポリラインを削除
-            plFreeSymbol.Dispose();
 
             Entity drawEntity = null;
             Point3d insPt = new Point3d();
@@ -405,12 +406,15 @@ namespace EVNETO.Command.FreeSymbol
             // false, and that ends the add loop in ConnectPoint.
             if (ppr.Status == PromptStatus.OK)
             {
-                // The committed point is taken from the inner offset alone; the ray adjustment
-                // above only changes the preview. With one direction, the placed point can
-                // therefore differ from what was shown.
-                insPt = offsetPl.GetClosestPointTo(ppr.Value, false);
+                // The committed point is taken from the inner offset and, with one direction,
+                // pushed onto the outline along it as the preview above does, so the placed point
+                // is the one that was shown.
+                insPt = pushOntoOutline(offsetPl.GetClosestPointTo(ppr.Value, false), ppr.Value);
                 drawEntity = CreatePointShape(radius, insPt, shape);
             }
+
+            // ポリラインを削除
+            plFreeSymbol.Dispose();
             offsetPl.Dispose();
             offsetPl = null;
 
