@@ -622,8 +622,9 @@ namespace EVNETO.Command.FreeSymbol
                 {
 
                     var attdefs = ptIds.Select(i => tr.GetObject(i, OpenMode.ForRead) as AttributeDefinition).ToList();
-                    // The POINT definition supplies the number. The shape's own references are
-                    // then matched by that number, taking any tag that holds TERMINAL or POINT.
+                    // The POINT definitions supply the numbers, one per direction the point was
+                    // placed with. The shape's own references are then matched by those numbers,
+                    // taking any tag that holds TERMINAL or POINT.
                     var ptattdef = attdefs.FirstOrDefault(a => a.Tag.Contains("POINT"));
 
                     if (ptattdef == null)
@@ -639,12 +640,13 @@ namespace EVNETO.Command.FreeSymbol
                         ed.WriteMessage("\n接続ポイントの番号を取得できません。");
                         continue;
                     }
+                    var ptstrings = attdefs.Where(a => a.Tag.Contains("POINT")).Select(a => EVNETO.Common.Utility.StringUtils.GetNumberFromString(a.Tag, "\\d+([.][0-9]+)?")).ToList();
                     var blk = tr.GetObject(idFreeSymbol, OpenMode.ForRead) as BlockReference;
                     List<AttributeReference> attrefs = new List<AttributeReference>();
                     foreach (ObjectId idAttRef in blk.AttributeCollection)
                     {
                         var attref = tr.GetObject(idAttRef, OpenMode.ForRead) as AttributeReference;
-                        if (EVNETO.Common.Utility.StringUtils.GetNumberFromString(attref.Tag, "\\d+([.][0-9]+)?") != ptstring)
+                        if (!ptstrings.Contains(EVNETO.Common.Utility.StringUtils.GetNumberFromString(attref.Tag, "\\d+([.][0-9]+)?")))
                         {
                             continue;
                         }
@@ -653,14 +655,14 @@ namespace EVNETO.Command.FreeSymbol
                             attrefs.Add(attref);
                         }
                     }
-                    var termref = attrefs.FirstOrDefault(a => a.Tag.Contains("POINT"));
-                    if (termref == null)
+                    var termrefs = attrefs.Where(a => a.Tag.Contains("POINT")).ToList();
+                    if (!termrefs.Any())
                     {
                         ed.WriteMessage("\n接続ポイントの座標を取得できません。");
                         continue;
                     }
 
-                    var pt = termref.IsDefaultAlignment ? termref.Position : termref.AlignmentPoint;
+                    var ptList = termrefs.Select(r => r.IsDefaultAlignment ? r.Position : r.AlignmentPoint).ToList();
                     // 線分の端点と一致するか
                     var pts = new List<Point3d>();
                     foreach (var segId in segIds)
@@ -675,10 +677,10 @@ namespace EVNETO.Command.FreeSymbol
                         pts.Add(curve.EndPoint);
                     }
 
-                    // A point is removed only if no segment end lies within 0.01 of its POINT
-                    // attribute's point. The segment list was read once when the command started,
-                    // so wires drawn during the loop are not counted.
-                    if (pts.Exists(a => a.DistanceTo(pt) < tolerance))
+                    // A point is removed only if no segment end lies within 0.01 of any of its
+                    // POINT attributes' points. The segment list was read once when the command
+                    // started, so wires drawn during the loop are not counted.
+                    if (pts.Exists(a => ptList.Exists(pt => a.DistanceTo(pt) < tolerance)))
                     {
                         ed.WriteMessage("\n配線が接続されているため削除できません。");
                         continue;
