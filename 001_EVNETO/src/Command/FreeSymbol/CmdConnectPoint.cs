@@ -743,8 +743,8 @@ namespace EVNETO.Command.FreeSymbol
                             {
                                 var tNum = mtch.Value;
                                 attdef.UpgradeOpen();
-                                // Old tag to new tag is recorded so this insert's attribute
-                                // references can be renamed to match their definition.
+                                // Old tag to new tag is recorded so the attribute references of
+                                // every insert of the block can be renamed to match their definition.
                                 attTags[attdef.Tag] = "TERMINAL" + tNum;
                                 attdef.Tag = "TERMINAL" + tNum;
                                 attdef.Prompt = "端子番号" + tNum;
@@ -754,11 +754,12 @@ namespace EVNETO.Command.FreeSymbol
                     }
                 }
 
-                foreach (ObjectId id in blkRef.AttributeCollection)
+                foreach (ObjectId id in btr.GetBlockReferenceIds(true, false).Cast<ObjectId>()
+                    .SelectMany(i => (tr.GetObject(i, OpenMode.ForRead) as BlockReference).AttributeCollection.Cast<ObjectId>()))
                 {
                     AttributeReference attref = tr.GetObject(id, OpenMode.ForRead) as AttributeReference;
-                    // Only references whose tag was renamed in this call are touched. References
-                    // of other inserts sharing the block keep their old tag.
+                    // Only references whose tag was renamed in this call are touched, on every
+                    // insert sharing the block, since the definitions are renamed only once.
                     if (attTags.ContainsKey(attref.Tag))
                     {
                         attref.UpgradeOpen();
