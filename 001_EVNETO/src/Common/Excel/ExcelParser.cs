@@ -119,9 +119,10 @@ namespace EVNETO.Common.Excel
                                                         int rows = (sheet.UsedRange.Rows.Count < 2 ? 2 : sheet.UsedRange.Rows.Count);
                                                         range = sheet.Range[sheet.Cells[1, 1], sheet.Cells[1, colums]];
                                                         // Range.Value on a multi-cell range returns a
-                                                        // 1-based two-dimensional array; Cast flattens it
-                                                        // row by row, so the headers come out left to right.
-                                                        var headerDT = ((dynamic[,])range.Value).Cast<object>().ToList();
+                                                        // 1-based two-dimensional array, on a single cell the
+                                                        // value itself; Cast flattens it row by row, so the
+                                                        // headers come out left to right.
+                                                        var headerDT = (range.Value as Array ?? new object[] { range.Value }).Cast<object>().ToList();
                                                         var num = 1;
                                                         foreach (var header in headerDT)
                                                         {
@@ -139,7 +140,7 @@ namespace EVNETO.Common.Excel
                                                             }
                                                         }
                                                         range = sheet.Range[sheet.Cells[2, 1], sheet.Cells[rows, colums]];
-                                                        var dataArray = ((dynamic[,])range.Value);
+                                                        var dataArray = range.Value as Array ?? new object[] { range.Value };
 
                                                         var tempDatas = new List<object>();
                                                         // A two-dimensional array is enumerated row-major,
