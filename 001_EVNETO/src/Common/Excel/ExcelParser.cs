@@ -55,10 +55,10 @@ namespace EVNETO.Common.Excel
                 return false;
 
             bool flag = false;
-            // Clear removes rows but keeps the columns, so columns from an earlier call stay and
-            // new headers are added after them.
+            // Reset removes the rows and the columns, so nothing of an earlier call is left and
+            // the columns are those of the sheets read now.
             if (_table != null)
-                _table.Clear();
+                _table.Reset();
 
             Excel.Application excel = null;
             try
