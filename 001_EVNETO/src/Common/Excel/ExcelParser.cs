@@ -128,10 +128,11 @@ namespace EVNETO.Common.Excel
                                                         {
                                                             // Blank headers become NULL1, NULL2 and so on, in
                                                             // order of appearance, so every column still gets a
-                                                            // unique name.
+                                                            // name; a later sheet shares them like other headers.
                                                             if (header == null || string.IsNullOrEmpty(header.ToString()))
                                                             {
-                                                                _table.Columns.Add(string.Concat("NULL", num.ToString()));
+                                                                if (!_table.Columns.Contains(string.Concat("NULL", num.ToString())))
+                                                                    _table.Columns.Add(string.Concat("NULL", num.ToString()));
                                                                 num++;
                                                             }
                                                             else if (!_table.Columns.Contains(header.ToString()))
