@@ -124,6 +124,8 @@ namespace EVNETO.Common.Excel
                                                         // headers come out left to right.
                                                         var headerDT = (range.Value as Array ?? new object[] { range.Value }).Cast<object>().ToList();
                                                         var num = 1;
+                                                        // The table column of each sheet column, left to right.
+                                                        var columnNames = new List<string>();
                                                         foreach (var header in headerDT)
                                                         {
                                                             // Blank headers become NULL1, NULL2 and so on, in
@@ -133,11 +135,14 @@ namespace EVNETO.Common.Excel
                                                             {
                                                                 if (!_table.Columns.Contains(string.Concat("NULL", num.ToString())))
                                                                     _table.Columns.Add(string.Concat("NULL", num.ToString()));
+                                                                columnNames.Add(string.Concat("NULL", num.ToString()));
                                                                 num++;
                                                             }
-                                                            else if (!_table.Columns.Contains(header.ToString()))
+                                                            else
                                                             {
-                                                                _table.Columns.Add(header.ToString());
+                                                                if (!_table.Columns.Contains(header.ToString()))
+                                                                    _table.Columns.Add(header.ToString());
+                                                                columnNames.Add(header.ToString());
                                                             }
                                                         }
                                                         range = sheet.Range[sheet.Cells[2, 1], sheet.Cells[rows, colums]];
@@ -147,19 +152,21 @@ namespace EVNETO.Common.Excel
                                                         // A two-dimensional array is enumerated row-major,
                                                         // so cells arrive left to right, then top to bottom.
                                                         // A row is emitted each time the buffer reaches the
-                                                        // column count. With 3 columns and 6 cells, this
+                                                        // sheet width. With 3 columns and 6 cells, this
                                                         // gives two rows.
                                                         foreach (object item in dataArray)
                                                         {
                                                             var temp = item != null ? item.ToString() : "";
                                                             tempDatas.Add(temp);
-                                                            // If duplicate headers were skipped, the column
-                                                            // count is smaller than the sheet width, so row
-                                                            // boundaries shift against the sheet rows. Cells
-                                                            // left over at the end are dropped.
-                                                            if (tempDatas.Count >= _table.Columns.Count)
+                                                            // Each cell goes to the table column of its header, so
+                                                            // merged sheets keep their values in place; of
+                                                            // duplicate headers the rightmost cell is kept.
+                                                            if (tempDatas.Count >= colums)
                                                             {
-                                                                _table.Rows.Add(tempDatas.ToArray());
+                                                                var row = _table.NewRow();
+                                                                for (int c = 0; c < colums; c++)
+                                                                    row[columnNames[c]] = tempDatas[c];
+                                                                _table.Rows.Add(row);
                                                                 tempDatas = new List<dynamic>();
                                                             }
                                                         }
