@@ -13,7 +13,7 @@ namespace EVNETO.Common.Ini
     class ProfileIO
     {
         /// <summary>初期化ファイルIO</summary>
-        protected static IniFile SysIni;
+        protected IniFile SysIni;
 
         /// <summary>パスセクション</summary>
         public PathItem pathItem;
@@ -47,18 +47,21 @@ namespace EVNETO.Common.Ini
                 SysIni = new IniFile(path);
             }
 
-            // The section objects hold no state of their own. Each property reads or writes the
-            // shared static SysIni on every access, so values are never cached.
-            pathItem = new PathItem();
-            formItem = new FormItem();
-            prefixItem = new PrefixItem();
-            zuwakuItem = new ZuwakuItem();
+            // The section objects hold only this instance's SysIni. Each property reads or writes
+            // that file on every access, so values are never cached.
+            pathItem = new PathItem { SysIni = SysIni };
+            formItem = new FormItem { SysIni = SysIni };
+            prefixItem = new PrefixItem { SysIni = SysIni };
+            zuwakuItem = new ZuwakuItem { SysIni = SysIni };
         }
 
         #region 内部セクションクラス
         /// <summary>パスセクション</summary>
         internal class PathItem
         {
+            /// <summary>初期化ファイルIO</summary>
+            internal IniFile SysIni;
+
             /// <summary>
             /// マスター図面のフルパス
             /// </summary>
@@ -125,6 +128,9 @@ namespace EVNETO.Common.Ini
         /// <summary>ユーザーフォーム表示セクション</summary>
         internal class FormItem
         {
+            /// <summary>初期化ファイルIO</summary>
+            internal IniFile SysIni;
+
             /// <summary>
             /// The key names in this section match those in the Prefix section. The section name
             /// alone tells the two sets apart.
@@ -179,6 +185,9 @@ namespace EVNETO.Common.Ini
         /// <summary>タグ接頭語リストセクション</summary>
         internal class PrefixItem
         {
+            /// <summary>初期化ファイルIO</summary>
+            internal IniFile SysIni;
+
             /// <summary>
             /// Values are returned as stored. An absent key gives an empty string, not null.
             /// </summary>
@@ -253,6 +262,9 @@ namespace EVNETO.Common.Ini
         /// <summary>ページサイズリストセクション</summary>
         internal class ZuwakuItem
         {
+            /// <summary>初期化ファイルIO</summary>
+            internal IniFile SysIni;
+
             /// <summary>
             /// Keys in this section are the sequence numbers written by the setter below, starting
             /// at 1.
