@@ -124,6 +124,20 @@ namespace EVNETO.Tests
             Assert.Equal(4, WireNumbers().Count);
         }
 
+        /// <summary>An auxiliary line drawn upwards numbers the wires it crosses from the bottom up.</summary>
+        [Fact]
+        public void InsertMultiSenbanNumbersFromTheBottomAlongAnUpwardAuxiliaryLine()
+        {
+            ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W4up_"), 1);
+            string high = DrawWire(10, 80, 70, 80);
+            string middle = DrawWire(10, 60, 70, 60);
+            string low = DrawWire(10, 40, 70, 40);
+            HostSession.AnswerDialog<FormMultiSenban>(f => Press(f, "btnOK"));
+            session.Run("InsertMultiSenban\n30,30\n30,90\n");
+
+            Assert.Equal(new int?[] { 1, 2, 3 }, new[] { SegmentNumber(low), SegmentNumber(middle), SegmentNumber(high) });
+        }
+
         // ---- W5 ----
 
         [Fact]

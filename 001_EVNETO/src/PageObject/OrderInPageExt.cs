@@ -54,10 +54,10 @@ namespace EVNETO.PageObject
         /// <param name="pt2">2点目の座標</param>
         public static OrderInPage GetOrderEnumByPoints(Point3d pt1, Point3d pt2)
         {
-            // Y counts as "top" when it is larger. pt1 below pt2 gives a top-first order; for
-            // example (0,0)→(5,5) gives LeftTop_RightBottom.
+            // Y counts as "top" when it is larger. pt1 above pt2 gives a top-first order; for
+            // example (0,5)→(5,0) gives LeftTop_RightBottom and (0,0)→(5,5) LeftBottom_RightTop.
             OrderInPage order;
-            if (pt1.Y < pt2.Y)
+            if (pt1.Y > pt2.Y)
             {
                 order = pt1.X < pt2.X ? OrderInPage.LeftTop_RightBottom : OrderInPage.RightTop_LeftBottom;
             }
