@@ -166,9 +166,9 @@ namespace EVNETO.Tests
         }
 
         /// <summary>
-        /// A cable with two devices at each end: each column stacks its devices YPitch apart (centre to centre for
-        /// equal heights), the first pair is joined straight, each other device through a bend 5 beside the line's
-        /// middle; one dimension for the one cable.
+        /// A cable with two devices at each end: each column stacks its devices with a gap of YPitch between one and the
+        /// next, the first pair is joined straight, each other device through a bend 5 beside the line's middle; one
+        /// dimension for the one cable.
         /// </summary>
         [Fact]
         public void InsertCableShapeStacksTheDevicesOfEachEndAndJoinsThemThroughTheMiddle()
@@ -185,8 +185,8 @@ namespace EVNETO.Tests
             Assert.Equal(2, right.Length);
             Assert.Equal(left[0].MaxPoint.X, left[1].MaxPoint.X, 6);
             Assert.Equal(right[0].MinPoint.X, right[1].MinPoint.X, 6);
-            Assert.Equal(90, left[0].MinPoint.Y - left[1].MinPoint.Y, 6);
-            Assert.Equal(90, right[0].MinPoint.Y - right[1].MinPoint.Y, 6);
+            Assert.Equal(90, left[0].MinPoint.Y - left[1].MaxPoint.Y, 6);
+            Assert.Equal(90, right[0].MinPoint.Y - right[1].MaxPoint.Y, 6);
 
             Assert.Equal(3, shape.Lines.Count);
             // From the lower left device to the middle, and from the middle to the lower right one.
@@ -195,7 +195,7 @@ namespace EVNETO.Tests
             Assert.Equal(left[1].MaxPoint.X, bent[0].MinPoint.X, 6);
             // (the band of width 1 reaches past its corner at the middle by less than its width)
             Assert.InRange(bent[0].MaxPoint.X, 0, 1);
-            Assert.Equal(-90 - 0.5, bent[0].MinPoint.Y, 6);
+            Assert.Equal(-20 - 90 - 20 - 0.5, bent[0].MinPoint.Y, 6);
             Assert.InRange(bent[1].MinPoint.X, -1, 0);
             Assert.Equal(right[1].MinPoint.X, bent[1].MaxPoint.X, 6);
             Assert.Equal(new[] { "W1:15m" }, shape.Dims);

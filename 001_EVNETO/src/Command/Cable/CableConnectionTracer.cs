@@ -298,11 +298,11 @@ namespace EVNETO.Command.Cable
                     {
                         cx = linePt.Value.X;
                         cy = linePt.Value.Y - prevHeight * 0.5;
-                        // Each later centre lies below the previous one by prevHeight/2 + YPitch -
+                        // Each later centre lies below the previous one by prevHeight/2 + YPitch +
                         // pitch/2. For example, prev height 10, height 6 and YPitch 20 move the
-                        // centre down by 5 + 20 - 3 = 22, which leaves a gap of 14 between the two
+                        // centre down by 5 + 20 + 3 = 28, which leaves a gap of 20 between the two
                         // extents.
-                        cy -= YPitch - pitch * 0.5;
+                        cy -= YPitch + pitch * 0.5;
                     }
                     Point3d dpt = new Point3d(cx, cy, 0);
                     prevHeight = pitch;
@@ -335,7 +335,7 @@ namespace EVNETO.Command.Cable
                     {
                         cx = linePt.Value.X;
                         cy = linePt.Value.Y - prevHeight * 0.5;
-                        cy -= YPitch - pitch * 0.5;
+                        cy -= YPitch + pitch * 0.5;
                     }
                     Point3d dpt = new Point3d(cx, cy, 0);
                     prevHeight = pitch;
