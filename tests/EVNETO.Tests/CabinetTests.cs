@@ -82,6 +82,24 @@ namespace EVNETO.Tests
             Assert.Equal("__CABI_CAB1__", cabi.Name);
         }
 
+        /// <summary>Opened without a shape, the dialog starts a new one and OK stores what was typed in it.</summary>
+        [Fact]
+        public void CabinetDialogWithoutAShape_StoresTheInputInANewShape()
+        {
+            AnswerCabinet("NEW", 600, 800, 400, right: true);
+            var cabi = HostSession.OnHost(() =>
+            {
+                using (var f = new FormCabinet(null) { RegisteredNames = new[] { "CAB" } })
+                    return f.ShowDialog() == DialogResult.OK ? f.Cabinet : null;
+            });
+
+            Assert.NotNull(cabi);
+            Assert.Equal("NEW", cabi.Name);
+            Assert.Equal(new[] { 600.0, 800.0, 400.0, 20.0 }, new[] { cabi.W, cabi.H, cabi.D, cabi.DoorD });
+            Assert.True(cabi.Right);
+            Assert.Equal(CabinetShape.DefaultPitch, cabi.Pitch);
+        }
+
         internal static void AnswerBoard(string name, CabinetShape.eFace face, decimal w, decimal h, decimal x = 0, decimal y = 0, decimal z = 0, string location = null)
         {
             HostSession.AnswerDialog<FormBoard>(f =>

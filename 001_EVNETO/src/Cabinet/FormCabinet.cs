@@ -175,7 +175,7 @@ namespace EVNETO.Cabinet
 			err |= SetError(textBoxName, "入力してください。", string.IsNullOrWhiteSpace(textBoxName.Text) == true);
 
 			//名称が重複していたらダメ
-			if (string.Compare(Cabinet.Name, textBoxName.Text, true) != 0 && RegisteredNames.Any()) //編集画面なら、最初にセットされた名称とは一致する
+			if (string.Compare(Cabinet?.Name, textBoxName.Text, true) != 0 && RegisteredNames.Any()) //編集画面なら、最初にセットされた名称とは一致する
 			{
 				err |= SetError(textBoxName, "この名称はすでに使用されています。", RegisteredNames.Any(x => string.Compare(x, textBoxName.Text, true) == 0));
 			}
@@ -198,6 +198,9 @@ namespace EVNETO.Cabinet
 				return;
 
 			//入力を反映
+			// A form opened without a shape (new-shape branch of OnLoad) stores the input in a new one.
+			if (Cabinet == null)
+				Cabinet = new CabinetShape();
 			Cabinet.Name = textBoxName.Text;
 			Cabinet.W = numW.Value.ToDouble();
 			Cabinet.H = numH.Value.ToDouble();
