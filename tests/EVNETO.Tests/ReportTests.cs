@@ -318,6 +318,33 @@ namespace EVNETO.Tests
             Assert.Equal(report["Handle"], after["Handle"]);
             Assert.Equal(string.Format("[{0}|{1}|0]", project.Pages[1].Id.Id, k2), after["Items"]);
         }
+
+        [Fact]
+        public void CommittingATableAgainAfterAddingARowDrawsTheAddedRowOnlyOnce()
+        {
+            var project = ProjectWithParts("Recommit");
+            var report = TableOnFirstPage(project, new[] { "TAG", "CATALOGNO" });
+
+            // a row is added to the two of the table, which is then committed twice without reading it again
+            int attributes = HostSession.OnHost(() =>
+            {
+                var doc = ProjectSupport.DocumentOf(project.Pages[0]);
+                using (doc.LockDocument())
+                {
+                    var id = doc.Database.GetObjectId(false, new Handle(Convert.ToInt64((string)report["Handle"], 16)), 0);
+                    var editor = (EVNETO.Report.ReportEditor)Activator.CreateInstance(typeof(EVNETO.Report.ReportEditor),
+                        System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { id }, null);
+                    editor.Parse();
+                    editor.Report.Rows.Add("K3", "RY-3");
+                    Assert.True(editor.Commit());
+                    Assert.True(editor.Commit());
+                    using (var tr = doc.Database.TransactionManager.StartTransaction())
+                        return ((BlockReference)tr.GetObject(id, OpenMode.ForRead)).AttributeCollection.Count;
+                }
+            });
+            // three rows of two cells
+            Assert.Equal(6, attributes);
+        }
     
         [Fact]
         public void ATableSplitByRowCountIsPlacedAsTablesSideBySideRecordedAsOneSet()

@@ -13,8 +13,8 @@ namespace EVNETO.Report
     public class ReportEditor : IReportEditor
     {
         /// <summary>
-        /// This is a copy of the table as first read, used to count added or removed rows when
-        /// committing.
+        /// This is a copy of the table as last read or committed, used to count added or removed
+        /// rows when committing.
         /// </summary>
         DataTable _originalReport = null;
         protected const string ColExtPropKeyHeader = "header";
@@ -505,6 +505,8 @@ namespace EVNETO.Report
 
                 tr.Commit();
             }
+            // The drawn rows now match the table, so the next Commit counts from them.
+            _originalReport = tbl.Copy();
 
             return true;
         }
