@@ -390,6 +390,27 @@ namespace EVNETO.Tests
             Assert.Equal(new long[] { 20 }, DbNumbers(p, 1));
         }
 
+        [Fact]
+        public void EditMultiSenbanOkWithoutEditsReturnsNoChangedRows()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W11_"), 1);
+            PlaceNumber(DrawWire(20, 100, 20, 40));
+            PlaceNumber(DrawWire(40, 100, 40, 40));
+            SaveActive();
+
+            DataTable changed = new DataTable();
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id));
+            HostSession.AnswerDialog<FormEditMultiSenban>(f =>
+            {
+                Press(f, "btnOK");
+                changed = f.ChangedDataTable;
+            });
+            using (new MessageBoxAnswers())
+                session.Run("EditMultiSenban\n");
+
+            Assert.Null(changed);
+        }
+
         // ---- helpers ----
 
         /// <summary>Types a value into a grid cell as the user does: the cell is made current, its editing box typed in, then left.</summary>

@@ -183,10 +183,6 @@ namespace EVNETO.GUI
             // A later Reset of the binding source greys out and locks the DBNull cells again.
             bs.ListChanged += bs_ListChanged;
 
-            // Marking the loaded rows as unchanged before the table is bound makes GetChanges
-            // return only rows the user edits. Both the OK result and the cancel prompt rely on
-            // this.
-            _dataTable.AcceptChanges();
             // データソースを付け替える
             bs.DataSource = _dataTable;
             // The grid is bound once the binding source holds the table, then its DBNull cells
@@ -203,6 +199,13 @@ namespace EVNETO.GUI
                 // 表示名称を設定する
                 SetDisplayName(row.Index);
             }
+
+            // Marking the loaded rows as unchanged once the display numbers and names are filled
+            // in makes GetChanges return only rows the user edits. Both the OK result and the
+            // cancel prompt rely on this. The current cell's edit is ended first, as the reset
+            // that AcceptChanges raises would otherwise commit it into its row again.
+            gridEdit.EndEdit();
+            _dataTable.AcceptChanges();
 
             // The display number takes the position of the hidden Number column.
             gridEdit.Columns[ClmDisplayNumber.Name].DisplayIndex = gridEdit.Columns[ClmNumber.Name].DisplayIndex;
