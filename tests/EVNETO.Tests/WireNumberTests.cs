@@ -411,6 +411,31 @@ namespace EVNETO.Tests
             Assert.Null(changed);
         }
 
+        [Fact]
+        public void EditMultiSenbanBaseChangeOnASortedGridStaysInItsRow()
+        {
+            var p = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("W11_"), 1);
+            PlaceNumber(DrawWire(20, 100, 20, 40), number: "1");
+            PlaceNumber(DrawWire(40, 100, 40, 40), number: "2");
+            SaveActive();
+
+            var bases = new List<object>();
+            HostSession.OnHost(() => ProjectSupport.Select(p.Pages[0].Id));
+            HostSession.AnswerDialog<FormEditMultiSenban>(f =>
+            {
+                var grid = (DataGridView)f.Controls.Find("gridEdit", true).Single();
+                EditCell(grid, 0, "ClmCountUpType", "8進数");
+                grid.Sort(grid.Columns["ClmNumber"], System.ComponentModel.ListSortDirection.Descending);
+                EditCell(grid, 0, "ClmCountUpType", "Alphabet");
+                bases.AddRange(grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["ClmCountUpType"].Value));
+                Press(f, "btnCancel");
+            });
+            using (new MessageBoxAnswers())
+                session.Run("EditMultiSenban\n");
+
+            Assert.Equal(new object[] { "Alphabet", "8進数" }, bases);
+        }
+
         // ---- helpers ----
 
         /// <summary>Types a value into a grid cell as the user does: the cell is made current, its editing box typed in, then left.</summary>

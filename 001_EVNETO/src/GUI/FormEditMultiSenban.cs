@@ -402,9 +402,9 @@ namespace EVNETO.GUI
 
             if (colName == ClmCountUpType.Name)
             {
-                // The selected base is written back to the table row at the same index as the grid
-                // row.
-                this._dataTable.Rows[rowIndex][ClmCountUpType.DataPropertyName] =
+                // The selected base is written back to the table row bound to the grid row, which
+                // differs from the row at the same index once the grid is sorted or filtered.
+                ((DataRowView)gridEdit.Rows[rowIndex].DataBoundItem).Row[ClmCountUpType.DataPropertyName] =
                     gridEdit[columnIndex, rowIndex].Value;
             }
 
