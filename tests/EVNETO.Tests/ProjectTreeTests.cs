@@ -351,6 +351,38 @@ namespace EVNETO.Tests
             CloseAll(p);
         }
 
+        [Fact]
+        public void NewProjectCopiesToppedFromTheChosenProject()
+        {
+            var source = ProjectSupport.CreateProject(session, ProjectSupport.UniqueName("Top"), 0);
+            HostSession.OnHost(() =>
+            {
+                ProjectSupport.Select(source.ProjectId);
+                HostSession.AnswerDialog<FormSetting>(f =>
+                {
+                    f.chkTopped.Checked = true;
+                    f.btnOK.PerformClick();
+                });
+                ProjectSupport.Click("menuProjectSetting");
+            });
+            Assert.True(ProjectSupport.Manager.GetPathProject(source.DbPath).StyleSymbol.Topped);
+
+            bool copied = false;
+            HostSession.OnHost(() =>
+            {
+                HostSession.AnswerDialog<FormSetting>(f =>
+                {
+                    f.chkExistProject.Checked = true;
+                    f.cmbExistProject.SelectedValue = source.DbPath;
+                    copied = f.chkTopped.Checked;
+                    f.btnCancel.PerformClick();
+                });
+                ProjectSupport.Click("btnNewProject");
+            });
+            Assert.True(copied);
+            CloseAll(source);
+        }
+
         // P7
         [Fact]
         public void RemoveFromProjectAndDelete()

@@ -298,9 +298,7 @@ namespace EVNETO.GUI
             form.txtBaseSettenFileName.Text = sourceProj.StyleContactTable.DefaultFile;
             form.numDistX.Value = decimal.Parse(sourceProj.StyleContactTable.SpaceX.ToString());
             form.numDistY.Value = decimal.Parse(sourceProj.StyleContactTable.SpaceY.ToString());
-            // The Topped check box is filled from the node being edited, not from the source
-            // project.
-            form.chkTopped.Checked = projectNode.StyleSymbol.Topped;
+            form.chkTopped.Checked = sourceProj.StyleSymbol.Topped;
         }
 
         public override void ExportXML()
