@@ -108,6 +108,16 @@ namespace EVNETO.GUI
                 return false;
             }
 
+            //ファイル名に利用できない文字チェック
+            if (form.txtProjectName.Text.IndexOfAny(StringUtils.InvalidNodeNameChars) >= 0)
+            {
+                // Control characters are left out of the message because they would not print; the
+                // check itself still rejects them.
+                string allInvalChars = new string(StringUtils.InvalidNodeNameChars.Where(c => !char.IsControl(c)).ToArray());
+                Message.Error("設定タブ-名称に使用禁止文字が使用されています。\n以下の文字は使用しないで下さい。\n" + allInvalChars);
+                return false;
+            }
+
             //ネットワーク上の重複チェック
             if (execMode == FormSetting.ExecMode.New && Directory.Exists(Path.Combine(form.txtSavePath.Text, form.txtProjectName.Text)))
             {
@@ -119,16 +129,6 @@ namespace EVNETO.GUI
             if (execMode == FormSetting.ExecMode.New && SystemManager.Instance.ProjectTreeManager.IsContainProject(form.txtProjectName.Text))
             {
                 Message.Error("設定タブ-名称が重複しています。\n変更して下さい。");
-                return false;
-            }
-
-            //ファイル名に利用できない文字チェック
-            if (form.txtProjectName.Text.IndexOfAny(StringUtils.InvalidNodeNameChars) >= 0)
-            {
-                // Control characters are left out of the message because they would not print; the
-                // check itself still rejects them.
-                string allInvalChars = new string(StringUtils.InvalidNodeNameChars.Where(c => !char.IsControl(c)).ToArray());
-                Message.Error("設定タブ-名称に使用禁止文字が使用されています。\n以下の文字は使用しないで下さい。\n" + allInvalChars);
                 return false;
             }
 
