@@ -1428,10 +1428,6 @@ namespace EVNETO.GUI
             // ColorプロパティをTextRendererのDrawTextメソッドに引数として渡す
             TextRenderer.DrawText(e.Graphics, e.Node.Text, nodeFont, textBounds,
                 foreColor, TextFormatFlags.Default);
-
-            // This disposes the node's own font or the TreeView's shared Font, and later draws
-            // would then use a disposed font.
-            nodeFont.Dispose();
         }
         #endregion
 
