@@ -133,9 +133,10 @@ namespace EVNETO.Common.Excel
                                                             // name; a later sheet shares them like other headers.
                                                             if (header == null || string.IsNullOrEmpty(header.ToString()))
                                                             {
-                                                                if (!_table.Columns.Contains(string.Concat("NULL", num.ToString())))
-                                                                    _table.Columns.Add(string.Concat("NULL", num.ToString()));
-                                                                columnNames.Add(string.Concat("NULL", num.ToString()));
+                                                                var nullName = string.Concat("NULL", num.ToString());
+                                                                if (!_table.Columns.Contains(nullName))
+                                                                    _table.Columns.Add(nullName);
+                                                                columnNames.Add(nullName);
                                                                 num++;
                                                             }
                                                             else
